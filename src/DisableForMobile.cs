@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DisableForMobile : MonoBehaviour 
+{
+	public string[] Behaviours;
+
+	void Start () 
+	{
+		
+	}
+
+}

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class DynamicTranslucentInVisionMode : DynamicBehaviour
+{
+	public string colour = "";
+	public string mode = "Temperature";
+	public string children = "1";
+	
+	public override Created Apply()
+	{
+		List<GameObject> GOList = new List<GameObject>();
+		GOList.Add( gameObject );
+		
+		Material translucentmat = (Material)Resources.Load("Materials/TranslucentAsset");
+		// Only "1" takes in child renderers; any other value affects just this object.
+		if( children == "1" )
+		{
+			MeshRenderer[] Renderers = gameObject.GetComponentsInChildren<MeshRenderer>();
+			foreach( MeshRenderer mr in Renderers )
+			{
+				if( mr.gameObject == gameObject )
+					continue;
+				GOList.Add( mr.gameObject );
+			}
+		}
+		DisplayMode DMode = null;
+		foreach( GameObject obj in GOList )
+		{
+			DisplayMode displayMode = obj.AddComponent<DisplayMode>();
+			obj.tag = "Visualisation";
+			if( DMode == null )
+				DMode = displayMode;
+			
+			// All objects share the loaded material, so each SetColor overwrites the last, and the
+			// final object's colour wins for all.
+			displayMode.Mat = translucentmat;
+			if( colour == string.Empty )
+			{
+				// An empty colour keeps the object's current _Paint; this throws for an object
+				// without a MeshRenderer.
+				Color c = obj.GetComponent<MeshRenderer>().material.GetColor( "_Paint" );
+				displayMode.Mat.SetColor( "_Paint" , c );
+			}
+			else
+			{
+				Color c = ParseColour( colour );
+				displayMode.Mat.SetColor( "_Paint" , c );
+			}
+			displayMode.Name = mode;
+		
+			Internals.Add( displayMode );
+		}
+		
+		// The list is reloaded only when children were added.
+		if( GOList.Count > 1 )
+		{
+			DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
+			DMB.ReloadObjectList();
+		}
+		
+		// Only the first DisplayMode is gated on this behaviour being enabled.
+		OnlyActiveWhenEnabled( DMode );
+		return new Created(Internals.ToArray());
+	}
+}

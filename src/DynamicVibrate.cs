@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class DynamicVibrate : DynamicBehaviour {
+
+    public string amount = "5";
+    public string speed = "1";
+    public string maxspeed = "10";
+    public string axis = "0,0,1";
+
+    public override DynamicBehaviour.Created Apply() {
+        // The response component is added to this object; parse errors are reported against it,
+        // and it is only active while this behaviour is enabled.
+        VibrateResponse V = gameObject.AddComponent<VibrateResponse>();
+        V.amount = ParseFloat(this.amount, "amount", V);
+        V.speed = ParseFloat(this.speed, "speed", V);
+        V.maxspeed = ParseFloat(this.maxspeed, "maxspeed", V);
+        // The axis is a comma separated triple, default "0,0,1".
+        V.axis = ParseVector3(axis);
+        Internals.Add(V);
+        OnlyActiveWhenEnabled(V);
+        return new Created(Internals.ToArray());
+    }
+}

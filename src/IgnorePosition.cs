@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no data; only its presence on a GameObject counts.
+/// </summary>
+public class IgnorePosition : MonoBehaviour {   
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public class OnlyOnMobile : MonoBehaviour 
+{
+	/// <summary>
+	/// Destroys GO and all of its descendants.
+	/// </summary>
+	void DestroyAllChildren(GameObject GO)
+	{
+		for (int i = 0; i < GO.transform.GetChildCount(); i++) 
+		{
+			var o = GO.transform.GetChild(i).gameObject;
+			DestroyAllChildren(o);
+		}
+
+		Destroy(GO);
+	}
+
+	void Start () 
+	{
+		// Start destroys this object together with all of its children.
+		DestroyAllChildren(this.gameObject);
+	}
+
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class focus : ScriptStep {
+
+	public string Target;
+
+	public override void Begin() {
+		// Clearing focus returns without calling Finished, so this step stays active.
+		if (Target==string.Empty || Target=="none") {
+			Parent.FocusedObject = null;
+			return;
+		} else { 
+			// Found only among active objects; a miss sets focus to null, making lookups scene
+			// wide.
+			Parent.FocusedObject = GameObject.Find (Target);
+			if (Parent.FocusedObject == null) {
+				Debug.LogWarning("Instruction System: Focus Object '"+Target+"' Not Found");
+			}
+		}
+
+		Finished ();
+	}
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public class handletextcommand : ScriptStep {
+
+    public string cmd = "show all turbines";
+
+    public override void Begin()
+    {
+        string[] Part = cmd.Split(' ');
+
+        bool Success = true;
+        if(Part[0] == "show" || Part[0] == "highlight" || Part[0] == "hide")
+        {
+            ShowTagged ST = DataCore.GetCore().GetComponent<ShowTagged>();
+
+            Success = true;
+            TagVis.VisMode VM = TagVis.VisMode.shown;
+            if (Part[0] == "hide")
+            {
+                VM = TagVis.VisMode.faded;
+                Success = false;
+            }
+
+            if (Part[2] == "turbines")
+                ST.Add("Turbine", VM);
+
+            if (Part[2] == "walls")
+                ST.Add("External", VM);
+
+            if (Part[2] == "exciters")
+                ST.Add("Exciter", VM);
+
+            if (Part[2] == "governors")
+                ST.Add("Governor", VM);
+
+            if (Part[2] == "stairs")
+                ST.Add("Stairs", VM);
+        }
+
+        if(Part[0] == "cancel")
+        {
+            Escapable.Escape();
+        }
+
+        Finished();
+    }
+}

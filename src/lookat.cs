@@ -1,0 +1,55 @@
+using UnityEngine;
+
+public class lookat : ScriptStep {
+
+	public string Target;
+	public string Obj;
+	public float Timing = 2.0f;
+	
+	private Quaternion Start;
+	private Quaternion End;
+	private float StartTime;
+	
+	private GameObject Ob;
+	
+	public override void Begin() {
+		// The start rotation is taken from the camera, not from Obj, so Obj snaps to the camera's
+		// rotation first.
+		Start = Camera.main.transform.rotation;
+
+		Debug.Log ("Looking At "+Target);
+
+		GameObject TargetObj = Parent.GetObjectByName (Target);
+
+		if (TargetObj==null) {
+			Debug.Log ("Can't Find The Object!");
+			// Returns without calling Finished, so the step never completes and Ob stays null.
+			return;
+		}
+
+		Ob = Parent.GetObjectByName (Obj);
+
+		Ob.transform.LookAt (TargetObj.transform);
+		End = Ob.transform.rotation;
+		Ob.transform.rotation = Start;
+		StartTime = Time.time;
+	}
+	
+	public override void OnUpdate() {
+		float TimeProgress = (Time.time-StartTime)/Timing;
+		
+		if (TimeProgress > 1.0f) {
+			Finished();
+		}
+		
+		Ob.transform.rotation = Quaternion.Slerp(Start,End,Mathf.SmoothStep(0,1.0f,TimeProgress));
+	}
+	
+	public override void Reset() {
+		Ob.transform.rotation = Start;
+	}
+	
+	public override void Skip() {
+		Ob.transform.rotation = End;
+	}
+}

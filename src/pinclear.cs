@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Removes every pin at once.
+/// </summary>
+public class pinclear : ScriptStep {
+	public override void Begin() {
+		PinSet.Clear();
+		Finished();
+	}
+}
