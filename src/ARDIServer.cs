@@ -487,6 +487,11 @@ public class ARDIServer : MonoBehaviour
         if (Quiet == true)
             return;
 
+        // Re-read the stored list, which ServerBrowser may have changed since Start
+        int Stored = int.Parse(PlayerPrefs.GetString("ServerNameCount", "0"));
+        RecentAddresses = Stored == 0 ? null : new string[Stored];
+        for (int i = 0; i < Stored; i++) RecentAddresses[i] = PlayerPrefs.GetString("AddressList" + i, String.Empty);
+
         // Check if we already have this server in our list
 
         bool E = false;
@@ -707,6 +712,9 @@ public class ARDIServer : MonoBehaviour
                         }
                     }
                 }
+
+                // WebServerURL now carries the port, so WebURL must not append it again
+                WebPortNumber = 80;
                 
                 nl = D.GetElementsByTagName("setting");
 
@@ -797,6 +805,7 @@ public class ARDIServer : MonoBehaviour
                         Frm.AddField("password", Password);
 
                         www = new WWW("http://" + WebURL + "/api/auth", Frm);
+                        m_ConStatus = ConnectionStatus.authenticating;
 
                         yield return www;
 
@@ -894,6 +903,10 @@ public class ARDIServer : MonoBehaviour
                                 }
                             }
                         }
+
+                        // A refused login asks for the login again; a guest goes on without one
+                        m_ConStatus = m_Connected ? ConnectionStatus.connected : ConnectionStatus.authrequired;
+                        if (m_Connected && !m_Authenticated) ConnectionComplete();
                     }
                     else if (AuthRequired)
                     {
@@ -1088,6 +1101,8 @@ public class ARDIServer : MonoBehaviour
     private void LoadSystemConfig(string S)
     {
         Debug.Log(S);
+        ARDIProperties.Clear();
+        ARDIRelationships.Clear();
         XmlDocument D = new XmlDocument();
         D.XmlResolver = null;
 

@@ -178,8 +178,8 @@ public class AlarmManager : UnityEngine.MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The search name must be built exactly as the raiser built it ("Name on Identity.Name" or
-	/// "Name on object name"); only the newest match is removed.
+	/// Matches the name as the raiser built it ("Name on Identity.Name" or "Name on object name")
+	/// or the bare Name, for the same origin; only the newest match is removed.
 	/// </summary>
 	public void UnregisterAlarm(string Name, UnityEngine.GameObject Origin)
 	{
@@ -195,7 +195,7 @@ public class AlarmManager : UnityEngine.MonoBehaviour
 		}
 		for(int i=CurrentAlarms.Count-1;i>=0;i--)
 		{
-			if(CurrentAlarms[i].Name == SearchName && CurrentAlarms[i].Origin == Origin)
+			if((CurrentAlarms[i].Name == SearchName || CurrentAlarms[i].Name == Name) && CurrentAlarms[i].Origin == Origin)
 			{
 				CurrentAlarms.RemoveAt(i);
 				return;

@@ -66,7 +66,7 @@ public class AlarmResponse : MonoBehaviour,ISharedPropertyUser
 				AD.Comment = Description;
 				AD.Type = Relationship;
 				AD.Stamp = Time.time;
-				AD.Priority = AlarmDetail.AlarmPriority.Critical;
+				AD.Priority = Priority;
 				AD.State = AlarmDetail.AlarmState.Alarm;
 				AD.Origin = this.gameObject;
 				AlarmManager.Alarm(AD);
@@ -104,8 +104,6 @@ public class AlarmResponse : MonoBehaviour,ISharedPropertyUser
 		{
 			if(AlarmActive)
 			{
-				// Removal matches by "AlarmName on …", while this alarm was registered with
-				// AlarmName alone.
 				AlarmManager.Remove(AlarmName,this.gameObject);
 				AlarmActive = false;
 				if(AlarmAnimation != null && this.GetComponent<Animation>() != null)

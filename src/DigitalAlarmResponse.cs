@@ -79,7 +79,7 @@ public class DigitalAlarmResponse : MonoBehaviour,ISharedPropertyUser
 				AD.Comment = Description;
 				AD.Type = Relationship;
 				AD.Stamp = Time.time;
-				AD.Priority = AlarmDetail.AlarmPriority.Critical;
+				AD.Priority = Priority;
 				AD.State = AlarmDetail.AlarmState.Alarm;
 				AD.Origin = this.gameObject;
 				AD.Offset = Vector3.zero;

@@ -72,7 +72,7 @@ public class DynamicBehaviour
 		if(S == string.Empty)
 			return 0;
 		
-		if(S[0] == '[') //Work out if value is dynamic by checking for square brackets
+		if(S[0] == '[' && MB != null) //Work out if value is dynamic by checking for square brackets
 		{
 			//Bind
 			BindingResponse BR = MB.gameObject.AddComponent<BindingResponse>();
@@ -89,7 +89,7 @@ public class DynamicBehaviour
 			string[] Parts = BR.IncomingProperty.Split(':');
 			// With a second field, a "*" means direct mode and any other text means range mode;
 			// either way fields 3 and 4 become Alpha and Beta.
-			if(Parts.Length > 1)//if input values are given check the Mode (* = direct or Range)
+			if(Parts.Length > 3)//if input values are given check the Mode (* = direct or Range)
 			{
 				if (Parts[1] == "*")
 				{
@@ -123,7 +123,7 @@ public class DynamicBehaviour
 	}
 	
 	/// <summary>
-	/// Only bracketed values bind, as formatted text; every path returns an empty string.
+	/// Bracketed values bind, as formatted text, and return an empty string; others are returned as they are.
 	/// </summary>
 	public string ParseString(string S, string BindPoint = "", MonoBehaviour MB = null, string Path = "")
 	{
@@ -144,7 +144,7 @@ public class DynamicBehaviour
 			}
 			
 		//Nope, just return a string value
-		return string.Empty;
+		return S;
 	}
 	
 	public Color ParseColour(string S, string BindPoint = "", MonoBehaviour MB = null)
@@ -155,8 +155,8 @@ public class DynamicBehaviour
 		
 		if(S[0] == '#') //Check if a HEX colour
 		{
-				float hex = System.Convert.ToInt32(S.Substring(1, 2), 16) / 255.0f;
-				string val = hex.ToString();
+				int hex = System.Convert.ToInt32(S.Substring(1, 6), 16);
+				return new Color((hex >> 16) / 255.0f, ((hex >> 8) & 255) / 255.0f, (hex & 255) / 255.0f, 1.0f);
 		}
 		
 		

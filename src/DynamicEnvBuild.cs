@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System;
 
 // This will incrementally load and bind objects from a web tool instead of a config file.
-public class DynamicEnvBuild : MonoBehaviour
+public partial class DynamicEnvBuild : MonoBehaviour
 {
     public int AroundAsset = 1;
     public static DynamicEnvBuild Bob;
@@ -38,7 +38,7 @@ public class DynamicEnvBuild : MonoBehaviour
     private float FadeIn = 0;
     public Material EditorInvisibleMaterial;
     private bool AnySubscriptions = false;
-    private string AutoScript = string.Empty;
+    public string AutoScript = string.Empty;
     private XmlDocument LoadingDoc;
     private bool RelationshipsAdded = false;
     private bool ObjectsShown = false;
@@ -541,10 +541,10 @@ public class DynamicEnvBuild : MonoBehaviour
         }
 
         Debug.Log("Scanning For Other Objects Using Model # " + OB.ModelID);
-        // The scan starts at index 1 because the entry at 0 is the one the caller is handling.
+        // Update took this entry off the queue when the request started, so the scan starts at 0.
         // Every other queued asset with the same ModelID gets a clone of the model just downloaded
         // and leaves the queue, so each model is fetched only once.
-        for (int x = 1; x < ObjectsPresent.Count; x++)
+        for (int x = 0; x < ObjectsPresent.Count; x++)
         {
             if (ObjectsPresent[x].ModelID == 0)
             {
@@ -693,7 +693,7 @@ public class DynamicEnvBuild : MonoBehaviour
                             {
                                 if ((SV.Name == "Location") || (SV.Name == "Position"))
                                 {
-                                    if (DP.PropertyName == null)
+                                    if (DP.PropertyName == string.Empty)
                                     {
                                         DP.PropertyName = SV.Name;
                                     }
@@ -792,7 +792,7 @@ public class DynamicEnvBuild : MonoBehaviour
                             {
                                 New.Add(MUI.POI[x]);
                             }
-                            float dist=0;
+                            float dist=2.0f;
                             try
                             {
                                 dist = float.Parse(PathChld.Attributes["distance"].Value);
@@ -806,7 +806,7 @@ public class DynamicEnvBuild : MonoBehaviour
                             MUI.POI=New.ToArray();
                             PointOfInterest tCam = NPOI.AddComponent<PointOfInterest>();
                             tCam.FixedView = true;
-                            tCam.Distance = 2.0f;
+                            tCam.Distance = dist;
                         }
                     }
                 }
@@ -898,6 +898,7 @@ public class DynamicEnvBuild : MonoBehaviour
 
             OB.Temporary = OBMod;
             ObjectsPresent.Add(OB);
+            Placed(OBMod, Nd);
 
             foreach (XmlNode N2 in Nd.ChildNodes)
             {
@@ -1634,7 +1635,7 @@ public class DynamicEnvBuild : MonoBehaviour
         GameObject Result = null;
         if (S != string.Empty)
         {
-            Result = OBJCreator.CreateFromText(S, "AssetInfo", false);
+            Result = CreateModel(S);
         }
         else
         {
@@ -1658,7 +1659,7 @@ public class DynamicEnvBuild : MonoBehaviour
         // Load Textures
 
                 TextureDetail Text = new TextureDetail();
-                Text.Colour = HexToRGB(Colour);
+                Text.Colour = HexToRGB(Colour.TrimStart('#').ToUpper());
                 Text.Ob = Result;
 
         int SkinID = int.Parse(Data.Attributes["skin"].Value);
@@ -1989,6 +1990,10 @@ void ApplyBinding(BindingInstructions BI)
                     Debug.Log("Not Loading - Loading Set!");
                     GetObjectModel(ObjectsPresent[0]);
                 }
+                else
+                {
+                    Loading = false;
+                }
                 ObjectsPresent.RemoveAt(0);
             }
         }
@@ -2167,7 +2172,7 @@ void ApplyBinding(BindingInstructions BI)
                 break;
             }
         }
-            DLM.FocusOn(AroundAsset, Rel);
+            Layout(Rel);
 
         DisplayModeBase DMBE = DataCore.GetCore().GetComponent<DisplayModeBase>();
         if (DMBE != null)
@@ -2180,8 +2185,10 @@ void ApplyBinding(BindingInstructions BI)
             Debug.Log("Enabling Dynamic Server Data");
             DSS.enabled = true;
         }
-        // DMBE is dereferenced here without the null check used above.
-        DMBE.ProcessSubModes();
+        if (DMBE != null)
+        {
+            DMBE.ProcessSubModes();
+        }
         PropertyFlowManager PFM = DataCore.GetCore().GetComponent<PropertyFlowManager>();
         if (PFM != null)
         {
@@ -2193,6 +2200,7 @@ void ApplyBinding(BindingInstructions BI)
         TextureLoading = true;
         LoadTextures();
 
+        Finishing();
         IsLoading = false;
 
         if (AutoScript != null)
@@ -2661,7 +2669,7 @@ void ApplyBinding(BindingInstructions BI)
         DB.Name = "Show Dashboard";
 
         TextureDetail Text = new TextureDetail();
-        Text.Colour = HexToRGB(Colour);
+        Text.Colour = HexToRGB(Colour.TrimStart('#').ToUpper());
         Text.Ob = G;
 
         int SkinID = int.Parse(Details.Attributes["skin"].Value);

@@ -15,7 +15,7 @@ public class DynamicParent : DynamicBehaviour
 		BoxCollider col = t.gameObject.GetComponent<BoxCollider>();
 		if( col != null )
 		{
-			Destroy( col );
+			Object.Destroy( col );
 			MeshCollider mc = t.gameObject.GetComponent<MeshCollider>();
 			if( mc != null )
 				return;

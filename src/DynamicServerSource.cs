@@ -416,6 +416,7 @@ public class DynamicServerSource : MonoBehaviour
         }
         catch
         {
+            Doc = null;
         }
 
         if (Paused)

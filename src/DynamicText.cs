@@ -14,7 +14,7 @@ public class DynamicText : DynamicBehaviour {
 	{
 		// The label is a child, so it follows the object, and it is returned as a created object
 		// beside the components.
-		var textObject = Instantiate((GameObject)Resources.Load("Prefabs/TextDecoration")) as GameObject;
+		var textObject = Object.Instantiate((GameObject)Resources.Load("Prefabs/TextDecoration")) as GameObject;
 		textObject.name = "Decorative Text";
 		textObject.transform.parent = gameObject.transform;
 		textObject.transform.localPosition = ParseVector3(this.offset);

@@ -32,9 +32,8 @@ public class DynamicTranslucentInVisionMode : DynamicBehaviour
 			if( DMode == null )
 				DMode = displayMode;
 			
-			// All objects share the loaded material, so each SetColor overwrites the last, and the
-			// final object's colour wins for all.
-			displayMode.Mat = translucentmat;
+			// Each object gets its own copy of the material, so each keeps its own colour.
+			displayMode.Mat = new Material( translucentmat);
 			if( colour == string.Empty )
 			{
 				// An empty colour keeps the object's current _Paint; this throws for an object
@@ -50,6 +49,7 @@ public class DynamicTranslucentInVisionMode : DynamicBehaviour
 			displayMode.Name = mode;
 		
 			Internals.Add( displayMode );
+			OnlyActiveWhenEnabled( displayMode );
 		}
 		
 		// The list is reloaded only when children were added.
@@ -59,8 +59,6 @@ public class DynamicTranslucentInVisionMode : DynamicBehaviour
 			DMB.ReloadObjectList();
 		}
 		
-		// Only the first DisplayMode is gated on this behaviour being enabled.
-		OnlyActiveWhenEnabled( DMode );
 		return new Created(Internals.ToArray());
 	}
 }

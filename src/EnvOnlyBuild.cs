@@ -28,8 +28,8 @@ public class EnvOnlyBuild : MonoBehaviour
     }
 
     /// <summary>
-    /// The asset is parented to Environment, so a request that finishes before the environment
-    /// loads fails on a null parent.
+    /// The asset is parented to Environment, so a reply that comes first waits for the
+    /// environment.
     /// </summary>
     IEnumerator RequestObjectModel(object[] para)
     {
@@ -40,7 +40,8 @@ public class EnvOnlyBuild : MonoBehaviour
         WWW www = new WWW("http://" + ServerName + "/api/getobjmodel.php?id=" + ID);
 
         yield return www;
-
+        while (Environment == null)
+            yield return null;
 
         LoadObject(www.text);
     }
@@ -98,6 +99,7 @@ public class EnvOnlyBuild : MonoBehaviour
         O.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 0));
         
         O.AddComponent<BoxCollider>();
+        O.AddComponent<Identity>().ARDIID = 1;
 
         O.layer = ObjectCollisionLayer;
 

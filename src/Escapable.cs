@@ -199,7 +199,7 @@ public class Escapable : MonoBehaviour
             {
                 // Garbage object -- doesn't self-remove!
                 AlarmManager.AddAlert("Escape Routine Did Not Complete On " + CurrentObject.ToString());
-                Esc.Actions.RemoveAt(Pos);
+                RemoveEscapable(CurrentObject, EscapeKey);
             }
         }
         else
@@ -220,9 +220,8 @@ public class Escapable : MonoBehaviour
             if (Esc.Actions.Count > 0) {
                 GUIStyle s = new GUIStyle();
                 s.normal.background = EscButtonTexture;
-                // Screen.width / Screen.height is integer division, so a portrait screen gives 0
-                // and this throws; at 1920x1080 the ratio is 1.
-                if (GUI.Button(new Rect(Screen.width - EscButtonTexture.width / (Screen.width / Screen.height), Screen.height - EscButtonTexture.height, EscButtonTexture.width, EscButtonTexture.height), string.Empty, s)) {
+                // The button width is divided by the screen's aspect ratio.
+                if (GUI.Button(new Rect(Screen.width - EscButtonTexture.width / ((float)Screen.width / Screen.height), Screen.height - EscButtonTexture.height, EscButtonTexture.width, EscButtonTexture.height), string.Empty, s)) {
                     Escape();
                 }
             }

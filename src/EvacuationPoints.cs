@@ -48,10 +48,13 @@ public class EvacuationPoints : MonoBehaviour {
     }
 
     /// <summary>
-    /// Hides the evac guidance again.
+    /// Hides the evac guidance again and stops the evacuation sound.
     /// </summary>
     public void Complete()
     {
+        if (Camera.main != null)
+            foreach (AudioSource AS in Camera.main.GetComponents<AudioSource>())
+                if (AS.clip == EvacSound) AS.Stop();
         foreach (GameObject G in VisibleDuringEvac)
             G.SetActiveRecursively(false);
     }

@@ -43,9 +43,8 @@ public class FBXCreator
             W.transform.position = new Vector3(0, 0, 0);
             W.transform.localScale = new Vector3(1, 1, 1);
 
-            // Parenting depends on the index, not on whether a root exists yet. If mesh 0 was
-            // skipped, Top is still null here and SetParent dereferences it.
-            if (i != 0)
+            // The first mesh kept becomes the root and later ones are parented under it.
+            if (Top != null)
             {
                 W.transform.SetParent(Top.transform);
             }
@@ -750,6 +749,12 @@ public class FBXObject
                                     break;
                                 }
                             }
+                            // Takes also animate models without geometry (cameras, lights), which
+                            // have no object to move.
+                            if (M == null)
+                            {
+                                continue;
+                            }
                             // Builds a slash path from the animated model up to, but not
                             // including, the root. Channel names are then relative to the root
                             // GameObject, such as "Child/Grand/Translate:X".
@@ -801,15 +806,15 @@ public class FBXObject
                                                         }
 
                                                         string Axis = GY.GetProperty("");
-                                                        // Channel axes swap Y and Z to match the vertex and
-                                                        // translation swap. This also applies to rotate and
-                                                        // scale channels, even though those fields are not
-                                                        // swapped.
-                                                        if (Axis == "Z")
+                                                        // Translate channel axes swap Y and Z to match the
+                                                        // vertex and translation swap; rotate and scale keep
+                                                        // their source order, as their fields do.
+                                                        bool Swap = GX.GetProperty("") == "T";
+                                                        if (Swap && Axis == "Z")
                                                         {
                                                             Axis = "Y";
                                                         }
-                                                        else if (Axis == "Y")
+                                                        else if (Swap && Axis == "Y")
                                                         {
                                                             Axis = "Z";
                                                         }

@@ -53,9 +53,8 @@ public class FollowARelationship : DynamicBehaviour {
 			RelatedTo [] Relationships = LastOne.GetComponents<RelatedTo>();
 			foreach ( RelatedTo R in Relationships) {
 				if ( R.Relationship == Relationship && R.Forwards) {
-					// Skipping links that point back to the same asset keeps a self-link from
-					// ending the walk on that asset.
-					if ( R.Target != LastOne) {
+					// Skipping assets already on the path keeps a cycle from walking for ever.
+					if ( DP.Points.Find( p => p.RelativeTo == R.Target) == null) {
 						CurrentObject = R.Target;
 						break;	
 					}
@@ -93,7 +92,7 @@ public class FollowARelationship : DynamicBehaviour {
         // The names are replaced with the server's stored names so that the string comparisons in
         // BuildPath use them.
         Relationship = R.Name;
-        BasedOnProperty = P.Name;
+        if ( P != null) BasedOnProperty = P.Name;
 		return new Created( BuildPath(), null);
 	}
 }

@@ -868,6 +868,8 @@ public class FullEnvBuild : MonoBehaviour
 				else
 				{
 						G = (GameObject) GameObject.Instantiate(CloneFrom);
+						// The copy starts without the first asset's identity, values and actions.
+						foreach(MonoBehaviour Copied in G.GetComponentsInChildren<MonoBehaviour>()) GameObject.Destroy(Copied);
 				}
 				G.GetComponent<Renderer>().material = Asset;
 				float X = Location.x;
@@ -1346,8 +1348,12 @@ public class FullEnvBuild : MonoBehaviour
 										break;
 								}
 						}
-						// RelBase is null when the link type is not among the configured
-						// relationship types.
+						// Links of a type that is not among the configured relationship types are
+						// skipped.
+						if(RelBase == null)
+						{
+								continue;
+						}
 						Debug.Log("Relationship Type: "+RelBase.Name);
 						if(From != null && To != null)
 						{

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public class GridLocation : MonoBehaviour {
+public class GridLocation : MonoBehaviour, IVirtualProperty {
     public GridCreator GC;
     
 	public string Units = "m";
@@ -93,8 +93,8 @@ public class GridLocation : MonoBehaviour {
 		Debug.Log("Distance Between X-Axis Line & " + G.transform.name + " = " + XAXisDistance);
 		
 		// "N1" gives one decimal with group separators, so 1234.56 with Scale 1 shows "1,234.6m".
-		VP[0].Value = (XAXisDistance*Scale).ToString("N1")+Units;
-		VP[1].Value = (YAXisDistance*Scale).ToString("N1")+Units;
+		VP[0].Value = (YAXisDistance*Scale).ToString("N1")+Units;
+		VP[1].Value = (XAXisDistance*Scale).ToString("N1")+Units;
 		
 		return VP;
 	}

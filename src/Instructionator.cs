@@ -37,6 +37,8 @@ public class Instructionator : MonoBehaviour {
         Highlighters = Hs.ToArray();
 
         TimeOnPoint = Time.time;
+        // A queue already filled (by EditorMode) is kept; the translate hints are the default.
+        if (Queue.Count > 0) { Restart(); return; }
         QueueItem Q = new QueueItem();
         Q.Name = "Forward / Back";
         // Highlight values are child object names, not key codes.
@@ -67,7 +69,7 @@ public class Instructionator : MonoBehaviour {
         Restart();
     }
 
-    void OnEnabled() {
+    void OnEnable() {
         Restart();
     }
 

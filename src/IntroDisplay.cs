@@ -91,7 +91,7 @@ public class IntroDisplay : MonoBehaviour, EscapableAction
 	      Mode = 5;
 	      
 	      ControlSystem.LockControl (this.gameObject);
-	      DisplayModeBase Dmb = Camera.main.GetComponent<DisplayModeBase>();
+	      DisplayModeBase Dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
 	      if (Dmb.ModeName != "None")
 	       Dmb.ModeName = "None";
 	      
@@ -120,7 +120,7 @@ public class IntroDisplay : MonoBehaviour, EscapableAction
 	    ControlSystem.UnlockControl (this.gameObject);
 	    Sys = null;
 	    PlantRuleObject.active = true;
-	    DisplayModeBase Dmb = Camera.main.GetComponent<DisplayModeBase>();
+	    DisplayModeBase Dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
 	    if (Dmb.ModeName != "None")
 	      Dmb.ModeName = "None";
 	    Cursor.visible = true;

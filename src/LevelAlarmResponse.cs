@@ -120,7 +120,7 @@ public class LevelAlarmResponse : MonoBehaviour,ISharedPropertyUser
 				AD.Comment = Description;
 				AD.Type = Relationship;
 				AD.Stamp = Time.time;
-				AD.Priority = AlarmDetail.AlarmPriority.Critical;
+				AD.Priority = Priority;
 				AD.State = AlarmDetail.AlarmState.Alarm;
 				AD.Origin = this.gameObject;
 				AlarmManager.Alarm(AD);

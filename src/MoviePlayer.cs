@@ -56,6 +56,7 @@ public class MoviePlayer : MonoBehaviour
             // removed before the first frame.
             if ( Started )
             {
+                Time.captureFramerate = 0;
                 Destroy(this);
                 Destroy(Src);
             }

@@ -28,7 +28,7 @@ public class ControlLerp {
 		}
 		// Stopping distance at the current speed, v²/(2a).
 		float Dist = ((Ctrl.velocity.magnitude * Ctrl.velocity.magnitude) / (2 * Mtr.movement.maxGroundAcceleration));
-		float Brake = (0.5f * Mtr.movement.maxGroundAcceleration) * Dist;
+		float Brake = Dist;
 		// Input stops once the target lies inside the braking distance, so the motor coasts in
 		// instead of overshooting.
 		if(diff.magnitude <= Mathf.Abs(Brake)) {

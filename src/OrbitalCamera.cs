@@ -40,9 +40,8 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
 
     void Start ()
     {
-        // eulerAngles.x lies in 0..360, so rotationY can start outside the limits until the first
-        // clamp.
-        rotationY = -transform.rotation.eulerAngles.x;
+        // eulerAngles.x lies in 0..360, so the starting pitch is wrapped into the limits.
+        Sync();
 
         ControlSystem.RegisterControlMethod(this);
         ControlSystem.ActiveControlMethod(this);
@@ -247,7 +246,7 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
     transform.localEulerAngles = new Vector3(-rotationY, angleX, 0);
 
     // Keeps the camera at least 2 units above whatever is hit on Layer by a ray cast down from
-    // y=500, nudging the pitch 0.5 degrees per pass until it clears.
+    // y=500, nudging the pitch 0.5 degrees per pass until it clears or the pitch limit is reached.
     if(ColliderAware)
     {
              // Check for position below ground (camera collider)
@@ -265,7 +264,7 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
                     {
                          if(this.Indicator!=null) this.Indicator.transform.position = new Vector3(dest.position.x, 250f, dest.position.z);
 
-                         if(hit.point.y > (dest.position.y-2))
+                         if(hit.point.y > (dest.position.y-2) && rotationY > (minimumY!=maximumY ? minimumY : -90f))
                          {
                               rotationY-=0.5f;
                              transform.localEulerAngles = new Vector3(-rotationY, angleX, 0);

@@ -323,6 +323,7 @@ public class PerspectiveUI : UITransition {
             else
             {
                 // Target & angle specified - easy
+                Alpha = A;
                 Beta = B;
                 Debug.Log("Applying Camera Script");
                 string SL = "<script>";
@@ -413,9 +414,8 @@ public class PerspectiveUI : UITransition {
 
             // Use selected object if app
             bool UseSelectedObject = true;
-            // These target names cover no single object, so nothing is locked; the match is
-            // case-sensitive.
-            switch (Alpha)
+            // These target names cover no single object, so nothing is locked.
+            switch (Alpha.ToLower())
             {
                 case "all":
                 case "everything":
@@ -550,7 +550,7 @@ public class PerspectiveUI : UITransition {
             // When locked, the position and Euler angles are stored relative to the asset so the
             // view follows the asset's later placement.
             N.Position -= Locked.transform.position;
-            N.Direction = Quaternion.Euler(N.Direction.eulerAngles - Locked.transform.rotation.eulerAngles);
+            N.Direction = Quaternion.Inverse(Locked.transform.rotation) * N.Direction;
         }
         Cameras.Add(N);
         SaveCameraDetails();
@@ -569,12 +569,12 @@ public class PerspectiveUI : UITransition {
             Vector3 Ps = CD.Position;
             // Each record is name|x,y,z|ex,ey,ez|distance|lockedTo. A '|' in a name would shift
             // the fields for any reader that splits on it.
-            string stx = CD.Name + "|" + Ps.x + "," + Ps.y + "," + Ps.z + "|" + Dir.x + "," + Dir.y + "," + Dir.z + "|" + CD.Distance + "|" + CD.LockedTo;
+            string stx = CD.Name + "|" + Ps.x + "," + Ps.y + "," + Ps.z + "|" + Dir.x + "," + Dir.y + "," + Dir.z + "|" + Mathf.Abs(CD.Distance) + "|" + CD.LockedTo;
             Frm.AddField("camera" + x, stx);
             x++;
         }
         Frm.AddField("apicode", Srv.AuthCode);
-        string URL = Srv.WebURL + "/api/setcameras";
+        string URL = "http://" + Srv.WebURL + "/api/setcameras";
         Debug.Log(URL);
         WWW WebReq = new WWW(URL, Frm);
         yield return WebReq;
@@ -608,7 +608,7 @@ public class PerspectiveUI : UITransition {
         {
             Vector3 Dir = Cameras[i].Direction.eulerAngles;
             Vector3 Ps = Cameras[i].Position;
-            PlayerPrefs.SetString(SaveURL + "Cam" + i, Cameras[i].Name + "|" + Ps.x + "," + Ps.y + "," + Ps.z + "|" + Dir.x + "," + Dir.y + "," + Dir.z + "|" + Cameras[i].Distance + "|" + Cameras[i].LockedTo);
+            PlayerPrefs.SetString(SaveURL + "Cam" + i, Cameras[i].Name + "|" + Ps.x + "," + Ps.y + "," + Ps.z + "|" + Dir.x + "," + Dir.y + "," + Dir.z + "|" + Mathf.Abs(Cameras[i].Distance) + "|" + Cameras[i].LockedTo);
         }
         PlayerPrefs.Save();
         RefreshCameraList();
@@ -768,6 +768,7 @@ public class PerspectiveUI : UITransition {
 
     void Update()
     {
+        UIUpdate();
         // Looked object may have moved
         if (Locked != null)
         {
@@ -832,8 +833,8 @@ public class PerspectiveUI : UITransition {
             else
             {
                 // While locked, the target is the asset's pose combined with the stored offset.
-                CameraPivot.transform.localPosition = Vector3.Lerp(AnimFromPosition, Locked.transform.position + AnimToPosition, T);
-                CameraPivot.transform.localRotation = Quaternion.Slerp(AnimFromRotation, Locked.transform.rotation * AnimToRotation, T);
+                CameraPivot.transform.position = Vector3.Lerp(AnimFromPosition, Locked.transform.position + AnimToPosition, T);
+                CameraPivot.transform.rotation = Quaternion.Slerp(AnimFromRotation, Locked.transform.rotation * AnimToRotation, T);
             }
             // The camera's local z eases from its current distance to the stored negative
             // distance.

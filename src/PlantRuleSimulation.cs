@@ -100,7 +100,8 @@ public class PlantRuleSimulation : MonoBehaviour
 
         // ActiveActions is kept sorted by Target, so each target's actions arrive as one
         // contiguous run and are committed together when the target changes.
-        foreach (Action A in ActiveActions)
+        // A copy, since a rule told of a change made below adds or removes actions.
+        foreach (Action A in ActiveActions.ToArray())
         {
             if (A.Target != LastTarget)
             {
@@ -346,7 +347,7 @@ public class PlantRuleSimulation : MonoBehaviour
                 // the bracket names made from the braces.
                 string Name = (SP.gameObject.name + "." + SP.Name).Replace(" ", "_").Replace(".", "_");
 
-                Calc.Parameters.Add(Name, SP.Value);
+                Calc.Parameters[Name] = SP.Value;
             }
         }
 
@@ -370,8 +371,8 @@ public class PlantRuleSimulation : MonoBehaviour
             {
                 if (Calc == null)
                 {
-                    // Properties is created only here, so ParseCalc and Removed rely on Added
-                    // having run first for a calculation.
+                    // Properties is created only here, so ParseCalc relies on Added having run
+                    // first for a calculation.
                     Properties = new List<SharedProperty>();
                     ParseCalc();
                 }
@@ -387,7 +388,7 @@ public class PlantRuleSimulation : MonoBehaviour
 
         public void Removed()
         {
-            if (Act == ActionType.calculation)
+            if (Act == ActionType.calculation && Properties != null)
             {
                 foreach (SharedProperty SP in Properties)
                 {
@@ -621,7 +622,7 @@ public class PlantRuleSimulation : MonoBehaviour
             {
                 string Name = (SP.gameObject.name + "." + SP.Name).Replace(" ", "_").Replace(".", "_");
 
-                CompiledCondition.Parameters.Add(Name, SP.Value);
+                CompiledCondition.Parameters[Name] = SP.Value;
             }
         }
     }

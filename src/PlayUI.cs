@@ -82,7 +82,7 @@ public class PlayUI : UITransition {
 			EventList.Clear();
 			ARDIServer Srv = null;
 			Srv = DataCore.GetCore().GetComponent<ARDIServer> ();
-			string Query = "q=" + For;
+			string Query = "q=" + Uri.EscapeDataString(For);
 			WWW www = new WWW (Srv.Sign("http://" + Srv.WebURL + "/api/getevents?" + Query));
 			Debug.Log("Accessing http://" + Srv.WebURL + "/api/getevents?" + Query);
 			yield return www;
@@ -428,6 +428,7 @@ public class PlayUI : UITransition {
 	}
 
 	void Update(){
+		UIUpdate();
 		if (this.STimer != -1) {
 			if(Time.time - this.STimer > 0.35){
 				string New = this.SearchIn.text;

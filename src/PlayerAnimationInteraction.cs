@@ -35,10 +35,10 @@ public class PlayerAnimationInteraction : Interaction {
 	// Update is called once per frame
 	void Update () {
 		if(Step == 1) {
-			// Progress runs from 0 at the start to 1 at the target, measured by distance. If the
-			// object was already at the target, InitialDist is 0 and this divides by zero.
+			// Progress runs from 0 at the start to 1 at the target, measured by distance. An object
+			// already at the target counts as arrived.
 			float DiffAmount = InitialDist - (On.transform.position - StartingPosition).magnitude;
-			float Percent = DiffAmount / InitialDist;
+			float Percent = InitialDist > 0 ? DiffAmount / InitialDist : 1f;
 			
 			if(Cont.Complete) {
 				Cont = null;
@@ -69,6 +69,7 @@ public class PlayerAnimationInteraction : Interaction {
 				if(Stp != null)
 					Stp.Strength = 1;
 				ControlSystem.EndControl();
+				return;
 			}
 			// This also catches a clip that is stopped some other way before it reaches 98%.
 			if(!On.GetComponent<Animation>().isPlaying) {

@@ -249,14 +249,14 @@ public class PlayerGuidance : MonoBehaviour
 
                 //Position For Viewing - Walk From Some PositionAway Towards It
                 CreatePath(Destinations[I].gameObject);
-                if (PathToFollow!=null || PathToFollow.corners.Length<2)
+                if (PathToFollow==null || PathToFollow.corners.Length<2)
                 {
                     TeleDest = Destinations[I].transform.position - new Vector3(ObjectScale, 0, 0);
                 }
                 else
                 {
                     Vector3 VFinalToPenultimate = (PathToFollow.corners[PathToFollow.corners.Length-2]-PathToFollow.corners[PathToFollow.corners.Length - 1]).normalized;
-                    TeleDest = TeleDest + (VFinalToPenultimate * ObjectScale);
+                    TeleDest = Destinations[I].transform.position + (VFinalToPenultimate * ObjectScale);
                 }
             }
 
@@ -288,12 +288,11 @@ public class PlayerGuidance : MonoBehaviour
         float LBestRoute = 99999;
         int J = -1;
 
-        // With a single destination, its route is used without a length check, even if CreatePath
-        // failed.
+        // With a single destination, its route is used without a length check.
         if (Destinations.Length == 1) //No Choice
         {
-            JBestRoute = 0;
-            CreatePath(Destinations[0].gameObject);
+            if (CreatePath(Destinations[0].gameObject))
+                JBestRoute = 0;
             BestRoute = PathToFollow;
         }
         else
@@ -360,8 +359,7 @@ public class PlayerGuidance : MonoBehaviour
             FRoute = NRoutes.AddComponent<FlyRoute>();
             FRoute.Target = Destinations[JBestRoute].gameObject;
             FRoute.Destination = Destinations[JBestRoute].gameObject;
-            // Walk speed is fixed here at 2.5; MovementSpeed is not read.
-            FRoute.Speed = 2.5f;
+            FRoute.Speed = MovementSpeed;
 
             // WalkIn passes false to SetPath and Walk passes true.
             if (Meth == NavMethod.WalkIn)

@@ -8,11 +8,10 @@ public class PointForwards : MonoBehaviour
 	}
 		
 	/// <summary>
-	/// Places this object one unit along its parent's forward direction, in parent-local
-	/// coordinates.
+	/// Places this object one unit along its parent's forward direction.
 	/// </summary>
 	void Start()
 	{
-		transform.localPosition = transform.parent.forward;
+		transform.position = transform.parent.position + transform.parent.forward;
 	}
 }

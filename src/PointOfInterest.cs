@@ -46,6 +46,7 @@ public class PointOfInterest : MonoBehaviour, EscapableAction
 		OrbitalCamera Settings = Controlling.transform.parent.gameObject.GetComponent<OrbitalCamera>();
 
 		// Orbiting is switched off so it does not move the rig away from the viewpoint.
+		OldMovement = Settings.Movement;
 		Settings.Movement = OrbitalCamera.OrbitMovement.Fixed;
 		Settings.enabled = false;
 
@@ -80,7 +81,7 @@ public class PointOfInterest : MonoBehaviour, EscapableAction
 
 		OrbitalCamera Settings = Controlling.transform.parent.gameObject.GetComponent<OrbitalCamera>();
 		
-		Settings.Movement = OrbitalCamera.OrbitMovement.Free;
+		Settings.Movement = OldMovement;
 		Settings.enabled = true;
 	}
 }

@@ -95,12 +95,12 @@ public class PopupListMenu : MonoBehaviour
       string[] P = Items[i].Split ('#');
       
       Button B = ThisButton.GetComponent<Button>();
-      if (Items.Count > 1 && Items[1] == "!CANCEL!")
+      if (P.Length > 1 && P[1] == "!CANCEL!")
       {
-      ColorBlock CB = new ColorBlock();
-      CB.normalColor = new Color (200, 50, 50);
-      CB.highlightedColor = new Color (255, 50, 50);
-      CB.pressedColor = new Color (255, 0, 0);
+      ColorBlock CB = B.colors;
+      CB.normalColor = new Color (200/255f, 50/255f, 50/255f);
+      CB.highlightedColor = new Color (1f, 50/255f, 50/255f);
+      CB.pressedColor = new Color (1f, 0, 0);
       B.colors = CB;
       }
       

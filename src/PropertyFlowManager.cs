@@ -562,14 +562,14 @@ public class PropertyFlowManager : MonoBehaviour {
         NewFlowComponent.Value=FlowingSV.Value;
         NewFlowComponent.Name=FlowingSV.Name;
         IS.Properties.Add(NewFlowComponent);
-        VirtualMeterRule R=new VirtualMeterRule();
-        R.Target=NewFlowComponent;
-        R.Comparison=(SharedVariable)P.Prop;
-        R.Contributors=new SharedVariable[USPs.Count];
+        VirtualMeterRule VMR=new VirtualMeterRule();
+        VMR.Target=NewFlowComponent;
+        VMR.Comparison=(SharedVariable)P.Prop;
+        VMR.Contributors=new SharedVariable[USPs.Count];
         for (int i=0;i<USPs.Count;i++) {
-            R.Contributors[i]=(SharedVariable)USPs[i];
+            VMR.Contributors[i]=(SharedVariable)USPs[i];
         }
-        VMRules.Add(R);
+        VMRules.Add(VMR);
         return true;
     }
     

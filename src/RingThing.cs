@@ -127,13 +127,13 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 					Ring.SetActive(true);
 					Ring.transform.localScale = Scale;
 					Ring.transform.SetParent(this.gameObject.transform);
-					Ring.transform.localPosition = new Vector3(B.center.x, B.center.y, B.center.z);
+					Ring.transform.position = new Vector3(B.center.x, B.center.y, B.center.z);
 					// Reparenting with worldPositionStays keeps the placement while letting the
 					// ring ignore the object's own rotation.
 					Ring.transform.SetParent(this.gameObject.transform.parent, true);
 					
 					float Off = Distance - (i * spacing); 
-					Ring.transform.position = new Vector3(Ring.transform.position.x, Ring.transform.position.y - Off, Ring.transform.position.z);
+					Ring.transform.position = new Vector3(Ring.transform.position.x, Ring.transform.position.y + Off, Ring.transform.position.z);
 					Ring.transform.rotation = Quaternion.identity;
 
 

@@ -233,8 +233,8 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 
 		if (StepList == null) LoadInstructions ();
 
-		// Throws if the script failed to load, because StepList is still null.
-		CurrentNode = StepList[0];
+		// A script that failed to load leaves StepList null, and NextSteps then stops playing.
+		CurrentNode = StepList != null ? StepList[0] : null;
 		NextSteps (true);
 	}
 
@@ -269,9 +269,10 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 			ControlSystem.UnlockControl(this.gameObject);
 		}
 
+		// Steps still active (persistent captions) end with the script.
+		Active.Clear ();
 		Escapable.RemoveEscapable (this);
-		// CameraOrigin is destroyed immediately, but the walkback MoveTo still holds its transform
-		// as a target.
+		// MoveTo copied the pose when its Target was set, so CameraOrigin can go.
 		Destroy (CameraOrigin);
 	}
 
@@ -388,8 +389,8 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 		while (CurrentNode!=null) {
 
 			// ThisStep is the step made from the previous node, so its AllowChildren decides
-			// whether it is descended into; on the first pass it is still null.
-			if (CurrentNode.HasChildNodes && ThisStep.AllowChildren()) {
+			// whether it is descended into; on a first pass no step has been made from it yet.
+			if (!first && CurrentNode.HasChildNodes && ThisStep.AllowChildren()) {
 				Parents.Add(ThisStep);
 				CurrentNode = CurrentNode.ChildNodes[0];
 				Assigned = true;
@@ -443,7 +444,11 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 			}
 
 			ScriptStep NewStep;
-			NewStep = (ScriptStep) System.Activator.CreateInstance(NewType);
+			NewStep = System.Activator.CreateInstance(NewType) as ScriptStep;
+			if (NewStep == null) {
+				Debug.LogError ("Not A Script Step: " + TypeName + " - Step Will Be Skipped");
+				continue;
+			}
 
 			PropertyInfo[] RefProps = NewType.GetProperties ();
 		
@@ -512,6 +517,8 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 			Active.Add (ThisStep);
 
 			ThisStep.Begin ();
+			// A step can stop the script from Begin (handletextcommand cancel).
+			if (!Playing) return;
 
 			// Steps that finish inside Begin move straight to Complete, and the loop then
 			// continues to the next node in the same frame.

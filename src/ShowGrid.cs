@@ -54,9 +54,9 @@ public class ShowGrid : DynamicBehaviour {
 					GC.gameObject.layer = 14;
 					PropertyDisplay.RegisterAs( GC.gameObject, PropertyDisplay.VisionOption.decorations);
 
-					// The GridLocation is added to the data core, not to the grid, so every call
-					// to Apply adds another one.
-					GridLocation GL = DataCore.GetCore().AddComponent<GridLocation>();
+					// The GridLocation is kept on the data core, not on the grid; one serves every call.
+					GridLocation GL = DataCore.GetCore().GetComponent<GridLocation>();
+					if ( GL == null) GL = DataCore.GetCore().AddComponent<GridLocation>();
 					GL.Scale = GC.Scale;
 					GL.Units = units;
 					GL.GC = GC;

@@ -82,12 +82,11 @@ public class ShowSequenceMarkers : DynamicBehaviour {
 				TM.text = ( i+1).ToString();
 			}
 			// The first step is one shorter, so with Frequency 10 the markers land on indices 0,
-			// 9, 19 and are labelled 1, 10, 20. A Frequency of 1 or less makes the first step
-			// zero, so the loop never ends.
+			// 9, 19 and are labelled 1, 10, 20. Every step is at least one.
 			if ( i== 0) {
-				i+=Frequency-1;
+				i+=Mathf.Max( 1, Frequency-1);
 			} else {
-				i+=Frequency;
+				i+=Mathf.Max( 1, Frequency);
 			}
 			
 			MeshRenderer MR = ForwardMarker.GetComponent<MeshRenderer>();

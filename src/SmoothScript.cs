@@ -44,7 +44,7 @@ public class VariableSmoother : MonoBehaviour {
 			VarSmooth s = Smoothers[iter];
 			// Time fraction from 0 to 1. Percent can pass 1 on a late frame, and SmoothStep clamps
 			// it.
-			float Percent = 1 - ((s.EndTime - Time.time) / (s.EndTime - s.StartTime));
+			float Percent = s.EndTime > s.StartTime ? 1 - ((s.EndTime - Time.time) / (s.EndTime - s.StartTime)) : 1f;
 			float Result = Mathf.SmoothStep(s.From, s.To, Percent);
 			s.Prop.Set(Result.ToString(), true);
 			// Remove at the end of the span, or at once when From equals To. The loop runs
@@ -57,8 +57,8 @@ public class VariableSmoother : MonoBehaviour {
 	
 	public static void Smooth(string Name, float To, float Speed) {
 		VarSmooth Smoother = null;
-		// Always true here, so each call adds a new smoother. Two smoothers on one property will
-		// overlap.
+		// Always true here, so each call adds a new smoother; an older one on the same property is
+		// dropped below.
 		if(Smoother == null) {
 			Smoother = new VarSmooth();
 			Smoothers.Add(Smoother);
@@ -68,11 +68,12 @@ public class VariableSmoother : MonoBehaviour {
 			Smoothers.Remove(Smoother);
 			return;
 		}
+		Smoothers.RemoveAll(s => s.Prop == Smoother.Prop && s != Smoother);
 		float From = float.Parse(Smoother.Prop.Value);
 		Smoother.StartTime = Time.time;
 		// Duration is distance over rate: going from 0 to 50 at rate 100 takes 0.5 s. A Speed of 0
-		// gives an infinite EndTime.
-		Smoother.EndTime = Time.time + Mathf.Abs(From - To)/Speed;
+		// jumps straight to the value.
+		Smoother.EndTime = Time.time + (Speed > 0 ? Mathf.Abs(From - To)/Speed : 0f);
 		Smoother.To = To;
 		Smoother.From = From;
 	}

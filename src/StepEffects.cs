@@ -86,7 +86,7 @@ public class StepEffects : MonoBehaviour {
 					
 					float Yoffset = Mathf.Sin(yphase)*StepSizeY*Strength;
 					float Xoffset = Mathf.Sin(xphase)*StepSizeX*Strength;
-					TargetCamera.transform.localPosition = new Vector3(Xoffset,InitialPos.y+Yoffset,InitialPos.z);
+					TargetCamera.transform.localPosition = new Vector3(InitialPos.x+Xoffset,InitialPos.y+Yoffset,InitialPos.z);
 					
 					
 					if (CarryInitials != null) {
@@ -104,7 +104,6 @@ public class StepEffects : MonoBehaviour {
 		
 		// On stopping, the phases reset and one final step sound plays.
 		if (!Moving) {
-			Source.Stop();
 			xphase = 0.0f;
 			yphase = 0.0f;
 			if (WasMoving) {
@@ -117,21 +116,21 @@ public class StepEffects : MonoBehaviour {
 			return;
 		}
 		
-		if (transform.localRotation.eulerAngles.x != LastOrientation) {
-			LastOrientation = transform.localRotation.eulerAngles.x;
+		if (transform.localRotation.eulerAngles.y != LastOrientation) {
+			LastOrientation = transform.localRotation.eulerAngles.y;
 			
 			if (!WasTurning) {
 				WasTurning = true;
-				OrientationChange = transform.localRotation.eulerAngles.x;
+				OrientationChange = transform.localRotation.eulerAngles.y;
 			}
-			// Standing still, a soft step plays each time the rotation about x drifts more than 15
+			// Standing still, a soft step plays each time the rotation about y drifts more than 15
 			// degrees.
 			if (Mathf.Abs(LastOrientation-OrientationChange) > 15) {
 				OrientationChange = LastOrientation;
 				PlaySoftStepSound();
 			}
 		} else {
-			LastOrientation = transform.localRotation.eulerAngles.x;
+			LastOrientation = transform.localRotation.eulerAngles.y;
 		}
 		
 		if (Input.GetButtonDown("Jump")) {

@@ -32,6 +32,7 @@ public class Superpipe : MonoBehaviour {
 		public List<SuperpipeLink> Links;
 		public int Depth;
 		public float Total;
+		public List<List<SuperpipeLink>> Chain; // Links of this section and of every section above it
 	}
 	
 	public Mesh TerminationPoint;
@@ -301,6 +302,7 @@ public class Superpipe : MonoBehaviour {
 	private void DrawChildren(PipeElement Ele, GeoSection Section)
 	{
 		bool First = true;
+		GeoSection Parent = Section;
 		int csec = Section.Depth;
 		// Index of the parent's last ring, which the first child's tube starts from.
 		int Start = Vertices.Count - Circle.Length;
@@ -321,8 +323,9 @@ public class Superpipe : MonoBehaviour {
 			{
 				GeoSection Last;
 				Last = new GeoSection();
-				Last.Depth = Section.Depth + 1;
+				Last.Depth = csec + 1;
 				Last.Links = new List<SuperpipeLink>();
+				Last.Chain = new List<List<SuperpipeLink>>(Parent.Chain) { Last.Links };
 				Last.Vertices = new List<int>();
 				Last.Name = "Branch: " + Ele.Element.name + " to " + ele.Element.name;
 				Sections.Add(Last);
@@ -408,17 +411,15 @@ public class Superpipe : MonoBehaviour {
 			
 			var Link = E.GetComponent<SuperpipeLink>();
 			if(Link != null) {
-				// A provider adds its value to every section at this depth or shallower, so
+				// A provider adds its value to its own section and every section above it, so
 				// upstream sections sum everything fed below them.
-				for(var iter = 0; iter < Sections.Count; iter++) {
-					if(Sections[iter].Depth <= csec)
-						Sections[iter].Links.Add(Link);
-				}
-				Section.Links.Add(Link);
+				foreach(var Links in Section.Chain)
+					Links.Add(Link);
 				GeoSection Last2;
 				Last2 = new GeoSection();
 				Last2.Depth = Section.Depth + 1;
 				Last2.Links = new List<SuperpipeLink>();
+				Last2.Chain = new List<List<SuperpipeLink>>(Section.Chain) { Last2.Links };
 				Last2.Vertices = new List<int>();
 				Last2.Name = "Data Provider @: " + ele.Element.name;
 				Sections.Add(Last2);
@@ -494,15 +495,15 @@ public class Superpipe : MonoBehaviour {
 	private bool DisableLinkItems(PipeElement E, GameObject Exception) {
 		if(E.Children == null) {
 			// Leaf elements other than the route target lose their link. The call returns true
-			// after the first leaf that is not the target, so the loop above repeats until every
-			// such call returns false. Each leaf needs a SuperpipeLink, or this throws.
+			// after it removes one, so the loop above repeats until none is left to remove. Each
+			// leaf needs a SuperpipeLink, or this throws.
 			if(E.Element != Exception) {
 				var Link = E.Element.GetComponent<SuperpipeLink>();
 				if(Link.Active) {
 					DisabledLinks.Add(Link);
 					Link.Remove();
+					return true;
 				}
-				return true;
 			}
 		} else {
 			for(var iter = 0; iter < E.Children.Length; iter++) {
@@ -536,6 +537,7 @@ public class Superpipe : MonoBehaviour {
 		Sections.Clear();
 		GeoSection Mine = new GeoSection();
 		Mine.Links = new List<SuperpipeLink>();
+		Mine.Chain = new List<List<SuperpipeLink>> { Mine.Links };
 		Mine.Vertices = new List<int>();
 		Mine.Name = "Base";
 		Mine.Depth = 0;

@@ -91,7 +91,7 @@ public class VEWebComms : MonoBehaviour
 
 
         if (AutoStartScript != null)
-            Builder.AutoScript = AutoStartScript;
+            (Builder != null ? Builder : DynBuilder).AutoScript = AutoStartScript;
 
         if (Server != null)
             SetServerName(Server);

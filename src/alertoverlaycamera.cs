@@ -68,7 +68,7 @@ public class AlertOverlayCamera : MonoBehaviour
 				{
 					Al.A.Colour = new Color(0f,0.9f,0f,0.9f);
 				}
-				if(Al.A.State != Alerter.AlertState.None)
+				if(Al.A.State != Alerter.AlertState.OK)
 				{
 					if(Al.A.PreviousState != Al.A.State)
 					{
@@ -302,8 +302,7 @@ public class AlertOverlayCamera : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Removes by index without stepping back, so two adjacent entries for the same Alerter leave
-	/// the second one in place.
+	/// Removes every entry for this Alerter.
 	/// </summary>
 	public void RemoveAlerter(Alerter A)
 	{
@@ -312,6 +311,7 @@ public class AlertOverlayCamera : MonoBehaviour
 			if(Alerts[i].A == A)
 			{
 				Alerts.RemoveAt(i);
+				i--;
 			}
 		}
 	}

@@ -23,10 +23,10 @@ public class comment : ScriptStep {
 		switch (Position) {
 		case "bottom":
 			Matrix4x4 OldMatA = GUI.matrix;
-			// Only ScreenWidth is taken from the scale result; the saved matrix is put back in
-			// case Scale changed it.
+			// The box is placed in the scaled screen size; the saved matrix is put back in case
+			// Scale changed it.
 			ScaleDetails SA = UIScaling.Scale(0,0);
-			GUI.Box(new Rect(10,Screen.height-40,SA.ScreenWidth-20,30),Text);
+			GUI.Box(new Rect(10,SA.ScreenHeight-40,SA.ScreenWidth-20,30),Text);
 			GUI.matrix = OldMatA;
 			break;
 		case "top":

@@ -5,9 +5,9 @@ public class focus : ScriptStep {
 	public string Target;
 
 	public override void Begin() {
-		// Clearing focus returns without calling Finished, so this step stays active.
 		if (Target==string.Empty || Target=="none") {
 			Parent.FocusedObject = null;
+			Finished ();
 			return;
 		} else { 
 			// Found only among active objects; a miss sets focus to null, making lookups scene

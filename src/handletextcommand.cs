@@ -21,19 +21,19 @@ public class handletextcommand : ScriptStep {
                 Success = false;
             }
 
-            if (Part[2] == "turbines")
+            if (Part[Part.Length - 1] == "turbines")
                 ST.Add("Turbine", VM);
 
-            if (Part[2] == "walls")
+            if (Part[Part.Length - 1] == "walls")
                 ST.Add("External", VM);
 
-            if (Part[2] == "exciters")
+            if (Part[Part.Length - 1] == "exciters")
                 ST.Add("Exciter", VM);
 
-            if (Part[2] == "governors")
+            if (Part[Part.Length - 1] == "governors")
                 ST.Add("Governor", VM);
 
-            if (Part[2] == "stairs")
+            if (Part[Part.Length - 1] == "stairs")
                 ST.Add("Stairs", VM);
         }
 

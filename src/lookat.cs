@@ -13,21 +13,18 @@ public class lookat : ScriptStep {
 	private GameObject Ob;
 	
 	public override void Begin() {
-		// The start rotation is taken from the camera, not from Obj, so Obj snaps to the camera's
-		// rotation first.
-		Start = Camera.main.transform.rotation;
-
 		Debug.Log ("Looking At "+Target);
 
 		GameObject TargetObj = Parent.GetObjectByName (Target);
 
 		if (TargetObj==null) {
 			Debug.Log ("Can't Find The Object!");
-			// Returns without calling Finished, so the step never completes and Ob stays null.
+			Finished ();
 			return;
 		}
 
 		Ob = Parent.GetObjectByName (Obj);
+		Start = Ob.transform.rotation;
 
 		Ob.transform.LookAt (TargetObj.transform);
 		End = Ob.transform.rotation;

@@ -20,7 +20,7 @@ public class moveobject : ScriptStep {
 		// With no offset given, the end point is the destination plus (1,1,1); the text must be
 		// "x,y,z".
 		Vector3 Off = new Vector3(1,1,1);
-		if (Offset!=string.Empty) {
+		if (!string.IsNullOrEmpty(Offset)) {
 			string[] SplitString = Offset.Split(',');
 			Off = new Vector3(float.Parse(SplitString[0]),float.Parse(SplitString[1]),float.Parse(SplitString[2]));
 

@@ -1,12 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// Pinning step. Target is never used, and it only signals completion.
+/// Pinning step: pins the shared property named Target.
 /// </summary>
 public class pinproperty : ScriptStep {
 	public string Target;
 	
 	public override void Begin() {
+		PinSet.Pin(Target);
 		Finished();
 	}
 }

@@ -18,10 +18,9 @@ public class pointer : ScriptStep {
 
 		Activate(PointerObj);
 
-		// Defaults to (1,1,1); an empty Offset is needed to use it, and a null Offset throws on
-		// Split.
+		// Defaults to (1,1,1) when no offset is given.
 		Vector3 Off = new Vector3(1,1,1);
-		if (Offset!=string.Empty) {
+		if (!string.IsNullOrEmpty(Offset)) {
 			string[] SplitString = Offset.Split(',');
 			Off = new Vector3(float.Parse(SplitString[0]),float.Parse(SplitString[1]),float.Parse(SplitString[2]));
 			

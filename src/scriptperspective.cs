@@ -215,7 +215,7 @@ public class scriptperspective : ScriptStep  {
 			break;
 		case "below":
 		case "under":
-			TargetOrientation = Quaternion.Euler (90, -0, 0);
+			TargetOrientation = Quaternion.Euler (-90, 0, 0);
 			break;
 		case "right":
 			TargetOrientation = Quaternion.Euler (0, 90, 0);
@@ -251,12 +251,10 @@ public class scriptperspective : ScriptStep  {
 				if (b.max.x > max.x) max.x = b.max.x;			
 				
 				if (b.min.z < min.z) min.z = b.min.z;
-				// The z and y maxima compare b.min but assign b.max, so only the x extent follows
-				// the usual min/max rule.
-				if (b.min.z > max.z) max.z = b.max.z;		
+				if (b.max.z > max.z) max.z = b.max.z;		
 				
 				if (b.min.y < min.y) min.y = b.min.y;
-				if (b.min.y > max.y) max.y = b.max.y;			
+				if (b.max.y > max.y) max.y = b.max.y;			
 			}
 			
 			
@@ -271,10 +269,10 @@ public class scriptperspective : ScriptStep  {
 				if (b.max.x > max.x) max.x = b.max.x;			
 				
 				if (b.min.z < min.z) min.z = b.min.z;
-				if (b.min.z > max.z) max.z = b.max.z;	
+				if (b.max.z > max.z) max.z = b.max.z;	
 				
 				if (b.min.y < min.y) min.y = b.min.y;
-				if (b.min.y > max.y) max.y = b.max.y;	
+				if (b.max.y > max.y) max.y = b.max.y;	
 			}
 			
 			// A zero-width box in x and y falls back to the object's pivot point.
@@ -302,10 +300,10 @@ public class scriptperspective : ScriptStep  {
 					if (b.max.x > max.x) max.x = b.max.x;			
 					
 					if (b.min.z < min.z) min.z = b.min.z;
-					if (b.min.z > max.z) max.z = b.max.z;	
+					if (b.max.z > max.z) max.z = b.max.z;	
 					
 					if (b.min.y < min.y) min.y = b.min.y;
-					if (b.min.y > max.y) max.y = b.max.y;	
+					if (b.max.y > max.y) max.y = b.max.y;	
 					}
 				
 			}
@@ -337,10 +335,10 @@ public class scriptperspective : ScriptStep  {
 					}
 					
 					if (b.min.z < min.z) min.z = b.min.z;
-					if (b.min.z > max.z) max.z = b.max.z;	
+					if (b.max.z > max.z) max.z = b.max.z;	
 					
 					if (b.min.y < min.y) min.y = b.min.y;
-					if (b.min.y > max.y) max.y = b.max.y;	
+					if (b.max.y > max.y) max.y = b.max.y;	
 				}
 				
 			}
@@ -370,10 +368,10 @@ public class scriptperspective : ScriptStep  {
 					}
 					
 					if (b.min.z < min.z) min.z = b.min.z;
-					if (b.min.z > max.z) max.z = b.max.z;	
+					if (b.max.z > max.z) max.z = b.max.z;	
 					
 					if (b.min.y < min.y) min.y = b.min.y;
-					if (b.min.y > max.y) max.y = b.max.y;	
+					if (b.max.y > max.y) max.y = b.max.y;	
 				}
 				
 			}

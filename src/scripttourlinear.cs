@@ -88,14 +88,11 @@ public class scripttourlinear : ScriptStep  {
 		{
 			return false;
 		}
-		// After the first object the index jumps to the last entry, so with three or more hits the
-		// middle ones are passed over.
-		if (Index > 0)
-			Index = ObjectList.Count -1;
-
 		OriginalPosition = Camera.main.transform.parent.position;
 		OriginalOrientation = Camera.main.transform.rotation;
 		OriginalDistance = Camera.main.transform.localPosition.magnitude;
+		// The view keeps its orientation from stop to stop.
+		TargetOrientation = OriginalOrientation;
 
 		GameObject targetObj = ObjectList[Index];
 		
@@ -111,10 +108,10 @@ public class scripttourlinear : ScriptStep  {
 				if (b.max.x > max.x) max.x = b.max.x;			
 				
 				if (b.min.z < min.z) min.z = b.min.z;
-				if (b.min.z > max.z) max.z = b.max.z;		
+				if (b.max.z > max.z) max.z = b.max.z;		
 				
 				if (b.min.y < min.y) min.y = b.min.y;
-				if (b.min.y > max.y) max.y = b.max.y;			
+				if (b.max.y > max.y) max.y = b.max.y;			
 			}
 			
 			
@@ -125,10 +122,10 @@ public class scripttourlinear : ScriptStep  {
 				if (b.max.x > max.x) max.x = b.max.x;			
 				
 				if (b.min.z < min.z) min.z = b.min.z;
-				if (b.min.z > max.z) max.z = b.max.z;	
+				if (b.max.z > max.z) max.z = b.max.z;	
 				
 				if (b.min.y < min.y) min.y = b.min.y;
-				if (b.min.y > max.y) max.y = b.max.y;	
+				if (b.max.y > max.y) max.y = b.max.y;	
 			}
 			
 			

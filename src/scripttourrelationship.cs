@@ -41,10 +41,11 @@ public class scripttourrelationship : ScriptStep {
 	
 	/// <summary>
 	/// Adds G, then recurses only into RelatedTo links whose Relationship matches and that are
-	/// Forwards. There is no visited check, so a cycle of forward links would recurse without end.
-	/// D is passed down but never read.
+	/// Forwards. An object already on the path ends the walk, so cycles stop. D is passed down but
+	/// never read.
 	/// </summary>
 	private void PathBuilder(GameObject G,String Relationship,int D) {
+		if (G == null || Path.Exists(P => P.T == G.transform)) return;
 		PathStop PS = new PathStop();
 		PS.T = G.transform;
 		Path.Add(PS);
@@ -87,7 +88,7 @@ public class scripttourrelationship : ScriptStep {
 		// The relationship field is overwritten with the resolved name, so later path matching
 		// uses the server's canonical name.
 		ARDIServer.Rel R = ARDIS.GetRelationshipFromName(relationship);
-		relationship = R.Name;
+		if (R != null) relationship = R.Name;
 		PathBuilder(Obj,relationship,0);
 		
 		ObjectList = new List<GameObject>();
@@ -122,13 +123,11 @@ public class scripttourrelationship : ScriptStep {
 		Index++;
 		if (Index >= ObjectList.Count) { return false; }
 		
-		// Any step after the first jumps straight to the last item, so intermediate stops are
-		// skipped.
-		if (Index > 0) { Index = ObjectList.Count-1; }
-		
 		OriginalPosition = Camera.main.transform.parent.position;
 		OriginalOrientation = Camera.main.transform.rotation;
 		OriginalDistance = Camera.main.transform.localPosition.magnitude;
+		// The view keeps its orientation from stop to stop.
+		TargetOrientation = OriginalOrientation;
 		
 		GameObject GO = ObjectList[Index];
 		if (GO != null) {

@@ -3,12 +3,11 @@ using UnityEngine;
 public class setvalue : ScriptStep {
 
 	/// <summary>
-	/// These fields are private, and NextSteps fills only public fields, so they keep their empty
-	/// defaults.
+	/// Filled from the element's attributes: the object, a member path on it and the text to set.
 	/// </summary>
-	private string Target = string.Empty;
-	private string Property = string.Empty;
-	private string Value = string.Empty;
+	public string Target = string.Empty;
+	public string Property = string.Empty;
+	public string Value = string.Empty;
 	private string OldValue = string.Empty;
 
 	protected BindingReflectionOptions T;

@@ -12,10 +12,10 @@ public class tag : ScriptStep
 		Debug.Log("Executing Tag Script...");
 
 		ShowTagged ST = DataCore.GetCore().GetComponent<ShowTagged>();
-		// Without a ShowTagged component, the step returns without calling Finished.
 		if (ST == null)
 		{
 			Debug.Log("No Tagging Interface!");
+			Finished();
 			return;
 		}
 

@@ -1,0 +1,86 @@
+using UnityEngine;
+using System.Xml;
+
+// The points where a builder derived from DynamicEnvBuild (OptimisedEnvBuild) takes over, and the
+// reset for building again around another asset.
+public partial class DynamicEnvBuild
+{
+    /// <summary>
+    /// Called for each asset's placeholder as the asset list is read; Data is its &lt;asset&gt; node.
+    /// </summary>
+    protected virtual void Placed(GameObject Placeholder, XmlNode Data)
+    {
+    }
+
+    /// <summary>
+    /// Builds a model from the text getobjmodel returned.
+    /// </summary>
+    protected virtual GameObject CreateModel(string S)
+    {
+        return OBJCreator.CreateFromText(S, "AssetInfo", false);
+    }
+
+    /// <summary>
+    /// Arranges the built assets around the focus asset along the given relationship.
+    /// </summary>
+    protected virtual void Layout(string Relationship)
+    {
+        DynamicLayoutManager DLM = DataCore.GetCore().GetComponent<DynamicLayoutManager>();
+        DLM.FocusOn(AroundAsset, Relationship);
+    }
+
+    /// <summary>
+    /// Called once everything is built and related, just before loading is reported finished.
+    /// </summary>
+    protected virtual void Finishing()
+    {
+    }
+
+    /// <summary>
+    /// Throws away the built environment and starts again around another asset; Update starts the
+    /// new build on its next frame.
+    /// </summary>
+    protected void Rebuild(int Asset)
+    {
+        StopAllCoroutines();
+        foreach (ObjectIndex OI in Created)
+        {
+            if (OI.G != null)
+                Destroy(OI.G);
+        }
+        foreach (ObjectDetail OD in ObjectsPresent)
+        {
+            if (OD.Temporary != null)
+                Destroy(OD.Temporary);
+        }
+        if (ObjectBase != null)
+            Destroy(ObjectBase);
+        if (Environment != null)
+            Destroy(Environment);
+        DynamicServerSource Source = DataCore.GetCore().GetComponent<DynamicServerSource>();
+        if (Source != null)
+            Source.Clear();
+        ObjectBase = null;
+        Environment = null;
+        Created.Clear();
+        ObjectsPresent.Clear();
+        CachedModels.Clear();
+        ToBind.Clear();
+        Relations.Clear();
+        Relationships.Clear();
+        PropertyList.Clear();
+        TextureList.Clear();
+        Initialised = false;
+        Loadable = false;
+        Loading = false;
+        Complete = false;
+        ConfigLoaded = false;
+        RelationshipsAdded = false;
+        ObjectsShown = false;
+        TextureLoading = false;
+        InitialTotal = 0;
+        FadeIn = 0;
+        IsLoading = true;
+        AroundAsset = Asset;
+    }
+}
