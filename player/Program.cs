@@ -35,6 +35,7 @@ public static class Player
     public static void Start(string scene)
     {
         Application.levelNames = Scenes.Index;
+        Resources.Provider = Scenes.Prefab;
         Engine.SceneLoader = Scenes.Build;
         Scenes.Build(scene);
     }
@@ -56,16 +57,16 @@ public static class Player
             case "type": Input.Type(rest.Replace("\\n", "\n")); break;
             case "press":
                 {
-                    var q = rest.Split(new[] { ' ' }, 2);
-                    var go = Find(q[0]);
-                    if (go == null || !ExecuteEvents.Press(go, q.Length > 1 ? q[1] : null)) return "nothing to press: " + rest + "\n";
+                    var go = Find(Next(ref rest));
+                    if (go == null || !ExecuteEvents.Press(go, rest == "" ? null : rest)) return "nothing to press: " + line + "\n";
                     break;
                 }
             case "send":
                 {
-                    var go = Find(a[0]);
-                    if (go == null) return "no object: " + a[0] + "\n";
-                    if (a.Length > 2) go.SendMessage(a[1], string.Join(" ", a.Skip(2))); else go.SendMessage(a[1]);
+                    var go = Find(Next(ref rest));
+                    var method = Next(ref rest);
+                    if (go == null) return "no object: " + line + "\n";
+                    if (rest != "") go.SendMessage(method, rest); else go.SendMessage(method);
                     break;
                 }
             case "wait": waitUntil = Time.realtimeSinceStartup + F(rest); break;
@@ -75,6 +76,17 @@ public static class Player
             default: return "unknown input: " + line + "\n";
         }
         return "";
+    }
+
+    /// <summary>The next word of rest, or the next "quoted words" (object paths may hold spaces).</summary>
+    static string Next(ref string rest)
+    {
+        rest = rest.TrimStart();
+        int end = rest.StartsWith("\"") ? rest.IndexOf('"', 1) : rest.IndexOf(' ');
+        if (end < 0) end = rest.Length;
+        var word = rest.Substring(rest.StartsWith("\"") ? 1 : 0, end - (rest.StartsWith("\"") ? 1 : 0));
+        rest = end < rest.Length ? rest.Substring(end + 1).TrimStart() : "";
+        return word;
     }
 
     static float F(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }

@@ -1,62 +1,152 @@
 // The scenes that Unity would load from its scene files, built in code: objects, components and inspector values
-// that the scripts look up. A component whose class is not in the build yet is left out (see README).
+// that the scripts look up. A component whose class is not in the build yet is left out (see README). As in a loaded
+// scene, every object gets its inspector values before its first Awake: roots are built inactive and woken at the end.
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
     static readonly Assembly Scripts = Assembly.Load("Assembly-CSharp");
+    static List<GameObject> roots;
 
     /// <summary>Scene names by build index, as Application.LoadLevel(int) uses them.</summary>
     public static readonly string[] Index = { "Main", "ModelAppearance", "ModelTweak" };
 
+    /// <summary>Prefabs that the scripts load with Resources.Load("Prefabs/NAME"): a method Prefab&lt;NAME&gt;() in a Scene*.cs file builds each.</summary>
+    public static UnityEngine.Object Prefab(string path, Type type)
+    {
+        if (!path.StartsWith("Prefabs/") || !type.IsAssignableFrom(typeof(GameObject))) return null;
+        var m = typeof(Scenes).GetMethod("Prefab" + path.Substring(8).Replace(" ", ""), BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+        if (m == null) return null;
+        var saved = roots; roots = new List<GameObject>();
+        var go = (GameObject)m.Invoke(null, null);
+        roots = saved;
+        go.name = path.Substring(8);
+        return Engine.MakeAsset(go);
+    }
+
     public static void Build(string name)
     {
         int i;
-        if (int.TryParse(name, out i)) name = Index[i];
+        if (int.TryParse(name, out i) && i >= 0 && i < Index.Length) name = Index[i];
+        roots = new List<GameObject>();
         switch ((name ?? "Main").ToLowerInvariant())
         {
             case "main": MainViewer(); break;
-            default: Debug.LogError("No scene named " + name); break;
+            default:
+                // Other scenes: a method named Scene<Name> in one of the Scene*.cs files.
+                var m = typeof(Scenes).GetMethod("Scene" + name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+                if (m != null) m.Invoke(null, null); else Debug.LogError("No scene named " + name);
+                break;
         }
+        var built = roots;
+        roots = null;
+        foreach (var r in built) r.SetActive(true);
     }
 
-    /// <summary>A new object, under parent when given, with the named components.</summary>
+    /// <summary>A new object, under parent when given, with the named components. Roots wake when the scene is built.</summary>
     public static GameObject Obj(string name, GameObject parent, params string[] components)
     {
         var go = new GameObject(name);
         if (parent != null) go.transform.SetParent(parent.transform, false);
+        else if (roots != null) { go.SetActive(false); roots.Add(go); }
         foreach (var c in components) Add(go, c);
         return go;
+    }
+
+    /// <summary>A UI object (with a RectTransform) under parent.</summary>
+    public static GameObject UI(string name, GameObject parent, params string[] components)
+    {
+        var go = Obj(name, parent);
+        go.AddComponent<RectTransform>();
+        foreach (var c in components) Add(go, c);
+        return go;
+    }
+
+    /// <summary>A button with a text child; its click calls method on target, as a scene's persistent listener does.</summary>
+    public static GameObject Button(string name, GameObject parent, Component target, string method, string label = null)
+    {
+        var go = UI(name, parent, "Image", "Button");
+        Text(go, "Text", label ?? name);
+        Wire(go.GetComponent<Button>().onClick, target, method);
+        return go;
+    }
+
+    public static Text Text(GameObject parent, string name, string text)
+    {
+        var t = UI(name, parent).AddComponent<Text>();
+        t.text = text;
+        return t;
+    }
+
+    /// <summary>Adds a listener that calls the named method of target (when both are in the build).</summary>
+    public static void Wire(UnityEvent e, Component target, string method, object arg = null)
+    {
+        if (target == null) return;
+        var m = target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+        if (m == null) { Debug.LogError("No method " + method + " on " + target.GetType().Name); return; }
+        if (m.GetParameters().Length == 0) e.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, m));
+        else e.AddListener(() => m.Invoke(target, new[] { arg }));
     }
 
     /// <summary>Adds the script named; null when that class is not in the build.</summary>
     public static Component Add(GameObject go, string type)
     {
         var t = Scripts.GetType(type) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + type) ?? typeof(GameObject).Assembly.GetType("UnityEngine.UI." + type);
-        return t == null ? null : go.AddComponent(t);
+        if (t == null) return null;
+        return go.GetComponent(t) ?? go.AddComponent(t);
     }
 
-    /// <summary>Sets an inspector value (field or property) of a component, when both are there.</summary>
-    public static void Set(object target, string member, object value)
+    /// <summary>Sets inspector values (field or property) of a component, when it is there: Set(c, "A", 1, "B", x).</summary>
+    public static Component Set(Component target, params object[] pairs)
     {
-        if (target == null) return;
+        if (target == null) return null;
         var t = target.GetType();
-        var f = t.GetField(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-        if (f != null) { f.SetValue(target, value); return; }
-        var p = t.GetProperty(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-        if (p != null) p.SetValue(target, value, null);
+        for (int i = 0; i + 1 < pairs.Length; i += 2)
+        {
+            var member = (string)pairs[i]; var value = pairs[i + 1];
+            var f = t.GetField(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            if (f != null) { f.SetValue(target, value is Component && f.FieldType == typeof(GameObject) ? ((Component)value).gameObject : value); continue; }
+            var p = t.GetProperty(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            if (p != null) p.SetValue(target, value, null);
+            else Debug.LogError("No member " + member + " on " + t.Name);
+        }
+        return target;
     }
+
+    /// <summary>Adds the named script and sets its inspector values.</summary>
+    public static Component Add(GameObject go, string type, params object[] pairs) { return Set(Add(go, type), pairs); }
+
+    /// <summary>The objects of the main viewer that every part of it hangs its components on.</summary>
+    public class Viewer { public GameObject Core, Rig, Pivot, Camera, Canvas; }
+
+    // Each part of the main viewer adds its objects and components in its own file (Scene<Part>.cs).
+    static partial void Connection(Viewer v);
+    static partial void LiveValues(Viewer v);
+    static partial void Environment(Viewer v);
+    static partial void DisplayModes(Viewer v);
+    static partial void Selection(Viewer v);
+    static partial void CameraAndTours(Viewer v);
+    static partial void History(Viewer v);
+    static partial void Collaboration(Viewer v);
 
     static void MainViewer()
     {
-        var core = Obj("Core", null);
-        core.tag = "GameController";
-        var rig = Obj("Camera Rig", null);
-        var cam = Obj("Main Camera", rig, "Camera");
-        cam.tag = "MainCamera";
-        cam.transform.localPosition = new Vector3(0, 0, -20);
+        var v = new Viewer();
+        v.Core = Obj("Core", null, "DataCore");
+        v.Core.tag = "GameController";
+        v.Rig = Obj("Camera Rig", null);
+        v.Pivot = Obj("Camera Pivot", v.Rig);
+        v.Camera = Obj("Main Camera", v.Pivot, "Camera", "AudioListener");
+        v.Camera.tag = "MainCamera";
+        v.Camera.transform.localPosition = new Vector3(0, 0, -20);
+        v.Canvas = UI("Canvas", null, "Canvas", "CanvasScaler", "GraphicRaycaster");
+        ((RectTransform)v.Canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        Obj("EventSystem", null, "EventSystem");
+        Connection(v); LiveValues(v); Environment(v); DisplayModes(v); Selection(v); CameraAndTours(v); History(v); Collaboration(v);
     }
 }

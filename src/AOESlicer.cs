@@ -279,10 +279,11 @@ public class AOESlicer : MonoBehaviour {
         int PointCount = 0;
         // Plane points collected for the cap; repeated positions are filtered before
         // triangulation.
-        foreach (int Ndex in NewVerticies) {
+        for (int n = 0; n < NewVerticies.Count; n++) {
+            int Ndex = NewVerticies[n];
             bool Duplicate = true;
-            for (int i = Ndex + 1; i < NewVerticies.Count; i++) {
-                if (NewPoints[NewVerticies[i]] == NewPoints[NewVerticies[Ndex]]) {
+            for (int i = n + 1; i < NewVerticies.Count; i++) {
+                if (NewPoints[NewVerticies[i]] == NewPoints[Ndex]) {
                     Duplicate = false;
                     break;
                 }

@@ -16,6 +16,7 @@ public class ARCCCollaboration : MonoBehaviour {
 
     public string ServerName = "SiteSight";
     public string Address;
+    public int Port = 5225;
     private bool m_Connected = false;
     public bool Connected { get { return m_Connected; } }
 
@@ -47,6 +48,8 @@ public class ARCCCollaboration : MonoBehaviour {
     [HideInInspector]
     public List<ShareRequest> ShareRequests = new List<ShareRequest>();
     List<ActionDesc> ActionQueue = new List<ActionDesc>();
+    // Lines read by the network thread, run by Update on the main thread.
+    List<string> Incoming = new List<string>();
 
     [HideInInspector]
     public List<string> Rooms = new List<string>();
@@ -72,6 +75,8 @@ public class ARCCCollaboration : MonoBehaviour {
         Modules.Add(new SharableLocation());
         Modules.Add(new SharableSelectedObject());
         Modules.Add(new SharableSelectedObjectAR());
+        Modules.Add(new SharableViewpoint());
+        Modules.Add(new SharableRoom());
 
         foreach (Sharable S in Modules)
             S.Initialise();
@@ -92,6 +97,14 @@ public class ARCCCollaboration : MonoBehaviour {
     // Update is called once per frame
     void Update()
 	{
+        string[] Lines;
+        lock (Incoming) { Lines = Incoming.ToArray(); Incoming.Clear(); }
+        foreach (string L in Lines)
+        {
+            try { Execute(L); }
+            catch (Exception E) { Debug.Log("Bad Collaboration Message: " + L + " " + E.Message); }
+        }
+
         foreach (ActionDesc A in ActionQueue)
         {
             if(A.Action == ActionDesc.ActionType.Script)
@@ -190,7 +203,7 @@ public class ARCCCollaboration : MonoBehaviour {
                 try
                 {
                     Client = new TcpClient();
-                    Client.Connect(System.Net.IPAddress.Parse(Address), 5225);
+                    Client.Connect(System.Net.IPAddress.Parse(Address), Port);
 
                     try
                     {
@@ -205,7 +218,9 @@ public class ARCCCollaboration : MonoBehaviour {
                         string Current;
 
                         while ((Current = rdr.ReadLine()) != null)
-                            Execute(Current);
+                            lock (Incoming) Incoming.Add(Current);
+                        m_Connected = false;
+                        Client.Close();
                     }
                     catch (Exception D)
                     {
@@ -268,7 +283,9 @@ public class ARCCCollaboration : MonoBehaviour {
                             string Current;
  
                             while ((Current = rdr.ReadLine()) != null)
-                                Execute(Current);
+                                lock (Incoming) Incoming.Add(Current);
+                            m_Connected = false;
+                            Client.Close();
                         }
                         catch (Exception D)
                         {
@@ -282,6 +299,8 @@ public class ARCCCollaboration : MonoBehaviour {
                 }
 
             }
+            // Paces reconnection, which would otherwise spin when the server is down.
+            Thread.Sleep(1000);
         }
     }
 
@@ -374,7 +393,7 @@ public class ARCCCollaboration : MonoBehaviour {
 
             Debug.Log(Ln);
 
-            AddScriptAction("<script>" + Splt[1] + "</script>");
+            AddScriptAction("<script>" + Ln.Substring(5) + "</script>");
         }
 
         //Process Sharing Request
@@ -384,7 +403,7 @@ public class ARCCCollaboration : MonoBehaviour {
             SR.From = Splt[1];
             SR.Action = Splt[2];
             if (Splt.Length >= 4)
-                SR.Params = Splt[3];
+                SR.Params = string.Join("|", Splt, 3, Splt.Length - 3);
 
             ShareRequests.Add(SR);
         }
@@ -396,7 +415,7 @@ public class ARCCCollaboration : MonoBehaviour {
             SR.From = "!";
             SR.Action = Splt[1];
             if (Splt.Length >= 3)
-                SR.Params = Splt[2];
+                SR.Params = string.Join("|", Splt, 2, Splt.Length - 2);
 
             ShareRequests.Add(SR);
         }
@@ -415,7 +434,7 @@ public class ARCCCollaboration : MonoBehaviour {
 
                 try
                 {
-                    S.IncomingShare(Splt[1]);
+                    S.IncomingShare(string.Join("|", Splt, 1, Splt.Length - 1));
                 }
                 catch (Exception E)
                 {

@@ -145,9 +145,8 @@ public class ARCCServerUI : MonoBehaviour
 
                     Event E = Event.current;
                     bool DoLogin = false;
-                    // Return in any event of this pass logs in, the same as pressing the button,
-                    // including an empty name.
-                    if (E.keyCode == KeyCode.Return) DoLogin = true;
+                    // Return in any event of this pass logs in, the same as pressing the button.
+                    if (E.keyCode == KeyCode.Return && TmpUserName != string.Empty) DoLogin = true;
 
                     if ((GUI.Button(new Rect(20f, Screen.height - 28, Screen.width - 40, 20f), "Login As This User")) || (DoLogin))
                     {

@@ -56,6 +56,9 @@ public class ARCRemoteControl : MonoBehaviour
     /// </summary>
     private void Update()
     {
+        // A broadcaster sends where its camera is; Queue merges these to one message per half second.
+        if (Mode == ControlMode.Broadcasting) TriggerShare("LOCATION", true);
+
         // Returns early so an empty queue costs nothing each frame.
         if (Pending.Count == 0) return;
 

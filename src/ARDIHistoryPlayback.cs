@@ -318,7 +318,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
 	public enum HistorianMode { instant,playback,range }
 	public enum RangeType { avg,min,max }
-	public enum HistorianStatus { live,waiting,requesting,downloading,buffering,playback,livecomparison,nocomparisondata,nodata }
+	public enum HistorianStatus { live,waiting,requesting,downloading,buffering,playback,livecomparison,nocomparisondata,nodata,uninitilaised = live }
 	public HistorianStatus ComparisonStatus = HistorianStatus.waiting;
 	int SampleWidth = 60;
 	[HideInInspector]

@@ -173,8 +173,8 @@ public class AppearanceEditor : MonoBehaviour
 				if (N.Name == "colour")
 				{
 					DefaultColour = N.InnerText;
-					ColourButton.GetComponent<Image>().color = HexToRGB(DefaultColour);
-					ColourEditor.GetComponent<ColorPicker>().CurrentColor = HexToRGB(DefaultColour);
+					ColourButton.GetComponent<Image>().color = HexToRGB(DefaultColour.ToUpper());
+					ColourEditor.GetComponent<ColorPicker>().CurrentColor = HexToRGB(DefaultColour.ToUpper());
 				}
 			}
 
@@ -336,7 +336,7 @@ public class AppearanceEditor : MonoBehaviour
 		// type list keeps its loaded contents.
 		if (Name != PickedCategory)
 		{
-			WWW www = new WWW("http://" + ServerName + "/api/getmodels?cat=" + Name);
+			WWW www = new WWW("http://" + ServerName + "/api/getmodels?cat=" + Name.Replace(" ", "%20"));
 			yield return www;
 
 			LoadTypeList(www.text);
@@ -426,10 +426,8 @@ public class AppearanceEditor : MonoBehaviour
 
 	public void StyleChosen()
 	{
-		// This tests the type dropdown, not the style dropdown, so a style "[SELECT]" still
-		// triggers a model request.
-		int id = TypeDrop.value;
-		string Name = TypeDrop.options[id].text;
+		int id = StyleDrop.value;
+		string Name = StyleDrop.options[id].text;
 		if (Name[0] == '[')
 		{
 			ModelDrop.interactable = false;
@@ -526,10 +524,8 @@ public class AppearanceEditor : MonoBehaviour
 		id = StyleDrop.value;
 		string SName = StyleDrop.options[id].text;
 		id = ModelDrop.value;
-		// The server id is compared with PickedModel, which holds a display name, so these two
-		// rarely match.
 		string MName = ModelLookup[id].ToString();
-		if (MName != PickedModel)
+		if (ModelDrop.options[id].text != PickedModel)
 		{
 			Debug.Log ("http://" + ServerName + "/api/getmodels?cat=" + CName.Replace(" ", "%20") + "&type=" + TName.Replace(" ", "%20") + "&style=" + SName.Replace(" ", "%20") + "&model=" + MName.Replace(" ", "%20"));
 			WWW www = new WWW("http://" + ServerName + "/api/getmodels?cat=" + CName.Replace(" ", "%20") + "&type=" + TName.Replace(" ", "%20") + "&style=" + SName.Replace(" ", "%20") + "&model=" + MName.Replace(" ", "%20"));

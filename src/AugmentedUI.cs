@@ -127,8 +127,7 @@ public class AugmentedUI : MonoBehaviour
 			if (PullDownItem == 2)			
 				Height = Playlist.Length * 35 + 20;
 
-			// DMB is first set only when panel 3 is drawn, and this height is computed before that
-			// draw.
+			if (DMB == null) DMB = DataCore.GetCore ().GetComponent<DisplayModeBase> ();
 			if (PullDownItem == 3)			
 				Height = (DMB.DisplayModes.Length + 1) * 28 + 20;
 		}
@@ -137,8 +136,8 @@ public class AugmentedUI : MonoBehaviour
 			TotalOffset = Height;
 
 		// Area sent to ControlSystem in LateUpdate each frame, covering the bar and any open
-		// panel.
-		Blockout = new Rect (Offset, Screen.height - (Height + 25), Scaled, Height + 25);
+		// panel (GUI coordinates, from the top).
+		Blockout = new Rect (Offset, 0, Scaled, Height + 25);
 
 		GUI.color = new Color(1,1,1,0.8f);
 
@@ -183,7 +182,7 @@ public class AugmentedUI : MonoBehaviour
 
 				Matrix4x4 M = GUI.matrix;
 				GUI.matrix = M * Matrix4x4.TRS(new Vector3(0, Off, 0), Quaternion.identity, new Vector3(1, 1, 1));
-				Blockout.x += Off;
+				Blockout.y += Off;
 			}
 			else
 			{
@@ -191,11 +190,13 @@ public class AugmentedUI : MonoBehaviour
 
 				Matrix4x4 M = GUI.matrix;
 				GUI.matrix = M * Matrix4x4.TRS(new Vector3(0, Off, 0), Quaternion.identity, new Vector3(1, 1, 1));
-				Blockout.x += Off;
+				Blockout.y += Off;
 			}
 
 			Start = Height;
 		}
+		// A fully open panel keeps the bar below it.
+		else if (PullDown == -2) Start = Height;
 
 		Texture[] Ico = null;
 

@@ -25,7 +25,7 @@ public class ConnectionDetails : UITransition {
 		Login.SetActive(C == ARDIServer.ConnectionStatus.authrequired);
 		// The site list opens once each time the server asks for a site.
 		if (C != ARDIServer.ConnectionStatus.selecting) SitesShown = false;
-		else if (!SitesShown && IsForeground) {
+		else if (!SitesShown && IsOpen) {
 			SitesShown = true;
 			Sites.OpenUI();
 			OverrideUI(Sites);

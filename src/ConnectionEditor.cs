@@ -64,6 +64,7 @@ public class ConnectionEditor : MonoBehaviour {
 	public void StartConnecting (GameObject Origin) {
 		State = CurrentState.ChooseType;
 		StartPoint = Origin;
+		SaveDetail = true;
 	}
 
 	enum CurrentState {Inactive,ChooseType,ChooseRel,ChooseStartPoint,Copy,Drawing,Editing,ChooseEndPoint};
@@ -266,10 +267,8 @@ public class ConnectionEditor : MonoBehaviour {
 					// is recorded per axis. Dragging then keeps those points aligned on that axis.
 					// A point may be linked on more than one axis.
 					foreach (GameObject a in LEA.WorldPoints) {
-						// This compares the GameObject against a Transform, which never counts as
-						// equal. As a result, the grabbed point's own root is not skipped by this
-						// test.
-						if (a == Hit.collider.gameObject.transform.parent.parent) {
+						// The grabbed point's own root is skipped.
+						if (a == Hit.collider.gameObject.transform.parent.parent.gameObject) {
 							continue;
 						}
 						if (Mathf.Abs (a.transform.position.x - PointMovementOriginalPos.x) < 0.01f) {
@@ -414,12 +413,9 @@ public class ConnectionEditor : MonoBehaviour {
 						Pos = PointClipper (Pos);
 						
 						GameObject NL = new GameObject ();
-						// The new point copies the marker, which was snapped on earlier frames.
-						// Pos is re-snapped only for the edit control and the next extrude origin.
-						// Marker must exist, which requires a hover frame before release.
-						NL.transform.position = Marker.transform.position;
-						NL.transform.localScale = Marker.transform.localScale;
-						NL.transform.rotation = Marker.transform.rotation;
+						// The new point goes where the marker shows, at the snapped Pos.
+						NL.transform.position = Pos;
+						NL.transform.localScale = new Vector3 (0.5f, 0.5f, 0.5f);
 						
 						
 						
@@ -571,8 +567,8 @@ public class ConnectionEditor : MonoBehaviour {
 	void AutoComplete () {
 		DropPoint (true);
 		// DropPoint copies the last element forward, and this then overwrites that last slot with
-		// ExitPoint, so the path ends on the exit point.
-		LEA.WorldPoints [LEA.WorldPoints.Length - 1] = ExitPoint;
+		// EntryPoint, so the path ends on the entry point.
+		LEA.WorldPoints [LEA.WorldPoints.Length - 1] = EntryPoint;
 		LEA.Rebuild ();
 	}
 
@@ -1057,7 +1053,10 @@ public class ConnectionEditor : MonoBehaviour {
 				if (GUI.Button (new Rect (15, Y, TargetWidth, 25), "Click")) {
 					State = CurrentState.ChooseEndPoint;
 					
-					ExitPoint = StartPoint;
+					// A new point at the start asset's centre.
+					ExitPoint = new GameObject (StartPoint.name + " Link");
+					ExitPoint.transform.parent = StartPoint.transform;
+					ExitPoint.transform.localPosition = Vector3.zero;
 					
 					TransitionTime = Time.time;
 					
@@ -1094,9 +1093,7 @@ public class ConnectionEditor : MonoBehaviour {
 				}
 			}
 			
-			// The box height counts StartPoint's children while listing Target's, so the box can
-			// be too short or too tall.
-			int NoOfPoints = StartPoint.transform.childCount;
+			int NoOfPoints = Target.transform.childCount;
 			if (NoOfPoints == 0) {
 				NoOfPoints = 1;
 			}
@@ -1131,11 +1128,13 @@ public class ConnectionEditor : MonoBehaviour {
 				Y+=30;
 			}
 
-			// If the target has no children, "Center" uses StartPoint as the entry point.
+			// If the target has no children, "Center" ends on a new point at the target's centre.
 			if (Target.transform.childCount == 0) {
 				if (GUI.Button (new Rect (15, Y, TargetWidth, 25), "Center")) {
 					
-					EntryPoint = StartPoint;
+					EntryPoint = new GameObject (StartPoint.name + " Link");
+					EntryPoint.transform.parent = Target.transform;
+					EntryPoint.transform.localPosition = Vector3.zero;
 					
 					State = CurrentState.Drawing;
 					
@@ -1178,9 +1177,10 @@ public class ConnectionEditor : MonoBehaviour {
 			}
 			Y+=30;
 			if (GUI.Button (new Rect (15, Y, 150, 25), "Cancel")) {
+				// Nothing is saved, and only the points made for this path go.
+				SaveDetail = false;
 				FinishDrawing ();
-				Destroy (ExitPoint);
-				Destroy (EntryPoint);
+				if (EntryPoint.name == StartPoint.name + " Link") Destroy (EntryPoint);
 				
 				Completed (true);
 			}
@@ -1206,8 +1206,8 @@ public class ConnectionEditor : MonoBehaviour {
 					int DRDT = RD.GetIDForName(R.Relationship);
 					Vector3[] Pts = RPC.GetPath(StartPoint, Targ, DRDT);
 					// Only other relationships on the same pair, with more than two stored points,
-					// are offered as copy sources. A null path throws here.
-					if (Pts.Length > 2) {			// Is there anything there?
+					// are offered as copy sources.
+					if (Pts != null && Pts.Length > 2) {			// Is there anything there?
 						CopyTargets.Add(R.Relationship);
 					}
 				}
@@ -1260,9 +1260,8 @@ public class ConnectionEditor : MonoBehaviour {
 				ExitPoint.GetComponent<Renderer>().material = FinalLineMaterial;
 			} catch { }
 
-		// This destroys whatever ExitPoint refers to, which in the "Click" branch is StartPoint
-		// itself.
-		Object.Destroy (ExitPoint);
+		// Only a start point made for this path goes; an existing one of the asset stays.
+		if (ExitPoint != null && ExitPoint.name == StartPoint.name + " Link") Object.Destroy (ExitPoint);
 	}
 	public Material NewLineMaterial;
 	public Material FinalLineMaterial;

@@ -248,7 +248,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			if(F < 0)
 			{
-				Position = (F / ViewMinimum) / 2;
+				Position = 0.5f - (F / ViewMinimum) / 2;
 			}
 			else
 			{
@@ -401,7 +401,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				S = ActiveMode.DifferentialScaleImage;
 				Differential = true;
 			}
-			if(Differential && !Playback.Comparing && RawLowValue >= -0.01f)
+			if(Differential && (Playback == null || !Playback.Comparing) && RawLowValue >= -0.01f)
 			{
 				S = ActiveMode.ScaleImage;
 				SwitchToNormalShaders();
@@ -435,7 +435,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			ReviewDifferential = false;
 			if(ForcedDifferential) Differential = true;
 			if(Max > Space.width) Max = Space.width;
-			if(Min < Space.x) Min = Space.x;
+			if(Min < 0) Min = 0;
 			if(Differential)
 			{
 				float Middle = (Space.width / 2);
@@ -803,6 +803,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		LowValue = 99999f;
 		HighPoint = -1;
 		LowPoint = -1;
+		bool Fresh = (ViewMaximum == -1 && ViewMinimum == -1);
 		float ViewSpan = ViewMaximum - ViewMinimum;
 		// A span below 1 is widened about its centre. With a span of 0.4, 0.3 is spread to each
 		// side, floored below and ceiled above, so the maximum grows by 1 and the minimum is
@@ -812,6 +813,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			float These = (1 - ViewSpan) / 2;
 			ViewMinimum -= Mathf.Floor(These);
 			ViewMaximum += Mathf.Ceil(These);
+			ViewSpan = ViewMaximum - ViewMinimum;
 		}
 		float BoxModeDistance = 0;
 		// This must run after the sentinels are reset and before the range is smoothed, because it
@@ -873,7 +875,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
         }
 		// Both view limits are set to -1 right after a mode change. The first frame then adopts
 		// the measured extremes directly instead of smoothing from a stale range.
-		if(ViewMaximum == -1 && ViewMinimum == -1)
+		if(Fresh && Rendered)
 		{
 			IntViewMaximum = HighValue;
 			IntViewMinimum = LowValue;
@@ -1299,6 +1301,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				if(ActiveMode.VariableMaterialUV2 != null) MatV2 = ActiveMode.VariableMaterialUV2;
 			}
 			bool IncludeAOE = false;
+			PercentageMode = false;
 			if(ActiveMode != null)
 			{
 				if(ActiveMode.SubModeOf != string.Empty)
@@ -1382,7 +1385,6 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
                     continue;
                 }
 				if(R == null) continue;
-				PercentageMode = false;
 				Texture Rs = null;
 				if(ActiveMode != null)
 				{
@@ -1612,9 +1614,9 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 							}
 						}
 					}
-					if(ActiveMode != null)
+					if(ActiveMode == null)
 					{
-						if(ActiveMode.Style != DisplayModeInfo.ViewStyle.plain)
+						if(Camera.main != null)
 						{
 							GlowEffect EC = Camera.main.GetComponent<GlowEffect>();
 							if(EC != null)
@@ -1830,7 +1832,6 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
         List<UpdateInfo> Removes = new List<UpdateInfo>();
 		if(ToUpdate.Count > 0)
 		{
-			int aa = 0;
 			int a2 = -1;
 			foreach(UpdateInfo I in ToUpdate)
 			{
@@ -1842,13 +1843,13 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
                         if (I.CD.Minimum < LowValue)
                         {
                             LowPos = I.CD.transform.position;
-                            LowPoint = aa;
+                            LowPoint = a2;
                             LowValue = I.CD.Minimum;
                         }
                         if (I.CD.Maximum > HighValue)
                         {
                             HighPos = I.CD.transform.position;
-                            HighPoint = aa;
+                            HighPoint = a2;
                             // Complex data reports its own extremes. The values pushed back to it
                             // are updated only on change, to avoid needless refreshes.
                             HighValue = I.CD.Maximum;
@@ -1919,14 +1920,14 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
                                 if (Val > HighValue)
                                 {
                                     HighValue = Val;
-                                    HighPoint = aa;
+                                    HighPoint = a2;
                                     HighPos = Closeness;
                                     HighValueItem = I.R.gameObject;
                                 }
                                 if (Val < LowValue)
                                 {
                                     LowValue = Val;
-                                    LowPoint = aa;
+                                    LowPoint = a2;
                                     LowPos = Closeness;
                                     LowValueItem = I.R.gameObject;
                                 }
@@ -2009,7 +2010,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
                                 }
                                 if (ActiveMode.Slide == DisplayModeInfo.TextureSlide.xaxis)
                                 {
-                                    I.R.material.SetTextureOffset("_MainTex", new Vector2((Offset.x + (Val * Speed)) % 1, Offset.y));
+                                    I.R.material.SetTextureOffset("_MainTex", new Vector2((Offset.x + (Val * Speed * Time.deltaTime)) % 1, Offset.y));
                                 }
                             }
                         }
@@ -2022,7 +2023,6 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
                     Debug.Log(E.Message);
                     Removes.Add(I);
 				}
-				aa++;
 			}
 		}
         foreach (UpdateInfo I in Removes)
@@ -2151,7 +2151,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		{
 			GameObject Voxel = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			Voxel.transform.parent = G.transform;
-			Voxel.transform.localScale = B.extents;
+			Voxel.transform.localScale = B.size;
 			Voxel.transform.localRotation = Quaternion.identity;
 			Voxel.transform.localPosition = B.center;
 			Voxel.GetComponent<Renderer>().material = TI.R.material;
@@ -2214,8 +2214,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			float Dist = 1;
 			if(Axis == 0)
 			{
-				// Only the x split divides the length by the count. For example, a length of 6
-				// with 3 variables gives slices 2 wide centred at min+1, min+3 and min+5.
+				// Each split divides the length by the count. For example, a length of 6 with 3
+				// variables gives slices 2 wide centred at min+1, min+3 and min+5.
 				Dist = (B.max.x - B.min.x) / OnThese.Count;
 				CenterCenter.x = B.min.x;
 				Move.x = Dist;
@@ -2228,7 +2228,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			if(Axis == 1)
 			{
-				Dist = (B.max.y - B.min.y);
+				Dist = (B.max.y - B.min.y) / OnThese.Count;
 				CenterCenter.y = B.min.y;
 				Move.y = Dist;
 				NewScale = new Vector3(Scale.x,Dist,Scale.z);
@@ -2240,7 +2240,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			if(Axis == 2)
 			{
-				Dist = (B.max.z - B.min.z);
+				Dist = (B.max.z - B.min.z) / OnThese.Count;
 				CenterCenter.z = B.min.z;
 				Move.z = Dist;
 				NewScale = new Vector3(Scale.x,Scale.y,Dist);

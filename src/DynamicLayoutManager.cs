@@ -130,14 +130,6 @@ public class DynamicLayoutManager : MonoBehaviour{
 
             Destroy(Centerpiece.transform.GetChild(i).gameObject);
         }
-        
-        try
-        {
-            Details.Add(new PositionDetail(ObjectList[ID], new Vector3(0, 0, 0)));
-        }catch
-        {
-            return;
-        }
 
 
         List<int> IDS = new List<int>();
@@ -272,8 +264,8 @@ public class DynamicLayoutManager : MonoBehaviour{
         }
 
         // Integer division gives 180/N degrees per type. For example, N = 4 gives 45 and N = 7
-        // gives 25, not 25.7. With no relationships, N is zero and this divides by zero.
-        float Incrs= 180 / (RelationshipList.Count - 1 + 1);
+        // gives 25, not 25.7. With no relationships N counts as 1.
+        float Incrs= 180 / Mathf.Max(RelationshipList.Count, 1);
 
         // Starts one below the current relationship's index, so after the increment the current
         // type sits at angle 0 and the others are offset by multiples of Incrs.
@@ -535,8 +527,10 @@ public class DynamicLayoutManager : MonoBehaviour{
             }
 
             // The faded pointer goes from alpha 1 to 0 over one second. Values at or below 0 take
-            // the non-zero tint path; only exactly 0 destroys it.
-            FadeObject(FadePointer, 1 - TimeSinceFocused);
+            // the non-zero tint path; only exactly 0 destroys it. There is none when the new
+            // relationship is not on the ring.
+            if (FadePointer != null)
+                FadeObject(FadePointer, 1 - TimeSinceFocused);
         }
 
         if (TransitionTime > -1)

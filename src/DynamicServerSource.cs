@@ -788,6 +788,6 @@ public class DynamicServerSource : MonoBehaviour
 
     public enum Status
     {
-        Disconnected, Waiting, Processing, Error
+        Disconnected, Waiting, Processing, Error, Iddle = Disconnected
     }
 }

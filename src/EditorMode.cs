@@ -430,11 +430,11 @@ public class EditorMode : MonoBehaviour
 
     /// <summary>
     /// Walks up the hierarchy to the child of the scene root. For example, Root/Area/Pump/Valve
-    /// becomes Area. A top-level object is returned as it is. A null G throws, because G.transform
-    /// is read before any check.
+    /// becomes Area. A top-level object is returned as it is, and no selection gives null.
     /// </summary>
     GameObject GetBase(GameObject G)
     {
+        if (G == null) return null;
         while (G.transform.parent != null && G.transform.parent.parent != null)
         {
             G = G.transform.parent.gameObject;
@@ -619,10 +619,8 @@ public class EditorMode : MonoBehaviour
                         {
                             case TranslateApplyMode.followasset:
                                 FollowPosition FP = (FollowPosition)TranslateApply;
-                                // FollowPosition's Offset is stored in the follower's own axes, so
-                                // the world move is transformed through it before being added.
-                                Vector3 OffsetVec = FP.gameObject.transform.TransformVector(Move);
-                                FP.Offset += OffsetVec;
+                                // FollowPosition's Offset is a world offset, like the move.
+                                FP.Offset += Move;
                                 break;
 
                             case TranslateApplyMode.followrel:
@@ -632,7 +630,8 @@ public class EditorMode : MonoBehaviour
 
                             case TranslateApplyMode.connected:
                                 ConnectAssets CA = (ConnectAssets)TranslateApply;
-                                CA.Offset += Move;
+                                // ConnectAssets' Offset is in the connected asset's frame.
+                                CA.Offset += CA.ConnectedTo.InverseTransformVector(Move);
                                 break;
                         }
                     }

@@ -9,7 +9,7 @@ using Scripted;
 /// Per-object fade state keeper. AllItems holds every object ever touched until a cancel completes,
 /// and ActiveItems holds indices into AllItems for entries that are still animating.
 /// </summary>
-public class FaderSystemOld : MonoBehaviour
+public class FaderSystem : MonoBehaviour
 {
 	/// <summary>
 	/// Snapshot of one renderer's state before fading, so it can be animated and later restored.
@@ -35,7 +35,7 @@ public class FaderSystemOld : MonoBehaviour
 		public bool ObjectDisabled;
 	}
 
-	public ShaderSwapOld[] Swapping;
+	public ShaderSwapOld[] Swapping = new ShaderSwapOld[0];
 
 	public List<GameObject> Exceptions = new List<GameObject>();
 	List<FadedItem> AllItems = new List<FadedItem>();
@@ -395,13 +395,14 @@ public class FaderSystemOld : MonoBehaviour
 					AllItems[i].Initial = AllItems[i].Amount;
 					AllItems[i].Amount = 1;
 					AllItems[i].Timestamp = Time.time;
-					if (AllItems[i].Amount != AllItems[i].Initial)
+					if (AllItems[i].Amount != AllItems[i].Initial && !ActiveItems.Contains(i))
 					{
 						ActiveItems.Add(i);
 						ActiveListChanged = true;
 					}
 				}
 
+				UnFadeChildren(G, Children);
 				return;
 			}
 		}
@@ -434,22 +435,67 @@ public class FaderSystemOld : MonoBehaviour
 			G.GetComponent<Collider>().enabled = true;
 		}
 
+		// FadeItem appends the new entry for G alone, which is then patched to run from 0 up to 1;
+		// the children are unfaded one by one below.
+		int At = AllItems.Count;
 		if (R)
 		{
-			// FadeItem appends the new entry last, which is why the newest element is patched to
-			// run from 0 up to 1. If G has no Renderer, nothing is appended and the patch lands on
-			// an unrelated entry.
-			FadeItem(G, 0f, Children);
-			AllItems[AllItems.Count - 1].Amount = 1;
-			AllItems[AllItems.Count - 1].Initial = 0;
-			AllItems[AllItems.Count - 1].RendererDisabled = Parent;
-			AllItems[AllItems.Count - 1].ObjectDisabled = Changed;
+			FadeItem(G, 0f, false);
+		}
+		if (AllItems.Count > At)
+		{
+			AllItems[At].Amount = 1;
+			AllItems[At].Initial = 0;
+			AllItems[At].RendererDisabled = Parent;
+			AllItems[At].ObjectDisabled = Changed;
+		}
+		UnFadeChildren(G, Children);
+	}
+
+	void UnFadeChildren(GameObject G, bool Children)
+	{
+		for (int j = 0; Children && j < G.transform.childCount; ++j)
+		{
+			UnFadeItem(G.transform.GetChild(j).gameObject, true);
 		}
 	}
 
 	/// <summary>
+	/// Keeps G from being faded by AllBut (once).
+	/// </summary>
+	public void AddException(GameObject G)
+	{
+		if (G != null && !Exceptions.Contains(G))
+		{
+			Exceptions.Add(G);
+		}
+	}
+
+	/// <summary>
+	/// AllBut, sparing also every descendant of the exceptions when ExceptChildren is set.
+	/// </summary>
+	public void AllBut(bool ExceptChildren)
+	{
+		if (ExceptChildren)
+		{
+			foreach (GameObject G in Exceptions.ToArray())
+			{
+				if (G == null)
+				{
+					continue;
+				}
+				foreach (Transform T in G.GetComponentsInChildren<Transform>(true))
+				{
+					AddException(T.gameObject);
+				}
+			}
+		}
+		AllBut();
+	}
+
+	/// <summary>
 	/// Fades every object to DefaultAlpha except exceptions, SafeLayer members, lights and objects
-	/// already tracked. It also turns off the main camera's skybox.
+	/// already tracked and not back at full. It also turns off the main camera's skybox.
 	/// </summary>
 	public void AllBut()
 	{
@@ -478,7 +524,7 @@ public class FaderSystemOld : MonoBehaviour
 				bool E = false;
 				foreach (FadedItem I in AllItems)
 				{
-					if (I.Obj == G)
+					if (I.Obj == G && I.Amount != 1)
 					{
 						E = true;
 						break;
@@ -543,7 +589,8 @@ public class FaderSystemOld : MonoBehaviour
 		    AllItems[i].Obj.GetComponent<Collider>().enabled = true;
 		}
 
-				ActiveItems.Add(i);
+				if (!ActiveItems.Contains(i))
+					ActiveItems.Add(i);
 				ActiveListChanged = true;
 			}
 			catch

@@ -60,7 +60,6 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 	{
 		string ExtToken = "R";
 		// The key looks like "42_Location_both" and doubles as the escape token after "R".
-		// RemoveFilter adds no "R" prefix for relationship filters.
 		string Key = ID.ToString() + "_" + Relationship + "_" + Direction;
 
 		FilterSystem.FilterDef FD = new FilterSystem.FilterDef();
@@ -79,6 +78,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 		}
 
 		FD._relationship = Relationship;
+		try { FD._dir = (FilterSystem.FilterDef.FilterRelDir)Enum.Parse(typeof(FilterSystem.FilterDef.FilterRelDir), Direction); } catch { }
 
 
 		Filters.Add(FD);
@@ -101,7 +101,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 		{
 			if (Re.Relationship == Rel)
 			{
-				if (Re.Target == A)
+				if (Re.Target == B)
 				{
 					return Re;
 				}
@@ -170,9 +170,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 			{
 				if (D.Style == FilterDef.FilterStyle.tag)
 				{
-					// Tag filters are ANDed together, and the first failure stops checking the
-					// rest. A relationship filter after a failing tag can still set the result
-					// back to true.
+					// Filters are ANDed together, and the first failure stops checking the rest.
 					AllConditions = false;
 					if (tagger == null)
 					{
@@ -197,6 +195,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 				}
 				else if(D.Style == FilterDef.FilterStyle.relationship)
 				{
+					AllConditions = false;
 					if (D._asset == G)
 					{
 						AllConditions = true;
@@ -214,6 +213,11 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 							}
 						}
 					}
+
+					if (!AllConditions)
+					{
+						break;
+					}
 				}
 			}
 
@@ -229,7 +233,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 			{
 				if (Active)
 				{
-					FS.FadeItem(G, 0, true);
+					FS.FadeItem(G, 0, false);
 				}
 			}
 		}
@@ -264,7 +268,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 				if (Key == Filters[i].Key)
 				{
 					Filters.RemoveAt(i);
-					string ExtString = string.Empty;
+					string ExtString = "R";
 					if (FS == FilterDef.FilterStyle.tag)
 					{
 						ExtString = "T";

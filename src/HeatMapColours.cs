@@ -140,8 +140,6 @@ public class HeatMapColours : DisplayComplexData
             Minimum = Ambient;
         if (Ambient > Maximum)
             Maximum = Ambient;
-        // Maximum now holds the span, as in HeatMap; the colour conversion below does not use it.
-        Maximum -= Minimum;
 
         Color[] Vs = new Color[Vertexes.Length];
         int I = -1;

@@ -15,7 +15,7 @@ public class HeatMapBinding
 /// Re-applies each bound shared property to the heat map layer with the same name. Changes are
 /// batched, so there is at most one refresh per frame.
 /// </summary>
-public class HeapMapPropertyBinding : MonoBehaviour, ISharedPropertyUser
+public class HeatMapPropertyBinding : MonoBehaviour, ISharedPropertyUser
 {
     bool ChangesDetected = false;
     public HeatMapColours Map;
@@ -65,9 +65,11 @@ public class HeapMapPropertyBinding : MonoBehaviour, ISharedPropertyUser
             {
                 if (L.Name == H.HeatMapName)
                 {
-                    // Only the first layer with a matching name is set. A value that is not
-                    // numeric throws a FormatException here.
-                    L.Value = float.Parse(H.Var.Value);
+                    // Only the first layer with a matching name is set; a value that is not
+                    // numeric (yet) leaves the layer as it was.
+                    float F;
+                    if (H.Var != null && float.TryParse(H.Var.Value, out F))
+                        L.Value = F;
                     break;
                 }
             }

@@ -246,7 +246,7 @@ public class LevelUI:UITransition
 						RT.anchoredPosition = MuteButton.GetComponent<RectTransform> ().anchoredPosition + new Vector2 (0, counter * -30);
 						if (LD.State == LevelDetail.StateName.movingout || LD.State == LevelDetail.StateName.outpos) {
 								T = Solo.transform.GetChild (0).GetComponent<Text> ();
-								T.text = "<";
+								T.text = ">";
 						}
 						LB = Solo.GetComponent<LevelUIButton> ();
 						LB.LevelName = LD.Name;
@@ -321,6 +321,7 @@ public class LevelUI:UITransition
 	public GameObject Notify;
 		void Update ()
 		{
+			UIUpdate ();
 			for (int i = 0; i < LevelDict.Count; i++) {
 					if (LevelDict [i].Timer > -1) {
 

@@ -153,7 +153,7 @@ public class NewUIMode : MonoBehaviour
                 bool First = true;
 
                 // Each OpenChildren component reuses the template row for a "Look Inside" entry
-                // and clears First, so the value rows that follow are cloned beneath it.
+                // and clears First, so the rows that follow are cloned one row beneath it.
                 Interaction[] Interactions = Ident.gameObject.GetComponents<OpenChildren>();
                 foreach (Interaction I in Interactions)
                 {
@@ -177,12 +177,12 @@ public class NewUIMode : MonoBehaviour
                 }
 
                 float Sizer = 0;
-                int Done = 0;
+                int Done = First ? 0 : 1;
                 GameObject SinglePoint = FindAssetNamed("SinglePoint", Values);
                 SharedVariable[] Points = Ident.gameObject.GetComponents<SharedVariable>();
 
                 ARDIServer SV = DataCore.GetCore().GetComponent<ARDIServer>();
-                int Offset = 0;
+                int Offset = First ? 0 : -1;
 
                 for (int I = 0; I < Points.Length; I++)
                 {
@@ -248,7 +248,7 @@ public class NewUIMode : MonoBehaviour
                 // related to by "Location".
                 if (Points.Length == 0)
                 {
-                    int Offs = 0;
+                    int Offs = First ? 0 : 1;
                     RelatedTo[] Rellys = Ident.gameObject.GetComponents<RelatedTo>();
                     foreach (RelatedTo R in Rellys)
                     {
@@ -285,7 +285,7 @@ public class NewUIMode : MonoBehaviour
 
                                 PropertiesToUpdate.Add(PL);
 
-                                Identity ID = SinglePoint.GetComponent<Identity>();
+                                Identity ID = R.Target.GetComponent<Identity>();
                                 if (ID != null)
                                 {
                                     ARDIServer.Prop Data = SV.GetPropertyFromName(Points[J].Name);
@@ -339,8 +339,8 @@ public class NewUIMode : MonoBehaviour
                         T = Found2.GetComponent<Text>();
                         T.text = Found[I].Value;
 
-                        URLButton URL = Found2.GetComponent<URLButton>();
-                        // Virtual values have no trend page, so their link button is removed.
+                        URLButton URL = FindAssetNamed("PointName", NewUI).GetComponent<URLButton>();
+                        // Virtual values have no trend page, so the name's link button is removed.
                         GameObject.Destroy(URL);
 
                         First = false;

@@ -81,6 +81,8 @@ public class OptimisedEnvBuild : DynamicEnvBuild
         AssetData.Clear();
         PropertiesPresent.Clear();
         Framed = null;
+        // The start-up script has run already.
+        AutoScript = string.Empty;
         Rebuild(int.Parse(AssetID));
     }
 

@@ -316,17 +316,18 @@ public class RelationshipDetails : MonoBehaviour, EscapableAction
         try
         {
             Vis.Clear();
+            ClearRelations();
         }
         catch (Exception e)
         {
             Debug.LogError(e.Message + " - " + e.StackTrace);
         }
-        // BackToStart true calls Remain and false calls Cancel, so the camera-return choice is the
-        // reverse of what the flag's name suggests.
-        if (!BackToStart)
+        // BackToStart returns the camera to where the walker started; otherwise it stays.
+        if (BackToStart)
             DC.Cancel();
         else
             DC.Remain();
+        BackToStart = true;
         Escapable.RemoveEscapable(this);
         // Disabled first so it draws nothing more before Destroy takes effect at frame end.
         Ovl.enabled = false;

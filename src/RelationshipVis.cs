@@ -76,7 +76,7 @@ public class RelationshipVis : MonoBehaviour, EscapableAction
 			if(Multiple)
 			{
 				F.UnFadeItem(RT.Target);
-				LevelOfDetail.Force(G);
+				LevelOfDetail.Force(RT.Target);
 			}
 		
 		}

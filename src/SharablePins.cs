@@ -26,6 +26,7 @@ internal class SharablePins : Sharable
         string[] Stuff = Settings.Split('+');
         foreach (string P in Stuff)
         {
+            if (P != string.Empty) PinSet.Pin(P);
         }
     }
 
@@ -33,6 +34,9 @@ internal class SharablePins : Sharable
     {
         PinSet PS = DataCore.GetCore().GetComponent<PinSet>();
         string FinalSpec = "";
+        // The pinned properties by name, joined with '+'.
+        foreach (SharedVariable V in PS.Pins)
+            FinalSpec += (FinalSpec == "" ? "" : "+") + V.Name;
 
         return FinalSpec;
     }

@@ -9,7 +9,8 @@ internal class SharableRoom : Sharable
 
     public void IncomingShare(string Settings)
     {
-       
+        // Accepting an invitation joins the inviter's room.
+        DataCore.GetCore().GetComponent<ARCCCollaboration>().RoomJoin(Settings);
     }
 
     public string GetIncomingShareName()

@@ -18,6 +18,10 @@ public class ShowIsolation : Interaction, EscapableAction
 	
 	public override void Interact (Interactor I){
 		
+		// Alerts from an earlier press are taken away first.
+		if (Escapable.Contains(this))
+			Escaped();
+		
 		// Find All Relationships
 		RelatedTo[] RTS = this.gameObject.GetComponents<RelatedTo>();
 		
@@ -68,6 +72,8 @@ public class ShowIsolation : Interaction, EscapableAction
 			A.Colour = Color.red;
 			A.EvenWhenDisabled = true;
 			AOC.AddAlerter(A);
+			// Listed so that Escape removes it too.
+			IsoPoints.Add(new IsoPointInfo(string.Empty, gameObject));
 		}
 		else
 		{

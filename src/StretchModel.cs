@@ -153,8 +153,8 @@ public class StretchModel : MonoBehaviour {
             bool Rev = false;
             foreach(Vector2 TRI in Out.Edges) {
                 Vector3 A = Verts[(int)TRI.y] - Verts[(int)(TRI.x)];
-                Vector3 B = Verts[(int)(TRI.x) + OLEN] - Verts[(int)(TRI.x)];
-                Vector3 C = Vector3.Cross(A, B).normalized;
+                Vector3 AB = Verts[(int)(TRI.x) + OLEN] - Verts[(int)(TRI.x)];
+                Vector3 C = Vector3.Cross(A, AB).normalized;
                 Rev = true;
                 // If the face normal agrees with the outline normal the sum is long, so winding is
                 // reversed to keep the faces facing outward.
@@ -212,6 +212,7 @@ public class StretchModel : MonoBehaviour {
         // Normals come from the outline rather than being recalculated, so the tube keeps the
         // outline's shading.
         NM.SetNormals(Normals);
+        NM.uv = UVs.ToArray();
         Debug.Log("Using Normals!");
         NM.RecalculateBounds();
 
@@ -219,7 +220,7 @@ public class StretchModel : MonoBehaviour {
         MF.sharedMesh = NM;
 
         if(FancyMaterial != null) {
-            MR.material = gameObject.GetComponent<MeshRenderer>().material;
+            MR.material = FancyMaterial;
         }
 
         Mesh CM = new Mesh();

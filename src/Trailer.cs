@@ -206,11 +206,11 @@ public class Trailer : MonoBehaviour {
                 if (V2.x == -1 || V2.y == -1) {
                     continue;
                 }
-                Vector3 LineA = NewPoints[(int)V2.y] - NewPoints[(int)V2.x];
-                Vector3 LineB = NewPoints[(int)V2.x + LocalSize] - NewPoints[(int)V2.x];
+                Vector3 LineA = NewPoints[(int)V2.y + ExtraIndex] - NewPoints[(int)V2.x + ExtraIndex];
+                Vector3 LineB = NewPoints[(int)V2.x + LocalSize + ExtraIndex] - NewPoints[(int)V2.x + ExtraIndex];
                 Vector3 N = Vector3.Cross(LineA, LineB);
-                // Winding is picked so the face normal points away from the outline centre.
-                if ((NewPoints[(int)V2.x] + N - PosCenter).sqrMagnitude > (NewPoints[(int)V2.x] - PosCenter).sqrMagnitude) {
+                // Winding is picked so the face normal points away from this ring's outline centre.
+                if (Vector3.Dot(N, NewPoints[(int)V2.x + LocalSize + ExtraIndex] - R.MultiplyPoint(PosCenter)) > 0) {
                     NewTriangles.Add((int)V2.x + ExtraIndex);
                     NewTriangles.Add((int)V2.y + ExtraIndex);
                     NewTriangles.Add((int)V2.x + LocalSize + ExtraIndex);

@@ -67,7 +67,8 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction
     {
         Escapable.RemoveEscapable(this);
 		CurrentlyTracking--;
-        MarkerInactive(null, -1);
+        // Closes the card of the marker shown last; a fake scan's root is not a tracked marker.
+        MarkerInactive(RefreshTransform != null ? RefreshTransform.gameObject : null, RefreshID);
         RefreshTimer = -1;
         Destroy(FakeScanRoot);
         Destroy(FakeScanImage);
@@ -107,6 +108,7 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction
 
         UMT.RefreshTransform = G.transform;
         UMT.RefreshID = ID;
+        Escapable.AddEscapable(UMT, false);
     }
 
     public void RequestRefresh()
@@ -315,7 +317,7 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction
         //Measurements
         float UpdateTime = 10f;
         int TotalMeasurements = 0;
-        Vector2 OriginalPoint = Vector2.zero;
+        Vector3 OriginalPoint = Vector3.zero;
         foreach (XmlNode N in Base[0].ChildNodes)
         {
             if (N.Attributes == null)
@@ -476,7 +478,7 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction
     void Update()
 	{
 		if(Collab != null) if(Collab.WebServerURL != string.Empty) {
-			if(Collab.WebPortNumber == 80)
+			if(Collab.WebPortNumber == 80 || Collab.WebPortNumber == 0)
 				ServerName = Collab.WebServerURL;
 			else
 				ServerName = Collab.WebServerURL + ":" + Collab.WebPortNumber;

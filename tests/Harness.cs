@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -7,12 +10,34 @@ using Xunit;
 /// <summary>Drives the player's scene and frame loop the way a user would.</summary>
 public static class Harness
 {
-    /// <summary>Clears the engine and builds the named scene with the player's own scene code.</summary>
-    public static void Load(string scene = null)
+    static Server.Program server;
+
+    /// <summary>Clears the engine (and, unless keepPrefs, the stored PlayerPrefs) and builds the named scene with the player's own scene code.</summary>
+    public static void Load(string scene = null, bool keepPrefs = false)
     {
+        if (!keepPrefs) { Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.GetTempFileName()); }
         Engine.Reset();
         Engine.UseRealTime = false;
         Player.Start(scene);
+    }
+
+    /// <summary>Starts a fresh replacement asset server on free ports of 127.0.0.1; returns "127.0.0.1:WEBPORT".</summary>
+    public static string StartServer()
+    {
+        if (server != null) server.Stop();
+        server = Server.Program.Start(new[] { "--web", FreePort().ToString(), "--data", FreePort().ToString(), "--collab", FreePort().ToString() });
+        return "127.0.0.1:" + server.WebPort;
+    }
+
+    public static Server.Program Site { get { return server; } }
+
+    public static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
     }
 
     public static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
@@ -37,4 +62,7 @@ public static class Harness
         }
         return true;
     }
+
+    /// <summary>An object by path or name, active or not, as the player's press and send lines find it.</summary>
+    public static GameObject Find(string path) { return Player.Find(path); }
 }

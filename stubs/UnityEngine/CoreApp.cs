@@ -185,8 +185,24 @@ namespace UnityEngine
             Object o = null;
             if (textExt.Contains(ext) && type.IsAssignableFrom(typeof(TextAsset))) o = new TextAsset(File.ReadAllBytes(file));
             else if (imageExt.Contains(ext) && type.IsAssignableFrom(typeof(Texture2D))) { var t = new Texture2D(2, 2); t.LoadImage(File.ReadAllBytes(file)); o = t; }
+            else if (ext == ".mat" && type.IsAssignableFrom(typeof(Material))) o = MaterialFile(File.ReadAllLines(file));
             if (o != null) o.name = Path.GetFileNameWithoutExtension(file);
             return o;
+        }
+        // A material file: "shader NAME", then one property a line: "_Name r g b a" (a colour) or "_Name f" (a float).
+        static Material MaterialFile(string[] lines)
+        {
+            var m = new Material(Shader.Find("Standard"));
+            foreach (var l in lines)
+            {
+                var w = l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length < 2) continue;
+                if (w[0] == "shader") { m.shader = Shader.Find(string.Join(" ", w.Skip(1))); continue; }
+                var f = w.Skip(1).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                if (f.Length == 4) m.SetColor(w[0], new Color(f[0], f[1], f[2], f[3]));
+                else m.SetFloat(w[0], f[0]);
+            }
+            return m;
         }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {

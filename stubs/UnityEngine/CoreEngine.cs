@@ -47,6 +47,7 @@ namespace UnityEngine
                 Time.inFixed = false;
                 RunRoutines(Phase.Fixed);
             }
+            Physics.Step();
             Broadcast("Update");
             RunRoutines(Phase.Update);
             foreach (var inv in invokes.ToArray())
@@ -92,6 +93,13 @@ namespace UnityEngine
             Time.timeSinceLevelLoad = 0;
             if (SceneLoader == null) Debug.LogError("Scene '" + name + "' couldn't be loaded: no scene loader.");
             else SceneLoader(name);
+        }
+        // A prefab: the tree leaves the scene (no messages, not found, kept across loads) and can be instantiated; copies start active.
+        public static GameObject MakeAsset(GameObject go)
+        {
+            foreach (var t in go.GetComponentsInChildren<Transform>(true)) { objects.Remove(t.gameObject); foreach (var c in t.gameObject.components) if (c is MonoBehaviour mb) behaviours.Remove(mb); }
+            go.activeSelf0 = true;
+            return go;
         }
         internal static void RequestScene(string name) { pendingScene = name; }
         internal static void ScheduleDestroy(Object o, float at) { doomed.Add(new KeyValuePair<Object, float>(o, at)); }

@@ -9,9 +9,7 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     // Instantiate copies the listeners, pointing those on objects inside the copy to their copies, as Unity does with
     // persistent (scene-wired) listeners; the player wires scene buttons with AddListener.
@@ -23,7 +21,6 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) { if (d != null) Calls.Add(d); }
         protected void Remove(Delegate d) { Calls.Remove(d); }
         public void RemoveAllListeners() { Calls.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
         internal Delegate[] Snapshot() { return Calls.ToArray(); }
     }
 
@@ -44,14 +41,6 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public abstract class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> a in Snapshot()) a(arg0, arg1); }
-    }
-
-    [Serializable]
     public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
@@ -65,53 +54,34 @@ namespace UnityEngine.EventSystems
     public interface IEventSystemHandler { }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
-    public class AbstractEventData
-    {
-        protected bool m_Used;
-        public virtual void Use() { m_Used = true; }
-        public virtual bool used => m_Used;
-    }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        public GameObject selectedObject => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position, delta, pressPosition, scrollDelta;
+        public Vector2 position;
         public InputButton button;
-        public int clickCount;
-        public float clickTime;
-        public bool dragging, eligibleForClick;
-        public GameObject pointerEnter, pointerPress, pointerDrag, rawPointerPress;
+        public GameObject pointerPress;
     }
 
     public class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 
@@ -126,15 +96,11 @@ namespace UnityEngine.EventSystems
             get { s_Systems.RemoveAll(e => e == null); return s_Systems.Count > 0 ? s_Systems[0] : null; }
             set { s_Systems.Remove(value); if (value != null) s_Systems.Insert(0, value); }
         }
-        public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 5;
         public GameObject currentSelectedGameObject => m_Selected != null ? m_Selected : null;
         public bool alreadySelecting => m_Selecting;
 
         protected override void OnEnable() { s_Systems.Remove(this); s_Systems.Add(this); }
         protected override void OnDisable() { s_Systems.Remove(this); }
-        protected override void Start() { if (firstSelectedGameObject != null && m_Selected == null) SetSelectedGameObject(firstSelectedGameObject); }
 
         public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
@@ -167,19 +133,11 @@ namespace UnityEngine.EventSystems
             return found.Count > 0;
         }
 
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            return null;
-        }
-
         public static EventFunction<IPointerClickHandler> pointerClickHandler => (h, d) => h.OnPointerClick((PointerEventData)d);
-        public static EventFunction<ISelectHandler> selectHandler => (h, d) => h.OnSelect(d);
-        public static EventFunction<ISubmitHandler> submitHandler => (h, d) => h.OnSubmit(d);
 
-        // Not Unity: the player's `press OBJECT [OPTION]`. Button clicks, Toggle flips, Dropdown picks OPTION (text or index),
-        // Slider takes OPTION as its value, InputField gets selected; else the object's pointer click handlers run. Only active, interactable objects take it.
+        // Not Unity: the player's `press OBJECT [OPTION]`. A Dropdown picks OPTION (its text or index), a Slider takes OPTION as
+        // its value, an InputField gets selected and focused; else the object's pointer click handlers run (a Button's onClick).
+        // Only active, interactable objects take it; false when nothing did.
         public static bool Press(GameObject target, string option)
         {
             if (target == null || !target.activeInHierarchy) return false;
@@ -210,7 +168,7 @@ namespace UnityEngine.EventSystems
                 input.ActivateInputField();
                 return true;
             }
-            var data = new PointerEventData(es) { button = PointerEventData.InputButton.Left, clickCount = 1, pointerPress = target, position = Input.mousePosition };
+            var data = new PointerEventData(es) { button = PointerEventData.InputButton.Left, pointerPress = target, position = Input.mousePosition };
             if (sel != null && es != null && sel.navigation.mode != Navigation.Mode.None) es.SetSelectedGameObject(target, data);
             return Execute(target, data, pointerClickHandler);
         }

@@ -38,7 +38,7 @@ namespace UnityEngine
     {
         public string name = "";
         public GUIStyleState normal = new GUIStyleState();
-        public RectOffset padding = new RectOffset(), margin = new RectOffset();
+        public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset();
         public Font font;
         public int fontSize;
         public TextAnchor alignment;
@@ -285,7 +285,8 @@ namespace UnityEngine
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Button(Next(content, style, options), content, style); }
     }
 
-    // The frame's IMGUI pass, called by Engine.Step around every OnGUI: Drawn holds one line per control of the last finished frame.
+    // The frame's IMGUI pass, called by Engine.Step around the OnGUI calls. Drawn: one line per control of the last finished frame,
+    // `KIND x,y,w,h "text"` (screen pixels, origin top left, after GUI.matrix) then style=, bg=, alpha=, disabled, focused, uv=, scroll= as they apply.
     public static class GUIFrame
     {
         public static List<string> Drawn = new List<string>();

@@ -35,8 +35,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected Color m_Color = Color.white;
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool raycastTarget = true;
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -76,13 +74,11 @@ namespace UnityEngine.UI
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
         [SerializeField] protected bool m_Interactable = true;
         public Navigation navigation = Navigation.defaultNavigation;
         public ColorBlock colors = ColorBlock.defaultColorBlock;
-        public Graphic targetGraphic;
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public virtual bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public virtual bool IsInteractable() { return m_Interactable && isActiveAndEnabled; }
 
@@ -90,11 +86,6 @@ namespace UnityEngine.UI
         {
             var es = EventSystem.current;
             if (es != null && !es.alreadySelecting) es.SetSelectedGameObject(gameObject);
-        }
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
         }
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
@@ -110,13 +101,11 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        void Press() { if (IsActive() && IsInteractable()) onClick.Invoke(); }
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
+        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) onClick.Invoke(); }
     }
 
     public class Slider : Selectable
@@ -129,7 +118,6 @@ namespace UnityEngine.UI
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
         public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
         public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value); } }
-        public float normalizedValue { get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); } set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); } }
         protected virtual void Set(float input, bool sendCallback = true)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
@@ -143,41 +131,30 @@ namespace UnityEngine.UI
     public class Scrollbar : Selectable
     {
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
-        [SerializeField] protected float m_Value, m_Size = 0.2f;
+        [SerializeField] protected float m_Value;
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float value { get { return m_Value; } set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
-        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
     }
 
     // verticalNormalizedPosition 1 shows the top of the content, 0 the bottom; the content is moved to match.
     public class ScrollRect : UIBehaviour
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true;
-        public Vector2 velocity;
-        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         float Hidden => content == null ? 0 : Mathf.Max(0, content.rect.height - ((viewport != null ? viewport : transform as RectTransform)?.rect.height ?? 0));
         public float verticalNormalizedPosition
         {
-            get { float h = Hidden; return h <= 0 ? (content != null && content.anchoredPosition.y > 0 ? 0 : 1) : Mathf.Clamp01(1 - content.anchoredPosition.y / h); }
+            get { float h = Hidden; return h <= 0 ? 1 : Mathf.Clamp01(1 - content.anchoredPosition.y / h); }
             set
             {
                 if (content == null) return;
-                Vector2 p = content.anchoredPosition;
-                float y = Hidden * (1 - Mathf.Clamp01(value));
-                velocity = Vector2.zero;
-                if (p.y == y) return;
-                content.anchoredPosition = new Vector2(p.x, y);
-                onValueChanged.Invoke(new Vector2(0, verticalNormalizedPosition));
+                content.anchoredPosition = new Vector2(content.anchoredPosition.x, Hidden * (1 - Mathf.Clamp01(value)));
             }
         }
-        public void StopMovement() { velocity = Vector2.zero; }
     }
 
     // While focused (ActivateInputField, selection, or a click) it takes Input.inputString each frame: "\b" deletes,
     // Enter ends the edit (onEndEdit) unless multi-line, Escape ends it restoring the text from before.
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class InputField : Selectable, IPointerClickHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
@@ -191,7 +168,6 @@ namespace UnityEngine.UI
         public ContentType contentType;
         public LineType lineType;
         public int characterLimit;
-        public bool readOnly;
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         [EngineState] string m_Original;
@@ -199,7 +175,7 @@ namespace UnityEngine.UI
 
         public bool isFocused => s_Focused == this;
         public bool multiLine => lineType != LineType.SingleLine;
-        public int caretPosition { get { return Mathf.Clamp(m_Caret, 0, m_Text.Length); } set { m_Caret = Mathf.Clamp(value, 0, m_Text.Length); } }
+        int caretPosition => Mathf.Clamp(m_Caret, 0, m_Text.Length);
         public string text
         {
             get { return m_Text; }
@@ -235,11 +211,9 @@ namespace UnityEngine.UI
             s_Focused = null;
             onEndEdit.Invoke(m_Text);
         }
-        public void MoveTextEnd(bool shift) { m_Caret = m_Text.Length; }
         public override void OnSelect(BaseEventData eventData) { ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
-        public virtual void OnSubmit(BaseEventData eventData) { ActivateInputField(); }
         protected override void OnDisable() { if (isFocused) s_Focused = null; }
 
         protected virtual void LateUpdate()
@@ -247,7 +221,6 @@ namespace UnityEngine.UI
             if (!isFocused) return;
             if (!IsActive() || !IsInteractable()) { s_Focused = null; return; }
             if (Input.GetKeyDown(KeyCode.Escape)) { text = m_Original; DeactivateInputField(); return; }
-            if (readOnly) return;
             foreach (char ch in GUIFrame.Typed())
             {
                 if (ch == '\b') { int c = caretPosition; if (c > 0) { text = m_Text.Remove(c - 1, 1); m_Caret = c - 1; } continue; }
@@ -273,20 +246,17 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable, IPointerClickHandler
+    public class Dropdown : Selectable
     {
         [Serializable] public class OptionData
         {
-            public string text; public Sprite image;
+            public string text;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
         public Text captionText;
-        public Image captionImage;
         public List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
         [SerializeField] protected int m_Value;
@@ -307,19 +277,13 @@ namespace UnityEngine.UI
         {
             OptionData d = m_Value >= 0 && m_Value < options.Count ? options[m_Value] : null;
             if (captionText != null) captionText.text = d != null && d.text != null ? d.text : "";
-            if (captionImage != null) { captionImage.sprite = d?.image; captionImage.enabled = captionImage.sprite != null; }
         }
-        public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options) { this.options.AddRange(options.Select(o => new OptionData(o))); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> options) { this.options.AddRange(options.Select(o => new OptionData(o))); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
-        // The list itself is not shown; the player picks an option through ExecuteEvents.Press.
-        public virtual void OnPointerClick(PointerEventData eventData) { }
     }
 
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout;
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
+        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1;
     }
 }

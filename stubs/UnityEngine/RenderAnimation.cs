@@ -1,6 +1,5 @@
 // Engine stand-in: legacy Animation, Animator, audio and particles hold their state; play time follows Time.time.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,18 +7,15 @@ namespace UnityEngine
 {
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum AnimationBlendMode { Blend, Additive }
 
     public sealed class AnimationClip : Object
     {
         float len;
-        public float frameRate = 60;
         public bool legacy;
         public WrapMode wrapMode;
         // Nothing is animated; curves only give the clip its length (the time of the last key).
         public float length { get { return len; } }
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { if (curve != null && curve.length > 0) len = Mathf.Max(len, curve[curve.length - 1].time); }
-        public void ClearCurves() { len = 0; }
     }
 
     [Serializable]
@@ -31,7 +27,6 @@ namespace UnityEngine
         public float speed = 1, weight = 1;
         public bool enabled { get { return playing; } set { if (value && !playing) { start = Time.time; playing = true; } else if (!value && playing) { at = time; playing = false; } } }
         public WrapMode wrapMode;
-        public AnimationBlendMode blendMode;
         public int layer;
         public float length { get { return clip != null ? clip.length : 0; } }
         float Raw { get { return playing ? at + (Time.time - start) * speed : at; } }
@@ -45,10 +40,10 @@ namespace UnityEngine
         internal bool IsPlaying { get { if (playing && wrapMode != WrapMode.Loop && wrapMode != WrapMode.PingPong && wrapMode != WrapMode.ClampForever && Raw >= length) { playing = false; at = 0; } return playing; } }
     }
 
-    public sealed class Animation : Behaviour, IEnumerable
+    public sealed class Animation : Behaviour
     {
         public AnimationClip clip;
-        public bool playAutomatically = true, animatePhysics;
+        public bool playAutomatically = true;
         public WrapMode wrapMode;
         List<AnimationState> states = new List<AnimationState>();
 
@@ -63,8 +58,6 @@ namespace UnityEngine
             states.RemoveAll(s => s.name == newName);
             states.Add(new AnimationState { clip = c, name = newName, wrapMode = c.wrapMode != WrapMode.Default ? c.wrapMode : wrapMode });
         }
-        public void RemoveClip(string name) { states.RemoveAll(s => s.name == name); }
-        public void RemoveClip(AnimationClip c) { states.RemoveAll(s => ReferenceEquals(s.clip, c)); }
         public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string name) { return Play(name, PlayMode.StopSameLayer); }
@@ -77,17 +70,12 @@ namespace UnityEngine
         }
         public void CrossFade(string name) { Play(name); }
         public void CrossFade(string name, float fadeLength) { Play(name); }
-        public void CrossFade(string name, float fadeLength, PlayMode mode) { Play(name, mode); }
         public void Blend(string name) { Blend(name, 1, 0.3f); }
         public void Blend(string name, float targetWeight) { Blend(name, targetWeight, 0.3f); }
         public void Blend(string name, float targetWeight, float fadeLength) { var s = Find(name); if (s != null) { if (!s.IsPlaying) { s.at = 0; s.enabled = true; } s.weight = targetWeight; } }
         static void Halt(AnimationState s) { s.playing = false; s.at = 0; }
         public void Stop() { foreach (var s in states) Halt(s); }
         public void Stop(string name) { var s = Find(name); if (s != null) Halt(s); }
-        public void Rewind() { foreach (var s in states) s.time = 0; }
-        public void Rewind(string name) { var s = Find(name); if (s != null) s.time = 0; }
-        public void Sample() { }
-        public IEnumerator GetEnumerator() { Find(""); return states.ToList().GetEnumerator(); }
     }
 
     public class RuntimeAnimatorController : Object
@@ -105,8 +93,6 @@ namespace UnityEngine
         public float normalizedTime { get { return len > 0 ? time / len : 0; } }
         public float length { get { return len; } }
         public bool loop { get { return looping; } }
-        public float speed { get { return 1; } }
-        public int tagHash { get { return 0; } }
     }
 
     // Parameters and the played state are kept; no state machine runs, so only Play changes the state.
@@ -114,7 +100,6 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1;
-        public bool applyRootMotion;
         [EngineState] Dictionary<string, object> prm;
         [EngineState] string state = "";
         [EngineState] float stateStart;
@@ -122,12 +107,9 @@ namespace UnityEngine
         T Get<T>(string n) { object v; return P.TryGetValue(n, out v) && v is T ? (T)v : default(T); }
 
         public static int StringToHash(string name) { unchecked { int h = (int)2166136261; foreach (char c in name ?? "") h = (h ^ c) * 16777619; return h; } }
-        public bool isInitialized { get { return true; } }
-        public int layerCount { get { return 1; } }
         public void SetBool(string n, bool v) { P[n] = v; }
         public bool GetBool(string n) { return Get<bool>(n); }
         public void SetFloat(string n, float v) { P[n] = v; }
-        public void SetFloat(string n, float v, float dampTime, float deltaTime) { P[n] = v; }
         public float GetFloat(string n) { return Get<float>(n); }
         public void SetInteger(string n, int v) { P[n] = v; }
         public int GetInteger(string n) { return Get<int>(n); }
@@ -138,7 +120,6 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime) { state = stateName; stateStart = Time.time - normalizedTime; }
         public void CrossFade(string stateName, float duration) { Play(stateName); }
         public void Stop() { state = ""; }
-        public void Rebind() { state = ""; prm = null; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
         {
             var clip = runtimeAnimatorController != null ? runtimeAnimatorController.animationClips.FirstOrDefault(c => c != null && c.name == state) : null;
@@ -154,24 +135,20 @@ namespace UnityEngine
         public int samples { get { return smp; } }
         public int frequency { get { return freq; } }
         public int channels { get { return ch; } }
-        public bool isReadyToPlay { get { return true; } }
-        public bool LoadAudioData() { return true; }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip { name = name, smp = lengthSamples, ch = channels, freq = Math.Max(1, frequency) }; }
     }
 
     public sealed class AudioListener : Behaviour
     {
         public static float volume = 1;
-        public static bool pause;
     }
 
     // Playback position follows Time.time times pitch; a clip that does not loop stops at its end.
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1, pitch = 1, spatialBlend, minDistance = 1, maxDistance = 500, panStereo;
-        public bool loop, mute, playOnAwake = true, bypassEffects;
-        public int priority = 128;
+        public float volume = 1, pitch = 1;
+        public bool loop, mute, playOnAwake = true;
         float start = -1, at, oneShotEnd = -1; bool paused;
         float Len { get { return clip != null ? clip.length : 0; } }
         float Raw { get { return start < 0 ? at : paused ? at : at + (Time.time - start) * pitch; } }
@@ -190,14 +167,10 @@ namespace UnityEngine
         }
         public int timeSamples { get { return clip != null ? (int)(time * clip.frequency) : 0; } set { if (clip != null) time = (float)value / clip.frequency; } }
         public void Play() { if (clip == null) return; if (!paused) at = start >= 0 ? 0 : at; start = Time.time; paused = false; }
-        public void Play(ulong delay) { Play(); }
-        public void PlayDelayed(float delay) { Play(); start += delay; }
         public void Stop() { start = -1; at = 0; paused = false; }
         public void Pause() { if (start >= 0 && !paused) { at = Raw; paused = true; } }
-        public void UnPause() { if (paused) { paused = false; start = Time.time; } }
         public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1); }
         public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) oneShotEnd = Mathf.Max(oneShotEnd, Time.time + c.length); }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position) { }
     }
 
     public sealed class ParticleSystem : Component
@@ -219,27 +192,18 @@ namespace UnityEngine
             public float startSpeed { get { return ps.startSpeed; } set { ps.startSpeed = value; } }
         }
         internal bool emit = true;
-        public float duration = 5, startLifetime = 5, startSize = 1, startSpeed = 5, emissionRate = 10, playbackSpeed = 1;
+        public float duration = 5, startLifetime = 5, startSize = 1, startSpeed = 5, emissionRate = 10;
         public Color startColor = Color.white;
         public bool loop = true, playOnAwake = true;
-        public int maxParticles = 1000;
-        float start = -1, pausedAt = -1; int emitted;
+        float start = -1, pausedAt = -1;
         public EmissionModule emission { get { return new EmissionModule { ps = this }; } }
         public MainModule main { get { return new MainModule { ps = this }; } }
         public bool enableEmission { get { return emit; } set { emit = value; } }
         // Playing from Play until duration (plus the last particles' lifetime) has passed, unless looping.
         public bool isPlaying { get { return start >= 0 && pausedAt < 0 && (loop || Time.time - start < duration + startLifetime); } }
-        public bool isPaused { get { return pausedAt >= 0; } }
-        public bool isStopped { get { return !isPlaying && !isPaused; } }
-        public float time { get { return start < 0 ? 0 : ((pausedAt >= 0 ? pausedAt : Time.time) - start) % Math.Max(duration, 1e-6f); } }
-        public int particleCount { get { return isPlaying && emit ? Math.Min(maxParticles, emitted + (int)(emissionRate * Mathf.Min(Time.time - start, startLifetime))) : 0; } }
         public void Play() { if (pausedAt >= 0) start += Time.time - pausedAt; else if (!isPlaying) start = Time.time; pausedAt = -1; }
-        public void Play(bool withChildren) { Play(); }
-        public void Stop() { start = -1; pausedAt = -1; emitted = 0; }
-        public void Stop(bool withChildren) { Stop(); }
+        public void Stop() { start = -1; pausedAt = -1; }
         public void Pause() { if (isPlaying) pausedAt = Time.time; }
-        public void Clear() { emitted = 0; }
-        public void Emit(int count) { emitted += count; }
-        public bool IsAlive() { return isPlaying; }
+        public void Emit(int count) { }
     }
 }

@@ -13,18 +13,24 @@ namespace UnityEngine
         public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5, depth;
         public bool orthographic;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public int cullingMask = -1, eventMask = -1;
+        public int cullingMask = -1;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
         public RenderTexture targetTexture;
-        public bool useOcclusionCulling = true, hdr;
         float fixedAspect = -1;
 
         // Main: the first enabled, active camera tagged MainCamera; current: set only while a camera renders.
-        public static Camera main { get { return allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")); } }
+        static Camera cached; static int cachedFrame = -1;
+        public static Camera main
+        {
+            get
+            {
+                if (cachedFrame == Time.frameCount && cached != null && cached.enabled && cached.gameObject.activeInHierarchy && cached.CompareTag("MainCamera")) return cached;
+                cachedFrame = Time.frameCount; return cached = allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
+            }
+        }
         public static Camera current;
         public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         public float aspect { get { if (fixedAspect > 0) return fixedAspect; var p = pixelRect; return p.height > 0 ? p.width / p.height : 1; } set { fixedAspect = value; } }
         public void ResetAspect() { fixedAspect = -1; }
@@ -35,7 +41,6 @@ namespace UnityEngine
         }
         public int pixelWidth { get { return (int)pixelRect.width; } }
         public int pixelHeight { get { return (int)pixelRect.height; } }
-        public Vector3 velocity { get { return Vector3.zero; } }
 
         // View space here: Unity's camera looks along its +Z (no scale); viewport (0,0) bottom-left, z = depth in world units.
         Vector3 ToView(Vector3 p) { return Quaternion.Inverse(transform.rotation) * (p - transform.position); }
@@ -64,7 +69,6 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
 
         public Matrix4x4 worldToCameraMatrix { get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; } }
-        public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
         public void Render() { }
     }
 
@@ -72,9 +76,8 @@ namespace UnityEngine
     {
         public LightType type = LightType.Point;
         public Color color = Color.white;
-        public float intensity = 1, range = 10, spotAngle = 30, bounceIntensity = 1, shadowStrength = 1;
+        public float intensity = 1, range = 10, spotAngle = 30;
         public LightShadows shadows;
-        public int cullingMask = -1;
     }
 }
 
@@ -85,18 +88,13 @@ namespace UnityEngine.VR
     {
         // No device: VR can never be switched on.
         public static bool enabled { get { return false; } set { } }
-        public static string loadedDeviceName { get { return ""; } }
-        public static float renderScale = 1;
     }
     public static class VRDevice
     {
         public static bool isPresent { get { return false; } }
-        public static string model { get { return ""; } }
     }
     public static class InputTracking
     {
         public static Quaternion GetLocalRotation(VRNode node) { return Quaternion.identity; }
-        public static Vector3 GetLocalPosition(VRNode node) { return Vector3.zero; }
-        public static void Recenter() { }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
         static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
         // Non-Unity: the properties a material with this shader reports through HasProperty.
         public List<string> properties = new List<string> { "_Color", "_MainTex" };
-        public int maximumLOD = -1;
-        public bool isSupported { get { return true; } }
         public static Shader Find(string name)
         {
             if (name == null) return null;
@@ -32,7 +30,6 @@ namespace UnityEngine
         public static void SetGlobalFloat(string n, float v) { globals[n] = v; }
         public static void SetGlobalVector(string n, Vector4 v) { globals[n] = v; }
         public static void SetGlobalTexture(string n, Texture v) { globals[n] = v; }
-        public static void SetGlobalInt(string n, int v) { globals[n] = (float)v; }
     }
 
     public class Material : Object
@@ -46,7 +43,6 @@ namespace UnityEngine
 
         public Material(Shader shader) { _shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source) { name = source.name; CopyPropertiesFromMaterial(source); _shader = source._shader; queue = source.queue; }
-        public Material(string contents) { _shader = Shader.Find("Standard"); }
         internal override Object CloneAsset() { var m = (Material)base.CloneAsset(); m.owner = null; m.CopyPropertiesFromMaterial(this); return m; }
 
         public Shader shader { get { return _shader; } set { _shader = value; } }
@@ -55,18 +51,14 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
         public int renderQueue { get { return queue < 0 ? 2000 : queue; } set { queue = value; } }
-        public string[] shaderKeywords { get { return keywords.ToArray(); } set { keywords = new List<string>(value ?? new string[0]); } }
-        public int passCount { get { return 1; } }
 
         T Get<T>(string n, T def) { object v; return props.TryGetValue(n, out v) && v is T ? (T)v : def; }
         public bool HasProperty(string n) { return props.ContainsKey(n) || (_shader != null && _shader.properties.Contains(n)); }
-        public bool HasProperty(int id) { return props.Keys.Any(k => Shader.PropertyToID(k) == id); }
         public void SetColor(string n, Color v) { props[n] = v; }
         public Color GetColor(string n) { return Get(n, n == "_Color" ? Color.white : new Color(0, 0, 0, 0)); }
         public void SetFloat(string n, float v) { props[n] = v; }
         public float GetFloat(string n) { return Get(n, 0f); }
         public void SetInt(string n, int v) { props[n] = (float)v; }
-        public int GetInt(string n) { return (int)GetFloat(n); }
         public void SetVector(string n, Vector4 v) { props[n] = v; }
         public Vector4 GetVector(string n) { object v; if (props.TryGetValue(n, out v)) { if (v is Color) return (Color)v; if (v is Vector4) return (Vector4)v; } return Vector4.zero; }
         public void SetTexture(string n, Texture v) { props[n] = v; }
@@ -78,9 +70,7 @@ namespace UnityEngine
         public Vector2 GetTextureScale(string n) { var s = ST(n); return new Vector2(s.x, s.y); }
         public void EnableKeyword(string k) { if (!keywords.Contains(k)) keywords.Add(k); }
         public void DisableKeyword(string k) { keywords.Remove(k); }
-        public bool IsKeywordEnabled(string k) { return keywords.Contains(k); }
-        public void SetOverrideTag(string tag, string val) { }
-        public void SetPass(int pass) { }
+        public bool SetPass(int pass) { return true; }
         public void CopyPropertiesFromMaterial(Material m) { props = new SortedDictionary<string, object>(m.props, StringComparer.Ordinal); keywords = new List<string>(m.keywords); }
         public void Lerp(Material a, Material b, float t)
         {
@@ -118,22 +108,16 @@ namespace UnityEngine
         public virtual int height { get { return h; } set { h = value; } }
         public TextureWrapMode wrapMode;
         public FilterMode filterMode = FilterMode.Bilinear;
-        public int anisoLevel = 1;
-        public float mipMapBias;
-        public Vector2 texelSize { get { return new Vector2(1f / Math.Max(1, w), 1f / Math.Max(1, h)); } }
     }
 
     public class Texture2D : Texture
     {
         Color[] pix;
         public TextureFormat format = TextureFormat.RGBA32;
-        public int mipmapCount = 1;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) { Alloc(width, height); this.format = format; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height, format, mipmap) { }
         void Alloc(int x, int y) { w = Math.Max(0, x); h = Math.Max(0, y); pix = new Color[w * h]; }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4) { name = "White" }; for (int i = 0; i < t.pix.Length; i++) t.pix[i] = Color.white; return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4) { name = "Black" }; for (int i = 0; i < t.pix.Length; i++) t.pix[i] = Color.black; return t; } }
 
         int Idx(int x, int y)
         {
@@ -143,23 +127,18 @@ namespace UnityEngine
         }
         public Color GetPixel(int x, int y) { return w == 0 || h == 0 ? Color.clear : pix[Idx(x, y)]; }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) pix[y * w + x] = c; }
-        public Color GetPixelBilinear(float u, float v) { return GetPixel(Mathf.FloorToInt(u * w), Mathf.FloorToInt(v * h)); }
         public Color[] GetPixels() { return (Color[])pix.Clone(); }
         public Color[] GetPixels(int mip) { return GetPixels(); }
         public Color[] GetPixels(int x, int y, int bw, int bh) { var r = new Color[bw * bh]; for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) r[j * bw + i] = GetPixel(x + i, y + j); return r; }
         public void SetPixels(Color[] c) { Array.Copy(c, pix, Math.Min(c.Length, pix.Length)); }
         public void SetPixels(Color[] c, int mip) { SetPixels(c); }
         public void SetPixels(int x, int y, int bw, int bh, Color[] c) { for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) SetPixel(x + i, y + j, c[j * bw + i]); }
-        public Color32[] GetPixels32() { return pix.Select(c => (Color32)c).ToArray(); }
-        public void SetPixels32(Color32[] c) { for (int i = 0; i < Math.Min(c.Length, pix.Length); i++) pix[i] = c[i]; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Resize(int width, int height) { Alloc(width, height); return true; }
         public bool Resize(int width, int height, TextureFormat f, bool mip) { format = f; return Resize(width, height); }
-        public void Compress(bool highQuality) { }
         public bool LoadImage(byte[] data) { return Png.Decode(data, this); }
-        public void LoadRawTextureData(byte[] data) { for (int i = 0; i + 3 < data.Length && i / 4 < pix.Length; i += 4) pix[i / 4] = new Color32(data[i], data[i + 1], data[i + 2], data[i + 3]); }
         public byte[] EncodeToPNG() { return Png.Encode(this); }
         internal void SetAll(int width, int height, Color[] c) { w = width; h = height; pix = c; }
         internal override Object CloneAsset() { var t = (Texture2D)base.CloneAsset(); t.pix = (Color[])pix.Clone(); return t; }
@@ -267,9 +246,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { w = width; h = height; }
-        public static RenderTexture active;
-        public bool Create() { return true; }
-        public void Release() { }
     }
 
     public sealed class MovieTexture : Texture
@@ -290,11 +266,8 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0)); } }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" }; }
     }

@@ -10,8 +10,6 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-    public enum TextAlignment { Left, Center, Right }
 
     public sealed class Mesh : Object
     {
@@ -41,17 +39,13 @@ namespace UnityEngine
         public bool isReadable { get { return true; } }
 
         public int[] GetTriangles(int submesh) { return C(subs[submesh]); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
         public void SetTriangles(int[] t, int submesh) { if (submesh >= subs.Count) subMeshCount = submesh + 1; subs[submesh] = C(t); RecalculateBounds(); }
         public void SetTriangles(List<int> t, int submesh) { SetTriangles(t.ToArray(), submesh); }
-        public void SetIndices(int[] t, MeshTopology topology, int submesh) { SetTriangles(t, submesh); }
         public void SetVertices(List<Vector3> v) { verts = v.ToArray(); }
         public void SetNormals(List<Vector3> v) { norms = v.ToArray(); }
         public void SetTangents(List<Vector4> v) { tans = v.ToArray(); }
         public void SetColors(List<Color> v) { cols = v.ToArray(); }
         public void SetColors(List<Color32> v) { colors32 = v.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv0 = v.ToArray(); else if (channel == 1) uv1 = v.ToArray(); }
-        public void GetVertices(List<Vector3> v) { v.Clear(); v.AddRange(verts); }
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout) { verts = new Vector3[0]; norms = new Vector3[0]; uv0 = new Vector2[0]; uv1 = new Vector2[0]; cols = new Color[0]; tans = new Vector4[0]; subs = new List<int[]> { new int[0] }; bounds = new Bounds(); }
         public void RecalculateBounds()
@@ -75,10 +69,7 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             norms = n;
         }
-        public void RecalculateTangents() { tans = new Vector4[verts.Length]; }
-        public void MarkDynamic() { }
         public void Optimize() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
         internal override Object CloneAsset() { var m = (Mesh)base.CloneAsset(); m.owner = null; m.subs = subs.Select(s => (int[])s.Clone()).ToList(); return m; }
         internal Mesh Copy(string newName) { var m = (Mesh)CloneAsset(); m.name = newName; return m; }
     }
@@ -100,9 +91,7 @@ namespace UnityEngine
         public bool enabled { get { return on; } set { on = value; } }
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
-        public bool useLightProbes = true;
-        public int sortingOrder, sortingLayerID, lightmapIndex = -1;
-        public string sortingLayerName = "Default";
+        public int sortingOrder;
         public bool castShadows { get { return shadowCastingMode != Rendering.ShadowCastingMode.Off; } set { shadowCastingMode = value ? Rendering.ShadowCastingMode.On : Rendering.ShadowCastingMode.Off; } }
         public bool isVisible { get { return on && gameObject.activeInHierarchy; } }
 
@@ -150,16 +139,6 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh;
-        public Transform rootBone;
-        public Transform[] bones = new Transform[0];
-        public bool updateWhenOffscreen;
-        internal override Bounds? LocalBounds() { return sharedMesh != null ? sharedMesh.bounds : (Bounds?)null; }
-        public void BakeMesh(Mesh m) { m.vertices = sharedMesh.vertices; m.triangles = sharedMesh.triangles; }
-    }
-
     public class LineRenderer : Renderer
     {
         public Vector3[] points = new Vector3[2];
@@ -167,11 +146,8 @@ namespace UnityEngine
         public float startWidth = 1, endWidth = 1;
         public Color startColor = Color.white, endColor = Color.white;
         public int positionCount { get { return points.Length; } set { Array.Resize(ref points, Math.Max(0, value)); } }
-        public int numPositions { get { return positionCount; } set { positionCount = value; } }
         public void SetVertexCount(int n) { positionCount = n; }
         public void SetPosition(int i, Vector3 p) { points[i] = p; }
-        public Vector3 GetPosition(int i) { return points[i]; }
-        public void SetPositions(Vector3[] p) { for (int i = 0; i < p.Length && i < points.Length; i++) points[i] = p[i]; }
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
         public override Bounds bounds
@@ -187,21 +163,13 @@ namespace UnityEngine
         }
     }
 
-    public class TrailRenderer : Renderer
-    {
-        public float time = 5, startWidth = 1, endWidth = 1;
-        public bool autodestruct;
-        public void Clear() { }
-    }
-
     public sealed class TextMesh : Component
     {
         public string text = "";
         public Color color = Color.white;
         public int fontSize;
-        public float characterSize = 1, lineSpacing = 1, offsetZ;
-        public TextAlignment alignment;
-        public bool richText = true;
+        public float characterSize = 1;
+        public TextAnchor anchor;
     }
 
     public sealed class Skybox : Behaviour
@@ -212,12 +180,6 @@ namespace UnityEngine
     public sealed class Gizmos
     {
         public static Color color = Color.white;
-        public static Matrix4x4 matrix = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 dir) { }
-        public static void DrawSphere(Vector3 c, float r) { }
-        public static void DrawWireSphere(Vector3 c, float r) { }
-        public static void DrawCube(Vector3 c, Vector3 s) { }
-        public static void DrawWireCube(Vector3 c, Vector3 s) { }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, CollidedSides = 1, Above = 2, CollidedAbove = 2, Below = 4, CollidedBelow = 4 }
     public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
@@ -64,7 +63,8 @@ namespace UnityEngine
             return r;
         }
 
-        // Trigger contacts: pairs of a trigger and a collider on a Rigidbody or CharacterController whose world bounds overlap.
+        // Non-Unity: sends OnTriggerEnter/Exit for pairs of a trigger and a collider on a Rigidbody or CharacterController
+        // whose world bounds start/stop overlapping. Called by CharacterController.Move and once a frame by the loop.
         static readonly Dictionary<long, Collider[]> contacts = new Dictionary<long, Collider[]>();
         static Physics() { Engine.Resetting += contacts.Clear; }
         public static void Step()
@@ -211,8 +211,7 @@ namespace UnityEngine
     public class CharacterController : Collider
     {
         public Vector3 center, velocity;
-        public float radius = 0.5f, height = 2, slopeLimit = 45, stepOffset = 0.3f, skinWidth = 0.08f, minMoveDistance;
-        public bool detectCollisions = true;
+        public float radius = 0.5f, height = 2, slopeLimit = 45, stepOffset = 0.3f, skinWidth = 0.08f;
         public bool isGrounded { get; private set; }
         public CollisionFlags collisionFlags { get; private set; }
         internal override Bounds LocalBox() { return new Bounds(center, new Vector3(radius * 2, Mathf.Max(height, radius * 2), radius * 2)); }
@@ -251,19 +250,13 @@ namespace UnityEngine
     // Plain state: nothing is simulated.
     public class Rigidbody : Component
     {
-        public Vector3 velocity, angularVelocity, centerOfMass;
-        public float mass = 1, drag, angularDrag = 0.05f;
-        public bool useGravity = true, isKinematic, freezeRotation, detectCollisions = true;
+        public Vector3 velocity;
+        public float mass = 1;
+        public bool useGravity = true, isKinematic;
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
         public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
         public void AddForce(Vector3 f, ForceMode mode) { velocity += mode == ForceMode.VelocityChange ? f : mode == ForceMode.Impulse ? f / mass : f / (mode == ForceMode.Force ? mass : 1) * Time.fixedDeltaTime; }
-        public void AddTorque(Vector3 t) { angularVelocity += t / mass * Time.fixedDeltaTime; }
         public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
-        public void Sleep() { velocity = angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
-        public bool IsSleeping() { return velocity == Vector3.zero; }
     }
 
     public sealed class NavMeshPath
@@ -275,9 +268,8 @@ namespace UnityEngine
 
     public struct NavMeshHit
     {
-        public Vector3 position, normal;
+        public Vector3 position;
         public float distance;
-        public int mask;
         public bool hit;
     }
 
@@ -291,7 +283,7 @@ namespace UnityEngine
         }
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, mask = areaMask, hit = true }; return true;
+            hit = new NavMeshHit { position = sourcePosition, hit = true }; return true;
         }
     }
 }
