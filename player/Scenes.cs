@@ -29,6 +29,9 @@ public static partial class Scenes
         return Engine.MakeAsset(go);
     }
 
+    /// <summary>Whether the scene's clients may look for their servers by UDP broadcast (a test in a private network namespace sets it).</summary>
+    public static bool Discovery;
+
     public static void Build(string name)
     {
         int i;
@@ -45,6 +48,12 @@ public static partial class Scenes
         }
         var built = roots;
         roots = null;
+        // No discovery broadcast leaves the machine: only a test inside its own network namespace turns it on.
+        foreach (var r in built)
+        {
+            foreach (var c in r.GetComponentsInChildren(Scripts.GetType("ARDIServer"), true)) Set(c, "Passive", !Discovery);
+            foreach (var c in r.GetComponentsInChildren(Scripts.GetType("ARCCCollaboration"), true)) Set(c, "DisableAutoscan", !Discovery);
+        }
         foreach (var r in built) r.SetActive(true);
     }
 
@@ -90,13 +99,18 @@ public static partial class Scenes
         var m = target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
         if (m == null) { Debug.LogError("No method " + method + " on " + target.GetType().Name); return; }
         if (m.GetParameters().Length == 0) e.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, m));
-        else e.AddListener(() => m.Invoke(target, new[] { arg }));
+        else e.AddListener(new Call { Target = target, Method = m, Arg = arg }.Run);
     }
+
+    /// <summary>A listener with an argument, as a scene stores it: Instantiate copies it and points it at the copy's component.</summary>
+    [Serializable]
+    class Call { public Component Target; public MethodInfo Method; public object Arg; public void Run() { Method.Invoke(Target, new[] { Arg }); } }
 
     /// <summary>Adds the script named; null when that class is not in the build.</summary>
     public static Component Add(GameObject go, string type)
     {
-        var t = Scripts.GetType(type) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + type) ?? typeof(GameObject).Assembly.GetType("UnityEngine.UI." + type);
+        var t = Scripts.GetType(type) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + type) ?? typeof(GameObject).Assembly.GetType("UnityEngine.UI." + type)
+            ?? typeof(GameObject).Assembly.GetType("UnityEngine.EventSystems." + type);
         if (t == null) return null;
         return go.GetComponent(t) ?? go.AddComponent(t);
     }
@@ -147,6 +161,7 @@ public static partial class Scenes
         v.Canvas = UI("Canvas", null, "Canvas", "CanvasScaler", "GraphicRaycaster");
         ((RectTransform)v.Canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         Obj("EventSystem", null, "EventSystem");
-        Connection(v); LiveValues(v); Environment(v); DisplayModes(v); Selection(v); CameraAndTours(v); History(v); Collaboration(v);
+        // Selection and DisplayModes hang their panels on the side menu that CameraAndTours makes.
+        Connection(v); LiveValues(v); Environment(v); CameraAndTours(v); Selection(v); DisplayModes(v); History(v); Collaboration(v);
     }
 }

@@ -580,6 +580,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		if (Status != HistorianStatus.live)
 		{
 			Status = HistorianStatus.live;
+			// Replies still on their way would otherwise take the properties over again.
+			StopAllCoroutines();
+			AwaitingLoad = Loading = Updating = BufferingComparison = false;
+			LoadingRoutine = BufferRoutine = null;
 			Cooldown();
 		}
 	}
@@ -703,7 +707,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				
 
 				CompareRequestStart = ComparisonBase;
-				CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart-RequestEnd).TotalSeconds);
+				CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd-RequestStart).TotalSeconds);
 
 					if (CompLoading != null)
 					{
@@ -742,7 +746,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				{
 
 					CompareRequestStart = ComparisonBase;
-					CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+					CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
 
 					if (CompLoading != null)
 					{
@@ -807,7 +811,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 			{
 
 				CompareRequestStart = ComparisonBase;
-				CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+				CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
 
 				if (CompLoading != null)
 				{
@@ -1397,7 +1401,12 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		Debug.LogWarning("Disabling Comparison!");
 		Comparison = false;
 		ComparisonStream = null;
+		// The loaded values are shown again, since FetchInstant does not reload an unchanged window.
+		PrimaryStream.Resync(CurrentViewTime);
+		Settled = false;
 		ComparisonStatus = HistorianStatus.waiting;
+		// A live comparison goes back to plain live values.
+		if (Status == HistorianStatus.livecomparison) { Status = HistorianStatus.live; Src.ReleaseHistoryStream(); }
 		if (Status != HistorianStatus.live) { FetchInstant(); }
 		DisplayModeBase DBM2 = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		DBM2.Differential = false;
@@ -2347,8 +2356,8 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
 		BufferingComparison = false;
 		FirstCallCmp = false;
-		Updating = false;
-		Loading = false;
+		// The primary flags are left to ProcessHistory while its own reply is still to come.
+		if (LoadingRoutine == null && BufferRoutine == null) { Updating = false; Loading = false; }
 		Settled = true;
 
 		// When playback is stopped, the current cursor is applied straight away so the loaded

@@ -582,7 +582,7 @@ public class AppearanceEditor : MonoBehaviour
 
 		// Textures apply only if G still exists. A model swapped mid-download sends them to the
 		// new object.
-		if (string.IsNullOrEmpty(www.error)) 
+		if (string.IsNullOrEmpty(www.error) && G != null) 
 		{
 			MeshRenderer[] Rens = G.GetComponentsInChildren<MeshRenderer>();
 			foreach(MeshRenderer R in Rens) 
@@ -598,7 +598,7 @@ public class AppearanceEditor : MonoBehaviour
 		WWW www = new WWW("http://" + ServerName + "/media/models/skins/surface/" + ID.ToString() + ".png");
 		yield return www;
 		
-		if (string.IsNullOrEmpty(www.error)) 
+		if (string.IsNullOrEmpty(www.error) && G != null) 
 		{
 			MeshRenderer[] Rens = G.GetComponentsInChildren<MeshRenderer>();
 			foreach(MeshRenderer R in Rens) 

@@ -51,7 +51,7 @@ public class AssetBrowser : UITransition
 			GameObject B = Instantiate(AssetButton);
 			B.transform.SetParent(AssetList.transform, false);
 			B.transform.localPosition += new Vector3(0, -Cnt * 46, 0);
-			B.GetComponentInChildren<Text>().text = Names[ID];
+			B.GetComponentInChildren<Text>(true).text = Names[ID];
 			UIAssetButton UB = B.GetComponent<UIAssetButton>();
 			UB.ARDIID = ID;
 			UB.Builder = Builder;

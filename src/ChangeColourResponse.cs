@@ -11,6 +11,7 @@ public class ChangeColourResponse : MonoBehaviour, ISharedPropertyUser {
     
     void Start() {
         Prop=InteractionSystem.Depend(gameObject,this,Property);
+        if (Prop!=null) PropertyUpdated();
     }
     
     /// <summary>

@@ -161,7 +161,8 @@ public class ConnectionEditor : MonoBehaviour {
 		}
 		if (State == CurrentState.ChooseStartPoint) {
 			// Check for click
-			if (Input.GetMouseButtonDown (0)) {
+			// Clicks on the wizard's box belong to its buttons.
+			if (Input.GetMouseButtonDown (0) && ControlSystem.BlockoutTest (new Vector2 (Input.mousePosition.x, Screen.height - Input.mousePosition.y))) {
 				Ray R = Camera.main.ScreenPointToRay (new Vector3 (Input.mousePosition.x, Input.mousePosition.y, 0));
 				
 				RaycastHit Hit = new RaycastHit ();
@@ -200,7 +201,8 @@ public class ConnectionEditor : MonoBehaviour {
 		if (State == CurrentState.ChooseEndPoint) {
 
 			// Check for click
-			if (Input.GetMouseButtonDown (0)) {
+			// Clicks on the wizard's box belong to its buttons.
+			if (Input.GetMouseButtonDown (0) && ControlSystem.BlockoutTest (new Vector2 (Input.mousePosition.x, Screen.height - Input.mousePosition.y))) {
 				Ray R = Camera.main.ScreenPointToRay (new Vector3 (Input.mousePosition.x, Input.mousePosition.y, 0));
 				
 				RaycastHit Hit = new RaycastHit ();
@@ -1073,7 +1075,7 @@ public class ConnectionEditor : MonoBehaviour {
 			if (GUI.Button (new Rect (15, Y, TargetWidth, 25), "Cancel")) {
 				Completed (true);
 			}
-			ControlSystem.BlockoutRect(new Rect(10, 10, 120, 60));
+			ControlSystem.BlockoutRect(new Rect(10, 10, BoxWidth, BoxHeight));
 		}
 
 
@@ -1152,7 +1154,7 @@ public class ConnectionEditor : MonoBehaviour {
 				State = CurrentState.Inactive;
 			}
 
-			ControlSystem.BlockoutRect(new Rect(10, 10, 120, 60));
+			ControlSystem.BlockoutRect(new Rect(10, 10, BoxWidth, BoxHeight));
 		}
 		if(State == CurrentState.Drawing)
 		{

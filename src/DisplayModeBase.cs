@@ -462,6 +462,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			{
 				ManMinScale = 0;
 				ManMaxScale = 1;
+				ManualScaleReset = true;
 				Locked = false;
 			}
 			string SelKey = "LockButton";
@@ -1186,6 +1187,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					if(ActiveMode == null)
 					{
 						BackupNeeded = true;
+						Escapable.AddEscapable(this,true);
 					}
 					else BackupNeeded = false;
 					ActiveMode = M;
@@ -1210,6 +1212,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					ModeName = "None";
 					OldModeName = ModeName;
 					Legend.gameObject.SetActive(false);
+					Escapable.RemoveEscapable(this);
 				}
 			}
 		}

@@ -93,12 +93,11 @@ public class DynamicPath : MonoBehaviour, INonTrivialHistory, ISharedPropertyUse
 	{
 		for (int i = 0; i < Points.Count; i++)
 		{
-			// Points must be in ascending Percentage order; the first point above P is the one
-			// used.
-			if (Points[ i ].Percentage > P)
+			// Points must be in ascending Percentage order; the segment used runs from the last
+			// point at or below P to the next one (from the first point when P is below all).
+			if (i == (Points.Count - 1) || Points[ i + 1 ].Percentage > P)
 			{
-				// Past the second-to-last point the object sits on the last point without
-				// interpolation.
+				// At or past the last point the object sits on it without interpolation.
 				if (i == (Points.Count - 1))
 				{
 					Vector3 B = Vector3.zero;
@@ -113,9 +112,8 @@ public class DynamicPath : MonoBehaviour, INonTrivialHistory, ISharedPropertyUse
 					break;
 				}
 				
-				// Uses the field Perc, not P; e.g. points at 0.2 and 0.6 with Perc 0.5 give 1 -
-				// 0.3/0.4 = 0.25.
-				float diff = 1 - (Points[ i ].Percentage - Perc) / (Points[ i + 1 ].Percentage - Points[ i ].Percentage);
+				// e.g. points at 0.2 and 0.6 with P 0.5 give 0.3/0.4 = 0.75.
+				float diff = (P - Points[ i ].Percentage) / (Points[ i + 1 ].Percentage - Points[ i ].Percentage);
 				
 				if (Points[ i ].RelativeTo != null && Points[ i + 1 ].RelativeTo != null)
 				{
@@ -163,14 +161,12 @@ public class DynamicPath : MonoBehaviour, INonTrivialHistory, ISharedPropertyUse
 
 	private Vector3 GetPosition(float P)
 	{
-		for (int i = 0; i < Points.Count; i++)
+		for (int i = 0; i < Points.Count - 1; i++)
 		{
-			// Unlike SetPosition, this uses the first point below P and adds RelativeTo positions
-			// without rotation, so the trail may differ from the live path.
-			if (Points[ i ].Percentage < P)
+			// The same segment and RelativeTo placement as SetPosition; beyond the last point the
+			// final segment ends on it.
+			if (Points[ i + 1 ].Percentage > P || i == Points.Count - 2)
 			{
-				// Needs a following point; a P above the last point's percentage reads past the
-				// end of the list.
 				float diff = (P - Points[ i ].Percentage) / (Points[ i + 1 ].Percentage - Points[ i ].Percentage);
 				
 
@@ -179,12 +175,12 @@ public class DynamicPath : MonoBehaviour, INonTrivialHistory, ISharedPropertyUse
 
 				if (Points[ i ].RelativeTo != null)
 				{
-					A += Points[ i ].RelativeTo.transform.position;
+					A = Points[ i ].RelativeTo.transform.position + Points[ i ].RelativeTo.transform.TransformVector(A);
 				}
 				
 				if (Points[ i + 1 ].RelativeTo != null)
 				{
-					B += Points[ i + 1 ].RelativeTo.transform.position;
+					B = Points[ i + 1 ].RelativeTo.transform.position + Points[ i + 1 ].RelativeTo.transform.TransformVector(B);
 				}
 				
 				return Vector3.Lerp(A, B, diff);

@@ -24,7 +24,7 @@ public class EnvOnlyBuild : MonoBehaviour
 
     void Start()
     {
-        Levels = 1;
+        InitialTotal = Levels = 1;
     }
 
     /// <summary>
@@ -120,8 +120,7 @@ public class EnvOnlyBuild : MonoBehaviour
             }
             else
             {
-                // Progress is the share of levels already loaded. InitialTotal is never assigned,
-                // so it stays 0.
+                // Progress is the share of levels already loaded.
                 float Amount = 1 - ((float)Levels / InitialTotal);
 
                 GUI.Box(new Rect(20, Screen.height / 2 - 30, (Screen.width - 40) * Amount, 60), string.Empty);

@@ -31,7 +31,7 @@ public class FilterUI : MonoBehaviour
 				Identity I = FD._asset != null ? FD._asset.GetComponent<Identity>() : null;
 				Label = FD._relationship + " of " + (I != null ? I.Name : FD.Key);
 			}
-			Row.GetComponentInChildren<Text>().text = Label;
+			Row.GetComponentInChildren<Text>(true).text = Label;
 			Row.SetActive(true);
 			Rows.Add(Row);
 		}

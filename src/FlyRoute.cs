@@ -61,7 +61,8 @@ public class FlyRoute : MonoBehaviour
         Mover.position += Step;
         if (Step.sqrMagnitude > 0f) ControlSystem.LookAt(Cam.position + Step);
 
-        if ((Goal - Cam.position).magnitude < 0.01f)
+        // Arrival is judged across the ground: a walker's controller keeps its own height.
+        if (new Vector2(Goal.x - Cam.position.x, Goal.z - Cam.position.z).magnitude < 0.01f)
         {
             Next++;
             if (Next >= Points.Count)

@@ -904,6 +904,7 @@ public class FullEnvBuild : MonoBehaviour
 				Identity I = G.AddComponent<Identity>();
 				I.Name = Name;
 				I.ARDIID = Index;
+				I.Searchable = true;
 				Temp = LoadingDoc.GetElementsByTagName("description")[0];
 				I.Description = Temp.InnerText;
 				XmlNode ExtraIdentity = null;

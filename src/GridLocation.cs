@@ -73,8 +73,7 @@ public class GridLocation : MonoBehaviour, IVirtualProperty {
 
 
     /// <summary>
-    /// Distances are taken in the horizontal plane, but the asset's own Y is kept, so height above
-    /// the grid plane also adds to the distance.
+    /// Distances are taken in the horizontal plane.
     /// </summary>
     public VProp[] GetVProperty(GameObject G, int ID) {
 		VProp [] VP = new VProp[2];
@@ -86,9 +85,10 @@ public class GridLocation : MonoBehaviour, IVirtualProperty {
 		Ray R = new Ray( new Vector3( GC.Corner.x, 0, GC.Corner.y), ( new Vector3( GC.XAxisPoint.x, 0, GC.XAxisPoint.y) - new Vector3( GC.Corner.x, 0, GC.Corner.y)).normalized);
 		// The distance from the X axis line is the position along the Y direction, and the other
 		// way round.
-		float XAXisDistance = DistanceToLine( R, G.transform.position);
+		Vector3 P = Vector3.Scale(G.transform.position, new Vector3(1, 0, 1));
+		float XAXisDistance = DistanceToLine( R, P);
 		R = new Ray( new Vector3( GC.Corner.x, 0, GC.Corner.y), ( new Vector3( GC.YAxisPoint.x, 0, GC.YAxisPoint.y) - new Vector3( GC.Corner.x, 0, GC.Corner.y)).normalized);
-		float YAXisDistance = DistanceToLine( R, G.transform.position);
+		float YAXisDistance = DistanceToLine( R, P);
 		
 		Debug.Log("Distance Between X-Axis Line & " + G.transform.name + " = " + XAXisDistance);
 		

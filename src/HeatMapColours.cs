@@ -57,9 +57,9 @@ public class HeatMapColours : DisplayComplexData
 
     void Start()
     {
-        // Colours come from the main camera's DisplayModeBase, which must be present before the
-        // first Update.
-        DM = Camera.main.GetComponent<DisplayModeBase>();
+        // Colours come from the core's DisplayModeBase, which must be present before the first
+        // Update.
+        DM = DataCore.GetCore().GetComponent<DisplayModeBase>();
 
         MeshFilter MF = GetComponent<MeshFilter>();
         Msh = MF.mesh;

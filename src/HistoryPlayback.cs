@@ -154,8 +154,9 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
         // only repeats the pause.
         if(Mode == HistorianMode.waiting) Warmup();
 
-        // Registers so that Escape can stop playback. Escaped removes the registration again.
-        Escapable.AddEscapable(this, true);
+        // Registers so that Escape can stop playback. Escaped removes the registration again; an
+        // earlier registration is dropped, not escaped, so a new range does not stop playback.
+        Escapable.AddEscapable(this, false);
         Debug.LogError("Range Has Changed: Going Into Buffering State");
         Mode = HistorianMode.buffering;
 
@@ -604,6 +605,8 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 
             if (!BufferingComparison)
             {
+                // Cleared only here, so the load is taken up once comparison data has arrived too.
+                AwaitingLoad = false;
                 Mode = HistorianMode.playback;
                 CurrentViewTime = RequestStart;
 
@@ -636,8 +639,6 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
             {
                 Debug.LogWarning("Still Loading Comparison Data?");
             }
-
-            AwaitingLoad = false;
         }
 
         // Go Through Each Primary Stream, Animating
@@ -685,8 +686,8 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                 RequestNextSegment();
             }
 
-            // Update Non Trivial and Comparison
-            if (DR.Comparison) UpdateNonTrivialComparisons();
+            // Update Non Trivial and Comparison, once comparison data has arrived
+            if (DR.Comparison && ComparisonMap != null) UpdateNonTrivialComparisons();
 
             Settled = true;
 
@@ -823,7 +824,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
         WWWForm Frm = null;
 
         // Get Server
-        string url = Srv.WebServerURL + ":" + Srv.WebPortNumber + "/api/gethistorybulk.php";
+        string url = Srv.WebURL + "/api/gethistorybulk.php";
         if (url.ToLower().IndexOf("http") == -1) url = "http://" + url;
 
         // Build Source List
@@ -915,8 +916,8 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                     {
                         float f = float.Parse(Inst[2]);
                         // Both fields must parse or the first sample is skipped, but the point is
-                        // still registered.
-                        HP.Values.Add(new HistoryPoint.HistoryValue(DateTime.Parse(Inst[0]), float.Parse(Inst[2])));
+                        // still registered. A float sample, so Trim can interpolate it.
+                        HP.Values.Add(new HistoryPoint.HistoryValueFloat(DateTime.Parse(Inst[0]), float.Parse(Inst[2])));
                     }
                     catch (Exception e)
                     {
@@ -1021,11 +1022,10 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
             return;
         }
 
-        CleanupNonTrivial();
-        // The displays are cancelled first, and then reloaded only when the cursor left the
-        // fetched window.
+        // The displays are cancelled and reloaded only when the cursor left the fetched window.
         if (CurrentViewTime > NTParams.To || CurrentViewTime < NTParams.From)
         {
+            CleanupNonTrivial();
             LoadNonTrivial();
             return;
         }
@@ -1711,8 +1711,8 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 
         public float GetMinHistoryRate()
         {
-            // If every point has fewer than two samples this stays at 999999, which makes Update's
-            // SampleWidth very large.
+            // If every point has fewer than two samples there is no rate, and 0 leaves Update's
+            // SampleWidth at its 15 s minimum.
             float MinSeconds = 999999f;
             foreach (HistoryPoint HP in Points)
             {
@@ -1723,7 +1723,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                 }
             }
 
-            return MinSeconds;
+            return MinSeconds == 999999f ? 0 : MinSeconds;
         }
     }
 

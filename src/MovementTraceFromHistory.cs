@@ -16,7 +16,8 @@ public class MovementTraceFromHistory : MonoBehaviour
 	/// </summary>
 	public Vector3 TrackStart = Vector3.zero;
 	/// <summary>
-	/// Moves the recorded positions, e.g. from the tracked object's pivot toward its middle.
+	/// Half the tracked object's size: the beacon is scaled to it. Zero or less (an object without
+	/// renderers) leaves the beacon and the tube at their own size.
 	/// </summary>
 	public Vector3 Offset = Vector3.zero;
 	/// <summary>
@@ -78,7 +79,7 @@ public class MovementTraceFromHistory : MonoBehaviour
 		foreach (Record R in Records)
 		{
 			TracePoint P = new TracePoint();
-			P.Position = R.Position + Offset;
+			P.Position = R.Position;
 			P.TimeOffset = (float)(R.Stamp - Records[0].Stamp).TotalSeconds;
 			Points.Add(P);
 		}
@@ -100,9 +101,6 @@ public class MovementTraceFromHistory : MonoBehaviour
 		Rend = Base.AddComponent<MeshRenderer>();
 		if (TrailMaterial != null)
 			Rend.material = TrailMaterial;
-
-		// Offset and Scaling are set after the first Regenerate, so the points are rebuilt here.
-		Regenerate();
 	}
 
 	void Update()
@@ -153,7 +151,11 @@ public class MovementTraceFromHistory : MonoBehaviour
 			Beacon.transform.parent = Base.transform;
 		}
 		if (Beacon != null)
+		{
 			Beacon.transform.position = Points[Last].Position + TrackStart;
+			if (Offset.x > 0)
+				Beacon.transform.localScale = Offset * 2;
+		}
 
 		Mesh M = Filt.mesh;
 		M.Clear();
@@ -176,7 +178,7 @@ public class MovementTraceFromHistory : MonoBehaviour
 			Direction = LastDirection;
 		LastDirection = Direction;
 		Vector3 Up = Mathf.Abs(Vector3.Dot(Direction.normalized, Vector3.up)) > 0.99f ? Vector3.forward : Vector3.up;
-		Matrix4x4 M4 = Matrix4x4.TRS(Centre + TrackStart, Quaternion.LookRotation(Direction, Up), new Vector3(Scaling, Scaling, 1));
+		Matrix4x4 M4 = Matrix4x4.TRS(Centre + TrackStart, Quaternion.LookRotation(Direction, Up), Offset.x > 0 ? new Vector3(Scaling, Scaling, 1) : Vector3.one);
 
 		int Current = VL.Count;
 		for (int c = 0; c < 4; c++)

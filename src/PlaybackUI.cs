@@ -241,7 +241,8 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
   					  HistoryB.Begin ();
   					  DisplayModeBase DMB = GetComponent<DisplayModeBase>();
   					  DMB.Differential = true;
-  					  Escapable.AddEscapable (this as EscapableAction, true);
+  					  // A second entry, so Escape leaves B first; re-adding with KillExisting would escape at once.
+  					  Escapable.AddEscapable (this as EscapableAction, "differential");
   				      
   				    }
   				  }

@@ -170,6 +170,8 @@ public class PropertyDisplay : MonoBehaviour {
 
 	public void Start()
 	{
+		// The toggle buttons reach the display through Instance, which was set only by RegisterAs.
+		Instance = this;
 		Init();
 	}
 	

@@ -30,7 +30,7 @@ public class RelationshipList : MonoBehaviour
 			Row.GetComponent<RelModeButton>().Target = RT.Target;
 			Identity I = RT.Target.GetComponent<Identity>();
 			string Label = I != null ? I.Name : RT.Target.name;
-			Text T = Row.GetComponentInChildren<Text>();
+			Text T = Row.GetComponentInChildren<Text>(true);
 			foreach (RelDetail D in RD.Relationships)
 			{
 				if (D.Name != RT.Relationship)

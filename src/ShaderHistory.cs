@@ -68,11 +68,12 @@ public class ShaderHistory : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// On first use it snapshots the original shaders as key 0 before pushing S. Throws if the
-	/// object has no MeshRenderer.
+	/// On first use it snapshots the original shaders as key 0 before pushing S. A part without a
+	/// MeshRenderer (e.g. a camera point) is left alone.
 	/// </summary>
 	public void ApplyShader(Shader S,int Key) {
 		MeshRenderer MR = this.gameObject.GetComponent<MeshRenderer>();
+		if (MR == null) return;
 		
 		if (Shaders.Count == 0) {
 			Shader[] Orig = new Shader[MR.materials.Length];

@@ -567,13 +567,13 @@ public class TimeControlUI : MonoBehaviour
         {
             PlayButton.sprite = PlaySprite;
 
+            // In range mode the indicator keeps the span that CommitRange showed.
             if (ARDIPlaybackEngine.Mode != ARDIHistoryPlayback.HistorianMode.range)
             {
                 SpeedUpButton.interactable = false;
                 SlowDownButton.interactable = false;
+                SpeedIndicator.text = "Paused";
             }
-
-            SpeedIndicator.text = "Paused";
         }
 
         // The state text starts with '.' only while the main engine is requesting, downloading or
@@ -829,9 +829,8 @@ public class TimeControlUI : MonoBehaviour
         YearButton.GetComponent<Text>().text = Start.Year.ToString();
         MonthButton.GetComponent<Text>().text = Months[Start.Month];
 
-        // Number of days in the month, e.g. 30 for April, since End is the last day and both ends
-        // count.
-        int Days = (int)End.Subtract(Start).TotalDays + 1;
+        // Number of days in the month, e.g. 30 for April.
+        int Days = DateTime.DaysInMonth(Start.Year, Start.Month);
 
         if (Start.Minute < 10)
             TimeText.text = Start.Hour + ":0" + Start.Minute;
@@ -886,7 +885,7 @@ public class TimeControlUI : MonoBehaviour
 
 
         // Starts at Column = StartColumn - 1 so the first increment puts day 1 on StartColumn.
-        for (int i = 0; i <= Days; i++)
+        for (int i = 0; i < Days; i++)
         {
             Column++;
 
@@ -1194,7 +1193,7 @@ public class TimeControlUI : MonoBehaviour
         // fresh average, rather than changing speed.
         if (ARDIPlaybackEngine.Mode == ARDIHistoryPlayback.HistorianMode.range)
         {
-            CurrentDate = CurrentDate.AddSeconds(SpanLength);
+            CurrentDate = ARDIPlaybackEngine.CurrentViewTime.AddSeconds(SpanLength);
             ARDIPlaybackEngine.CurrentViewTime = CurrentDate;
             ARDIPlaybackEngine.FetchSpan((int)SpanLength, ARDIHistoryPlayback.RangeType.avg);
         }
@@ -1215,7 +1214,7 @@ public class TimeControlUI : MonoBehaviour
     {
         if (ARDIPlaybackEngine.Mode == ARDIHistoryPlayback.HistorianMode.range)
         {
-            CurrentDate = CurrentDate.AddSeconds(-SpanLength);
+            CurrentDate = ARDIPlaybackEngine.CurrentViewTime.AddSeconds(-SpanLength);
             ARDIPlaybackEngine.CurrentViewTime = CurrentDate;
             ARDIPlaybackEngine.FetchSpan((int)SpanLength, ARDIHistoryPlayback.RangeType.avg);
         }
@@ -1254,9 +1253,8 @@ public class TimeControlUI : MonoBehaviour
         TimeScroller.MinRange = Start;
         TimeScroller.MaxRange = End;
 
-        // "hh" is the 12-hour clock with no AM/PM, unlike the "HH" used elsewhere.
-        SpanTextA.text = "<b>" + TimeScroller.MinRange.ToString("hh:mm") + "</b> " + TimeScroller.MinRange.ToString("dd/MM/yyyy");
-        SpanTextB.text = "<b>" + TimeScroller.MaxRange.ToString("hh:mm") + "</b> " + TimeScroller.MaxRange.ToString("dd/MM/yyyy");
+        SpanTextA.text = "<b>" + TimeScroller.MinRange.ToString("HH:mm") + "</b> " + TimeScroller.MinRange.ToString("dd/MM/yyyy");
+        SpanTextB.text = "<b>" + TimeScroller.MaxRange.ToString("HH:mm") + "</b> " + TimeScroller.MaxRange.ToString("dd/MM/yyyy");
 
         if (ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.uninitilaised)
             ARDIPlaybackEngine.EnableHistorian();

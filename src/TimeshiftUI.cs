@@ -56,9 +56,10 @@ public class TimeshiftUI : MonoBehaviour {
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, Input.mousePosition, null, out localPoint);
 
 		// Maps the pointer's x across the slider width onto the recorded span; e.g. x at half the
-		// width over a one-hour span gives MinRange plus 1800 seconds.
+		// width over a one-hour span gives MinRange plus 1800 seconds. localPoint is pivot-relative,
+		// so it is measured from the rect's left edge.
 		double td = (MaxRange - MinRange).TotalSeconds;
-		float tt = ((localPoint.x / rt.rect.width) * (float)td);
+		float tt = (((localPoint.x - rt.rect.xMin) / rt.rect.width) * (float)td);
 
 		DateTime At = MinRange.AddSeconds(tt);
 
@@ -103,7 +104,7 @@ public class TimeshiftUI : MonoBehaviour {
 
 	public void Reset()
 	{
-		MinRange = DateTime.MinValue;
+		MinRange = DateTime.MaxValue;
 		MaxRange = DateTime.MinValue;
 	}
 

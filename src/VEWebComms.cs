@@ -138,7 +138,7 @@ public class VEWebComms : MonoBehaviour
 
         if (Tokens.Length > 1)
         {
-            Port = int.Parse(Tokens[1]);
+            Port = int.Parse(Tokens[1].Split('/')[0]);
         }
 
         // Only the first name applied while WebServerURL is empty triggers a connection.
@@ -172,7 +172,7 @@ public class VEWebComms : MonoBehaviour
 
         if (Tokens.Length > 1)
         {
-            Port = int.Parse(Tokens[1]);
+            Port = int.Parse(Tokens[1].Split('/')[0]);
         }
 
         if (AS.WebServerURL == string.Empty)

@@ -219,8 +219,8 @@ public class WebComms : MonoBehaviour
         // R=G=34/255 and B=238/255.
         Color C = HexToRGB(TmpS.ToUpper());
 
-        // This sets the paint only on the root renderer, not on every child renderer.
-        this.G.GetComponent<Renderer>().material.SetColor("_Paint", C);
+        foreach (MeshRenderer R in this.G.GetComponentsInChildren<MeshRenderer>())
+            R.material.SetColor("_Paint", C);
     }
 
      public string GetConnections()

@@ -45,7 +45,11 @@ namespace Server
                     case "/api/getobjmodel":
                     case "/api/getobjmodel.php":
                         Model M = Data.FindModel(R.Int("id"));
-                        return M == null ? Reply.NotFound() : Reply.Text(M.Text);
+                        if (M == null) return Reply.NotFound();
+                        // FBX text names its charset: the viewer's builders read it as text, the floor-plan builder as a bundle.
+                        Reply T = Reply.Text(M.Text);
+                        if (M.Text.StartsWith(";")) T.Type += "; charset=utf-8";
+                        return T;
                     case "/api/getenvmodel.php":
                         Asset Env = R.Site.Environment(R.Int("id"));
                         return Env == null ? Reply.NotFound() : Reply.Text(Env.Floor);
@@ -144,16 +148,19 @@ namespace Server
 
         #region Environment
 
-        /// <summary>Live points carry "@source:asset:property:current value" as the builders read it.</summary>
+        /// <summary>
+        /// Live points carry "@source:asset:property:current value" as the builders read it. The site's y axis runs
+        /// along the viewer's z axis (yup), as positions and the grid are placed.
+        /// </summary>
         Reply DeDetail(Request R)
         {
             double T = Now();
-            StringBuilder B = new StringBuilder("<environment" + A("id", R.Int("id", 1)) + ">");
+            StringBuilder B = new StringBuilder("<environment" + A("id", R.Int("id", 1)) + A("yup", 1) + ">");
             foreach (Asset As in R.Site.Scope(R.Int("id", 1)))
             {
                 B.Append("<asset" + A("id", As.ID) + A("name", As.Name) + (As.Model > 0 ? A("model", As.Model) : "") + A("colour", As.Colour) + A("skin", As.Skin));
                 if (As.Parent > 0) B.Append(A("relativeto", As.Parent));
-                if (As.Pos != null) B.Append(A("position", As.ServerPos) + A("rotation", Data.Join(As.Rot)) + A("scale", Data.Join(As.Scale)));
+                if (As.Pos != null) B.Append(A("position", As.ServerPos) + A("rotation", Data.Join(Data.EulerOf(As.Rot))) + A("scale", Data.Join(As.Scale)));
                 if (As.Offsets != null) B.Append(A("offsets", As.Offsets));
                 B.Append(">");
                 foreach (Point Pt in As.Points)
@@ -169,14 +176,14 @@ namespace Server
             return Reply.Xml(B.Append("</environment>").ToString());
         }
 
-        /// <summary>Positions here are in the client's frame (y up), as the floor-plan builder reads them.</summary>
+        /// <summary>Positions in the site frame: the floor-plan builder places assets under the floor, which it turns z up.</summary>
         Reply EnvDetail(Request R)
         {
             StringBuilder B = new StringBuilder("<environment" + A("id", R.Int("id", 1)) + ">");
             foreach (Asset As in R.Site.Scope(R.Int("id", 1)))
             {
                 if (As.Pos == null) continue;
-                B.Append("<asset" + A("id", As.ID) + A("name", As.Name) + (As.Model > 0 ? A("model", As.Model) : "") + A("position", As.UnityPos) + "/>");
+                B.Append("<asset" + A("id", As.ID) + A("name", As.Name) + (As.Model > 0 ? A("model", As.Model) : "") + A("position", As.ServerPos) + "/>");
             }
             return Reply.Xml(B.Append("</environment>").ToString());
         }
@@ -194,7 +201,7 @@ namespace Server
             double T = Now();
             StringBuilder B = new StringBuilder("<asset><id>" + As.ID + "</id><name>" + E(As.Name) + "</name><description>" + E(As.Description) + "</description>");
             B.Append("<EquipmentTag>" + E(As.Tag) + "</EquipmentTag><properties>");
-            if (As.Pos != null) B.Append(PropOf("LOCATION", As.UnityPos + "|" + Data.Join(As.Scale) + "|" + Data.Join(As.Rot)));
+            if (As.Pos != null) B.Append(PropOf("LOCATION", As.ServerPos + "|" + Data.Join(As.Scale) + "|" + Data.Join(As.Rot)));
             if (As.Model > 0) B.Append(PropOf("MODEL", "<modelid>" + As.Model + "</modelid><skinid>" + As.Skin + "</skinid><colour>#" + As.Colour + "</colour>"));
             foreach (Point Pt in As.Points)
             {
@@ -467,15 +474,15 @@ namespace Server
         }
 
         /// <summary>
-        /// The editor sends the server frame (x, y on plan, z up) with Euler angles; the placement tool sends the
-        /// client's frame (y up) with a quaternion.
+        /// Both send the server frame (x, y on plan, z up): the editor with Euler angles, the placement tool (which
+        /// places under the floor turned z up) with a quaternion.
         /// </summary>
         Reply SetLocation(Request R, bool ClientFrame)
         {
             Asset As = R.Site.Find(R.Int("id"));
             if (As == null) return Reply.NotFound();
             double[] V = Data.Vec(R.Get("position"));
-            As.Pos = ClientFrame ? new double[] { V[0], V[2], V[1] } : V;
+            As.Pos = V;
             if (R.Get("rotation") != "") As.Rot = ClientFrame ? Data.Vec(R.Get("rotation")) : Data.Euler(Data.Vec(R.Get("rotation")));
             if (R.Get("scale") != "") As.Scale = Data.Vec(R.Get("scale"));
             if (!ClientFrame) As.Offsets = R.Get("offsets") == "" ? null : R.Get("offsets");

@@ -121,6 +121,7 @@ namespace Server
         {
             HttpListener L = new HttpListener();
             L.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+            L.Prefixes.Add("http://localhost:" + Port + "/"); // clients that name this machine (WebPollUpdate)
             L.Start();
             Listeners.Add(L);
             Thread T = new Thread(() =>

@@ -130,8 +130,7 @@ namespace Server
         public List<XmlElement> Cameras = new List<XmlElement>(), Behaviours = new List<XmlElement>();
         public XmlElement Path, Binding;
 
-        /// <summary>Position in the client's frame (y up), "x,y,z".</summary>
-        public string UnityPos { get { return Data.F(Pos[0]) + "," + Data.F(Pos[2]) + "," + Data.F(Pos[1]); } }
+        /// <summary>Position in the site frame (x, y on the plan, z up), "x,y,z".</summary>
         public string ServerPos { get { return Pos == null ? "" : Data.F(Pos[0]) + "," + Data.F(Pos[1]) + "," + Data.F(Pos[2]); } }
     }
 
@@ -154,7 +153,10 @@ namespace Server
             return A != null && A.Floor != null ? A : Assets.Find(X => X.Floor != null);
         }
 
-        /// <summary>The asset and everything below it; for an environment, every asset but the environment itself.</summary>
+        /// <summary>
+        /// The asset, everything below it and the assets it is related to, as a build around it shows them; for an
+        /// environment, every asset but the environment itself.
+        /// </summary>
         public List<Asset> Scope(int ID)
         {
             Asset Root = Find(ID) ?? Environment(ID);
@@ -163,7 +165,8 @@ namespace Server
             if (Root.Floor == null) L.Add(Root);
             foreach (Asset A in Assets)
             {
-                if (A != Root && Under(A, Root)) L.Add(A);
+                bool Related = Relations.Exists(R => (R.From == Root.ID && R.To == A.ID) || (R.To == Root.ID && R.From == A.ID));
+                if (A != Root && (Under(A, Root) || Related)) L.Add(A);
             }
             return L;
         }
@@ -240,6 +243,16 @@ namespace Server
             double[] Qy = { 0, Math.Sin(E[1] * D), 0, Math.Cos(E[1] * D) };
             double[] Qz = { 0, 0, Math.Sin(E[2] * D), Math.Cos(E[2] * D) };
             return Mul(Mul(Qy, Qx), Qz);
+        }
+
+        /// <summary>Euler angles in degrees (z, then x, then y) of a quaternion: the inverse of Euler.</summary>
+        public static double[] EulerOf(double[] Q)
+        {
+            double X = Q[0], Y = Q[1], Z = Q[2], W = Q[3], R = 180 / Math.PI;
+            double[] E = { Math.Asin(Math.Max(-1, Math.Min(1, 2 * (W * X - Y * Z)))) * R, Math.Atan2(2 * (W * Y + X * Z), 1 - 2 * (X * X + Y * Y)) * R,
+                Math.Atan2(2 * (W * Z + X * Y), 1 - 2 * (X * X + Z * Z)) * R };
+            for (int i = 0; i < 3; i++) E[i] = Math.Round((E[i] + 360) % 360, 4);
+            return E;
         }
 
         static double[] Mul(double[] A, double[] B)

@@ -24,7 +24,7 @@ namespace UnityEngine
         public static void LoadLevel(int index) { LoadLevel(index >= 0 && index < levelNames.Length ? levelNames[index] : index.ToString()); }
         public static void Quit() { Engine.QuitRequested = true; }
         public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); }
-        public static void ExternalCall(string functionName, params object[] args) { Console.Out.WriteLine("ExternalCall: " + functionName + "(" + string.Join(", ", args.Select(a => Convert.ToString(a, CultureInfo.InvariantCulture))) + ")"); }
+        public static void ExternalCall(string functionName, params object[] args) { Log("ExternalCall: " + functionName + "(" + string.Join(", ", args.Select(a => Convert.ToString(a, CultureInfo.InvariantCulture))) + ")", LogType.Log); }
         public static void ExternalEval(string script) { Console.Out.WriteLine("ExternalEval: " + script); }
         public static bool isEditor { get { return false; } }
         public static bool isWebPlayer { get { return false; } }

@@ -50,6 +50,7 @@ namespace UnityEngine
             Physics.Step();
             Broadcast("Update");
             RunRoutines(Phase.Update);
+            Animation.FireEvents();
             foreach (var inv in invokes.ToArray())
             {
                 if (inv.at > Time.time || !invokes.Contains(inv)) continue;
@@ -64,7 +65,7 @@ namespace UnityEngine
             RunRoutines(Phase.EndOfFrame);
             foreach (var d in doomed.ToArray()) if (d.Value <= Time.time) { doomed.Remove(d); d.Key.DestroyNow(); }
             if (pendingScene != null) { var s = pendingScene; pendingScene = null; LoadScene(s); }
-            if (QuitRequested && !quitSent) { quitSent = true; foreach (var mb in behaviours.ToArray()) if (mb.awoken && !mb.destroyed) Call(mb, "OnApplicationQuit", null, false); }
+            if (QuitRequested && !quitSent) { quitSent = true; foreach (var mb in behaviours.ToArray()) if (mb.awoken && !mb.destroyed) Call(mb, "OnApplicationQuit", null, false); DestroyAll(); }
             Input.EndFrame();
         }
 
@@ -76,6 +77,7 @@ namespace UnityEngine
         // Clears every object and all engine state, so that one process can run many scenes.
         public static void Reset()
         {
+            DestroyAll();
             foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); behaviours.Clear(); routines.Clear(); doomed.Clear(); invokes.Clear();
             pendingScene = null; QuitRequested = quitSent = false; fixedAcc = 0; lastClock = clock.Elapsed.TotalSeconds;
@@ -83,6 +85,9 @@ namespace UnityEngine
             Application.loadedLevelName = ""; Application.loadedLevel = 0;
             Resetting?.Invoke();
         }
+
+        // As quitting or unloading does in Unity: every object goes, with OnDisable and OnDestroy (scripts stop their threads there).
+        static void DestroyAll() { foreach (var go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null) go.DestroyNow(); }
 
         // Unloads the current scene (objects not kept by DontDestroyOnLoad) and builds the named one at once.
         public static void LoadScene(string name)
@@ -188,7 +193,7 @@ namespace UnityEngine
         internal static void StopCoroutines(MonoBehaviour mb, object which)
         {
             foreach (var co in routines.ToArray())
-                if (co.owner == (object)mb && (which == null || which == co || which == co.root || which as string == co.method)) Finish(co);
+                if (co.owner == (object)mb && (which == null || which == co || which == co.root || (which is string && (string)which == co.method))) Finish(co);
         }
 
         internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float repeat) { invokes.Add(new Invocation { mb = mb, method = method, at = Time.time + delay, repeat = repeat }); }

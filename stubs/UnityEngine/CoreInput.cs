@@ -50,7 +50,8 @@ namespace UnityEngine
         public static void Hold(KeyCode k) { Feed(() => { if (held.Add(k)) down.Add(k); }); }
         public static void Release(KeyCode k) { Feed(() => { if (held.Remove(k)) up.Add(k); }); }
         public static void SetMouse(float x, float y) { Feed(() => mouse = new Vector3(x, y, 0)); }
-        public static void Click(float x, float y, int button) { SetMouse(x, y); Press(KeyCode.Mouse0 + button); }
+        // A click lands where the pointer already rests: no mouse movement in the click's frame.
+        public static void Click(float x, float y, int button) { Feed(() => mouse = lastMouse = new Vector3(x, y, 0)); Press(KeyCode.Mouse0 + button); }
         public static void Scroll(float d) { Feed(() => scroll += d); }
         public static void Type(string text) { Feed(() => inputString += text); }
 

@@ -59,7 +59,10 @@ namespace UnityEngine
                     if (type.IsInstanceOfType(go)) r.Add(go);
                     foreach (var c in go.components) if (!c.destroyed && type.IsInstanceOfType(c)) r.Add(c);
                 }
-            return r.ToArray();
+            // An array of the type asked for, as Unity makes it, so callers may cast it (GameObject[]).
+            var a = (Object[])Array.CreateInstance(type, r.Count);
+            r.CopyTo(a);
+            return a;
         }
 
         // Instantiate: GameObjects and Components copy their whole hierarchy (every field but [NonSerialized] ones); other objects (assets) are cloned shallowly.
@@ -136,7 +139,8 @@ namespace UnityEngine
             var t = v.GetType();
             if (v is Delegate d)
             {
-                var parts = d.GetInvocationList().Select(p => p.Target != null && map.ContainsKey(p.Target) ? Delegate.CreateDelegate(t, map[p.Target], p.Method) : p);
+                // A listener held by a copied component or by a [Serializable] call object (a stored call with its argument) follows the copy.
+                var parts = d.GetInvocationList().Select(p => { var c = p.Target == null ? null : CopyValue(p.Target, map); return c != p.Target ? Delegate.CreateDelegate(t, c, p.Method) : p; });
                 return Delegate.Combine(parts.ToArray());
             }
             if (t.IsArray)

@@ -154,6 +154,7 @@ namespace UnityEngine.UI
 
     // While focused (ActivateInputField, selection, or a click) it takes Input.inputString each frame: "\b" deletes,
     // Enter ends the edit (onEndEdit) unless multi-line, Escape ends it restoring the text from before.
+    // Focusing selects all the text, as onFocusSelectAll does: the first key typed replaces it.
     public class InputField : Selectable, IPointerClickHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
@@ -172,6 +173,7 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         [EngineState] string m_Original;
         [EngineState] int m_Caret;
+        [EngineState] bool m_AllSelected;
 
         public bool isFocused => s_Focused == this;
         public bool multiLine => lineType != LineType.SingleLine;
@@ -203,7 +205,7 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || !IsInteractable() || isFocused) return;
             if (s_Focused != null) s_Focused.DeactivateInputField();
-            s_Focused = this; m_Original = m_Text; m_Caret = m_Text.Length;
+            s_Focused = this; m_Original = m_Text; m_Caret = m_Text.Length; m_AllSelected = true;
         }
         public void DeactivateInputField()
         {
@@ -223,6 +225,7 @@ namespace UnityEngine.UI
             if (Input.GetKeyDown(KeyCode.Escape)) { text = m_Original; DeactivateInputField(); return; }
             foreach (char ch in GUIFrame.Typed())
             {
+                if (m_AllSelected && ch != '\n' && ch != '\r') { m_AllSelected = false; text = ""; if (ch == '\b') continue; }
                 if (ch == '\b') { int c = caretPosition; if (c > 0) { text = m_Text.Remove(c - 1, 1); m_Caret = c - 1; } continue; }
                 if ((ch == '\n' || ch == '\r') && lineType != LineType.MultiLineNewline) { DeactivateInputField(); return; }
                 if (characterLimit > 0 && m_Text.Length >= characterLimit) continue;

@@ -16,12 +16,25 @@ namespace UnityEngine
         // Nothing is animated; curves only give the clip its length (the time of the last key).
         public float length { get { return len; } }
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { if (curve != null && curve.length > 0) len = Mathf.Max(len, curve[curve.length - 1].time); }
+        List<AnimationEvent> evs = new List<AnimationEvent>();
+        public AnimationEvent[] events { get { return evs.ToArray(); } set { evs = new List<AnimationEvent>(value ?? new AnimationEvent[0]); } }
+        public void AddEvent(AnimationEvent e) { evs.Add(e); }
+    }
+
+    // A message sent to the animated object when play passes its time (legacy Animation; sent once a frame after Update).
+    public sealed class AnimationEvent
+    {
+        public float time, floatParameter;
+        public int intParameter;
+        public string functionName, stringParameter;
+        public Object objectReferenceParameter;
+        internal object Argument { get { return objectReferenceParameter != null ? objectReferenceParameter : stringParameter != null ? (object)stringParameter : floatParameter; } }
     }
 
     [Serializable]
     public sealed class AnimationState
     {
-        internal float start, at; internal bool playing;
+        internal float start, at, fired = -1; internal bool playing;
         public AnimationClip clip { get; internal set; }
         public string name { get; internal set; }
         public float speed = 1, weight = 1;
@@ -65,8 +78,20 @@ namespace UnityEngine
         {
             var s = Find(name); if (s == null) return false;
             foreach (var o in states) if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer)) Halt(o);
-            s.playing = true; s.at = 0; s.start = Time.time; s.weight = 1;
+            s.playing = true; s.at = 0; s.start = Time.time; s.weight = 1; s.fired = -1;
             return true;
+        }
+        internal static void FireEvents()
+        {
+            foreach (var a in Object.FindObjectsOfType<Animation>())
+                foreach (var s in a.states.ToArray())
+                {
+                    if (!a.enabled || !s.playing || s.clip == null) continue;
+                    float t = Mathf.Min(s.at + (Time.time - s.start) * s.speed, s.length);
+                    foreach (var e in s.clip.events)
+                        if (e.time > s.fired && e.time <= t) a.gameObject.SendMessage(e.functionName, e.Argument, SendMessageOptions.DontRequireReceiver);
+                    s.fired = t;
+                }
         }
         public void CrossFade(string name) { Play(name); }
         public void CrossFade(string name, float fadeLength) { Play(name); }

@@ -273,17 +273,25 @@ namespace UnityEngine
         public bool hit;
     }
 
-    // No baked navigation: every point is on the mesh and every path is a straight line.
+    // No baked navigation: the mesh is the ground (the first collider below a point, characters aside, or the point itself
+    // where there is none) and every path is a straight line on it.
     public static class NavMesh
     {
         public const int AllAreas = -1;
+        static Vector3 Ground(Vector3 p)
+        {
+            foreach (var h in Physics.Cast(new Ray(p + Vector3.up * 0.1f, Vector3.down), 100, Physics.DefaultRaycastLayers, null, false))
+                if (!(h.collider is CharacterController)) return h.point;
+            return p;
+        }
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.corners = new[] { sourcePosition, targetPosition }; path.status = NavMeshPathStatus.PathComplete; return true;
+            path.corners = new[] { Ground(sourcePosition), Ground(targetPosition) }; path.status = NavMeshPathStatus.PathComplete; return true;
         }
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, hit = true }; return true;
+            var g = Ground(sourcePosition);
+            hit = new NavMeshHit { position = g, distance = (g - sourcePosition).magnitude, hit = true }; return true;
         }
     }
 }

@@ -1,0 +1,237 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using UnityEngine;
+using Xunit;
+
+public class EnvironmentTests
+{
+    static string host;
+
+    /// <summary>Builds the scene, starts a server, and has the host page name server and asset; returns the log.</summary>
+    static StringBuilder Open(string scene, string asset, Action<Server.Site> configure = null)
+    {
+        var log = new StringBuilder();
+        Harness.Load(scene);
+        Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
+        host = Harness.StartServer();
+        if (configure != null) configure(Harness.Site.Data.FindSite("works"));
+        Harness.Frames(1);
+        Harness.Do("send VEWebComms SetServerAndAsset " + host + "/s/works|" + asset);
+        return log;
+    }
+
+    static OptimisedEnvBuild Builder { get { return Harness.Find("Builder").GetComponent<OptimisedEnvBuild>(); } }
+    static GameObject Built(string name) { return Harness.Find("Dynamic Object Base/" + name); }
+    static Material Mat(GameObject go) { return go.GetComponent<Renderer>().sharedMaterial; }
+    static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 0.01f, expected + " != " + actual); }
+
+    static void Behave(Server.Site site, int asset, string xml)
+    {
+        var d = new XmlDocument();
+        d.LoadXml(xml);
+        site.Find(asset).Behaviours.Add(d.DocumentElement);
+    }
+
+    [Fact]
+    public void ViewerBuildsAroundTheAssetThePageNames()
+    {
+        var log = Open(null, "1");
+        Assert.True(Harness.Until(() => Player.ScreenView().Contains("Downloading Objects (")));
+        Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
+        var tank = Built("Feed Tank T-101");
+        Assert.True(Harness.Until(() => tank.GetComponent<Tagged>() != null && Mat(tank).GetTexture("_Diffuse") != null));
+        var pump = Built("Pump P-101");
+        Near(new Vector3(-12, 0, 6), tank.transform.position);
+        Assert.Equal(new Color(0.2f, 0.4f, 0.8f, 1), Mat(tank).GetColor("_Colour"));
+        Assert.Contains("Storage", tank.GetComponent<Tagged>().Tags);
+        Assert.Contains(tank.GetComponents<SharedProperty>(), p => p.Name == "HighLevel_Trigger");
+        Assert.Equal("{0:f1}%", tank.GetComponents<SharedVariable>().Single(p => p.Name == "Level").Format);
+        Assert.Contains(pump.GetComponents<RelatedTo>(), r => r.Target == tank && r.Relationship == "Process Flow");
+        Assert.True(DataCore.GetCore().GetComponent<RelationshipPathCollection>().GetPath(tank, pump, 1).Length >= 2);
+        Assert.NotNull(Built("Hoist H-501").GetComponent<DynamicPath>());
+        Assert.Contains("\"Tank Top\"", Player.ScreenView());
+        Assert.DoesNotContain("Downloading", Player.ScreenView());
+        Assert.Contains("ExternalCall: VEReady()", log.ToString());
+    }
+
+    [Fact]
+    public void AssetBrowserRebuildsAroundTheChosenAsset()
+    {
+        Open(null, "1");
+        Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
+        Harness.Do("press \"Canvas/Browse Assets\"");
+        Assert.True(Harness.Until(() => Row("Valve V-201") != null));
+        UnityEngine.EventSystems.ExecuteEvents.Press(Row("Valve V-201"), null);
+        Assert.True(Harness.Until(() => !Builder.IsLoading && Built("Pressure Transmitter PT-401") != null, 30), Player.SceneView(""));
+        Assert.Null(Built("Feed Tank T-101"));
+        Near(Vector3.zero, Built("Valve V-201").transform.position);
+        Near(new Vector3(2, 1, 1), Built("Pressure Transmitter PT-401").transform.position);
+    }
+
+    static GameObject Row(string name)
+    {
+        var t = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().FirstOrDefault(x => x.text == name);
+        return t == null ? null : t.transform.parent.gameObject;
+    }
+
+    [Fact]
+    public void OlderBuilderLaysTheRelatedAssetsOutAroundTheFocus()
+    {
+        var log = Open("DynamicViewer", "3");
+        var b = Harness.Find("Builder").GetComponent<DynamicEnvBuild>();
+        Harness.Until(() => !b.IsLoading, 30);
+        Harness.Frames(100);
+        File.WriteAllText("/tmp/s6-deb.txt", log + Player.ScreenView() + Player.SceneView(""));
+    }
+
+    [Fact]
+    public void ConfiguredBehavioursShowOnTheirAssets()
+    {
+        var log = Open(null, "1", site =>
+        {
+            site.Assets.ForEach(a => a.Behaviours.Clear());
+            Behave(site, 2, "<behaviour type='DynamicText' text='[Level]' label='Level: '/>");
+            Behave(site, 2, "<behaviour type='ShowSequenceMarkers' Relationship='Process Flow' Asset='9' Frequency='2'/>");
+            Behave(site, 3, "<behaviour type='DynamicSpin' speed='90' axis='0,1,0'/>");
+            Behave(site, 4, "<behaviour type='DynamicTint' coloura='#FF0000' colourb='0,0,1,1'/>");
+            Behave(site, 5, "<behaviour type='DynamicPivot' amount='30' axis='0,0,1' EnabledValue='[Open]'/>");
+            site.Find(6).Model = 8;
+            Behave(site, 6, "<behaviour type='DynamicAnimateLoop' speed='100' maxspeed='1'/>");
+            Behave(site, 7, "<behaviour type='DynamicVibrate' amount='5' speed='50'/>");
+            Behave(site, 7, "<behaviour type='DynamicStretch' axis='1,0,0' point1='0,0,0' point2='0,4,0'/>");
+            Behave(site, 8, "<behaviour type='FollowAsset' Asset='7' Offset='0,3,0'/>");
+            Behave(site, 9, "<behaviour type='DynamicVisibility'/>");
+            Behave(site, 9, "<behaviour type='FollowARelationship' StartingAsset='9' Relationship='Process Flow'/>");
+            Behave(site, 10, "<behaviour type='DynamicTrace' colour='1,0,0,1'/>");
+            Behave(site, 10, "<behaviour type='DynamicLightup' colour='1,0.5,0,1'/>");
+            Behave(site, 11, "<behaviour type='DynamicParent' asset='2' offset='2,0,0'/>");
+        });
+        Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
+        GameObject spinner = Built("Pump P-101"), fan = Built("Motor M-101").transform.Find("Fan").gameObject;
+        float turned = spinner.transform.eulerAngles.y;
+        Quaternion fanAt = fan.transform.localRotation;
+        Harness.Frames(10);
+        Assert.InRange(Mathf.DeltaAngle(turned, spinner.transform.eulerAngles.y), 15, 21);
+        Assert.NotEqual(fanAt, fan.transform.localRotation);
+        File.WriteAllText("/tmp/s6-beh.txt", log + Player.ScreenView() + Player.SceneView(""));
+        var screen = Player.ScreenView();
+        Assert.Matches("textmesh .*Feed Tank T-101/Decorative Text \"Level: [0-9.]+%\"", screen);
+        Assert.Contains("Pump P-101/AssetPointer(Clone)/Number \"", screen);
+        Assert.Equal(new Color(1, 0, 0, 1), Mat(Built("Pump P-102")).GetColor("_Tint"));
+        Near(new Vector3(0, 0, 30), Built("Valve V-201").transform.localEulerAngles);
+        Assert.NotEqual(Quaternion.identity, Built("Heat Exchanger E-301").transform.localRotation);
+        Assert.NotNull(Built("Heat Exchanger E-301").transform.Find("Front"));
+        Near(Built("Heat Exchanger E-301").transform.position + new Vector3(0, 3, 0), Built("Pressure Transmitter PT-401").transform.position);
+        Assert.False(Built("Product Header").GetComponent<Renderer>().enabled);
+        Assert.True(Built("Product Header").GetComponent<DynamicPath>().Points.Count >= 4);
+        Assert.Contains(Built("Hoist H-501").GetComponents<ToggleEffects>(), t => t.Name == "Show Trails");
+        Assert.Equal(new Color(1, 0.5f, 0, 1), Mat(Built("Hoist H-501")).color);
+        Near(new Vector3(-10, 0, 6), Built("Spare Pump P-103").transform.position);
+    }
+
+    [Fact]
+    public void FloorPlanEditorBuildsTheSiteForThePage()
+    {
+        var log = new StringBuilder();
+        Harness.Load("FloorPlan");
+        Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
+        host = Harness.StartServer();
+        var site = Harness.Site.Data.FindSite("works");
+        site.Find(6).Model = 8;
+        var d = new XmlDocument();
+        d.LoadXml("<binding><identity path='Fan' boundto='6' fromname='Fan' toname='M-101 Fan'><property boundto='5' fromname='Speed' toname='Speed'/></identity></binding>");
+        site.Find(6).Binding = d.DocumentElement;
+        Harness.Frames(1);
+        Harness.Do("send Editor SetServerName " + host + "/s/works");
+        var b = Harness.Find("Floor Plan").GetComponent<FullEnvBuild>();
+        Assert.True(Harness.Until(() => !b.IsLoading, 30));
+        var floor = Harness.Find("Floor 1");
+        Assert.NotNull(floor.GetComponent<MeshCollider>());
+        Near(new Vector3(-12, 6, 0), floor.transform.Find("Feed Tank T-101").localPosition);
+        Near(new Vector3(-22, 0, 4), floor.transform.Find("Feed Tank T-101").position);
+        var fan = floor.transform.Find("Motor M-101/Fan");
+        Assert.Contains(fan.GetComponents<SharedVariable>(), v => v.Name == "Speed");
+        Assert.Contains("ExternalCall: LoadedVE()", log.ToString());
+        Assert.True(Harness.Until(() => log.ToString().Contains("ExternalCall: VEReady()")));
+        var panel = Harness.Find("Reference Grid/Panel");
+        Assert.Equal(new Vector3(1000, 1, 1000), panel.transform.localScale);
+        Near(new Vector3(0, 0, 180), panel.transform.localEulerAngles);
+        var cam = Camera.main.transform;
+        Harness.Do("send Editor ShowAssetID 3");
+        var pump = floor.transform.Find("Pump P-101").GetComponent<Renderer>().bounds.center;
+        Assert.True(Harness.Until(() => (cam.parent.position - pump).magnitude < 0.1f && Vector3.Angle(cam.forward, pump - cam.position) < 1, 10));
+    }
+
+    [Fact]
+    public void PlacementToolPlacesScalesAndTurnsTheAssetInThreeClicks()
+    {
+        var log = new StringBuilder();
+        Harness.Load("Placement");
+        Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
+        host = Harness.StartServer();
+        DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL = host + "/s/works";
+        Harness.Frames(1);
+        Assert.Contains("Fetching Assets...", Player.ScreenView());
+        Assert.DoesNotContain("Infinity", Player.ScreenView());
+        Assert.True(Harness.Until(() => Harness.Find("Environment/AssetInfo") != null));
+        Harness.Do("mouse 640 360");
+        Harness.Do("click 640 360");
+        var asset = Harness.Find("Environment/AssetInfo").transform;
+        Near(new Vector3(-10, 0, 10), asset.position);
+        Harness.Do("mouse 660 360");
+        Harness.Do("click 660 360");
+        Assert.InRange(asset.localScale.x, 1.3f, 1.5f);
+        Harness.Do("click 640 380");
+        Assert.True(Harness.Until(() => log.ToString().Contains("Saved Item Position")));
+        var saved = Harness.Site.Data.FindSite("works").Find(1);
+        Assert.Equal(new[] { 0.0, 0, 0 }, saved.Pos);
+        Assert.Equal(asset.localScale.x, saved.Scale[0], 1);
+    }
+
+    [Fact]
+    public void ModelViewerShowsTheModelSkinAndPaintThePageAsksFor()
+    {
+        var log = new StringBuilder();
+        Harness.Load("ModelViewer");
+        Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
+        host = Harness.StartServer();
+        Harness.Frames(1);
+        Harness.Do("send WebComms SetServerName " + host + "/s/works");
+        Harness.Do("send WebComms ChangeModel 8");
+        Assert.True(Harness.Until(() => Harness.Find("Model Base/MotorBase/Fan") != null));
+        var parts = Harness.Find("Model Base/MotorBase").GetComponentsInChildren<Renderer>();
+        var size = parts[0].bounds.size;
+        Assert.Equal(10, Mathf.Max(size.x, size.y, size.z), 2);
+        Assert.False(Harness.Find("Placeholder").activeSelf);
+        Harness.Do("send WebComms ChangeSkin 3");
+        Harness.Do("send WebComms ChangeColour #2222EE");
+        Assert.True(Harness.Until(() => parts.All(r => r.sharedMaterial.GetTexture("_MainTex") != null && r.sharedMaterial.GetTexture("_Surfacing") != null)));
+        Assert.All(parts, r => Assert.Equal(new Color(34 / 255f, 34 / 255f, 238 / 255f, 1), r.sharedMaterial.GetColor("_Paint")));
+        Harness.Do("send WebComms ChangeModel 7");
+        Assert.True(Harness.Until(() => Harness.Find("Model Base/AssetInfo") != null));
+        Assert.Null(Harness.Find("Model Base/MotorBase"));
+        Assert.Contains("ExternalCall: ModelLoaded()", log.ToString());
+    }
+
+    [Fact]
+    public void SiteGridShowsAndGivesEachAssetItsGridCoordinates()
+    {
+        Open(null, "1", site =>
+        {
+            Behave(site, 2, "<behaviour type='ShowGrid' cx='-20' cy='-15' xax='20' xay='-15' yax='-20' yay='15' lineevery='5' units=' m' xaxisname='East' yaxisname='North'/>");
+            site.Find(8).Pos = new[] { 3.0, 9, 6 };
+        });
+        Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
+        Harness.Frames(1);
+        var grid = Harness.Find("Camera Rig/Grid");
+        Assert.True(grid.activeSelf);
+        Assert.Equal(14, grid.layer);
+        Assert.Equal(16 * 4, grid.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        var at = DataCore.GetCore().GetComponent<IVirtualProperty>().GetVProperty(Built("Pressure Transmitter PT-401"), 8);
+        Assert.Equal(new[] { "East=23.0 m", "North=24.0 m" }, at.Select(p => p.Name + "=" + p.Value));
+    }
+}

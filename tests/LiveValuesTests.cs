@@ -1,0 +1,228 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Live values, alarms, labels, derived properties, rings, property flow, plant rules and the superpipe.</summary>
+public class LiveValuesTests
+{
+    /// <summary>Sets a server point to a constant, as the plant would move it.</summary>
+    static void Plant(string code, string value)
+    {
+        Harness.Site.Data.FindPoint(code).Rule = new Server.Rule { Values = new[] { value } };
+    }
+
+    /// <summary>The main viewer, connected to a fresh server and built around the site; values the server starts with first.</summary>
+    static DynamicServerSource Viewer(params string[] startValues)
+    {
+        Harness.Load();
+        var host = Harness.StartServer();
+        for (int i = 0; i + 1 < startValues.Length; i += 2) Plant(startValues[i], startValues[i + 1]);
+        Harness.Frames(1);
+        Harness.Do("send VEWebComms SetServerAndAsset " + host + "/s/works|1");
+        var dss = Harness.Find("Core").GetComponent<DynamicServerSource>();
+        Assert.True(Harness.Until(() => dss.Subscribed && dss.RefreshCount > 0, 60), "no live values");
+        return dss;
+    }
+
+    static string Value(string obj, string name)
+    {
+        var sv = Harness.Find(obj).GetComponents<SharedVariable>().FirstOrDefault(s => s.Name == name);
+        return sv == null ? null : sv.Value;
+    }
+
+    static Material Mat(string obj) { return Harness.Find(obj).GetComponent<Renderer>().sharedMaterial; }
+
+    [Fact]
+    public void LiveValuesReachTheirPropertiesAndTheResponsesBoundToThem()
+    {
+        Viewer("2:2:measurement", "40", "3:5:measurement", "1450", "5:6:measurement", "0");
+        Assert.True(Harness.Until(() => Player.ScreenView().Contains("\"Level 40.00%\"")), Player.ScreenView());
+        Assert.NotEqual("Custom/Tinted", Mat("Pump P-101").shader.name);
+        Plant("2:2:measurement", "80"); Plant("3:5:measurement", "0"); Plant("5:6:measurement", "100");
+        bool eased = false;
+        Assert.True(Harness.Until(() => { float v = float.Parse(Value("Feed Tank T-101", "Level")); eased |= v > 40 && v < 80; return v == 80; }, 20));
+        Assert.True(eased, "the level jumped");
+        Assert.True(Harness.Until(() => Player.ScreenView().Contains("\"Level 80.00%\"")));
+        // P-101 stopped: its tint turns on; V-201 fully open: turned 90 degrees.
+        Assert.True(Harness.Until(() => Mat("Pump P-101").shader.name == "Custom/Tinted"));
+        Assert.Equal(Color.red, Mat("Pump P-101").GetColor("_Tint"));
+        Assert.Equal(90, Harness.Find("Valve V-201").transform.localEulerAngles.y, 1);
+    }
+
+    [Fact]
+    public void LiveValuesGoOnAfterTheServerForgetsTheSubscription()
+    {
+        var dss = Viewer("2:2:measurement", "40");
+        var port = Harness.Site.DataPort;
+        var id = typeof(DynamicServerSource).GetField("Subscription", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var old = (string)id.GetValue(dss);
+        new System.Net.WebClient().DownloadString("http://127.0.0.1:" + port + "/unsubscribe?id=" + old);
+        Plant("2:2:measurement", "55");
+        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Level") == "55", 30));
+        Assert.NotEqual(old, id.GetValue(dss));
+    }
+
+    [Fact]
+    public void AServerAlertRaisesAnAlarmThatTheListTheMarkerAndTheObjectShow()
+    {
+        Viewer("8:3:measurement", "7", "2:2:measurement", "40", "3:7:status", "1", "6:1:measurement", "60");
+        const string name = "HighPressure on Pressure Transmitter PT-401";
+        Assert.True(Harness.Until(() => Player.ScreenView().Contains("text Canvas/Alarms/List/AlarmButton(Clone)/Text \"" + name + "\""), 20), Player.ScreenView());
+        var alarms = Harness.Find("Core").GetComponent<AlarmManager>().CurrentAlarms;
+        Assert.Equal(new[] { name }, alarms.Select(a => a.Name));
+        Harness.Frames(2);
+        Assert.Contains(GUIFrame.Drawn, l => l.StartsWith("Texture") && l.Contains("\"AlarmIcon\""));
+        Assert.Equal("Custom/Alarm", Mat("Pressure Transmitter PT-401").shader.name);
+        var tone = Camera.main.GetComponent<AudioSource>();
+        Assert.True(tone.isPlaying);
+        Assert.Equal("Warning", tone.clip.name);
+        // Hovering the marker names the alarm; its row in the list flies the camera there.
+        var icon = GUIFrame.Drawn.First(l => l.Contains("\"AlarmIcon\"")).Split(' ')[1].Split(',').Select(float.Parse).ToArray();
+        Harness.Do(string.Format("mouse {0} {1}", icon[0] + 10, Screen.height - icon[1] - 10));
+        Harness.Frames(1);
+        Assert.Contains(GUIFrame.Drawn, l => l.StartsWith("Box") && l.Contains(name));
+        var pt = Harness.Find("Pressure Transmitter PT-401").transform;
+        Harness.Do("press Canvas/Alarms/List/AlarmButton(Clone)");
+        Assert.True(Harness.Until(() => (Camera.main.transform.position - pt.position).magnitude < 15));
+    }
+
+    [Fact]
+    public void FlowVariablesSpreadAlongTheProcessFlowAndFollowTheirSource()
+    {
+        Viewer("3:4:measurement", "42.5", "9:4:measurement", "50");
+        // Upstream of P-101 and of the product header: T-101 and E-301 get copies of their Flow.
+        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Flow") == "42.5" && Value("Heat Exchanger E-301", "Flow") == "50"));
+        Plant("3:4:measurement", "30"); Plant("9:4:measurement", "20");
+        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Flow") == "30" && Value("Heat Exchanger E-301", "Flow") == "20", 20));
+    }
+
+    static void RuleSimulation()
+    {
+        Harness.Load("RuleSimulation");
+        Harness.Frames(5);
+    }
+
+    static float Temperature() { return float.Parse(Value("Hot Blast Main", "Temperature")); }
+    static bool Shows(string text) { return Player.ScreenView().Contains(text); }
+
+    [Fact]
+    public void PlantRulesDriveThePlantFromTheNumberKeys()
+    {
+        RuleSimulation();
+        Assert.Contains("textmesh Furnace/Status \"Cold blast\"", Player.ScreenView());
+        Harness.Do("key Alpha1");
+        Assert.Equal("1", Value("Stove 1 Hot Blast Valve", "Valve State"));
+        Assert.True(Harness.Until(() => Temperature() > 1000));
+        Assert.True(Shows("textmesh Furnace/Status \"On blast\""));
+        Assert.True(float.Parse(Value("Stove 1", "Dome Temperature")) < 1350);
+        Assert.Equal("1350", Value("Stove 2", "Dome Temperature"));
+        Assert.True(Harness.Until(() => Mathf.Abs(float.Parse(Value("Furnace", "Blast Temperature")) - Temperature()) < 1));
+        Harness.Do("key Alpha0");
+        Assert.True(Harness.Until(() => Temperature() < 500));
+        Assert.True(Shows("textmesh Furnace/Status \"Cold blast\""));
+        Harness.Do("key Alpha9");
+        Harness.Do("key Alpha1");
+        Assert.True(Harness.Until(() => Temperature() < 30));
+    }
+
+    [Fact]
+    public void AlarmsRiseAndClearWithTheValues()
+    {
+        RuleSimulation();
+        Assert.True(Shows("AlarmButton(Clone)/Text \"Hot blast below 900 °C\"") && Shows("AlarmButton(Clone)/Text \"Furnace on cold blast\""));
+        Assert.Equal("Custom/Alarm", Mat("Hot Blast Main").shader.name);
+        Assert.True(Harness.Find("Furnace").GetComponent<Animation>().IsPlaying("Alarm"));
+        Assert.Equal("Alarm", Camera.main.GetComponent<AudioSource>().clip.name);
+        Harness.Do("key Alpha1");
+        var alarms = Harness.Find("Core").GetComponent<AlarmManager>().CurrentAlarms;
+        Assert.True(Harness.Until(() => alarms.Count == 0));
+        Harness.Frames(2);
+        Assert.False(Shows("AlarmButton(Clone)"));
+        Assert.DoesNotContain(GUIFrame.Drawn, l => l.Contains("AlarmIcon"));
+        Assert.Equal("Standard", Mat("Hot Blast Main").shader.name);
+        Assert.False(Harness.Find("Furnace").GetComponent<Animation>().IsPlaying("Alarm"));
+    }
+
+    [Fact]
+    public void AnOverlayLabelShowsBesideItsObjectAndFadesOut()
+    {
+        RuleSimulation();
+        Assert.DoesNotContain(GUIFrame.Drawn, l => l.Contains("Stove 2 on blast"));
+        Harness.Do("key Alpha2");
+        Harness.Frames(60);
+        var at = Camera.main.WorldToScreenPoint(Harness.Find("Stove 2").transform.position);
+        var label = GUIFrame.Drawn.Single(l => l.StartsWith("Label") && l.Contains("\"Stove 2 on blast\""));
+        Assert.StartsWith(string.Format("Label {0:0},{1:0},", at.x, Screen.height - at.y), label);
+        Assert.DoesNotContain("alpha", label);
+        Harness.Do("key Alpha2");
+        Harness.Frames(25);
+        Assert.Contains(GUIFrame.Drawn, l => l.Contains("\"Stove 2 on blast\"") && l.Contains("alpha=0.5"));
+        Harness.Frames(30);
+        Assert.DoesNotContain(GUIFrame.Drawn, l => l.Contains("Stove 2 on blast"));
+    }
+
+    [Fact]
+    public void DerivedPropertiesFollowTheirConditions()
+    {
+        RuleSimulation();
+        Harness.Do("key Alpha1");
+        Assert.True(Harness.Until(() => Shows("\"Blast Permitted\"")));
+        Assert.True(Shows("\"Any stove on blast: Yes\"") && Shows("\"All stoves on blast: No\"") && Shows("\"Record: \""));
+        Harness.Do("key Alpha2");
+        Harness.Do("key Alpha3");
+        Harness.Frames(2);
+        Assert.True(Shows("\"All stoves on blast: Yes\"") && Shows("\"Record: Stove 3 blew\""));
+        Harness.Do("key Alpha3");
+        Harness.Frames(2);
+        Assert.True(Shows("\"All stoves on blast: No\"") && Shows("\"Record: Stove 3 blew\""));
+        Harness.Do("key Alpha0");
+        Harness.Frames(2);
+        Assert.True(Shows("\"Record: Cleared\"") && Shows("\"Blast Blocked\""));
+    }
+
+    static GameObject[] Rings() { return Resources.FindObjectsOfTypeAll<Transform>().Select(t => t.gameObject).Where(g => g.name == "Valve State" && g.activeInHierarchy).ToArray(); }
+
+    [Fact]
+    public void RingsShowTheValveStatesAndTheirToggleHidesThem()
+    {
+        RuleSimulation();
+        Assert.Equal(3, Rings().Length);
+        var red = new Color(0.9f, 0.1f, 0.1f, 0.8f);
+        Assert.All(Rings(), r => Assert.Equal(red, r.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor")));
+        Harness.Do("key Alpha1");
+        Harness.Frames(2);
+        Assert.Equal(3, Rings().Length);
+        var one = Rings().Single(r => r.transform.position.z == 5);
+        Assert.NotEqual(red, one.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor"));
+        Harness.Do("press Canvas/Vision/Rings");
+        Harness.Frames(1);
+        Assert.Empty(Rings());
+        Assert.True(Shows("text Canvas/Vision/Rings/Text \"Rings Off\""));
+        Assert.Equal(0, PlayerPrefs.GetInt("RingsEnabled", 1));
+        Harness.Do("press Canvas/Vision/Rings");
+        Assert.Equal(3, Rings().Length);
+        Assert.True(Shows("\"Rings On\""));
+    }
+
+    [Fact]
+    public void TheSuperpipeShowsFlowTotalsAndRoutes()
+    {
+        RuleSimulation();
+        Harness.Do("key Alpha1");
+        Harness.Do("key Alpha2");
+        Assert.True(Harness.Until(() => Shows("textmesh Bustle Pipe/PipeIndicator(Clone)/Value \"3000 Nm³/h\"")));
+        var mesh = Harness.Find("Blast Pipe").GetComponent<MeshFilter>().sharedMesh;
+        // Section values as the colour ramp reads them: each open stove's branch half the total, the closed one none.
+        var levels = mesh.uv.Select(uv => (float)System.Math.Round(uv.y, 2)).Distinct().OrderBy(y => y).ToArray();
+        Assert.Equal(new[] { 0f, 0.5f, 1f }, levels);
+        int whole = mesh.vertexCount;
+        Harness.Do("press \"Canvas/Routes/Stove 1\"");
+        Harness.Frames(2);
+        Assert.True(Shows("PipeIndicator(Clone)/Value \"1500 Nm³/h\""));
+        Assert.True(Harness.Find("Blast Pipe").GetComponent<MeshFilter>().sharedMesh.vertexCount < whole);
+        Harness.Do("press Canvas/Routes/All");
+        Harness.Frames(2);
+        Assert.True(Shows("PipeIndicator(Clone)/Value \"3000 Nm³/h\""));
+        Assert.Equal(whole, Harness.Find("Blast Pipe").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+    }
+}
