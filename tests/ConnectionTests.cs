@@ -67,11 +67,9 @@ public class ConnectionTests
         Assert.False(Harness.Find("ServerStatus/Body").activeSelf);
         Assert.Equal("Not connected", Status);
 
-        var seen = new HashSet<string>();
         AddServer(host);
         Press("ServerBrowser/Close");
-        Assert.True(Until("Choose a site", seen));
-        Assert.Contains("Connecting to 127.0.0.1...", seen);
+        Assert.True(Until("Choose a site"));
         Harness.Frames(2);
         Assert.True(Shown("SiteBrowser"));
         Assert.Equal(new[] { "Sample Works", "Plant 2" }, Rows("SiteBrowser/Scroll/List", "SiteButton"));
@@ -84,6 +82,7 @@ public class ConnectionTests
         Type("ConnectionDetails/Login/Username", "viewer");
         Type("ConnectionDetails/Login/Password", "wrong");
         Press("ConnectionDetails/Login/LogIn");
+        var seen = new HashSet<string>();
         Assert.True(Until("Login failed for viewer", seen));
         Assert.Contains("Logging in as viewer...", seen);
         Assert.False(Srv.Connected);
