@@ -142,7 +142,7 @@ public static partial class Scenes
         Add(core, "ControlSystem");
         Add(core, "ScriptSystemUI", "Skin", TourSkin("Tours"));
         // The managers that tour steps reach through the core.
-        foreach (var c in new[] { "FaderSystem", "ShowTagged", "SearchIndex", "RelationshipDetails", "RelationshipVis", "FilterSystem", "PinSet", "InteractionSystem", "VariableSmoother", "AlarmManager", "DisplayModeBase", "ARDIHistoryPlayback" }) Add(core, c);
+        foreach (var c in new[] { "FaderSystem", "ShowTagged", "SearchIndex", "RelationshipVis", "FilterSystem", "PinSet", "InteractionSystem", "VariableSmoother", "AlarmManager", "DisplayModeBase" }) Add(core, c);
         Add(core, "PlayerGuidance", "LineMaterial", LineMat("Route", new Color(0.2f, 1f, 0.3f, 1f)), "TerminatorSize", 5f, "MovementSpeed", 2.5f, "GroundPointDetectionMask", (LayerMask)(1 << 8));
         Add(core, "EvacuationPoints", "EvacPoints", new Transform[0], "VisibleDuringEvac", new GameObject[0], "EvacSound", Clip("Evacuation Siren", 3f), "EvacLoop", true);
         Add(core, "IntroDisplay");

@@ -53,6 +53,8 @@ public static partial class Scenes
     {
         var builder = Player.Find("Builder");
         var optimised = builder != null ? builder.GetComponent<OptimisedEnvBuild>() : null;
+        // Off until VEWebComms has the connection: back from the editors the viewer connects at once, before it is complete.
+        if (optimised != null) optimised.enabled = false;
         var editor = Obj("Asset Editor", null);
         var em = (EditorMode)Add(editor, "EditorMode");
         var ce = (Behaviour)Add(editor, "ConnectionEditor");
@@ -309,7 +311,12 @@ public static partial class Scenes
         return card;
     }
 
-    static GameObject PrefabMarkerLoading() { return CoText("MarkerLoading", null, 0); }
+    static GameObject PrefabMarkerLoading()
+    {
+        var go = CoText("MarkerLoading", null, 0);
+        go.GetComponent<TextMesh>().text = "Loading...";
+        return go;
+    }
 
     static GameObject PrefabMarkerImage()
     {

@@ -76,7 +76,8 @@ public static partial class Scenes
         // The ring over the focused asset: a circle and the pointer template with its "Name" label.
         var centre = Obj("Centerpiece", null, "AngleAlpha");
         Obj("Circle", centre, "MeshFilter", "MeshRenderer");
-        Obj("Name", Obj("Pointer", centre, "MeshFilter", "MeshRenderer"), "TextMesh", "MeshRenderer");
+        // The label is what the user clicks to lay the assets out along that relationship.
+        Obj("Name", Obj("Pointer", centre, "MeshFilter", "MeshRenderer"), "TextMesh", "MeshRenderer", "BoxCollider").transform.localPosition = new Vector3(0, 3, -4);
         var core = Player.Find("Core");
         Add(core, "RelationshipVis");
         Add(core, "FaderSystem");
@@ -88,6 +89,9 @@ public static partial class Scenes
     {
         var core = Obj("Core", null, "DataCore");
         core.tag = "GameController";
+        // The display modes of the site and the escape stack they join, set up as in the viewer.
+        Add(core, "Escapable");
+        DmBase(core, UI("Canvas", null, "Canvas"), 9);
         EnvCore(core);
         Add(core, "ARCCCollaboration", "DisableAutoscan", true, "Address", "");
         var cam = EnvCamera(new Vector3(-10, 0, 5), new Vector3(60, 0, 0), 40);
@@ -110,7 +114,6 @@ public static partial class Scenes
     {
         var core = Obj("Core", null, "DataCore");
         core.tag = "GameController";
-        Add(core, "ARDIServer", "Passive", true);
         Add(core, "ARCCCollaboration", "DisableAutoscan", true, "Address", "", "WebServerURL", "127.0.0.1:8080");
         EnvCamera(new Vector3(-10, 0, 10), new Vector3(90, 0, 0), 30);
         var editorCams = Obj("Editor Cameras", null);

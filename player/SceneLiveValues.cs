@@ -14,6 +14,8 @@ public static partial class Scenes
         foreach (var c in new[] { "ARDIHistoryPlayback", "InteractionSystem", "RelationshipDetails", "PropertyFlowManager" }) Add(v.Core, c);
         LvAlarms(v.Core, v.Canvas);
         LvVision(v.Core, v.Canvas, PropertyDisplay.VisionOption.indicators, PropertyDisplay.VisionOption.decorations, PropertyDisplay.VisionOption.rings);
+        // Flow is a rate: where it splits, the branch without a meter gets a derived reading.
+        Set(v.Core.GetComponent<PropertyDisplay>(), "Analogues", new List<PropertyDisplay.Analogue> { new PropertyDisplay.Analogue { Name = "Flow", Style = PropertyDisplay.Analogue.AStyle.flow } });
     }
 
     /// <summary>The alarm manager with its tones and icons, the markers over alarming objects, the overlay labels and the alarm list panel.</summary>
@@ -102,9 +104,7 @@ public static partial class Scenes
 
     static GameObject PrefabRingBase()
     {
-        var ring = LvBox("RingBase", null, Vector3.zero, new Vector3(1, 0.05f, 1), LvMat("Ring", "Particles/Additive", "_TintColor", Color.white));
-        ring.GetComponent<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", null);
-        return ring;
+        return LvBox("RingBase", null, Vector3.zero, new Vector3(1, 0.05f, 1), LvMat("Ring", "Particles/Additive", "_TintColor", Color.white));
     }
 
     static GameObject PrefabPipeIndicator()

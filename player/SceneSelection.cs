@@ -127,7 +127,7 @@ public static partial class Scenes
             At(TextButton("Name", row, "PinButton", "PinToggle"), -60, 0, 100, 20);
             At(TextButton("Location", row, "URLButton", "OpenURL"), -60, -20, 100, 20);
             At(TextButton("Value", row, "URLButton", "OpenURL"), 60, 0, 100, 20);
-            row.SetActive(false);
+            // PinnedUI reads the texts of its copies before it shows them: the templates stay active, and empty.
             templates.Add(row);
         }
         Add(panel, "PinnedUI", "MeasurementButton", templates[0], "EnumButton", templates[1], "Toggle", toggles, "BG", bg,
@@ -143,7 +143,9 @@ public static partial class Scenes
         var row = UI("Reading", interior, "Image");
         At(row, 0, -30, 220, 50);
         Text(row, "FieldName", "");
-        Text(row, "Value", "");
+        // The reading shows the "Value" property that PinList puts on this object and feeds from the live-data service.
+        var value = Text(row, "Value", "");
+        Add(value.gameObject, "BindingResponse", "IncomingProperty", "Value", "ComponentProperty", "text", "Comp", value, "Formatted", true);
         var info = UI("InfoButton", row, "Image", "Button");
         Text(info, "Text", "x");
         Wire(info.GetComponent<Button>().onClick, Add(info, "PinThis"), "UnpinProperty");

@@ -697,8 +697,8 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 	{
 		// When the request matches the current buffer, the primary data is not fetched again. Only
 		// the comparison request is restarted, or comparison renderers are cancelled once
-		// comparison is switched off.
-		if (RequestStart == BufferStart && RequestEnd == BufferEnd)
+		// comparison is switched off. A comparison against live data never reuses an earlier buffer.
+		if (RequestStart == BufferStart && RequestEnd == BufferEnd && !(Comparison && CompareAgainstLive))
 		{
 			if (Comparison)
 			{

@@ -420,7 +420,7 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 			}
 			else
 			{
-				if(LowValue > 0 && UsingDifShaders)
+				if(LowValue > 0 && UsingDifShaders && (Playback == null || !Playback.Comparing))
 				{
 					if(!ForcedDifferential) Differential = false;
 					SwitchToNormalShaders();

@@ -175,7 +175,7 @@ public class DynamicBehaviour
 	
 	/// <summary>
 	/// Adds a BehaviourEnabledResponse only when EnabledValue is bracketed. "[P]" enables on 1,
-	/// "[!P]" on anything but 1, and "[P|2|3]" enables on 2 or 3.
+	/// "[!P]" on anything but 1, "[P|2|3]" enables on 2 or 3, and "[!P|2|3]" on anything else.
 	/// </summary>
 	public void OnlyActiveWhenEnabled(MonoBehaviour GO)
 	{
@@ -208,7 +208,10 @@ public class DynamicBehaviour
 				if(i == 0)
 				{
 					if(Params.Length > 1)
-						BR.Property = Params[i];
+					{
+						BR.Property = Params[i].TrimStart('!');
+						BR.Invert = Params[i][0] == '!';
+					}
 				}
 				else
 				{

@@ -30,6 +30,16 @@ public partial class DynamicEnvBuild
     }
 
     /// <summary>
+    /// The name of a configured property, with its type (MEASUREMENT, STATUS ...); null when unknown.
+    /// </summary>
+    protected string PropertyName(int ID, out string Type)
+    {
+        PropertyInfo P = PropertyList.Find(X => X.ID == ID);
+        Type = P == null ? null : P.TypeName;
+        return P == null ? null : P.Name;
+    }
+
+    /// <summary>
     /// Called once everything is built and related, just before loading is reported finished.
     /// </summary>
     protected virtual void Finishing()

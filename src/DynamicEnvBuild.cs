@@ -2558,7 +2558,7 @@ void ApplyBinding(BindingInstructions BI)
                                                     try
                                                     {
                                                         int Nxt = int.Parse(Chain.ChildNodes[x + 1].Attributes["id"].Value);
-                                                        RPC.AddOutput(LinkID, RI.type, Pnt, Nxt, G);
+                                                        RPC.AddOutput(LinkID, RI.type, Pnt, Nxt, Connected ?? G);
                                                     }
                                                     catch (System.Exception e)
                                                     {

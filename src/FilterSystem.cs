@@ -101,7 +101,8 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 		{
 			if (Re.Relationship == Rel)
 			{
-				if (Re.Target == B)
+				// Below the first step the last link must run the way the walk goes as well.
+				if (Re.Target == B && (Dir == FilterDef.FilterRelDir.both || Re.Forwards == (Dir == FilterDef.FilterRelDir.down)))
 				{
 					return Re;
 				}

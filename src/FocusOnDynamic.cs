@@ -4,7 +4,8 @@ public class FocusOnDynamic : Interaction {
 
 	/// <summary>
 	/// Moves the camera to frame this object and leaves it there, then focuses the dynamic layout
-	/// on its Identity ID. Objects without an Identity get only the camera move.
+	/// on its Identity ID. Objects without an Identity, or a viewer without a layout, get only the
+	/// camera move.
 	/// </summary>
 	public override void Interact(Interactor I)
 	{
@@ -25,7 +26,7 @@ public class FocusOnDynamic : Interaction {
 
 		Debug.Log("Dynamic Layout Focus On");
 		Identity id = gameObject.GetComponent<Identity>();
-		if(id!=null) {
+		if(id!=null && dynLayMgr!=null) {
 			dynLayMgr.FocusOn(id.ARDIID, string.Empty);
 		}
 

@@ -183,6 +183,15 @@ public class OptimisedEnvBuild : DynamicEnvBuild
     {
         foreach (ObjectIndex OI in Created)
         {
+            XmlNode Data;
+            if (AssetData.TryGetValue(OI.ID, out Data))
+            {
+                foreach (XmlNode N in Data.ChildNodes)
+                {
+                    if (N.Name == "value")
+                        AddStatus(N, OI);
+                }
+            }
             foreach (SharedProperty SP in OI.G.GetComponentsInChildren<SharedProperty>())
             {
                 if (!PropertiesPresent.Contains(SP.Name))
@@ -199,6 +208,28 @@ public class OptimisedEnvBuild : DynamicEnvBuild
                 if (N.Name == "behaviour")
                     AddBehaviour(N, OI.G);
             }
+        }
+    }
+
+    /// <summary>
+    /// The base builder keeps only measurements; a STATUS value (Running, Open) becomes a live
+    /// variable as well, so that behaviours can be switched by it.
+    /// </summary>
+    void AddStatus(XmlNode N, ObjectIndex OI)
+    {
+        string Type;
+        string Name = PropertyName(int.Parse(N.Attributes["id"].Value), out Type);
+        if (Type != "STATUS")
+            return;
+        string[] Bits = N.Attributes["measurement"].Value.Split(new char[] { ':' });
+        SharedVariable SV = OI.G.AddComponent<SharedVariable>();
+        SV.Name = Name;
+        SV.Format = "|0=Off|1=On";
+        SV.Maximum = 1;
+        SV.Value = Bits[0].StartsWith("@") ? (Bits.Length > 3 ? Bits[3] : "0") : Bits[0];
+        if (Bits[0].StartsWith("@") && Mode == BuildMode.Interactive)
+        {
+            DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(SV, OI.ID + ":" + N.Attributes["id"].Value + ":" + Bits[0].Substring(1), true);
         }
     }
 

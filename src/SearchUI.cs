@@ -163,7 +163,7 @@ public class SearchUI : UITransition {
 				}
 				Title+=" for this now?";
 				POC.PopupAt(20,20, PopupConfirm.AppearOnSide.right, transform.GetChild(0).gameObject, Title);
-				POC.ClickHandler+=HandlePopupClick;
+				POC.ClickHandler=HandlePopupClick;
 				ForAsset = A.Attributes["id"].Value;
 			} catch (XmlException e) {
 				Debug.LogError("XML Parsing Error: " + e.Message);

@@ -34,9 +34,9 @@ internal class SharablePins : Sharable
     {
         PinSet PS = DataCore.GetCore().GetComponent<PinSet>();
         string FinalSpec = "";
-        // The pinned properties by name, joined with '+'.
+        // The pinned properties by path (object.property, as PinSet.Pin finds them), joined with '+'.
         foreach (SharedVariable V in PS.Pins)
-            FinalSpec += (FinalSpec == "" ? "" : "+") + V.Name;
+            FinalSpec += (FinalSpec == "" ? "" : "+") + V.gameObject.name + "." + V.Name;
 
         return FinalSpec;
     }

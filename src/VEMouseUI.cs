@@ -19,7 +19,8 @@ public class VEMouseUI : IndustrialUI
 	{
 		if (Input.GetMouseButtonDown(0))
 			DownAt = Input.mousePosition;
-		if (Hidden || !Input.GetMouseButtonUp(0) || (Input.mousePosition - DownAt).magnitude > ClickDistance)
+		// A click on an on-screen control (hotControl) is not a click in the scene.
+		if (Hidden || !Input.GetMouseButtonUp(0) || GUIUtility.hotControl != 0 || (Input.mousePosition - DownAt).magnitude > ClickDistance)
 			return;
 		Camera Cam = GetComponent<Camera>();
 		if (Cam == null)

@@ -11,13 +11,20 @@ public class EnvironmentTests
 {
     static string host;
 
-    /// <summary>Builds the scene, starts a server, and has the host page name server and asset; returns the log.</summary>
-    static StringBuilder Open(string scene, string asset, Action<Server.Site> configure = null)
+    /// <summary>Builds the scene and starts a server; returns the log that fills as the player runs.</summary>
+    static StringBuilder Start(string scene)
     {
         var log = new StringBuilder();
         Harness.Load(scene);
         Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
         host = Harness.StartServer();
+        return log;
+    }
+
+    /// <summary>The main viewer (or scene) whose host page names the server and the asset to build around.</summary>
+    static StringBuilder Open(string scene, string asset, Action<Server.Site> configure = null)
+    {
+        var log = Start(scene);
         if (configure != null) configure(Harness.Site.Data.FindSite("works"));
         Harness.Frames(1);
         Harness.Do("send VEWebComms SetServerAndAsset " + host + "/s/works|" + asset);
@@ -43,16 +50,17 @@ public class EnvironmentTests
         Assert.True(Harness.Until(() => Player.ScreenView().Contains("Downloading Objects (")));
         Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
         var tank = Built("Feed Tank T-101");
-        Assert.True(Harness.Until(() => tank.GetComponent<Tagged>() != null && Mat(tank).GetTexture("_Diffuse") != null));
+        Assert.True(Harness.Until(() => tank.GetComponent<Tagged>() != null && Mat(tank).GetTexture("_Diffuse") != null
+            && tank.GetComponents<SharedProperty>().Any(p => p.Name == "HighLevel_Trigger")));
         var pump = Built("Pump P-101");
         Near(new Vector3(-12, 0, 6), tank.transform.position);
         Assert.Equal(new Color(0.2f, 0.4f, 0.8f, 1), Mat(tank).GetColor("_Colour"));
         Assert.Contains("Storage", tank.GetComponent<Tagged>().Tags);
-        Assert.Contains(tank.GetComponents<SharedProperty>(), p => p.Name == "HighLevel_Trigger");
         Assert.Equal("{0:f1}%", tank.GetComponents<SharedVariable>().Single(p => p.Name == "Level").Format);
         Assert.Contains(pump.GetComponents<RelatedTo>(), r => r.Target == tank && r.Relationship == "Process Flow");
         Assert.True(DataCore.GetCore().GetComponent<RelationshipPathCollection>().GetPath(tank, pump, 1).Length >= 2);
         Assert.NotNull(Built("Hoist H-501").GetComponent<DynamicPath>());
+        Assert.NotNull(Built("Valve V-201").GetComponent<IsolationPoint>());
         Assert.Contains("\"Tank Top\"", Player.ScreenView());
         Assert.DoesNotContain("Downloading", Player.ScreenView());
         Assert.Contains("ExternalCall: VEReady()", log.ToString());
@@ -81,17 +89,21 @@ public class EnvironmentTests
     [Fact]
     public void OlderBuilderLaysTheRelatedAssetsOutAroundTheFocus()
     {
-        var log = Open("DynamicViewer", "3");
+        Open("DynamicViewer", "3");
         var b = Harness.Find("Builder").GetComponent<DynamicEnvBuild>();
-        Harness.Until(() => !b.IsLoading, 30);
-        Harness.Frames(100);
-        File.WriteAllText("/tmp/s6-deb.txt", log + Player.ScreenView() + Player.SceneView(""));
+        Assert.True(Harness.Until(() => !b.IsLoading, 30));
+        Harness.Frames(2);
+        Near(Vector3.zero, Built("Pump P-101").transform.position);
+        Near(new Vector3(-6, 0, 0), Built("Feed Tank T-101").transform.position);
+        Near(new Vector3(6, 0, 0), Built("Valve V-201").transform.position);
+        Assert.False(Built("Motor M-101").GetComponent<Renderer>().enabled);
+        Assert.Contains("Centerpiece/Electrical Supply/Name \"Electrical Supply\"", Player.ScreenView());
     }
 
     [Fact]
     public void ConfiguredBehavioursShowOnTheirAssets()
     {
-        var log = Open(null, "1", site =>
+        Open(null, "1", site =>
         {
             site.Assets.ForEach(a => a.Behaviours.Clear());
             Behave(site, 2, "<behaviour type='DynamicText' text='[Level]' label='Level: '/>");
@@ -117,7 +129,6 @@ public class EnvironmentTests
         Harness.Frames(10);
         Assert.InRange(Mathf.DeltaAngle(turned, spinner.transform.eulerAngles.y), 15, 21);
         Assert.NotEqual(fanAt, fan.transform.localRotation);
-        File.WriteAllText("/tmp/s6-beh.txt", log + Player.ScreenView() + Player.SceneView(""));
         var screen = Player.ScreenView();
         Assert.Matches("textmesh .*Feed Tank T-101/Decorative Text \"Level: [0-9.]+%\"", screen);
         Assert.Contains("Pump P-101/AssetPointer(Clone)/Number \"", screen);
@@ -136,10 +147,7 @@ public class EnvironmentTests
     [Fact]
     public void FloorPlanEditorBuildsTheSiteForThePage()
     {
-        var log = new StringBuilder();
-        Harness.Load("FloorPlan");
-        Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
-        host = Harness.StartServer();
+        var log = Start("FloorPlan");
         var site = Harness.Site.Data.FindSite("works");
         site.Find(6).Model = 8;
         var d = new XmlDocument();
@@ -169,10 +177,7 @@ public class EnvironmentTests
     [Fact]
     public void PlacementToolPlacesScalesAndTurnsTheAssetInThreeClicks()
     {
-        var log = new StringBuilder();
-        Harness.Load("Placement");
-        Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
-        host = Harness.StartServer();
+        var log = Start("Placement");
         DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL = host + "/s/works";
         Harness.Frames(1);
         Assert.Contains("Fetching Assets...", Player.ScreenView());
@@ -195,10 +200,7 @@ public class EnvironmentTests
     [Fact]
     public void ModelViewerShowsTheModelSkinAndPaintThePageAsksFor()
     {
-        var log = new StringBuilder();
-        Harness.Load("ModelViewer");
-        Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
-        host = Harness.StartServer();
+        var log = Start("ModelViewer");
         Harness.Frames(1);
         Harness.Do("send WebComms SetServerName " + host + "/s/works");
         Harness.Do("send WebComms ChangeModel 8");
@@ -233,5 +235,88 @@ public class EnvironmentTests
         Assert.Equal(16 * 4, grid.GetComponent<MeshFilter>().sharedMesh.vertexCount);
         var at = DataCore.GetCore().GetComponent<IVirtualProperty>().GetVProperty(Built("Pressure Transmitter PT-401"), 8);
         Assert.Equal(new[] { "East=23.0 m", "North=24.0 m" }, at.Select(p => p.Name + "=" + p.Value));
+    }
+
+    [Fact]
+    public void HostPageSetsTheAssetThenShowsAnAssetAndItsRelationships()
+    {
+        var log = Start(null);
+        Harness.Frames(1);
+        Harness.Do("send VEWebComms SetMainAsset 5");
+        Harness.Do("send VEWebComms SetServerName " + host + "/s/works");
+        Assert.True(Harness.Until(() => log.ToString().Contains("ExternalCall: VEReady()"), 30));
+        Assert.Equal(5, Builder.AroundAsset);
+        Assert.Null(Built("Feed Tank T-101"));
+        var pump = Built("Pump P-101");
+        var cam = Camera.main.transform;
+        Harness.Do("send VEWebComms ShowAssetID 3");
+        Assert.True(Harness.Until(() => Vector3.Distance(cam.parent.position, pump.GetComponent<Renderer>().bounds.center) < 0.1f, 10));
+        Harness.Do("send VEWebComms ShowAssetRelationships 3");
+        Assert.Same(pump, DataCore.GetCore().GetComponent<RelationshipDetails>().Target);
+        Assert.Contains("Valve V-201", Player.ScreenView());
+    }
+
+    [Fact]
+    public void PlayerBuildsFromItsCommandLineAndRunsTheStartScript()
+    {
+        host = Harness.StartServer();
+        var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Player.exe") + "\" --server " + host + "/s/works --asset 1 --script http://" + host + "/s/works/media/scripts/intro.xml")
+        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        info.EnvironmentVariables["PLAYERPREFS_FILE"] = Path.GetTempFileName();
+        var output = new StringBuilder();
+        using (var p = Process.Start(info))
+        {
+            p.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+            p.BeginOutputReadLine();
+            Func<string> text = () => { lock (output) return output.ToString(); };
+            for (var end = DateTime.Now.AddSeconds(40); DateTime.Now < end && !text().Contains("\"Feed tank\""); System.Threading.Thread.Sleep(500))
+                p.StandardInput.WriteLine("screen");
+            p.StandardInput.WriteLine("quit");
+            if (!p.WaitForExit(10000)) p.Kill();
+            Assert.Contains("Building Environment Around Asset 1", text());
+            Assert.Contains("ExternalCall: VEReady()", text());
+            Assert.Contains("\"Feed tank\"", text());
+        }
+    }
+
+    [Fact]
+    public void BehaviourSettingsGateTheirEffectAndBadOnesFailAlone()
+    {
+        var log = Open(null, "5", site =>
+        {
+            site.Assets.ForEach(a => a.Behaviours.Clear());
+            Behave(site, 5, "<behaviour type='NoSuchBehaviour'/>");
+            Behave(site, 5, "<behaviour type='FollowAsset' Asset='999'/>");
+            // The valve is open (1): hidden only when not open; tinted only when neither 0 nor 1.
+            Behave(site, 5, "<behaviour type='DynamicVisibility' EnabledValue='[!Open]'/>");
+            Behave(site, 5, "<behaviour type='DynamicTint' EnabledValue='[!Open|0|1]'/>");
+            Behave(site, 3, "<behaviour type='DynamicSpin' SPEED='45'/>");
+        });
+        Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
+        Harness.Frames(5);
+        var valve = Built("Valve V-201");
+        Assert.True(valve.GetComponent<Renderer>().enabled);
+        Assert.Equal("Custom/Asset", Mat(valve).shader.name);
+        Assert.Contains("Unknown Behaviour NoSuchBehaviour On Valve V-201", log.ToString());
+        Assert.Contains("Behaviour FollowAsset On Valve V-201 Failed", log.ToString());
+        Assert.Equal(45, Built("Pump P-101").GetComponent<scriptedspin>().speed);
+    }
+
+    [Fact]
+    public void PlacementSavedByTheEditorComesBackOnTheNextBuild()
+    {
+        host = Harness.StartServer();
+        using (var web = new System.Net.WebClient())
+            web.UploadValues("http://" + host + "/s/works/api/setlocation", new System.Collections.Specialized.NameValueCollection
+                { { "id", "7" }, { "position", "9, 10, 0.5" }, { "rotation", "0, 90, 0" }, { "scale", "2, 2, 2" }, { "offsets", "" } });
+        Harness.Load();
+        Harness.Frames(1);
+        Harness.Do("send VEWebComms SetServerAndAsset " + host + "/s/works|7");
+        Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
+        var exchanger = Built("Heat Exchanger E-301").transform;
+        Near(new Vector3(0, 0.5f, 0), exchanger.position);
+        Near(new Vector3(0, 90, 0), exchanger.eulerAngles);
+        Near(new Vector3(2, 2, 2), exchanger.localScale);
+        Near(new Vector3(4, 0.5f, -2), Built("Product Header").transform.position);
     }
 }

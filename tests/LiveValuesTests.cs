@@ -87,13 +87,15 @@ public class LiveValuesTests
     }
 
     [Fact]
-    public void FlowVariablesSpreadAlongTheProcessFlowAndFollowTheirSource()
+    public void FlowVariablesSpreadAlongTheProcessFlowAndDeriveTheUnmeteredBranch()
     {
         Viewer("3:4:measurement", "42.5", "9:4:measurement", "50");
-        // Upstream of P-101 and of the product header: T-101 and E-301 get copies of their Flow.
-        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Flow") == "42.5" && Value("Heat Exchanger E-301", "Flow") == "50"));
-        Plant("3:4:measurement", "30"); Plant("9:4:measurement", "20");
-        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Flow") == "30" && Value("Heat Exchanger E-301", "Flow") == "20", 20));
+        // The header's flow is copied up to E-301 and V-201; P-102, unmetered, reads V-201's flow less P-101's.
+        Assert.True(Harness.Until(() => Value("Valve V-201", "Flow") == "50" && Value("Pump P-102", "Flow") == "7.5"));
+        Assert.Equal("50", Value("Heat Exchanger E-301", "Flow"));
+        Assert.Contains("Virtual Meter", Harness.Find("Pump P-102").GetComponent<Tagged>().Tags);
+        Plant("9:4:measurement", "45");
+        Assert.True(Harness.Until(() => Value("Pump P-102", "Flow") == "2.5", 20));
     }
 
     static void RuleSimulation()

@@ -129,7 +129,8 @@ namespace UnityEngine.EventSystems
             var found = new List<T>();
             foreach (Component c in target.GetComponents<Component>())
                 if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled)) found.Add(h);
-            foreach (T h in found) functor(h, eventData);
+            // As in Unity, a handler that throws is logged and the others still run.
+            foreach (T h in found) { try { functor(h, eventData); } catch (Exception e) { Debug.LogException(e); } }
             return found.Count > 0;
         }
 

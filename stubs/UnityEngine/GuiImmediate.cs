@@ -113,7 +113,8 @@ namespace UnityEngine
         public override string ToString() => "Event:" + type;
     }
 
-    public static class GUIUtility { public static int keyboardControl; }
+    // hotControl: the control a left click took, until the button goes up (scripts' Update sees it in the release frame).
+    public static class GUIUtility { public static int keyboardControl, hotControl; }
 
     public static class GUI
     {
@@ -167,6 +168,7 @@ namespace UnityEngine
             Vector2 p = MouseGUI();
             if (!screen.Contains(p) || (clip.HasValue && !clip.Value.Contains(p))) return false;
             e.Use(); changed = true;
+            GUIUtility.hotControl = s_LastId;
             return true;
         }
 
@@ -320,11 +322,12 @@ namespace UnityEngine
         public static void End()
         {
             if (Input.GetMouseButtonDown(0) && !focusTaken) GUIUtility.keyboardControl = 0;
+            if (Input.GetMouseButtonUp(0)) GUIUtility.hotControl = 0;
             Drawn = s_Current;
         }
 
         // On Engine.Reset: no focus, no skin, nothing drawn.
-        static void Reset() { GUIUtility.keyboardControl = 0; GUI.ResetFrame(); Drawn = new List<string>(); s_Current = new List<string>(); Event.current = null; }
+        static void Reset() { GUIUtility.keyboardControl = GUIUtility.hotControl = 0; GUI.ResetFrame(); Drawn = new List<string>(); s_Current = new List<string>(); Event.current = null; }
 
         // This frame's input as one event: a mouse press or release, else a key press, else the wheel, else a repaint.
         static Event FrameEvent()
