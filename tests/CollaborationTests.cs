@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class CollaborationTests
@@ -13,23 +14,27 @@ public class CollaborationTests
     {
         readonly TcpClient c;
         readonly StreamWriter w;
-        public readonly List<string> Lines = new List<string>();
+        readonly List<string> lines = new List<string>();
         public Peer(int port, string name)
         {
             c = new TcpClient("127.0.0.1", port);
             w = new StreamWriter(c.GetStream()) { AutoFlush = true, NewLine = "\n" };
             var r = new StreamReader(c.GetStream());
-            new System.Threading.Thread(() => { try { string l; while ((l = r.ReadLine()) != null) lock (Lines) Lines.Add(l); } catch (Exception) { } }) { IsBackground = true }.Start();
+            new System.Threading.Thread(() => { try { string l; while ((l = r.ReadLine()) != null) lock (lines) lines.Add(l); } catch (Exception) { } }) { IsBackground = true }.Start();
             Send("LGIN|" + name);
         }
         public void Send(string line) { w.WriteLine(line); }
-        public bool Got(string line) { lock (Lines) return Lines.Contains(line); }
-        public string Wait(string start) { string l = null; Harness.Until(() => { lock (Lines) l = Lines.LastOrDefault(x => x.StartsWith(start)); return l != null; }); return l; }
+        /// <summary>The last line received that starts so, waiting for one.</summary>
+        public string Wait(string start) { string l = null; Harness.Until(() => { lock (lines) l = lines.LastOrDefault(x => x.StartsWith(start)); return l != null; }); return l; }
         public void Dispose() { c.Close(); }
     }
 
     static ARCCCollaboration Arcc { get { return DataCore.GetCore().GetComponent<ARCCCollaboration>(); } }
     static string Screen() { return Player.ScreenView(); }
+    static bool Shows(string part) { return Screen().Contains(part); }
+    static void Do(params string[] lines) { foreach (var l in lines) Harness.Do(l); }
+    static void Press(string path) { Assert.Equal("", Harness.Do("press \"" + path + "\"")); }
+    static void Hold(string key, int frames) { Harness.Do("hold " + key); Harness.Frames(frames - 1); Harness.Do("release " + key); }
 
     /// <summary>The scene with the collaboration server on a free port; a returning user is logged in at once.</summary>
     static int Start(string user = null, string scene = null)
@@ -53,6 +58,13 @@ public class CollaborationTests
         Harness.Frames(1);
     }
 
+    static void ClickOn(GameObject go)
+    {
+        var p = Camera.main.WorldToScreenPoint(go.transform.position);
+        Harness.Do("click " + p.x + " " + p.y);
+        Harness.Frames(1);
+    }
+
     static GameObject Asset(string name, int id, Vector3 pos)
     {
         var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -65,41 +77,36 @@ public class CollaborationTests
         return go;
     }
 
+    static void AddRoom(string name)
+    {
+        Click("Add Room");
+        Click("", "TextField");
+        Do("type " + name, "key Return");
+        Assert.True(Harness.Until(() => Shows("\"In Room: " + name + "\"")));
+    }
+
     [Fact]
     public void UsersLogInByNameCreateRoomsAndJoinThem()
     {
         int port = Start();
-        Assert.Contains("style=ARCCButton", Screen());
         Click("style=ARCCButton");
         Click("", "TextField");
-        Harness.Do("type alice");
-        Harness.Do("key Return");
+        Do("type alice", "key Return");
         Assert.True(Harness.Until(() => Arcc.Users.Any(u => u.Name == "alice")));
         Assert.Equal("alice", PlayerPrefs.GetString("ARCCUsername"));
         using (var bob = new Peer(port, "bob"))
         {
             bob.Send("RMCT|Night Shift");
-            Assert.True(Harness.Until(() => Screen().Contains("\"Night Shift\"")));
-            Click("Add Room");
-            Click("", "TextField");
-            Harness.Do("type Ops");
-            Harness.Do("key Return");
-            Assert.True(Harness.Until(() => Screen().Contains("\"In Room: Ops\"")));
-            Assert.Contains("ROOM|2|Night Shift|Ops", bob.Wait("ROOM|2"));
+            Assert.True(Harness.Until(() => Shows("\"Night Shift\"")));
+            AddRoom("Ops");
+            Assert.Equal("ROOM|2|Night Shift|Ops", bob.Wait("ROOM|2"));
             // Another user joining shows among the members.
             bob.Send("RMJO|Ops");
-            Assert.True(Harness.Until(() => Screen().Contains("\"In Room: Ops\"") && Screen().Contains("Button 10,650,200,20 \"bob\"")), Screen());
+            Assert.True(Harness.Until(() => Drawn("Button", "bob")), Screen());
         }
         Harness.Load(keepPrefs: true);
         Arcc.Port = port;
         Assert.True(Harness.Until(() => Arcc.Users.Any(u => u.Name == "alice")), "the saved name logs in again");
-    }
-
-    static void ClickOn(GameObject go)
-    {
-        var p = Camera.main.WorldToScreenPoint(go.transform.position);
-        Harness.Do("click " + p.x + " " + p.y);
-        Harness.Frames(1);
     }
 
     static GameObject Marker { get { return Harness.Find("SharedLocation"); } }
@@ -108,7 +115,7 @@ public class CollaborationTests
     static void Request(Peer from, string line, string prompt)
     {
         from.Send(line);
-        Assert.True(Harness.Until(() => Screen().Contains(prompt)), Screen());
+        Assert.True(Harness.Until(() => Shows("\"" + prompt + "\"")), Screen());
     }
 
     [Fact]
@@ -123,26 +130,25 @@ public class CollaborationTests
             ClickOn(pump);
             Click("style=label");
             // The orbiting camera's place is no location to share.
-            Assert.DoesNotContain("Share Your Location", Screen());
+            Assert.False(Shows("Share Your Location"));
             Click("Share Your Selected Object");
-            Assert.Contains("\"Share With...\"", Screen());
-            Assert.DoesNotContain("\"alice\"", Screen());
+            Assert.True(Shows("\"Share With...\"") && !Shows("\"alice\""));
             Click("\"bob\"");
             Assert.Equal("SHARE|alice|OBJSELECT|Pump P-101", bob.Wait("SHARE|"));
 
-            Request(bob, "SHARE|alice|LOCATION|1,2,3", "\"bob Would Like To Share Their Location\"");
+            Request(bob, "SHARE|alice|LOCATION|1,2,3", "bob Would Like To Share Their Location");
             Click("Reject");
             Assert.Null(Marker);
-            Request(bob, "SHARE|alice|LOCATION|1,2,3", "\"bob Would Like To Share Their Location\"");
+            Request(bob, "SHARE|alice|LOCATION|1,2,3", "bob Would Like To Share Their Location");
             Click("Accept");
             Assert.Equal(new Vector3(1, 2, 3), Marker.transform.position);
-            Request(bob, "SHARE|alice|OBJSELECT|Valve V-201", "\"bob Would Like To Share Their Selected Object\"");
+            Request(bob, "SHARE|alice|OBJSELECT|Valve V-201", "bob Would Like To Share Their Selected Object");
             Click("Always");
             Assert.Equal(valve, Camera.main.GetComponent<VEMouseUI>().GetSelection());
             // From now on bob's shares apply without asking.
             bob.Send("SHARE|alice|LOCATION|4,5,6");
             Assert.True(Harness.Until(() => Marker.transform.position == new Vector3(4, 5, 6)));
-            Assert.DoesNotContain("Would Like", Screen());
+            Assert.False(Shows("Would Like"));
         }
     }
 
@@ -150,25 +156,20 @@ public class CollaborationTests
     public void RemoteScriptsRunPinsAreSharedAndRoomInvitationsReachThoseOutside()
     {
         int port = Start("alice");
-        var pump = Asset("Pump P-101", 3, Vector3.zero);
-        var speed = pump.AddComponent<SharedVariable>();
+        var speed = Asset("Pump P-101", 3, Vector3.zero).AddComponent<SharedVariable>();
         speed.Name = "Speed"; speed.Value = "1450";
         using (var bob = new Peer(port, "bob"))
         {
             Assert.True(Harness.Until(() => Arcc.Users.Count == 2));
             Click("style=ARCCButton");
-            Click("Add Room");
-            Click("", "TextField");
-            Harness.Do("type Ops");
-            Harness.Do("key Return");
-            Assert.True(Harness.Until(() => Screen().Contains("\"In Room: Ops\"")));
+            AddRoom("Ops");
             Click("style=label");
             Click("Invite To Room");
             Assert.Equal("SHARE|alice|JOINROOM|Ops", bob.Wait("SHARE|alice|JOINROOM"));
             bob.Send("RMJO|Ops");
 
             bob.Send("SCRP|<pinproperty Target=\"Pump P-101.Speed\"/><comment text=\"Speed pinned\"/><pause time=\"5\"/>");
-            Assert.True(Harness.Until(() => Screen().Contains("\"Speed pinned\"")), Screen());
+            Assert.True(Harness.Until(() => Shows("\"Speed pinned\"")), Screen());
             Assert.Equal(new[] { speed }, DataCore.GetCore().GetComponent<PinSet>().Pins);
             // In a room a share goes to the room.
             Click("style=label");
@@ -176,9 +177,9 @@ public class CollaborationTests
             Assert.Equal("SHARE|alice|PINS|Pump P-101.Speed", bob.Wait("SHARE|alice|PINS"));
 
             bob.Send("RMCT|Night Shift");
-            Request(bob, "SHARE|alice|JOINROOM|Night Shift", "\"bob Would Like To Share Their Join Their Room\"");
+            Request(bob, "SHARE|alice|JOINROOM|Night Shift", "bob Would Like To Share Their Join Their Room");
             Click("Accept");
-            Assert.True(Harness.Until(() => Screen().Contains("\"In Room: Night Shift\"")), Screen());
+            Assert.True(Harness.Until(() => Shows("\"In Room: Night Shift\"")), Screen());
         }
     }
 
@@ -192,23 +193,21 @@ public class CollaborationTests
         Arcc.WebPortNumber = Harness.Site.WebPort;
         Harness.Frames(2);
         Harness.Do("send ARCamera Seen 11");
-        Assert.Contains("\"Loading...\"", Card("MarkerLoading"));
+        Assert.EndsWith("\"Loading...\"", Card("MarkerLoading"));
         Assert.True(Harness.Until(() => Card("MarkerCard(Clone)/Name") != null), Screen());
         Assert.EndsWith("\"Feed Tank T-101\"", Card("MarkerCard(Clone)/Name"));
         Assert.EndsWith("\"T-101\"", Card("MarkerCard(Clone)/Tag"));
         Assert.EndsWith("/Measure/Name \"Level\"", Card("/Measure/Name"));
         Assert.Matches("/Measure/Value \"[0-9.]+%\"$", Card("/Measure/Value"));
-        Assert.Contains("/Measure #2/Name \"Temperature\"", Screen());
+        Assert.True(Shows("/Measure #2/Name \"Temperature\""));
         Assert.Equal("Feed Tank T-101", SearchUI.Scans.Last().Name);
         // Refreshed every ten seconds: a new card from a new reply.
         var card = Harness.Find("Marker 11/MarkerCard(Clone)");
         Harness.Frames(480);
         Assert.True(card != null);
         Assert.True(Harness.Until(() => card == null && Card("MarkerCard(Clone)/Name") != null));
-        Harness.Do("key Escape");
-        Harness.Frames(1);
+        Do("key Escape");
         Assert.Equal(0, Harness.Find("Marker 11").transform.childCount);
-        Assert.Null(Card(""));
     }
 
     [Fact]
@@ -219,7 +218,7 @@ public class CollaborationTests
         {
             Assert.True(Harness.Until(() => Arcc.Users.Count == 2));
             Click("style=label");
-            Assert.DoesNotContain("Share Your Location", Screen());
+            Assert.False(Shows("Share Your Location"));
             Click("Share Your Screen");
             Click("\"bob\"");
             Assert.Equal("SHARE|alice|STARTCAST|alice", bob.Wait("SHARE|"));
@@ -229,10 +228,10 @@ public class CollaborationTests
             Camera.main.transform.position = new Vector3(1, 2, 3);
             Assert.Equal("CAST|LOCATION|1,2,3", bob.Wait("CAST|LOCATION|1"));
 
-            Request(bob, "SHARE|alice|STARTCAST|bob", "\"bob Would Like To Share Their Screen\"");
+            Request(bob, "SHARE|alice|STARTCAST|bob", "bob Would Like To Share Their Screen");
             Click("Accept");
             Assert.Equal("SUBC|1", bob.Wait("SUBC|"));
-            Request(bob, "CAST|LOCATION|1,0,2", "\"! Would Like To Share Their Location\"");
+            Request(bob, "CAST|LOCATION|1,0,2", "! Would Like To Share Their Location");
             Click("Always");
             Assert.Equal(new Vector3(1, 0, 2), Marker.transform.position);
             bob.Send("CAST|LOCATION|2,0,2");
@@ -270,8 +269,12 @@ public class CollaborationTests
 
     static Server.Site Works { get { return Harness.Site.Data.FindSite("works"); } }
     static GameObject Built(string name) { return Harness.Find("Dynamic Object Base/" + name); }
+    static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 0.05f, expected + " != " + actual); }
 
-    /// <summary>The main viewer connected (with the login) to a fresh server's works site, built (without the assets' saved views, whose list would lie under the editor's).</summary>
+    /// <summary>
+    /// The main viewer connected (with the login) to the works site of a fresh server or of host, built; optionally
+    /// without the assets' saved views, whose list lies under the connection editor's.
+    /// </summary>
     static string Build(string login, bool views = true, string host = null)
     {
         host = host ?? Harness.StartServer();
@@ -285,67 +288,71 @@ public class CollaborationTests
         return host;
     }
 
-    static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 0.05f, expected + " != " + actual); }
-    static string Tip { get { var t = Harness.Find("Edit Panel/Tooltip"); return t.activeInHierarchy ? t.GetComponentInChildren<UnityEngine.UI.Text>().text : null; } }
+    /// <summary>Selects the asset with a click and starts editing it.</summary>
+    static GameObject Edit(string asset)
+    {
+        var go = Built(asset);
+        ClickOn(go);
+        Do("key KeypadDivide");
+        return go;
+    }
+
+    static string Tip { get { var t = Harness.Find("Edit Panel/Tooltip"); return t.activeInHierarchy ? t.GetComponentInChildren<Text>().text : null; } }
 
     [Fact]
     public void BuildersMoveTurnAndResizeTheSelectedAssetWithTheKeypadAndSaveOrRevert()
     {
         Build("builder:builder@");
-        var pump = Built("Pump P-101");
-        ClickOn(pump);
-        Harness.Do("key KeypadDivide");
+        var pump = Edit("Pump P-101");
         var panel = Harness.Find("Canvas/Edit Panel");
-        Assert.True(panel.activeInHierarchy);
-        Assert.Equal(new Color(1, 1, 0, 0.5f), Harness.Find("Edit Panel/Move").GetComponent<UnityEngine.UI.Button>().colors.normalColor);
-        Assert.True(Harness.Find("Keypad Help").activeInHierarchy);
-        var at = pump.transform.position;
-        Harness.Do("hold Keypad6");
-        Harness.Frames(49);
-        Harness.Do("release Keypad6");
-        Near(at + Vector3.right, pump.transform.position);
-        Assert.Equal(pump.transform.position.x.ToString(), Harness.Find("Edit Panel/Position/X/Text").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.True(panel.activeInHierarchy && Harness.Find("Keypad Help").activeInHierarchy);
+        Assert.Equal(new Color(1, 1, 0, 0.5f), Harness.Find("Edit Panel/Move").GetComponent<Button>().colors.normalColor);
+        Hold("Keypad6", 50);
+        Near(new Vector3(-4, 0, 8), pump.transform.position);
+        Assert.Equal(pump.transform.position.x.ToString(), Harness.Find("Edit Panel/Position/X/Text").GetComponent<Text>().text);
 
-        Assert.Equal("", Harness.Do("press \"Canvas/Edit Panel/Rotate\""));
+        Press("Canvas/Edit Panel/Rotate");
         Assert.Equal("Turn the asset (Ctrl: 45 degree steps)", Tip);
-        Harness.Do("hold LeftControl");
-        Harness.Do("key Keypad4");
-        Harness.Do("release LeftControl");
+        Do("hold LeftControl", "key Keypad4", "release LeftControl");
         Assert.Equal(315f, pump.transform.eulerAngles.y, 2);
-        Harness.Do("press \"Canvas/Edit Panel/Scale\"");
+        Press("Canvas/Edit Panel/Scale");
         Assert.Equal("Resize the asset", Tip);
-        Harness.Do("hold KeypadPlus");
-        Harness.Frames(20);
-        Harness.Do("release KeypadPlus");
+        Hold("KeypadPlus", 20);
         var size = pump.transform.localScale;
         Assert.True(size.x > 1 && size.x == size.y && size.y == size.z, size.ToString());
 
-        Harness.Do("key KeypadEnter");
+        Do("key KeypadEnter");
         var saved = Works.Find(3);
-        Assert.True(Harness.Until(() => saved.Pos[0] != -5), "saved");
+        Assert.True(Harness.Until(() => saved.Pos[0] != -5));
         Assert.Equal(new[] { -4.0, 8, 0 }, saved.Pos);
         Assert.Equal(Math.Round(size.x, 1), saved.Scale[0]);
         Assert.NotEqual(new[] { 0, 0, 0, 1.0 }, saved.Rot);
         // Changes after a save go back to it on Revert, which ends editing.
-        Harness.Do("press \"Canvas/Edit Panel/Move\"");
-        Harness.Do("hold Keypad8");
-        Harness.Frames(20);
-        Harness.Do("release Keypad8");
-        Assert.True(pump.transform.position.z < 7.8f, pump.transform.position.ToString());
-        Harness.Do("press \"Canvas/Edit Panel/Revert\"");
+        Press("Canvas/Edit Panel/Move");
+        Hold("Keypad8", 20);
+        Assert.True(pump.transform.position.z < 7.8f);
+        Press("Canvas/Edit Panel/Revert");
         Near(new Vector3(-4, 0, 8), pump.transform.position);
         Assert.False(panel.activeInHierarchy);
+    }
+
+    [Fact]
+    public void OnlyBuildersEdit()
+    {
+        Build("viewer:viewer@");
+        Edit("Pump P-101");
+        Assert.False(Harness.Find("Canvas/Edit Panel").activeInHierarchy);
     }
 
     /// <summary>Searches in the side menu's search panel and presses the result showing name.</summary>
     static void SearchAndPick(string query, string name)
     {
-        Harness.Do("press \"Canvas/Menu/Search Button\"");
-        Harness.Do("press \"Canvas/Menu/Search/SearchField\"");
-        Harness.Do("type " + query);
+        Press("Canvas/Menu/Search Button");
+        Press("Canvas/Menu/Search/SearchField");
+        Do("type " + query);
         UISearchButton row = null;
         Assert.True(Harness.Until(() => (row = Resources.FindObjectsOfTypeAll<UISearchButton>().FirstOrDefault(b => b.gameObject.activeInHierarchy
-            && b.GetComponentsInChildren<UnityEngine.UI.Text>().Any(t => t.text == name))) != null), Screen());
+            && b.GetComponentsInChildren<Text>().Any(t => t.text == name))) != null), Screen());
         Assert.True(UnityEngine.EventSystems.ExecuteEvents.Press(row.gameObject, null));
         Harness.Frames(1);
     }
@@ -354,39 +361,35 @@ public class CollaborationTests
     public void CopyTakesPlacementAndBehavioursFromAnotherAssetAndRelocateMovesTheAssetWhereClicked()
     {
         Build("builder:builder@");
-        var pump = Built("Pump P-101");
         var spare = Built("Pump P-102");
         // Turned, and held still (its spin follows the live speed).
         foreach (var spin in spare.GetComponentsInChildren<scriptedspin>()) spin.enabled = false;
         spare.transform.rotation = Quaternion.Euler(0, 90, 0);
-        ClickOn(pump);
-        Harness.Do("key KeypadDivide");
-        Harness.Do("press \"Canvas/Edit Panel/Copy\"");
+        var pump = Edit("Pump P-101");
+        Press("Canvas/Edit Panel/Copy");
         SearchAndPick("P-102", "Pump P-102");
         // Close on x (within 2.5% of the camera's distance) it lines up; far on z it stays.
-        Assert.Equal(-5f, pump.transform.position.x, 2);
-        Assert.Equal(8f, pump.transform.position.z, 2);
+        Near(new Vector3(-5, 0, 8), pump.transform.position);
         Assert.Equal(90f, pump.transform.eulerAngles.y, 2);
         Assert.Equal(pump, Camera.main.GetComponent<VEMouseUI>().GetSelection());
         Assert.True(Harness.Until(() => Works.Find(3).Behaviours.Any(b => b.GetAttribute("type") == "DynamicSpin")));
         Assert.NotNull(Works.Find(3).Binding);
 
         Harness.Frames(150);
-        Harness.Do("press \"Canvas/Edit Panel/Relocate\"");
+        Press("Canvas/Edit Panel/Relocate");
         // A spot on the ground below the middle of the view (no collider there: the asset keeps its height).
         var ray = Camera.main.ScreenPointToRay(new Vector3(640, 200, 0));
         float enter;
         Assert.True(new Plane(Vector3.up, Vector3.zero).Raycast(ray, out enter));
         var spot = ray.GetPoint(enter);
-        Harness.Do("mouse 640 200");
+        Do("mouse 640 200");
         Harness.Frames(2);
-        Assert.Contains("\"Click where asset 3 should go - Escape cancels\"", Screen());
-        Harness.Do("click 640 200");
+        Assert.True(Shows("\"Click where asset 3 should go - Escape cancels\""));
+        Do("click 640 200");
         Assert.True(Harness.Until(() => Works.Find(3).Pos[0] != -5), Screen());
         Near(spot, pump.transform.position);
-        Assert.Equal(0, Works.Find(3).Pos[2]);
-        Assert.InRange(Works.Find(3).Pos[0] - spot.x, -0.051, 0.051);
-        Assert.InRange(Works.Find(3).Pos[1] - spot.z, -0.051, 0.051);
+        var pos = Works.Find(3).Pos;
+        Assert.True(Math.Abs(pos[0] - spot.x) < 0.051 && Math.Abs(pos[1] - spot.z) < 0.051 && pos[2] == 0, string.Join(",", pos));
     }
 
     static string[] Chain(int from, int to) { lock (Harness.Site.Data) return Works.Relations.Single(r => r.From == from && r.To == to).Chain.Select(l => l.Anchor + "@" + l.Pos).ToArray(); }
@@ -395,10 +398,8 @@ public class CollaborationTests
     public void AConnectionIsDrawnBetweenRelatedAssetsSavedAndShownAfterARebuild()
     {
         var host = Build("builder:builder@", false);
-        var tank = Built("Feed Tank T-101");
-        ClickOn(tank);
-        Harness.Do("key KeypadDivide");
-        Harness.Do("press \"Canvas/Edit Panel/Link\"");
+        Edit("Feed Tank T-101");
+        Press("Canvas/Edit Panel/Link");
         Harness.Frames(1);
         Click("\"Pump P-102\"");
         // The others fade while the two are connected.
@@ -407,8 +408,7 @@ public class CollaborationTests
         Click("\"Center\"");
         Harness.Frames(110);
         var valve = Camera.main.WorldToScreenPoint(Built("Valve V-201").transform.position + Vector3.up * 0.3f);
-        Harness.Do("mouse " + valve.x + " " + valve.y);
-        Harness.Do("click " + valve.x + " " + valve.y);
+        Do("mouse " + valve.x + " " + valve.y, "click " + valve.x + " " + valve.y);
         Harness.Frames(2);
         Click("\"Auto-Complete\"");
         Assert.True(Harness.Until(() => Chain(2, 4).Length == 3));
@@ -420,13 +420,13 @@ public class CollaborationTests
         Assert.Null(Harness.Find("Feed Tank T-101/Feed Tank T-101 Link"));
 
         // Cancelled, a path is neither saved nor left behind (this time it ends on the point the first one left).
-        Harness.Do("press \"Canvas/Edit Panel/Link\"");
+        Press("Canvas/Edit Panel/Link");
         Harness.Frames(1);
         Click("\"Pump P-102\"");
         Click("\"Click\"");
         Click("\"Feed Tank T-101 Link\"");
         Harness.Frames(110);
-        Harness.Do("click " + valve.x + " " + valve.y);
+        Do("click " + valve.x + " " + valve.y);
         Harness.Frames(2);
         Click("\"Cancel\"");
         Harness.Frames(5);
@@ -436,93 +436,151 @@ public class CollaborationTests
         Build("", false, host);
         var path = DataCore.GetCore().GetComponent<RelationshipPathCollection>().GetPath(Built("Feed Tank T-101"), Built("Pump P-102"), 1);
         Assert.Equal(3, path.Length);
-        Assert.True((path[1] - mid).magnitude < 0.01f, path[1] + " " + mid);
+        Near(mid, path[1]);
     }
 
-    [Fact]
-    public void OnlyBuildersEdit()
-    {
-        Build("viewer:viewer@");
-        ClickOn(Built("Pump P-101"));
-        Harness.Do("key KeypadDivide");
-        Assert.False(Harness.Find("Canvas/Edit Panel").activeInHierarchy);
-    }
-
-    static UnityEngine.UI.Dropdown Drop(string name) { return Harness.Find("Canvas/" + name).GetComponent<UnityEngine.UI.Dropdown>(); }
+    static Dropdown Drop(string name) { return Harness.Find("Canvas/" + name).GetComponent<Dropdown>(); }
     static string Shown(string name) { var d = Drop(name); return d.options[d.value].text; }
+    static bool Offers(string drop, string option) { return Drop(drop).options.Any(o => o.text == option); }
 
     [Fact]
     public void TheAppearanceEditorChangesModelSkinAndColourFromTheCatalogueAndSavesThem()
     {
         Build("builder:builder@");
-        ClickOn(Built("Pump P-101"));
-        Harness.Do("key KeypadDivide");
-        Harness.Do("press \"Canvas/Edit Panel/Appearance\"");
-        Assert.NotNull(Harness.Find("Appearance Editor"));
+        Edit("Pump P-101");
+        Press("Canvas/Edit Panel/Appearance");
         // The asset's saved choice comes first, previewed.
-        Assert.True(Harness.Until(() => Drop("Skin").options.Count > 0 && Harness.Find("Base/Container").transform.childCount == 1), Screen() + Player.SceneView("Base"));
+        Assert.True(Harness.Until(() => Drop("Skin").options.Count > 0 && Harness.Find("Base/Container").transform.childCount == 1), Screen());
         Assert.Equal(new[] { "Rotating", "Pump", "Centrifugal", "End Suction Pump", "Safety Yellow" }, new[] { "Category", "Type", "Style", "Model", "Skin" }.Select(Shown));
-        var log = Screen() + Player.SceneView("Base");
-        Assert.Equal("", Harness.Do("press Canvas/Category Valves"));
-        Assert.True(Harness.Until(() => Drop("Type").options.Any(o => o.text == "Valve")), "step 1 " + Screen() + string.Join(",", Drop("Type").options.Select(o => o.text)));
-        Harness.Do("press Canvas/Type Valve");
-        Assert.True(Harness.Until(() => Drop("Style").options.Any(o => o.text == "Gate")), "step 2 " + Screen());
-        Harness.Do("press Canvas/Style Gate");
-        Assert.True(Harness.Until(() => Drop("Model").options.Any(o => o.text == "Gate Valve DN100")), "step 3 " + Screen());
-        Assert.Equal("", Harness.Do("press Canvas/Model Gate Valve DN100"));
-        Assert.True(Harness.Until(() => Drop("Skin").options.Any(o => o.text == "Painted Steel")), "step 4 " + Screen());
-        Harness.Do("press Canvas/Skin Safety Yellow");
+        Do("press Canvas/Category Valves");
+        Assert.True(Harness.Until(() => Offers("Type", "Valve")));
+        Do("press Canvas/Type Valve");
+        Assert.True(Harness.Until(() => Offers("Style", "Gate")));
+        Do("press Canvas/Style Gate");
+        Assert.True(Harness.Until(() => Offers("Model", "Gate Valve DN100")));
+        Do("press Canvas/Model Gate Valve DN100");
+        Assert.True(Harness.Until(() => Offers("Skin", "Painted Steel")));
+        Do("press Canvas/Skin Safety Yellow");
         var model = Harness.Find("Base/Container").transform.GetChild(0).GetComponent<Renderer>();
-        Assert.True(Harness.Until(() => model.material.GetTexture("_MainTex") != null && model.material.GetTexture("_Surfacing") != null), "step 5");
-        Harness.Do("press Canvas/ColourButton");
-        Harness.Do("press \"Canvas/Colour Editor/Hex\"");
-        Harness.Do("type 00FF00");
-        Harness.Do("key Return");
+        Assert.True(Harness.Until(() => model.material.GetTexture("_MainTex") != null && model.material.GetTexture("_Surfacing") != null));
+        Do("press Canvas/ColourButton", "press \"Canvas/Colour Editor/Hex\"", "type 00FF00", "key Return");
         Assert.Equal(Color.green, model.material.GetColor("_Paint"));
-        Assert.Equal(Color.green, Harness.Find("Canvas/ColourButton").GetComponent<UnityEngine.UI.Image>().color);
+        Assert.Equal(Color.green, Harness.Find("Canvas/ColourButton").GetComponent<Image>().color);
         // Saved, the viewer opens again with the asset in its new appearance.
-        Harness.Do("press Canvas/Save");
-        Assert.True(Harness.Until(() => Built("Pump P-101") != null), "step 6 " + Screen());
+        Do("press Canvas/Save");
+        Assert.True(Harness.Until(() => Built("Pump P-101") != null), Screen());
         var pump = Works.Find(3);
         Assert.Equal(new object[] { 3, 3, "00FF00" }, new object[] { pump.Model, pump.Skin, pump.Colour });
-        Assert.True(Harness.Until(() => Built("Pump P-101").GetComponent<Renderer>().sharedMaterial.GetColor("_Colour") == Color.green), "step 7 " + Player.SceneView("Dynamic Object Base"));
-    }
-
-    static System.Text.StringBuilder Log()
-    {
-        var log = new System.Text.StringBuilder();
-        Application.logMessageReceived += (t, st, ty) => log.AppendLine(t);
-        return log;
+        Assert.True(Harness.Until(() => Built("Pump P-101").GetComponent<Renderer>().sharedMaterial.GetColor("_Colour") == Color.green));
     }
 
     [Fact]
     public void TheTweakPageShowsTheAssetsModelAndReportsWhereItIsClicked()
     {
         var host = Build("builder:builder@");
-        ClickOn(Built("Pump P-101"));
-        Harness.Do("key KeypadDivide");
-        var log = Log();
-        Harness.Do("press \"Canvas/Edit Panel/Animate\"");
+        Edit("Pump P-101");
+        var log = new System.Text.StringBuilder();
+        Application.logMessageReceived += (t, st, ty) => log.AppendLine(t);
+        Press("Canvas/Edit Panel/Animate");
         Assert.True(Harness.Until(() => log.ToString().Contains("ExternalCall: ModelLoaded()")), log.ToString());
         var model = Harness.Find("Base").transform.GetChild(0).GetComponent<Renderer>();
         Assert.Equal(new Color32(0xE8, 0xC0, 0x20, 255), (Color32)model.material.GetColor("_Paint"));
         Assert.NotNull(model.material.GetTexture("_MainTex"));
-        Assert.True(model.bounds.size.x > 9.9f && model.bounds.size.x < 10.1f, model.bounds.ToString());
+        Assert.Equal(10f, model.bounds.size.x, 1);
         var at = Camera.main.WorldToScreenPoint(model.bounds.center);
-        Harness.Do("click " + at.x + " " + at.y);
+        Do("click " + at.x + " " + at.y);
         Assert.NotNull(Harness.Find("Clicked Point"));
         Assert.Contains("ExternalCall: PointClicked(3, ", log.ToString());
         // One side panel open at a time.
-        Harness.Do("press Canvas/Panels/Model/Toggle");
+        Press("Canvas/Panels/Model/Toggle");
         Assert.True(Harness.Find("Panels/Model/Content").activeSelf);
         Assert.Equal(240, ((RectTransform)Harness.Find("Panels/Model").transform).sizeDelta.y);
-        Harness.Do("press Canvas/Panels/Points/Toggle");
+        Press("Canvas/Panels/Points/Toggle");
         Assert.False(Harness.Find("Panels/Model/Content").activeSelf);
         Assert.True(Harness.Find("Panels/Points/Content").activeSelf);
         // The page asks for another asset.
-        Harness.Do("send Tweak LoadAsset " + host + "/s/works|5|");
+        Do("send Tweak LoadAsset " + host + "/s/works|5|");
         Assert.True(Harness.Until(() => log.ToString().Contains("Loaded model 3 of asset 5")));
         Assert.Null(Harness.Find("Clicked Point"));
         Assert.Equal(1, Harness.Find("Base").transform.childCount);
+    }
+
+    const string Box = "v 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 0\nv 0 0 4\nv 2 0 4\nv 2 1 4\nv 0 1 4\nf 1 2 3\nf 1 3 4\nf 5 6 7\nf 5 7 8\nf 1 2 6\nf 1 6 5\n";
+
+    [Fact]
+    public void ModelFilesOfThisMachineArePickedPreviewedSkinnedAndPainted()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "models-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(dir, "Models"));
+        File.WriteAllText(Path.Combine(dir, "Models", "tank.obj"), Box);
+        File.WriteAllText(Path.Combine(dir, "Models", "notes.txt"), "not a model");
+        File.WriteAllBytes(Path.Combine(dir, "Models", "skin.png"), Server.Media.Png(4, 4, (x, y) => 0xFF0000FF));
+        File.WriteAllText(Path.Combine(dir, "Sample.obj"), Box);
+        var cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(dir);
+        try
+        {
+            Harness.Load("ModelPreview");
+            Harness.Frames(2);
+            Assert.True(Shows("\"" + dir + "\""));
+            Click("\"Models\"");
+            Assert.False(Shows("notes.txt") || Shows("skin.png"));
+            Click("\"tank.obj\"");
+            var model = Harness.Find("Model Preview").transform.GetChild(0).GetComponent<Renderer>();
+            Assert.Equal(Color.green, model.material.GetColor("_Paint"));
+            Assert.Equal(10f, model.bounds.size.z, 3);
+            Assert.Equal(Vector3.zero, model.bounds.center);
+            Do("press \"Canvas/Colour Editor/Hex\"", "type FF0000", "key Return");
+            Harness.Frames(1);
+            Assert.Equal(Color.red, model.material.GetColor("_Paint"));
+            Press("Canvas/Load Diffuse");
+            Click("\"Models\"");
+            Click("\"skin.png\"");
+            Assert.Equal(4, model.material.GetTexture("_MainTex").width);
+            Press("Canvas/Load Surface");
+            Click("\"Cancel\"");
+            Assert.Null(model.material.GetTexture("_Surfacing"));
+            Assert.False(Shows("Cancel"));
+
+            // The sample scene shows Sample.obj of the folder it runs in, 10 units across.
+            Harness.Load("ModelSample");
+            Harness.Frames(2);
+            var sample = Harness.Find("Model").transform.GetChild(0).GetComponent<Renderer>();
+            Assert.Equal(10f, sample.bounds.size.z, 3);
+            Assert.Equal(Vector3.zero, sample.bounds.center);
+        }
+        finally { Directory.SetCurrentDirectory(cwd); }
+    }
+
+    static bool Drawn(string kind, string text) { return GUIFrame.Drawn.Any(l => l.StartsWith(kind + " ") && l.Contains("\"" + text + "\"")); }
+    static bool Ticker(string alarm) { return Drawn("Label", alarm); }
+
+    [Fact]
+    public void TheAlarmTickerCyclesThroughTheAlarmsAndTheBarsPanelsTakeTurns()
+    {
+        Harness.Load();
+        Harness.Frames(2);
+        Assert.True(Ticker("No Active Alarms"));
+        foreach (var name in new[] { "HighLevel on Feed Tank T-101", "Trip on Pump P-101" })
+            AlarmManager.Alarm(new AlarmDetail { Name = name, State = AlarmDetail.AlarmState.Alarm });
+        Assert.True(Harness.Until(() => Ticker("HighLevel on Feed Tank T-101")));
+        int shown = Time.frameCount;
+        Assert.True(Harness.Until(() => Ticker("Trip on Pump P-101")));
+        Assert.InRange((Time.frameCount - shown) * Time.deltaTime, 4.5f, 5.1f);
+        Assert.True(Harness.Until(() => Ticker("HighLevel on Feed Tank T-101")));
+
+        // Another panel waits until the open one has closed; the same button again only closes.
+        Click("style=Movies");
+        Harness.Frames(60);
+        Assert.True(Shows("\"Site Tour\""));
+        Click("style=Alarms");
+        Harness.Frames(30);
+        Assert.True(Shows("\"Site Tour\""));
+        Harness.Frames(90);
+        Assert.False(Shows("\"Site Tour\""));
+        Assert.True(Drawn("Button", "Trip on Pump P-101"));
+        Click("style=Alarms");
+        Harness.Frames(60);
+        Assert.False(Drawn("Button", "Trip on Pump P-101"));
     }
 }

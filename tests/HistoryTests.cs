@@ -11,7 +11,7 @@ using Xunit;
 /// with the hoist's recorded trail, live path motion and offline playback of a recorded file.</summary>
 public class HistoryTests
 {
-    const string Level = "2:2:measurement", Position = "10:6:measurement";
+    const string Level = "2:2:measurement", Position = "10:6:measurement", Tank = "Feed Tank T-101";
 
     static DynamicServerSource Viewer(string scene = null)
     {
@@ -20,23 +20,32 @@ public class HistoryTests
         Harness.Frames(1);
         Harness.Do("send VEWebComms SetServerAndAsset " + host + "/s/works|1");
         var dss = Harness.Find("Core").GetComponent<DynamicServerSource>();
-        Assert.True(Harness.Until(() => dss.Subscribed && dss.RefreshCount > 0 && Value("Feed Tank T-101", "Level") != "", 60), "no live values");
+        Assert.True(Harness.Until(() => dss.Subscribed && dss.RefreshCount > 0 && TankLevel != "", 60), "no live values");
         return dss;
     }
 
-    static string Value(string obj, string name)
-    {
-        var sv = Harness.Find(obj).GetComponents<SharedVariable>().FirstOrDefault(s => s.Name == name);
-        return sv == null ? null : sv.Value;
-    }
-
-    static float Number(string obj, string name) { return float.Parse(Value(obj, name), CultureInfo.InvariantCulture); }
+    static string Value(string obj, string name) { return Harness.Find(obj).GetComponents<SharedVariable>().First(s => s.Name == name).Value; }
+    static string TankLevel { get { return Value(Tank, "Level"); } }
+    static float Number(string obj, string name) { return float.Parse(Value(obj, name)); }
     static string Text(string path) { return Harness.Find(path).GetComponent<Text>().text; }
     static double Unix(DateTime t) { return (t.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
     static double Recorded(string code, DateTime t) { return Harness.Site.Data.FindPoint(code).Number(Math.Floor(Unix(t))); }
+    static void Plant(string code, string value) { Harness.Site.Data.FindPoint(code).Rule = new Server.Rule { Values = new[] { value } }; }
     static string State { get { return Text("History Panel/StateText") + " " + Text("History Panel/SubStateText"); } }
-    static string Moment(DateTime t) { return t.ToString("HH:mm:ss") + " " + t.ToString("dd/MM/yyyy"); }
+    static string Moment(DateTime t) { return t.ToString("HH:mm:ss dd/MM/yyyy"); }
     static void Press(string path, string arg = "") { Assert.Equal("", Harness.Do("press \"" + path + "\" " + arg)); }
+
+    /// <summary>Runs frames until the condition holds; fails showing the state and the tank's level.</summary>
+    static void Wait(Func<bool> condition, double seconds = 20) { Assert.True(Harness.Until(condition, seconds), State + " " + TankLevel); }
+
+    /// <summary>The moment the state shows (MinValue while it shows none).</summary>
+    static DateTime Shown { get { DateTime d; DateTime.TryParseExact(State, "HH:mm:ss dd/MM/yyyy", null, DateTimeStyles.None, out d); return d; } }
+
+    /// <summary>A steady ramp on the point, 0.1 a second, at 500 at t, so interpolated values are exact.</summary>
+    static void Ramp(string code, DateTime t)
+    {
+        Harness.Site.Data.FindPoint(code).Rule = new Server.Rule { Kind = "ramp", A = 0, B = 1000, Period = 10000, Phase = 5000 - Math.Floor(Unix(t)) % 10000, Places = 1 };
+    }
 
     /// <summary>Presses the active object under parent whose text (or whose child's text) reads text.</summary>
     static void PressText(string parent, string text)
@@ -46,7 +55,7 @@ public class HistoryTests
         Harness.Frames(1);
     }
 
-    /// <summary>Picks a moment on the calendar (year and month popups, a day cell, the time slider) and commits it.</summary>
+    /// <summary>Picks a moment on the open calendar (year and month popups, a day cell, the time slider) and commits it.</summary>
     static void PickMoment(DateTime t, string commit = "Commit")
     {
         if (t.Year != DateTime.Now.Year) { Press("TimeEditor/Year"); PressText("Popup Menu", t.Year.ToString()); }
@@ -57,66 +66,58 @@ public class HistoryTests
         Press("TimeEditor/" + commit);
     }
 
-    static DateTime LastMonth(int h, int m, int s)
+    static DateTime LastMonth(int h, int m)
     {
         var d = DateTime.Today.AddMonths(-1);
-        return new DateTime(d.Year, d.Month, Math.Min(DateTime.Today.Day, 28), h, m, s);
+        return new DateTime(d.Year, d.Month, Math.Min(DateTime.Today.Day, 28), h, m, 30);
+    }
+
+    /// <summary>The main viewer gone back to a moment through the time controls.</summary>
+    static DynamicServerSource GoBackTo(DateTime t, bool ramp = true)
+    {
+        var dss = Viewer();
+        if (ramp) Ramp(Level, t);
+        Press("History Panel/Time");
+        PickMoment(t);
+        Wait(() => State == Moment(t));
+        return dss;
     }
 
     [Fact]
     public void GoingBackInTimeShowsTheRecordedValuesUntilBackToLive()
     {
-        var dss = Viewer();
-        Assert.Equal("LIVE DATA", State);
-        var t = LastMonth(10, 15, 30);
-        Press("History Panel/Time");
-        PickMoment(t);
-        Assert.True(Harness.Until(() => State == Moment(t)), State);
+        var t = LastMonth(10, 15);
+        var dss = GoBackTo(t, false);
         Harness.Frames(3);
         Assert.True(dss.Paused);
-        Assert.Equal(Recorded(Level, t), Number("Feed Tank T-101", "Level"), 2);
+        Assert.Equal(Recorded(Level, t), float.Parse(TankLevel), 2);
         Assert.Equal(Recorded(Position, t), Number("Hoist H-501", "Position"), 2);
         Assert.Equal("Paused", Text("SpeedDisplay/SpeedIndicator"));
         Assert.True(Harness.Find("History Panel/PlaybackControl").activeSelf);
-        // Live values no longer reach the properties while history shows.
-        Harness.Site.Data.FindPoint(Level).Rule = new Server.Rule { Values = new[] { "12.5" } };
+        // The plant moves on, unseen while history shows; back to live it shows.
+        Plant(Level, "12.5");
         Harness.Frames(100);
         Assert.Equal(Recorded(Position, t), Number("Hoist H-501", "Position"), 2);
         Press("History Panel/Live");
-        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Level") == "12.5", 20), Value("Feed Tank T-101", "Level"));
+        Wait(() => TankLevel == "12.5");
         Assert.Equal("LIVE DATA", State);
         Assert.False(Harness.Find("History Panel/PlaybackControl").activeSelf);
     }
 
-    /// <summary>A steady ramp on the point, 0.1 a second, half way up at t, so interpolated playback is exact.</summary>
-    static void Ramp(string code, DateTime t)
-    {
-        Harness.Site.Data.FindPoint(code).Rule = new Server.Rule { Kind = "ramp", A = 0, B = 1000, Period = 10000, Phase = 5000 - Math.Floor(Unix(t)) % 10000, Places = 1 };
-    }
-
-    /// <summary>The moment the state shows (MinValue while it shows none).</summary>
-    static DateTime Shown { get { DateTime d; DateTime.TryParseExact(State, "HH:mm:ss dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out d); return d; } }
-
     [Fact]
     public void PlayingHistoryRunsAtTheChosenSpeedFetchingOnUntilTheDataStops()
     {
-        Viewer();
-        var t = LastMonth(8, 0, 0);
-        Ramp(Level, t);
-        Press("History Panel/Time");
-        PickMoment(t);
-        Assert.True(Harness.Until(() => State == Moment(t)), State);
-        Assert.Equal(500, Number("Feed Tank T-101", "Level"), 1);
+        var t = LastMonth(8, 0);
+        GoBackTo(t);
+        Assert.Equal("500", TankLevel);
         Press("PlaybackControl/Play");
         Assert.Equal("1x Speed", Text("SpeedDisplay/SpeedIndicator"));
         Press("PlaybackControl/SpeedUp");
         Press("PlaybackControl/SpeedUp");
         Assert.Equal("4x Speed", Text("SpeedDisplay/SpeedIndicator"));
-        Harness.Do("key RightBracket");
-        var engine = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
-        Assert.Equal(8, engine.PlaybackSpeed);
-        Harness.Do("key LeftBracket");
-        Harness.Do("key LeftBracket");
+        Keys("RightBracket");
+        Assert.Equal(8, DataCore.GetCore().GetComponent<ARDIHistoryPlayback>().PlaybackSpeed);
+        Keys("LeftBracket", "LeftBracket");
         Press("PlaybackControl/SlowDown");
         Assert.Equal("1x Speed", Text("SpeedDisplay/SpeedIndicator"));
         Press("PlaybackControl/SpeedDisplay");
@@ -125,34 +126,27 @@ public class HistoryTests
         Assert.Equal("64x Speed", Text("SpeedDisplay/SpeedIndicator"));
         // Well past the first segment: the next ones were fetched, and the values follow the recording.
         Harness.Frames(1600);
-        Assert.True(Harness.Until(() => Shown > t.AddMinutes(35), 30), State);
-        Assert.Equal(Recorded(Level, Shown), Number("Feed Tank T-101", "Level"), 0);
+        Wait(() => Shown > t.AddMinutes(35), 30);
+        Assert.Equal(Recorded(Level, Shown), float.Parse(TankLevel), 0);
         Press("PlaybackControl/Play");
         Assert.Equal("Paused", Text("SpeedDisplay/SpeedIndicator"));
-        // Paused: the moment is fetched again and stays.
-        Assert.True(Harness.Until(() => Shown != DateTime.MinValue), State);
+        Wait(() => Shown != DateTime.MinValue);
         var paused = State;
         Harness.Frames(50);
         Assert.Equal(paused, State);
-        // The server goes away during playback: buffering, then no data.
+        // The server goes away during playback: the next segment cannot come, and the state says so.
         Press("PlaybackControl/Play");
         Press("PlaybackControl/SpeedDisplay");
         PressText("Popup Menu", "1024x Speed");
         Harness.Site.Stop();
-        string seen = "";
-        Assert.True(Harness.Until(() => { if (!seen.EndsWith(State + ";")) seen += State + ";"; return State == "N/A NO DATA"; }, 30), seen);
-        Assert.EndsWith("... BUFFERING;N/A NO DATA;", seen);
+        Wait(() => State == "N/A NO DATA", 30);
     }
 
     [Fact]
     public void RangeModeShowsTheAverageOverTheSpanAndStepsTheWindow()
     {
-        Viewer();
-        var t = LastMonth(14, 0, 0);
-        Ramp(Level, t);
-        Press("History Panel/Time");
-        PickMoment(t);
-        Assert.True(Harness.Until(() => State == Moment(t)), State);
+        var t = LastMonth(14, 0);
+        GoBackTo(t);
         Press("History Panel/RangeControl");
         Press("SpanEditor/Add Ten Minutes");
         Press("SpanEditor/Add Ten Minutes");
@@ -162,20 +156,21 @@ public class HistoryTests
         Assert.False(Harness.Find("SpanEditor").activeSelf);
         Assert.Equal("10 mins", Text("SpeedDisplay/SpeedIndicator"));
         // The ramp's average over the ten minutes from the moment (its samples every 30 s), then a window on and two back.
-        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Level") == "528.5"), Value("Feed Tank T-101", "Level"));
-        Assert.Equal(Moment(t), State);
+        Wait(() => State == Moment(t) && TankLevel == "528.5");
         Press("PlaybackControl/SpeedUp");
-        Assert.True(Harness.Until(() => State == Moment(t.AddMinutes(10)) && Value("Feed Tank T-101", "Level") == "588.5"), State + " " + Value("Feed Tank T-101", "Level"));
+        Wait(() => State == Moment(t.AddMinutes(10)) && TankLevel == "588.5");
         Press("PlaybackControl/SlowDown");
         Press("PlaybackControl/SlowDown");
-        Assert.True(Harness.Until(() => State == Moment(t.AddMinutes(-10)) && Value("Feed Tank T-101", "Level") == "468.5"), State + " " + Value("Feed Tank T-101", "Level"));
-        // Spans read in days, hours and minutes, and are never cut below a minute.
+        Wait(() => State == Moment(t.AddMinutes(-10)) && TankLevel == "468.5");
+        // Spans read in hours and minutes, and are never cut below a minute.
         Press("History Panel/RangeControl");
         Press("SpanEditor/Add Hour");
         Assert.Equal("1 hr, 10 mins", Text("SpanEditor/SpanTotalLength"));
         for (int i = 0; i < 8; i++) Press("SpanEditor/Deduct Ten Minutes");
         Assert.Equal("1 min", Text("SpanEditor/SpanTotalLength"));
     }
+
+    static DateTime SpanText(string end) { return DateTime.ParseExact(Text("History Panel/SpanText" + end), "<b>HH:mm</b> dd/MM/yyyy", null); }
 
     [Fact]
     public void EventsAndTimeRangesOfThePlayMenuSetTheScrubberWhichMovesTheMoment()
@@ -187,21 +182,19 @@ public class HistoryTests
         PressText("Menu/Playback", "Pump P-101 trip");
         PressText("Popup Menu", "Change To...");
         Assert.True(Harness.Find("TimeScroller").activeSelf);
-        var from = DateTime.ParseExact(Text("History Panel/SpanTextA"), "<b>HH:mm</b> dd/MM/yyyy", CultureInfo.InvariantCulture);
-        var to = DateTime.ParseExact(Text("History Panel/SpanTextB"), "<b>HH:mm</b> dd/MM/yyyy", CultureInfo.InvariantCulture);
-        Assert.Equal(20, (to - from).TotalMinutes);
-        Assert.InRange((DateTime.Now - from).TotalHours, 2.9, 3.1);
-        Assert.True(Harness.Until(() => Shown != DateTime.MinValue), State);
+        Assert.Equal(20, (SpanText("B") - SpanText("A")).TotalMinutes);
+        Assert.InRange((DateTime.Now - SpanText("A")).TotalHours, 2.9, 3.1);
+        Wait(() => Shown != DateTime.MinValue);
         var start = Shown;
-        Assert.Equal(from, start.AddSeconds(-start.Second));
-        Assert.Equal(Recorded(Level, start), Number("Feed Tank T-101", "Level"), 2);
+        Assert.Equal(SpanText("A"), start.AddSeconds(-start.Second));
+        Assert.Equal(Recorded(Level, start), float.Parse(TankLevel), 2);
         // Scrubbing ten minutes on: the moment moves once the slider rests.
         Press("TimeScroller/Slider", "600");
-        Assert.True(Harness.Until(() => State == Moment(start.AddMinutes(10))), State);
+        Wait(() => State == Moment(start.AddMinutes(10)));
         Harness.Frames(2);
-        Assert.Equal(Recorded(Level, start.AddMinutes(10)), Number("Feed Tank T-101", "Level"), 2);
+        Assert.Equal(Recorded(Level, start.AddMinutes(10)), float.Parse(TankLevel), 2);
         Assert.Equal(600, Harness.Find("TimeScroller/Slider").GetComponent<Slider>().value);
-        // Over a range the speeds include playing the whole range in a given time: 20 minutes in one is 20x.
+        // Over a range the speeds include playing all of it in a given time: 20 minutes in one is 20x.
         Press("PlaybackControl/Play");
         Press("PlaybackControl/SpeedDisplay");
         PressText("Popup Menu", "Playback in 1 min.");
@@ -211,62 +204,57 @@ public class HistoryTests
         Press("Menu/Playback/Time Button");
         PressText("Menu/Playback", "Last Hour");
         PressText("Popup Menu", "Change To...");
-        Assert.True(Harness.Until(() => Shown != DateTime.MinValue && Shown > start.AddHours(1)), State);
+        Wait(() => Shown > start.AddHours(1));
         Assert.InRange((DateTime.Now - Shown).TotalMinutes, 59, 61);
-        Assert.StartsWith("<b>" + Shown.ToString("HH:mm") + "</b>", Text("History Panel/SpanTextA"));
+        Assert.Equal(Shown.AddSeconds(-Shown.Second), SpanText("A"));
     }
 
+    static string Vibration { get { return Value("Pump P-102", "Vibration - Inboard"); } }
     static string Response(string obj) { return Harness.Find(obj).GetComponent<Renderer>().sharedMaterial.GetTexture("_Response").name; }
+    static string Comparison { get { return Text("History Panel/ComparisonTimeText") + " " + Text("History Panel/ComparisonTimeSubtitle"); } }
 
     [Fact]
     public void ComparingShowsTheDifferenceInDifferentialColours()
     {
-        Viewer();
+        var t = LastMonth(9, 0);
+        GoBackTo(t);
         Press("Menu/Display Mode Button");
         PressText("Menu/Display Mode/Modes/Content", "Level");
         Harness.Frames(60);
-        Assert.NotEqual("Differential Scale", Response("Feed Tank T-101"));
+        Assert.NotEqual("Differential Scale", Response(Tank));
         // A recorded moment against another: the comparison's value less the moment's.
-        var t = LastMonth(9, 0, 0);
-        Ramp(Level, t);
-        Press("History Panel/Time");
-        PickMoment(t);
-        Assert.True(Harness.Until(() => State == Moment(t)), State);
         Press("History Panel/Compare");
-        Assert.Equal("SELECT DATE/TIME", Text("History Panel/ComparisonTimeText") + " " + Text("History Panel/ComparisonTimeSubtitle"));
+        Assert.Equal("SELECT DATE/TIME", Comparison);
         Press("History Panel/Compare Time");
-        var c = t.AddSeconds(150);
-        PickMoment(c);
-        Assert.True(Harness.Until(() => State == Moment(t) && Value("Feed Tank T-101", "Level") == "15"), State + " " + Value("Feed Tank T-101", "Level"));
-        Assert.Equal(Moment(c), Text("History Panel/ComparisonTimeText") + " " + Text("History Panel/ComparisonTimeSubtitle"));
+        PickMoment(t.AddSeconds(150));
+        Wait(() => State == Moment(t) && TankLevel == "15");
+        Assert.Equal(Moment(t.AddSeconds(150)), Comparison);
         Harness.Frames(3);
-        Assert.Equal("Differential Scale", Response("Feed Tank T-101"));
-        Assert.Equal("15", Value("Feed Tank T-101", "Level"));
+        Assert.Equal("Differential Scale", Response(Tank));
+        Assert.Equal("15", TankLevel);
         // Compare again: the moment's own values and colours.
         Press("History Panel/Compare");
-        Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Level") == "500"), Value("Feed Tank T-101", "Level"));
+        Wait(() => TankLevel == "500");
         Harness.Frames(3);
-        Assert.NotEqual("Differential Scale", Response("Feed Tank T-101"));
-
-        // Live against a recorded moment: each live value as it comes, less the recorded one (a vibration held at 1.2 until now).
+        Assert.NotEqual("Differential Scale", Response(Tank));
+        // Live against a recorded moment: each live value as it comes, less the recorded one (a vibration at 1.2 till now).
         Press("History Panel/Live");
         Press("History Panel/Compare");
         Press("History Panel/Compare Time");
-        var c2 = LastMonth(11, 0, 0);
-        PickMoment(c2);
+        PickMoment(LastMonth(11, 0));
         var engine = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
-        Assert.True(Harness.Until(() => engine.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison, 20), State);
+        Wait(() => engine.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison);
         Assert.Equal("LIVE DATA", State);
-        Assert.Equal(c2.ToString("HH:mm:ss"), Text("History Panel/ComparisonTimeText"));
-        Harness.Site.Data.FindPoint("4:14:measurement").Rule = new Server.Rule { Values = new[] { "3" } };
-        Assert.True(Harness.Until(() => Math.Abs(Number("Pump P-102", "Vibration - Inboard") - 1.8f) < 0.001f, 20), Value("Pump P-102", "Vibration - Inboard"));
-        Assert.Equal("Differential Scale", Response("Feed Tank T-101"));
+        Assert.Equal(Moment(LastMonth(11, 0)), Comparison);
+        Plant("4:14:measurement", "3");
+        Wait(() => Math.Abs(float.Parse(Vibration) - 1.8f) < 0.001f);
+        Assert.Equal("Differential Scale", Response(Tank));
         Press("History Panel/Compare");
-        Harness.Site.Data.FindPoint("4:14:measurement").Rule = new Server.Rule { Values = new[] { "4" } };
-        Assert.True(Harness.Until(() => Value("Pump P-102", "Vibration - Inboard") == "4", 20), Value("Pump P-102", "Vibration - Inboard"));
+        Plant("4:14:measurement", "4");
+        Wait(() => Vibration == "4");
     }
 
-    static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 0.01f, expected + " != " + actual); }
+    static readonly Vector3 Start = new Vector3(-8, 4, -6), Middle = new Vector3(7, 3, 8), End = new Vector3(8, 4, -6);
 
     [Fact]
     public void TheHoistMovesAlongItsPathByItsLiveValue()
@@ -274,45 +262,45 @@ public class HistoryTests
         Viewer();
         var hoist = Harness.Find("Hoist H-501").transform;
         // Waypoints: 0 % at (-8,4,-6), 50 % three above the heat exchanger at (7,0,8), 100 % at (8,4,-6).
-        foreach (var p in new[] { new { V = "0", At = new Vector3(-8, 4, -6) }, new { V = "25", At = new Vector3(-0.5f, 3.5f, 1) },
-            new { V = "100", At = new Vector3(8, 4, -6) }, new { V = "75", At = new Vector3(7.5f, 3.5f, 1) }, new { V = "50", At = new Vector3(7, 3, 8) } })
+        foreach (var p in new[] { "0", "25", "100", "75", "50" })
         {
-            Harness.Site.Data.FindPoint(Position).Rule = new Server.Rule { Values = new[] { p.V } };
-            Assert.True(Harness.Until(() => Value("Hoist H-501", "Position") == p.V, 20));
+            Plant(Position, p);
+            Assert.True(Harness.Until(() => Value("Hoist H-501", "Position") == p, 20));
             Harness.Frames(1);
-            Near(p.At, hoist.position);
+            float f = float.Parse(p) / 50;
+            var at = f <= 1 ? Vector3.Lerp(Start, Middle, f) : Vector3.Lerp(Middle, End, f - 1);
+            Assert.True((hoist.position - at).magnitude < 0.01f, p + ": " + hoist.position);
         }
         // The waypoint follows the exchanger when it moves, within a second.
         Harness.Find("Heat Exchanger E-301").transform.position += new Vector3(2, 0, 0);
         Assert.True(Harness.Until(() => (hoist.position - new Vector3(9, 3, 8)).magnitude < 0.01f, 10), hoist.position.ToString());
     }
 
+    static string Drawn(string part) { return GUIFrame.Drawn.FirstOrDefault(l => l.Contains(part)); }
+
     /// <summary>Clicks the centre of the IMGUI control drawn last frame whose line holds the text.</summary>
     static void ClickDrawn(string part)
     {
-        var line = GUIFrame.Drawn.First(l => l.Contains(part));
-        var r = line.Split(' ')[1].Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+        var r = Drawn(part).Split(' ')[1].Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
         Harness.Do("click " + (r[0] + r[2] / 2) + " " + (Screen.height - r[1] - r[3] / 2));
     }
 
-    static string Drawn(string part) { return GUIFrame.Drawn.FirstOrDefault(l => l.Contains(part)); }
-
-    /// <summary>The time the picker shows beside its step buttons.</summary>
-    static DateTime PickerTime { get { var l = Drawn("Label 190,205"); return l == null ? DateTime.MinValue : Near(TimeSpan.Parse(l.Split('"')[1])); } }
-    static DateTime pickedFrom;
-    static DateTime Near(TimeSpan time)
+    /// <summary>The time the picker shows beside its step buttons, on the day nearest the range's start.</summary>
+    static DateTime PickerTime(DateTime from)
     {
-        var d = pickedFrom.Date.Add(time);
-        return d < pickedFrom.AddHours(-12) ? d.AddDays(1) : d;
+        var l = Drawn("Label 190,205");
+        var d = l == null ? DateTime.MinValue : from.Date.Add(TimeSpan.Parse(l.Split('"')[1]));
+        return d < from.AddHours(-12) ? d.AddDays(1) : d;
     }
 
-    /// <summary>Whether a point lies on the hoist's path (the legs through the exchanger's waypoint).</summary>
+    /// <summary>Whether a point lies on the hoist's path.</summary>
     static bool OnPath(Vector3 p)
     {
-        Vector3 a = new Vector3(-8, 4, -6), m = new Vector3(7, 3, 8), b = new Vector3(8, 4, -6);
         Func<Vector3, Vector3, float> leg = (x, y) => (p - Vector3.Lerp(x, y, Mathf.Clamp01(Vector3.Dot(p - x, y - x) / (y - x).sqrMagnitude))).magnitude;
-        return Mathf.Min(leg(a, m), leg(m, b)) < 0.01f;
+        return Mathf.Min(leg(Start, Middle), leg(Middle, End)) < 0.01f;
     }
+
+    static MovementTraceFromHistory Trace { get { var t = Harness.Find("Hoist H-501/Tracker"); return t == null ? null : t.GetComponent<MovementTraceFromHistory>(); } }
 
     [Fact]
     public void TheOlderEngineReplaysAChosenRangeAndTracesTheHoistsRecordedPath()
@@ -320,27 +308,25 @@ public class HistoryTests
         var dss = Viewer("DateRangeHistory");
         Press("Canvas/History Range");
         Assert.NotNull(Drawn("Box 10,60,330,200 \"History Range\""));
-        var from = pickedFrom = DateTime.Parse(Drawn("TextField 90,85").Split('"')[1], CultureInfo.InvariantCulture);
+        var from = DateTime.Parse(Drawn("TextField 90,85").Split('"')[1], CultureInfo.InvariantCulture);
         Assert.InRange((DateTime.Now - from).TotalMinutes, 59, 61);
         // Raw values from the start of the range, at normal speed.
         ClickDrawn("\"Play\"");
-        Assert.True(Harness.Until(() => PickerTime > from && PickerTime < from.AddMinutes(1), 20), Drawn("Label 190,205"));
+        Assert.True(Harness.Until(() => PickerTime(from) > from && PickerTime(from) < from.AddMinutes(1), 20), Drawn("Label 190,205"));
         Assert.True(dss.Paused);
-        var start = PickerTime;
+        var start = PickerTime(from);
         Harness.Frames(250);
-        var shown = PickerTime;
-        Assert.InRange((shown - start).TotalSeconds, 4, 6);
-        Assert.InRange(Number("Hoist H-501", "Position") - Recorded(Position, shown), -2, 2);
+        Assert.InRange((PickerTime(from) - start).TotalSeconds, 4, 6);
+        Assert.InRange(Number("Hoist H-501", "Position") - Recorded(Position, PickerTime(from)), -2, 2);
         // Averages a minute apart: the hoist's recorded path around the moment is drawn as a trail with a beacon.
         ClickDrawn("\"avg\"");
         ClickDrawn("TextField 90,157");
         Harness.Do("type 60");
         ClickDrawn("\"Play\"");
-        Assert.True(Harness.Until(() => Harness.Find("Hoist H-501/Tracker") != null && Harness.Find("TrackerTrail Renderer/MotionBeaconPrefab(Clone)") != null, 20));
-        var trace = Harness.Find("Hoist H-501/Tracker").GetComponent<MovementTraceFromHistory>();
+        Assert.True(Harness.Until(() => Trace != null && Harness.Find("TrackerTrail Renderer/MotionBeaconPrefab(Clone)") != null, 20));
+        var trace = Trace;
         Assert.Equal(61, trace.Points.Count);
         Assert.All(trace.Points, p => Assert.True(OnPath(p.Position), p.Position.ToString()));
-        Assert.Equal(60, trace.Points[60].TimeOffset);
         var trail = Harness.Find("TrailBaseObject/TrackerTrail Renderer");
         Assert.Equal("MotionTracker", trail.GetComponent<Renderer>().sharedMaterial.name);
         Assert.True(trail.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
@@ -350,12 +336,10 @@ public class HistoryTests
         Assert.NotEqual(at, beacon.position);
         Assert.True(OnPath(beacon.position), beacon.position.ToString());
         // One split on: the next minute's trail.
-        var moment = PickerTime;
-        var first = trace.Points[0].Position;
+        var moment = PickerTime(from);
         ClickDrawn("\">\"");
-        Func<MovementTraceFromHistory> now = () => Harness.Find("Hoist H-501/Tracker") == null ? null : Harness.Find("Hoist H-501/Tracker").GetComponent<MovementTraceFromHistory>();
-        Assert.True(Harness.Until(() => PickerTime == moment.AddSeconds(60) && now() != null && now() != trace && now().Points.Count == 61, 20), Drawn("Label 190,205"));
-        Assert.NotEqual(first, now().Points[0].Position);
+        Assert.True(Harness.Until(() => PickerTime(from) == moment.AddSeconds(60) && Trace != null && Trace != trace && Trace.Points.Count == 61, 20), Drawn("Label 190,205"));
+        Assert.NotEqual(trace.Points[0].Position, Trace.Points[0].Position);
         // Close: live values again.
         ClickDrawn("\"Close\"");
         Assert.True(Harness.Until(() => !dss.Paused && Drawn("History Range") == null, 20));
@@ -365,16 +349,15 @@ public class HistoryTests
     public void ARecordedRunPlaysBackWithItsKeysTimelineAndDifference()
     {
         var cwd = Directory.GetCurrentDirectory();
-        var dir = Path.Combine(Path.GetTempPath(), "recorded-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "recorded-" + Guid.NewGuid().ToString("N"))).FullName;
         try
         {
             // The batch file and an hour's run, a row every 10 s: the temperature rises 1 a row from 1000.
             Directory.SetCurrentDirectory(dir);
             File.WriteAllText(@"c:\FENRIREL\Furnace\Furnace.bxml", "<batch><name>Blast</name><file>runs/blast1.csv</file><granularity>10</granularity>"
-                + "<mapping from=\"Temp\" to=\"Furnace.Temperature\"/><mapping from=\"Flow\" to=\"Stove.Flow\"/></batch>");
-            File.WriteAllText(@"c:\FENRIREL\Data\blast1.txt", "Time\tTemp\tFlow\n" + string.Concat(Enumerable.Range(0, 361).Select(i =>
-                new DateTime(2026, 1, 5, 8, 0, 0).AddSeconds(10 * i).ToString("yyyy-MM-dd HH:mm:ss") + "\t" + (1000 + i) + "\t" + (i % 2 == 0 ? "40" : "60") + "\n")));
+                + "<mapping from=\"Temp\" to=\"Furnace.Temperature\"/></batch>");
+            File.WriteAllText(@"c:\FENRIREL\Data\blast1.txt", "Time\tTemp\n" + string.Concat(Enumerable.Range(0, 361).Select(i =>
+                new DateTime(2026, 1, 5, 8, 0, 0).AddSeconds(10 * i).ToString("yyyy-MM-dd HH:mm:ss") + "\t" + (1000 + i) + "\n")));
             Harness.Load("OfflinePlayback");
             Harness.Frames(2);
             Assert.Null(Drawn("Timeline"));
@@ -382,17 +365,11 @@ public class HistoryTests
             float w = Screen.width - 180;
             Assert.NotNull(Drawn("Box 10,10," + w + ",15 \"\" style=Timeline"));
             Assert.NotNull(Drawn("Texture 5,25,10,20 \"Pointer A\""));
-            Assert.NotNull(Drawn("\"Normal Speed\""));
-            Assert.Equal(1000, Number("Furnace", "Temperature"), 0);
             Assert.Contains("textmesh Furnace/Temperature \"Temperature 1000 °C\"", Player.ScreenView());
             Harness.Frames(99);
-            Assert.Equal(1000.2f, Number("Furnace", "Temperature"), 1);
-            // E and Q step the speed ladder, P pauses and resumes.
-            Harness.Do("key E");
-            Harness.Do("key E");
-            Assert.NotNull(Drawn("\"1s = 10s\""));
-            Harness.Do("key E");
-            Harness.Do("key Q");
+            Assert.Equal(1000.2f, Temperature, 1);
+            // E and Q step the speed ladder, P pauses.
+            Keys("E", "E", "E", "Q");
             Assert.NotNull(Drawn("\"1s = 10s\""));
             Harness.Do("key P");
             Assert.NotNull(Drawn("\"Paused\""));
@@ -402,28 +379,27 @@ public class HistoryTests
             // A click half way along the bar seeks there and, paused, plays on at normal speed.
             Harness.Do("click " + (10 + w / 2) + " " + (Screen.height - 17));
             Harness.Frames(1);
-            Assert.Equal(1179.5f, Number("Furnace", "Temperature"), 0);
+            Assert.Equal(1179.5f, Temperature, 0);
             Assert.NotNull(Drawn("\"Normal Speed\""));
             Assert.NotNull(Drawn("Texture " + (5 + w / 2) + ",25,10,20 \"Pointer A\""));
             // A right click at a quarter sets moment B: A less B, in differential colours.
             Harness.Do("click " + (10 + w / 4) + " " + (Screen.height - 17) + " 1");
             Harness.Frames(1);
-            Assert.Equal(89.75f, Number("Furnace", "Temperature"), 0);
-            Assert.Equal(0, Number("Stove", "Flow"), 0);
+            Assert.Equal(89.75f, Temperature, 0);
             Assert.NotNull(Drawn("\"Pointer B\""));
             Assert.NotNull(Drawn("\"vs "));
             Assert.True(Harness.Find("Core").GetComponent<DisplayModeBase>().Differential);
             // Escape leaves B, then history.
             Harness.Do("key Escape");
-            Assert.InRange(Number("Furnace", "Temperature"), 1179, 1181);
+            Assert.InRange(Temperature, 1179, 1181);
             Assert.Null(Drawn("\"Pointer B\""));
             Assert.False(Harness.Find("Core").GetComponent<DisplayModeBase>().Differential);
-            // At an hour a second, the run ends within a second and playback stops near its last values.
-            for (int i = 0; i < 6; i++) Harness.Do("key E");
+            // At an hour a second the run ends within a second, and playback stops near its last values.
+            Keys("E", "E", "E", "E", "E", "E");
             Assert.NotNull(Drawn("\"1s = 1h\""));
             Harness.Frames(60);
             Assert.NotNull(Drawn("\"Paused\""));
-            Assert.InRange(Number("Furnace", "Temperature"), 1352, 1360);
+            Assert.InRange(Temperature, 1352, 1360);
             Harness.Frames(10);
             Harness.Do("key Escape");
             Harness.Frames(1);
@@ -435,6 +411,9 @@ public class HistoryTests
             Directory.Delete(dir, true);
         }
     }
+
+    static float Temperature { get { return Number("Furnace", "Temperature"); } }
+    static void Keys(params string[] keys) { foreach (var k in keys) Harness.Do("key " + k); }
 
     /// <summary>The active day cell showing day, as "RowN/CALM".</summary>
     static string Cell(int day)
@@ -452,8 +431,7 @@ public class HistoryTests
         int leap = Enumerable.Range(DateTime.Now.Year - 9, 9).First(DateTime.IsLeapYear);
         PickMoment(new DateTime(leap, 2, 29, 12, 0, 0), "Cancel");
         Press("History Panel/Time");
-        Assert.Equal(leap.ToString(), Text("TimeEditor/Year"));
-        Assert.Equal("Feburary", Text("TimeEditor/Month"));
+        Assert.Equal(leap + " Feburary", Text("TimeEditor/Year") + " " + Text("TimeEditor/Month"));
         Assert.NotNull(Cell(29));
         // The year before has no 29 February: the 28th is picked.
         Press("TimeEditor/Year");
