@@ -19,25 +19,6 @@ public static partial class Scenes
         return go;
     }
 
-    static GUISkin TourSkin(string name, params string[] styles)
-    {
-        var s = ScriptableObject.CreateInstance<GUISkin>();
-        s.name = name;
-        var list = new List<GUIStyle>();
-        foreach (var n in styles) list.Add(new GUIStyle { name = n });
-        s.customStyles = list.ToArray();
-        return s;
-    }
-
-    /// <summary>A button whose click calls method on target with arg (also its label).</summary>
-    static GameObject ArgButton(string name, GameObject parent, Component target, string method, string arg)
-    {
-        var go = UI(name, parent, "Image", "Button");
-        Text(go, "Text", arg);
-        Wire(go.GetComponent<Button>().onClick, target, method, arg);
-        return go;
-    }
-
     static AudioClip Clip(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false); }
 
     static Material LineMat(string name, Color c)
@@ -46,14 +27,6 @@ public static partial class Scenes
         m.color = c;
         m.SetColor("_LineColor", c);
         return m;
-    }
-
-    static RectTransform Place(GameObject go, float x, float y, float w, float h)
-    {
-        var rt = (RectTransform)go.transform;
-        rt.anchoredPosition = new Vector2(x, y);
-        rt.sizeDelta = new Vector2(w, h);
-        return rt;
     }
 
     /// <summary>The first-person player: controller, motor, walking control, step sounds and a head camera.</summary>
@@ -140,7 +113,7 @@ public static partial class Scenes
         Add(core, "ARDIServer", "Passive", true);
         Add(core, "Escapable");
         Add(core, "ControlSystem");
-        Add(core, "ScriptSystemUI", "Skin", TourSkin("Tours"));
+        Add(core, "ScriptSystemUI", "Skin", Skin("Tours"));
         // The managers that tour steps reach through the core.
         foreach (var c in new[] { "FaderSystem", "ShowTagged", "SearchIndex", "RelationshipVis", "FilterSystem", "PinSet", "InteractionSystem", "VariableSmoother", "AlarmManager", "DisplayModeBase" }) Add(core, c);
         Add(core, "PlayerGuidance", "LineMaterial", LineMat("Route", new Color(0.2f, 1f, 0.3f, 1f)), "TerminatorSize", 5f, "MovementSpeed", 2.5f, "GroundPointDetectionMask", (LayerMask)(1 << 8));
@@ -164,8 +137,8 @@ public static partial class Scenes
         var menu = UI("Menu", canvas, "ToggleSet");
         Place(menu, -560, 0, 150, 400);
         var toggles = (ToggleSet)Add(menu, "ToggleSet");
-        var camButton = ArgButton("Camera Button", menu, toggles, "ToggleTo", "Camera");
-        var playButton = ArgButton("Play Button", menu, toggles, "ToggleTo", "Playback");
+        var camButton = Button("Camera Button", menu, toggles, "ToggleTo", "Camera", "Camera");
+        var playButton = Button("Play Button", menu, toggles, "ToggleTo", "Playback", "Playback");
 
         var popupMenu = PopupMenu(canvas);
         var popupText = PopupText(canvas);
@@ -215,7 +188,7 @@ public static partial class Scenes
         search.GetComponent<InputField>().textComponent = Text(search, "Text", "");
         search.GetComponent<InputField>().onValueChanged.AddListener(s => play.Updated());
         var modes = new Dictionary<string, GameObject>();
-        foreach (var m in new[] { "Media", "Time", "Event" }) modes[m] = ArgButton(m + " Button", playPanel, play, "ChangeMode", m);
+        foreach (var m in new[] { "Media", "Time", "Event" }) modes[m] = Button(m + " Button", playPanel, play, "ChangeMode", m, m);
         var content = UI("Content", UI("List", playPanel, "ScrollRect"));
         var item = UI("Item", content, "Image", "Button");
         Text(item, "FullName", "");
@@ -249,8 +222,8 @@ public static partial class Scenes
 
         // Alarm bar (alarm choices fly to first person or guide the walker; it stays up in first person) and the first-person
         // player for CamTransition.
-        Add(core, "AugmentedUI", "Skin", TourSkin("Bar", "Alarms", "Movies", "ViewModes"),
-            "MappingSkin", TourSkin("Mapping", "ChoiceButton", "GuideButton", "WalkButton", "TeleportButton", "SelectButton"),
+        Add(core, "AugmentedUI", "Skin", Skin("Bar", "Alarms", "Movies", "ViewModes"),
+            "MappingSkin", Skin("Mapping", "ChoiceButton", "GuideButton", "WalkButton", "TeleportButton", "SelectButton"),
             "Playlist", new[] { new AugmentedUI.PlayListItem { Name = "Site Tour", ItemType = AugmentedUI.PlayListItem.PlayListItemType.Script, File = "sitetour", Folder = "Tours" } });
         var fp = FirstPersonPlayer(null, Vector3.zero);
         var transition = Add(core, "CamTransition", "Camera1", v.Camera, "Camera2", fp.transform.Find("Head").gameObject);
@@ -268,7 +241,7 @@ public static partial class Scenes
         var core = Obj("Core", null, "DataCore", "ControlSystem", "Escapable", "InteractionSystem", "AlarmManager");
         core.tag = "GameController";
         Add(core, "ARDIServer", "Passive", true);
-        Add(core, "ScriptSystemUI", "Skin", TourSkin("Tours"));
+        Add(core, "ScriptSystemUI", "Skin", Skin("Tours"));
         Add(core, "PlayerGuidance", "LineMaterial", LineMat("Route", new Color(0.2f, 1f, 0.3f, 1f)), "TerminatorSize", 5f, "MovementSpeed", 2.5f, "GroundPointDetectionMask", (LayerMask)(1 << 8));
         var floor = Prim("Floor", null, PrimitiveType.Cube, new Vector3(0, -0.1f, 0), new Vector3(100, 0.2f, 100), Color.grey);
         floor.layer = 8;
@@ -288,7 +261,7 @@ public static partial class Scenes
         label.transform.localPosition = new Vector3(0, 2, 0);
         label.GetComponent<TextMesh>().text = "Valve V-1";
 
-        Add(Obj("Objectives", null), "Objective", "Heading", "Valve Drill", "Skin", TourSkin("Objectives", "Header", "Incomplete", "Complete"),
+        Add(Obj("Objectives", null), "Objective", "Heading", "Valve Drill", "Skin", Skin("Objectives", "Header", "Incomplete", "Complete"),
             "DefaultShader", Shader.Find("Custom/Objective"), "DefaultColour", Color.yellow,
             "Objectives", new[] { new ObjectiveElement { Name = "Open Valve V-1", ConditionProperty = "Valve V-1.Open", ConditionValue = "1", Target = valve, Sequence = 1 } });
 

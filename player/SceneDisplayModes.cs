@@ -51,7 +51,7 @@ public static partial class Scenes
             "DefaultVariableFlowMaterial", DmMat("Variable Flow", "Custom/Variable", Color.white), "OtherMaterial", DmMat("Other", "Custom/Faded", Color.grey),
             "DefaultScale", scale, "DefaultDiffScale", diff, "Black", DmScale("Black", Color.black, Color.black), "RangeStart", DmScale("Range Start", Color.white, Color.white),
             "FlareTexture", DmScale("Flare", Color.white, Color.white), "ClipShaders", new List<ClipShaderSub> { new ClipShaderSub { Conventional = Shader.Find("Custom/Variable"), Clip = clip } },
-            "Skin", TourSkin("Modes", "ViewName", "ViewDetail", "ResetButton", "LockButton", "LockButtonActive", "ClipButton", "ClipButtonActive"),
+            "Skin", Skin("Modes", "ViewName", "ViewDetail", "ResetButton", "LockButton", "LockButtonActive", "ClipButton", "ClipButtonActive"),
             "DisplayModes", new DisplayModeInfo[0], "Legend", legend.GetComponent<DisplayModeLegend>(), "AOERenderer", aoe, "OnlyVoxelAssetsOn", (LayerMask)(1 << assetLayer), "ShowMax", true);
     }
 
@@ -63,8 +63,8 @@ public static partial class Scenes
         var panel = UI("Display Mode", menu.gameObject, "Animator");
         Place(panel, 160, 0, 240, 400);
         var vm = (VisionModeUI)Add(panel, "VisionModeUI");
-        var modesTab = SelButton("Modes Tab", panel, vm, "ChangeMode", "modes", "Modes");
-        var buttonsTab = SelButton("Buttons Tab", panel, vm, "ChangeMode", "buttons", "Buttons");
+        var modesTab = Button("Modes Tab", panel, vm, "ChangeMode", "Modes", "modes");
+        var buttonsTab = Button("Buttons Tab", panel, vm, "ChangeMode", "Buttons", "buttons");
         var list = UI("Modes", panel, "ScrollRect");
         var content = UI("Content", list);
         var template = UI("VMButton", content, "Image", "Button");
@@ -134,7 +134,7 @@ public static partial class Scenes
         cam.tag = "MainCamera";
         cam.transform.localPosition = new Vector3(0, 0, -24);
         Add(pivot, "OrbitalCamera", "Movement", OrbitalCamera.OrbitMovement.Fixed, "FlightReticle", UI("Flight Reticle", canvas, "Image").GetComponent<Image>());
-        Add(cam, "AugmentedUI", "Skin", TourSkin("Bar", "Alarms", "Movies", "ViewModes"), "Playlist", new AugmentedUI.PlayListItem[0]);
+        Add(cam, "AugmentedUI", "Skin", Skin("Bar", "Alarms", "Movies", "ViewModes"), "Playlist", new AugmentedUI.PlayListItem[0]);
         var dmb = DmBase(core, canvas, 9);
         var states = new ColourLookup();
         states.Entries.Add(new ColourLookup.Entry { Value = 0, Label = "Closed", Colour = Color.red });

@@ -5,23 +5,6 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    static GameObject HsAt(GameObject go, float x, float y, float w = 100, float h = 25)
-    {
-        var rt = (RectTransform)go.transform;
-        rt.anchoredPosition = new Vector2(x, y);
-        rt.sizeDelta = new Vector2(w, h);
-        return go;
-    }
-
-    /// <summary>A button whose click calls method on target with arg.</summary>
-    static GameObject HsButton(string name, GameObject parent, Component target, string method, string arg, string label)
-    {
-        var go = UI(name, parent, "Image", "Button");
-        Text(go, "Text", label);
-        Wire(go.GetComponent<Button>().onClick, target, method, arg);
-        return go;
-    }
-
     /// <summary>A text that is also a button (the calendar's year and month).</summary>
     static GameObject HsTextButton(string name, GameObject parent, Component target, string method)
     {
@@ -37,73 +20,73 @@ public static partial class Scenes
         var core = v.Core;
         var engine = Add(core, "ARDIHistoryPlayback");
         foreach (var c in new[] { "DynamicServerSource", "DisplayModeBase", "Escapable" }) Add(core, c);
-        var panel = HsAt(UI("History Panel", v.Canvas, "Animator"), 0, -300, 700, 140);
+        var panel = Place(UI("History Panel", v.Canvas, "Animator"), 0, -300, 700, 140);
         var tc = (TimeControlUI)Add(panel, "TimeControlUI", "ARDIPlaybackEngine", engine, "PlaySprite", HsSprite("Play"), "PauseSprite", HsSprite("Pause"));
-        HsAt(Button("Time", panel, tc, "ShowTimeEditor"), -300, 40);
-        HsAt(Button("Live", panel, tc, "CancelTimeEditor"), -300, 10);
-        HsAt(Button("Compare", panel, tc, "CompareButton"), -300, -20);
-        HsAt(Button("Compare Time", panel, tc, "ShowTimeEditorForComparison"), -300, -50);
+        Place(Button("Time", panel, tc, "ShowTimeEditor"), -300, 40);
+        Place(Button("Live", panel, tc, "CancelTimeEditor"), -300, 10);
+        Place(Button("Compare", panel, tc, "CompareButton"), -300, -20);
+        Place(Button("Compare Time", panel, tc, "ShowTimeEditorForComparison"), -300, -50);
 
         // The state: a time over a date (or LIVE over DATA), and the comparison time.
-        var state = HsAt(Text(panel, "StateText", "LIVE").gameObject, -180, 30);
-        var sub = HsAt(Text(panel, "SubStateText", "DATA").gameObject, -180, 5);
-        var cmp = HsAt(Text(panel, "ComparisonTimeText", "").gameObject, -180, -25);
-        var cmpSub = HsAt(Text(panel, "ComparisonTimeSubtitle", "").gameObject, -180, -50);
-        var buffer = HsAt(UI("BufferOverlay", panel, "Image", "Animator"), 0, 0, 700, 140);
+        var state = Place(Text(panel, "StateText", "LIVE").gameObject, -180, 30);
+        var sub = Place(Text(panel, "SubStateText", "DATA").gameObject, -180, 5);
+        var cmp = Place(Text(panel, "ComparisonTimeText", "").gameObject, -180, -25);
+        var cmpSub = Place(Text(panel, "ComparisonTimeSubtitle", "").gameObject, -180, -50);
+        var buffer = Place(UI("BufferOverlay", panel, "Image", "Animator"), 0, 0, 700, 140);
         buffer.SetActive(false);
 
         // The calendar: six rows of seven day cells, the year and month (popups), the time of day.
-        var editor = HsAt(UI("TimeEditor", panel, "Image"), 0, 250, 300, 300);
+        var editor = Place(UI("TimeEditor", panel, "Image"), 0, 250, 300, 300);
         var calendar = UI("Calendar", editor);
         for (int r = 1; r <= 6; r++)
         {
-            var row = HsAt(UI("Row" + r, calendar), 0, 80 - 30 * r, 280, 25);
-            for (int c = 1; c <= 7; c++) HsAt(Text(row, "CAL" + c, "").gameObject, -120 + 40 * (c - 1), 0, 35, 25);
+            var row = Place(UI("Row" + r, calendar), 0, 80 - 30 * r, 280, 25);
+            for (int c = 1; c <= 7; c++) Place(Text(row, "CAL" + c, "").gameObject, -120 + 40 * (c - 1), 0, 35, 25);
         }
-        var year = HsAt(HsTextButton("Year", editor, tc, "ShowYearList"), -60, 130);
-        var month = HsAt(HsTextButton("Month", editor, tc, "ShowMonthList"), 60, 130);
-        var timeText = HsAt(Text(editor, "TimeText", "").gameObject, 0, 105);
-        var slider = HsAt(UI("TimeSlider", editor, "Slider"), 0, -130, 260, 20).GetComponent<Slider>();
+        var year = Place(HsTextButton("Year", editor, tc, "ShowYearList"), -60, 130);
+        var month = Place(HsTextButton("Month", editor, tc, "ShowMonthList"), 60, 130);
+        var timeText = Place(Text(editor, "TimeText", "").gameObject, 0, 105);
+        var slider = Place(UI("TimeSlider", editor, "Slider"), 0, -130, 260, 20).GetComponent<Slider>();
         slider.minValue = 0; slider.maxValue = 86399; slider.wholeNumbers = true;
         var timing = (TimeSliderControl)Add(slider.gameObject, "TimeSliderControl", "TimeControl", tc, "Slide", slider, "Txt", Text(slider.gameObject, "Text", ""));
         slider.onValueChanged.AddListener(x => timing.SetTiming());
-        HsAt(Button("Commit", editor, tc, "CommitTime", "Set Time"), -60, -160);
-        HsAt(Button("Cancel", editor, tc, "CancelTimeEditor"), 60, -160);
+        Place(Button("Commit", editor, tc, "CommitTime", "Set Time"), -60, -160);
+        Place(Button("Cancel", editor, tc, "CancelTimeEditor"), 60, -160);
         editor.SetActive(false);
 
         // Play, speed and range, shown while history plays.
-        var playback = HsAt(UI("PlaybackControl", panel), 150, 30, 400, 30);
-        var play = HsAt(Button("Play", playback, tc, "Play"), -150, 0, 40);
-        var up = HsAt(Button("SpeedUp", playback, tc, "SpeedUp", ">>"), -100, 0, 40);
-        var down = HsAt(Button("SlowDown", playback, tc, "SlowDown", "<<"), -50, 0, 40);
-        var speed = HsAt(UI("SpeedDisplay", playback, "Image", "Button"), 50, 0, 120);
+        var playback = Place(UI("PlaybackControl", panel), 150, 30, 400, 30);
+        var play = Place(Button("Play", playback, tc, "Play"), -150, 0, 40);
+        var up = Place(Button("SpeedUp", playback, tc, "SpeedUp", ">>"), -100, 0, 40);
+        var down = Place(Button("SlowDown", playback, tc, "SlowDown", "<<"), -50, 0, 40);
+        var speed = Place(UI("SpeedDisplay", playback, "Image", "Button"), 50, 0, 120);
         Wire(speed.GetComponent<Button>().onClick, tc, "SelectSpeed");
         var speedText = Text(speed, "SpeedIndicator", "Paused");
         playback.SetActive(false);
-        var range = HsAt(Button("RangeControl", panel, tc, "ShowSpanEditor", "Range"), 150, 0);
+        var range = Place(Button("RangeControl", panel, tc, "ShowSpanEditor", "Range"), 150, 0);
         range.SetActive(false);
-        var span = HsAt(UI("SpanEditor", panel, "Image"), 150, 100, 300, 60);
+        var span = Place(UI("SpanEditor", panel, "Image"), 150, 100, 300, 60);
         var spanTotal = Text(span, "SpanTotalLength", "");
-        HsAt(HsButton("Add Hour", span, tc, "AddSpanTime", "3600", "+1 hr"), -100, -25, 50);
-        HsAt(HsButton("Add Ten Minutes", span, tc, "AddSpanTime", "600", "+10 min"), -50, -25, 50);
-        HsAt(HsButton("Deduct Ten Minutes", span, tc, "DeductSpanTime", "600", "-10 min"), 0, -25, 50);
-        HsAt(Button("CommitRange", span, tc, "CommitRange", "Show Range"), 80, -25);
+        Place(Button("Add Hour", span, tc, "AddSpanTime", "+1 hr", "3600"), -100, -25, 50);
+        Place(Button("Add Ten Minutes", span, tc, "AddSpanTime", "+10 min", "600"), -50, -25, 50);
+        Place(Button("Deduct Ten Minutes", span, tc, "DeductSpanTime", "-10 min", "600"), 0, -25, 50);
+        Place(Button("CommitRange", span, tc, "CommitRange", "Show Range"), 80, -25);
         span.SetActive(false);
 
         // The scrubber over a chosen time range, with its end labels and the hover time.
-        var scroller = HsAt(UI("TimeScroller", panel), 150, -40, 400, 30);
+        var scroller = Place(UI("TimeScroller", panel), 150, -40, 400, 30);
         var ts = (TimeshiftUI)Add(scroller, "TimeshiftUI", "TCUI", tc);
-        var scrub = HsAt(UI("Slider", scroller, "Slider"), 0, 0, 400, 20).GetComponent<Slider>();
+        var scrub = Place(UI("Slider", scroller, "Slider"), 0, 0, 400, 20).GetComponent<Slider>();
         scrub.onValueChanged.AddListener(x => ts.SetTime());
-        var tip = HsAt(UI("Tip", scroller, "Image"), 0, 30, 150);
+        var tip = Place(UI("Tip", scroller, "Image"), 0, 30, 150);
         Set(ts, "Slide", scrub, "Scale", Add(UI("Scale", scroller), "RawImage"), "Tooltip", Text(tip, "Tooltip", ""));
         tip.SetActive(false);
         scroller.SetActive(false);
-        var spanA = HsAt(Text(panel, "SpanTextA", "").gameObject, -50, -65);
-        var spanB = HsAt(Text(panel, "SpanTextB", "").gameObject, 350, -65);
+        var spanA = Place(Text(panel, "SpanTextA", "").gameObject, -50, -65);
+        var spanB = Place(Text(panel, "SpanTextB", "").gameObject, 350, -65);
 
-        var profile = HsAt(Button("Profile", panel, tc, "ChooseContextA", "Live Data"), 300, 60);
-        var compareProfile = HsAt(Button("CompareProfile", panel, tc, "ChooseContextB", "Live Data"), 300, 30);
+        var profile = Place(Button("Profile", panel, tc, "ChooseContextA", "Live Data"), 300, 60);
+        var compareProfile = Place(Button("CompareProfile", panel, tc, "ChooseContextB", "Live Data"), 300, 30);
         var menu = v.Canvas.transform.Find("Menu");
         var popup = v.Canvas.transform.Find("Popup Menu");
         Set(tc, "TimeEditor", editor, "CalendarBase", calendar, "YearButton", year, "MonthButton", month, "TimeText", timeText.GetComponent<Text>(), "TimeSlider", slider,
@@ -140,7 +123,7 @@ public static partial class Scenes
         Add(core, "HistoryPlayback", "HType", HistoryPlayback.HistoryType.playback);
         var picker = (Behaviour)Add(core, "DateRangeUI");
         picker.enabled = false;
-        HsAt(Button("History Range", Player.Find("Canvas"), picker, "Show"), -300, -100);
+        Place(Button("History Range", Player.Find("Canvas"), picker, "Show"), -300, -100);
     }
 
     /// <summary>A label beside an object showing one of its properties.</summary>

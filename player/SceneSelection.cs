@@ -6,33 +6,6 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    static GUISkin SelSkin(string name, params string[] styles)
-    {
-        var s = ScriptableObject.CreateInstance<GUISkin>();
-        s.name = name;
-        var list = new List<GUIStyle>();
-        foreach (var n in styles) list.Add(new GUIStyle { name = n });
-        s.customStyles = list.ToArray();
-        return s;
-    }
-
-    static RectTransform At(GameObject go, float x, float y, float w, float h)
-    {
-        var rt = (RectTransform)go.transform;
-        rt.anchoredPosition = new Vector2(x, y);
-        rt.sizeDelta = new Vector2(w, h);
-        return rt;
-    }
-
-    /// <summary>A button whose click calls method on target with arg.</summary>
-    static GameObject SelButton(string name, GameObject parent, Component target, string method, object arg, string label)
-    {
-        var go = UI(name, parent, "Image", "Button");
-        Text(go, "Text", label);
-        Wire(go.GetComponent<Button>().onClick, target, method, arg);
-        return go;
-    }
-
     /// <summary>A text that is also a button calling method on its own script (a list row's name or value).</summary>
     static GameObject TextButton(string name, GameObject parent, string script, string method)
     {
@@ -44,8 +17,8 @@ public static partial class Scenes
     /// <summary>One more panel of the side menu (the ToggleSet that CameraAndTours makes), with its button.</summary>
     static void MenuPanel(ToggleSet menu, string name, UITransition panel, float y)
     {
-        var b = SelButton(name + " Button", menu.gameObject, menu, "ToggleTo", name, name);
-        At(b, 0, y, 140, 30);
+        var b = Button(name + " Button", menu.gameObject, menu, "ToggleTo", name, name);
+        Place(b, 0, y, 140, 30);
         var list = new List<ToggleSet.ToggleButton>(menu.Toggles ?? new ToggleSet.ToggleButton[0]);
         list.Add(new ToggleSet.ToggleButton { Name = name, UIElement = panel, Img = b.GetComponent<Image>() });
         menu.Toggles = list.ToArray();
@@ -55,7 +28,7 @@ public static partial class Scenes
     static NewUIMode QuickView(GameObject canvas)
     {
         var qv = UI("QuickView", canvas);
-        At(qv, 300, 100, 200, 200);
+        Place(qv, 300, 100, 200, 200);
         var mode = (NewUIMode)Add(qv, "NewUIMode");
         var tabs = new List<GameObject>();
         foreach (var tab in new[] { "Values", "Actions", "RelList" })
@@ -64,10 +37,10 @@ public static partial class Scenes
             UI("Background", t, "Image");
             UI("Scrollbar", t, "Scrollbar").SetActive(false);
             var row = UI("SinglePoint", UI("ScrollRegion", t));
-            At(row, 0, -30, 200, 25);
-            At(TextButton("PointName", row, "URLButton", "OpenURL"), -50, 0, 100, 25);
+            Place(row, 0, -30, 200, 25);
+            Place(TextButton("PointName", row, "URLButton", "OpenURL"), -50, 0, 100, 25);
             var value = TextButton("PointValue", row, "PinButton", "PinToggle");
-            At(value, 50, 0, 100, 25);
+            Place(value, 50, 0, 100, 25);
             Add(value, "URLButton");
             tabs.Add(t);
         }
@@ -75,7 +48,7 @@ public static partial class Scenes
         float x = -80;
         foreach (var m in new[] { "Values", "Actions", "Relationships", "Dashboard", "Close" })
         {
-            At(SelButton(m + " Button", qv, mode, "ChangeUIMode", m, m), x, 0, 40, 20);
+            Place(Button(m + " Button", qv, mode, "ChangeUIMode", m, m), x, 0, 40, 20);
             x += 40;
         }
         qv.SetActive(false);
@@ -87,7 +60,7 @@ public static partial class Scenes
     {
         var panel = UI(name, canvas, "Image");
         template = UI("Row", panel, "Image", "Button");
-        At(template, 0, -20, 180, 25);
+        Place(template, 0, -20, 180, 25);
         Text(template, "Text", "");
         Wire(template.GetComponent<Button>().onClick, Add(template, script), method);
         return panel;
@@ -97,14 +70,14 @@ public static partial class Scenes
     static void SearchPanel(GameObject menu, GameObject canvas, Component builder)
     {
         var panel = UI("Search", menu, "Animator");
-        At(panel, 160, 0, 240, 400);
+        Place(panel, 160, 0, 240, 400);
         var search = (SearchUI)Add(panel, "SearchUI");
         var field = (InputField)Add(UI("SearchField", panel, "Image"), "InputField");
         field.textComponent = Text(field.gameObject, "Text", "");
         field.onValueChanged.AddListener(s => search.Updated());
         var content = UI("Content", UI("ScrollRect", panel, "ScrollRect"));
         var row = UI("Result", content, "Image", "Button");
-        At(row, 0, -20, 220, 40);
+        Place(row, 0, -20, 220, 40);
         Text(row, "Path", "");
         Text(row, "FullName", "");
         Wire(row.GetComponent<Button>().onClick, Add(row, "UISearchButton", "Parent", search), "Activate");
@@ -116,17 +89,17 @@ public static partial class Scenes
     static void PinnedPanel(GameObject menu, ToggleSet toggles)
     {
         var panel = UI("Pins", menu, "Animator");
-        At(panel, 160, 0, 240, 400);
+        Place(panel, 160, 0, 240, 400);
         var bg = UI("Background", panel, "Image");
         var content = UI("Content", UI("Scroll", bg, "ScrollRect"));
         var templates = new List<GameObject>();
         foreach (var kind in new[] { "Measurement", "Enumeration" })
         {
             var row = UI(kind, content, "Image");
-            At(row, 0, -25, 220, 40);
-            At(TextButton("Name", row, "PinButton", "PinToggle"), -60, 0, 100, 20);
-            At(TextButton("Location", row, "URLButton", "OpenURL"), -60, -20, 100, 20);
-            At(TextButton("Value", row, "URLButton", "OpenURL"), 60, 0, 100, 20);
+            Place(row, 0, -25, 220, 40);
+            Place(TextButton("Name", row, "PinButton", "PinToggle"), -60, 0, 100, 20);
+            Place(TextButton("Location", row, "URLButton", "OpenURL"), -60, -20, 100, 20);
+            Place(TextButton("Value", row, "URLButton", "OpenURL"), 60, 0, 100, 20);
             // PinnedUI reads the texts of its copies before it shows them: the templates stay active, and empty.
             templates.Add(row);
         }
@@ -138,10 +111,10 @@ public static partial class Scenes
     static void PinListPanel(GameObject menu, ToggleSet toggles)
     {
         var panel = UI("Pin List", menu, "Animator");
-        At(panel, 160, 0, 240, 400);
+        Place(panel, 160, 0, 240, 400);
         var interior = UI("Interior", UI("ScrollList", panel, "ScrollRect"));
         var row = UI("Reading", interior, "Image");
-        At(row, 0, -30, 220, 50);
+        Place(row, 0, -30, 220, 50);
         Text(row, "FieldName", "");
         // The reading shows the "Value" property that PinList puts on this object and feeds from the live-data service.
         var value = Text(row, "Value", "");
@@ -153,7 +126,7 @@ public static partial class Scenes
         Add(panel, "PinList", "ToDuplicate", row, "Toggles", toggles);
         // A reading the site's operators watch: the feed tank level.
         var pin = UI("Pin Tank Level", panel, "Image", "Button");
-        At(pin, 0, 180, 220, 25);
+        Place(pin, 0, 180, 220, 25);
         Text(pin, "Text", "Pin Feed Tank T-101 Level");
         Wire(pin.GetComponent<Button>().onClick, Add(pin, "PinThis", "Code", "2:2:measurement", "PropertyName", "Feed Tank T-101 Level",
             "Format", "{0:0.0} %", "ARDIID", "2"), "PinProperty");
@@ -165,7 +138,7 @@ public static partial class Scenes
         var canvas = v.Canvas;
         foreach (var c in new[] { "Escapable", "SearchIndex", "ShowTagged", "RelationshipPathCollection", "InteractionSystem", "PinSet", "AlertOverlayCamera" }) Add(core, c);
         Add(core, "FaderSystem", "DefaultShader", Shader.Find("Legacy Shaders/Transparent/Diffuse"), "DefaultAlphaColour", "_Color", "SafeLayer", 13);
-        var skin = SelSkin("Relationships", "Heading", "NumberPoint", "Desc");
+        var skin = Skin("Relationships", "Heading", "NumberPoint", "Desc");
         Add(core, "RelationshipDetails", "Skin", skin, "Namespaces", new string[0]);
 
         // The side menu of CameraAndTours; the walker's list takes its place while it runs.
@@ -173,7 +146,7 @@ public static partial class Scenes
         var menu = menuObj != null ? menuObj.GetComponent<ToggleSet>() : (ToggleSet)Add(UI("Menu", canvas), "ToggleSet");
         GameObject template;
         var relList = ListPanel("Relationship List", canvas, "RelModeButton", "ShowAsset", out template);
-        At(relList, -560, 0, 200, 400);
+        Place(relList, -560, 0, 200, 400);
         Add(relList, "RelationshipList", "Template", template);
         relList.SetActive(false);
         var line = new Material(Shader.Find("Custom/Relationship")) { name = "Relationship Line" };
@@ -181,7 +154,7 @@ public static partial class Scenes
             "Links", new List<GameObject>(), "Skin", skin);
 
         var filters = ListPanel("Filters", canvas, "UIFilterButton", "Click", out template);
-        At(filters, 0, 250, 200, 100);
+        Place(filters, 0, 250, 200, 100);
         Add(filters, "FilterUI", "Template", template);
         filters.SetActive(false);
         Add(core, "FilterSystem", "FilterUIControl", filters, "Toggler", menu);
@@ -207,14 +180,14 @@ public static partial class Scenes
 
         // The asset browser chooses the asset the environment is built around.
         var browser = UI("Asset Browser", canvas, "Animator");
-        At(browser, 0, 0, 300, 400);
+        Place(browser, 0, 0, 300, 400);
         var assets = UI("Assets", UI("Scroll", browser, "ScrollRect"));
         var row = UI("AssetButton", assets, "Image", "Button");
-        At(row, 0, -25, 280, 40);
+        Place(row, 0, -25, 280, 40);
         Text(row, "Text", "");
         Wire(row.GetComponent<Button>().onClick, Add(row, "UIAssetButton"), "SelectAsset");
         var ab = Add(browser, "AssetBrowser", "Builder", optimised, "AssetList", assets, "AssetButton", row);
-        At(Button("Browse Assets", canvas, ab, "OpenUI", "Assets"), -560, -250, 140, 30);
+        Place(Button("Browse Assets", canvas, ab, "OpenUI", "Assets"), -560, -250, 140, 30);
     }
 
     /// <summary>A three-storey building with the level panel: solo a level or hide it, each level slides away when hidden.</summary>
@@ -229,12 +202,12 @@ public static partial class Scenes
         ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         Obj("EventSystem", null, "EventSystem");
         var panel = UI("Levels", canvas, "Animator");
-        At(panel, -500, 200, 200, 60);
+        Place(panel, -500, 200, 200, 60);
         var ui = (LevelUI)Add(panel, "LevelUI", "OpenByDefault", true, "Floorplans", true);
-        var solo = SelButton("Solo", panel, null, null, null, "");
-        var mute = SelButton("Mute", panel, null, null, null, "<");
-        At(solo, -20, -20, 140, 25);
-        At(mute, 80, -20, 25, 25);
+        var solo = Button("Solo", panel, null, null, "", null);
+        var mute = Button("Mute", panel, null, null, "<", null);
+        Place(solo, -20, -20, 140, 25);
+        Place(mute, 80, -20, 25, 25);
         Wire(solo.GetComponent<Button>().onClick, Add(solo, "LevelUIButton", "UI", ui), "SoloLevel");
         Wire(mute.GetComponent<Button>().onClick, Add(mute, "LevelUIButton", "UI", ui), "MuteLevel");
         solo.SetActive(false);

@@ -76,13 +76,33 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>A button with a text child; its click calls method on target, as a scene's persistent listener does.</summary>
-    public static GameObject Button(string name, GameObject parent, Component target, string method, string label = null)
+    /// <summary>A button with a text child; its click calls method on target (with arg), as a scene's persistent listener does.</summary>
+    public static GameObject Button(string name, GameObject parent, Component target, string method, string label = null, object arg = null)
     {
         var go = UI(name, parent, "Image", "Button");
         Text(go, "Text", label ?? name);
-        Wire(go.GetComponent<Button>().onClick, target, method);
+        Wire(go.GetComponent<Button>().onClick, target, method, arg);
         return go;
+    }
+
+    /// <summary>Lays a UI object out at (x, y) in its parent, w by h.</summary>
+    public static GameObject Place(GameObject go, float x, float y, float w = 100, float h = 25)
+    {
+        var rt = (RectTransform)go.transform;
+        rt.anchoredPosition = new Vector2(x, y);
+        rt.sizeDelta = new Vector2(w, h);
+        return go;
+    }
+
+    /// <summary>A skin holding plain custom styles of the names that the scripts look up.</summary>
+    public static GUISkin Skin(string name, params string[] styles)
+    {
+        var s = ScriptableObject.CreateInstance<GUISkin>();
+        s.name = name;
+        var list = new List<GUIStyle>();
+        foreach (var n in styles) list.Add(new GUIStyle { name = n });
+        s.customStyles = list.ToArray();
+        return s;
     }
 
     public static Text Text(GameObject parent, string name, string text)
