@@ -8,31 +8,13 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    static GUISkin CoSkin(string name, params string[] styles)
-    {
-        var s = ScriptableObject.CreateInstance<GUISkin>();
-        s.name = name;
-        var list = new List<GUIStyle>();
-        foreach (var n in styles) list.Add(new GUIStyle { name = n });
-        s.customStyles = list.ToArray();
-        return s;
-    }
-
     static Material CoMat(string name, string shader, Color c) { return new Material(Shader.Find(shader)) { name = name, color = c }; }
-
-    static RectTransform CoPlace(GameObject go, float x, float y, float w, float h)
-    {
-        var rt = (RectTransform)go.transform;
-        rt.anchoredPosition = new Vector2(x, y);
-        rt.sizeDelta = new Vector2(w, h);
-        return rt;
-    }
 
     static InputField CoField(string name, GameObject parent, float x, float y)
     {
         var f = (InputField)Add(UI(name, parent, "Image"), "InputField");
         f.textComponent = Text(f.gameObject, "Text", "");
-        CoPlace(f.gameObject, x, y, 60, 25);
+        Place(f.gameObject, x, y, 60, 25);
         return f;
     }
 
@@ -41,7 +23,7 @@ public static partial class Scenes
         // The collaboration server runs on this machine (README's port); the panel is on both cameras.
         Add(v.Core, "ARCCCollaboration", "Address", "127.0.0.1");
         Add(v.Core, "ShowLocation");
-        var skin = CoSkin("Collaboration", "ARCCButton", "ARCCShare", "RequestLabel");
+        var skin = Skin("Collaboration", "ARCCButton", "ARCCShare", "RequestLabel");
         Add(v.Camera, "ARCCServerUI", "ARCCStyle", skin);
         var head = Player.Find("Player/Head");
         if (head != null) Add(head, "ARCCServerUI", "ARCCStyle", skin);
@@ -61,10 +43,10 @@ public static partial class Scenes
         ce.enabled = false;
 
         var panelObj = UI("Edit Panel", v.Canvas, "Image");
-        CoPlace(panelObj, 0, -300, 760, 90);
+        Place(panelObj, 0, -300, 760, 90);
         var panel = (EditPanel)Add(panelObj, "EditPanel", "EditController", em, "Builder", optimised);
         var tip = UI("Tooltip", panelObj, "Image");
-        CoPlace(tip, 0, 60, 400, 25);
+        Place(tip, 0, 60, 400, 25);
         Text(tip, "Text", "");
         tip.SetActive(false);
         panel.TTControl = tip;
@@ -78,16 +60,16 @@ public static partial class Scenes
             new[] { "Revert", "StopEditing", "Undo the changes and stop editing" }, new[] { "Save", "SaveEditing", "Save the changes and stop editing" } })
         {
             var go = Button(b[0], panelObj, panel, b[1]);
-            CoPlace(go, x, 0, 70, 30);
+            Place(go, x, 0, 70, 30);
             x += 75;
             Add(go, "EditorButton", "EditorPanel", panel, "ToolTipText", b[2]);
             buttons[b[0]] = go;
         }
         // Typed position and size; Y and Z are swapped as the site has Z up.
         var translate = UI("Position", panelObj);
-        CoPlace(translate, 0, -40, 300, 30);
+        Place(translate, 0, -40, 300, 30);
         var scale = UI("Size", panelObj);
-        CoPlace(scale, 0, -40, 300, 30);
+        Place(scale, 0, -40, 300, 30);
         var tf = new InputField[3];
         var sf = new InputField[3];
         for (int i = 0; i < 3; i++)
@@ -149,7 +131,7 @@ public static partial class Scenes
     {
         var d = (Dropdown)Add(UI(name, parent, "Image"), "Dropdown");
         d.captionText = Text(d.gameObject, "Label", "");
-        CoPlace(d.gameObject, -500, y, 200, 30);
+        Place(d.gameObject, -500, y, 200, 30);
         var m = target.GetType().GetMethod(method);
         d.onValueChanged.AddListener(i => m.Invoke(target, null));
         return d;
@@ -159,12 +141,12 @@ public static partial class Scenes
     static ColorPicker CoPicker(GameObject parent, float x, float y)
     {
         var go = UI("Colour Editor", parent, "Image");
-        CoPlace(go, x, y, 220, 160);
+        Place(go, x, y, 220, 160);
         var s = new Slider[4];
         for (int i = 0; i < 4; i++)
         {
             s[i] = (Slider)Add(UI("RGBA".Substring(i, 1), go), "Slider");
-            CoPlace(s[i].gameObject, 0, 60 - 30 * i, 200, 20);
+            Place(s[i].gameObject, 0, 60 - 30 * i, 200, 20);
         }
         var hex = CoField("Hex", go, 0, -60);
         return (ColorPicker)Add(go, "ColorPicker", "Red", s[0], "Green", s[1], "Blue", s[2], "Alpha", s[3], "Hex", hex);
@@ -182,14 +164,14 @@ public static partial class Scenes
         var canvas = CoCanvas();
         var ae = (AppearanceEditor)Add(Obj("Appearance Editor", null), "AppearanceEditor");
         var colour = UI("ColourButton", canvas, "Image", "Button");
-        CoPlace(colour, -500, -120, 200, 30);
+        Place(colour, -500, -120, 200, 30);
         Text(colour, "Text", "Colour");
         var picker = CoPicker(canvas, -500, -260);
         picker.onValueChanged.AddListener(c => ae.ColourUpdated());
         picker.gameObject.SetActive(false);
         Wire(colour.GetComponent<Button>().onClick, ae, "ToggleColourEditor");
-        CoPlace(Button("Save", canvas, ae, "SaveChanges"), -550, -320, 90, 30);
-        CoPlace(Button("Cancel", canvas, ae, "Close"), -450, -320, 90, 30);
+        Place(Button("Save", canvas, ae, "SaveChanges"), -550, -320, 90, 30);
+        Place(Button("Cancel", canvas, ae, "Close"), -450, -320, 90, 30);
         Set(ae, "AssetMaterial", CoMat("Asset", "Custom/Asset", Color.white), "Base", container.transform.parent, "Placeholder", placeholder, "Container", container,
             "ColourButton", colour, "ColourEditor", picker.gameObject,
             "CategoryDrop", CoDrop("Category", canvas, ae, "CategoryChosen", 300), "TypeDrop", CoDrop("Type", canvas, ae, "TypeChosen", 260),
@@ -207,18 +189,18 @@ public static partial class Scenes
         // The side panels: one open at a time.
         var canvas = CoCanvas();
         var list = UI("Panels", canvas);
-        CoPlace(list, 500, 0, 260, 600);
+        Place(list, 500, 0, 260, 600);
         var host = (ExpansionHost)Add(list, "ExpansionHost", "Clicker", clicker);
         float y = 250;
         foreach (var n in new[] { "Model", "Points" })
         {
             var p = UI(n, list, "Image", "LayoutElement");
-            CoPlace(p, 0, y, 260, 40);
+            Place(p, 0, y, 260, 40);
             var toggle = UI("Toggle", p, "Image", "Button");
-            CoPlace(toggle, 110, 0, 30, 30);
+            Place(toggle, 110, 0, 30, 30);
             Text(p, "Title", n);
             var content = UI("Content", p, "Image");
-            CoPlace(content, 0, -120, 260, 200);
+            Place(content, 0, -120, 260, 200);
             content.SetActive(false);
             Wire(toggle.GetComponent<Button>().onClick, Add(p, "Expandable", "Host", host, "ExpandToFit", content.transform, "ToggleButton", toggle), "Toggle");
             y -= 60;
@@ -235,7 +217,7 @@ public static partial class Scenes
         float y = 0;
         foreach (var b in new[] { new[] { "Load Model", "LoadModel" }, new[] { "Load Diffuse", "LoadDiffuse" }, new[] { "Load Surface", "LoadSurface" }, new[] { "Reload Textures", "ReloadTextures" } })
         {
-            CoPlace(Button(b[0], canvas, td, b[1]), -500, y, 200, 30);
+            Place(Button(b[0], canvas, td, b[1]), -500, y, 200, 30);
             y -= 40;
         }
     }
@@ -267,7 +249,7 @@ public static partial class Scenes
         var cam = Obj("ARCamera", null, "Camera", "AudioListener");
         cam.tag = "MainCamera";
         cam.AddComponent<ARDevice>();
-        Add(cam, "ARCCServerUI", "ARCCStyle", CoSkin("Collaboration", "ARCCButton", "ARCCShare", "RequestLabel"));
+        Add(cam, "ARCCServerUI", "ARCCStyle", Skin("Collaboration", "ARCCButton", "ARCCShare", "RequestLabel"));
         for (int t = 11; t <= 13; t++)
         {
             var m = Obj("Marker " + t, null);

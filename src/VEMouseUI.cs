@@ -19,8 +19,7 @@ public class VEMouseUI : IndustrialUI
 	{
 		if (Input.GetMouseButtonDown(0))
 			DownAt = Input.mousePosition;
-		// A click on an on-screen control (hotControl) is not a click in the scene.
-		if (Hidden || !Input.GetMouseButtonUp(0) || GUIUtility.hotControl != 0 || (Input.mousePosition - DownAt).magnitude > ClickDistance)
+		if (Hidden || !Input.GetMouseButtonUp(0) || (Input.mousePosition - DownAt).magnitude > ClickDistance)
 			return;
 		Camera Cam = GetComponent<Camera>();
 		if (Cam == null)
@@ -31,7 +30,8 @@ public class VEMouseUI : IndustrialUI
 			I = Primary(Hit.collider.gameObject);
 		if (I == null)
 		{
-			if (CurrentMode == SpecialModes.none)
+			// A click on an on-screen control (hotControl) over empty space keeps the selection.
+			if (CurrentMode == SpecialModes.none && GUIUtility.hotControl == 0)
 				Deselect();
 			return;
 		}

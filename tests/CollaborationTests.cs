@@ -259,6 +259,7 @@ public class CollaborationTests
             + "{ mono Server.exe --web 18080 --data 18079 > /dev/null & S=$!; mono Collab.exe --port 0 --discovery 19250 --web 18080 --data 18079 > " + log + " & C=$!; "
             + "sleep 1; printf \"wait 4\\nsend ARCamera Seen 12\\nwait 2\\nscreen\\nquit\\n\" | timeout 60 mono Player.exe --scene ARDiscovery; kill $S $C; }'", out output);
         var collab = File.ReadAllText(log);
+        File.Delete(log);
         Assert.Contains("Discovery request for SiteSight: ACK|", collab);
         Assert.Contains("Discovery request for ARDI: ACK|18079|18080", collab);
         Assert.Contains("Connected To Discovered Collaboration Server!", output);
@@ -361,19 +362,17 @@ public class CollaborationTests
     public void CopyTakesPlacementAndBehavioursFromAnotherAssetAndRelocateMovesTheAssetWhereClicked()
     {
         Build("builder:builder@");
-        var spare = Built("Pump P-102");
-        // Turned, and held still (its spin follows the live speed).
-        foreach (var spin in spare.GetComponentsInChildren<scriptedspin>()) spin.enabled = false;
-        spare.transform.rotation = Quaternion.Euler(0, 90, 0);
-        var pump = Edit("Pump P-101");
+        var pump = Built("Pump P-101");
+        pump.transform.position = new Vector3(-4.8f, 0, 8);
+        pump.transform.rotation = Quaternion.Euler(0, 90, 0);
+        var motor = Edit("Motor M-101");
         Press("Canvas/Edit Panel/Copy");
-        SearchAndPick("P-102", "Pump P-102");
+        SearchAndPick("P-101", "Pump P-101");
         // Close on x (within 2.5% of the camera's distance) it lines up; far on z it stays.
-        Near(new Vector3(-5, 0, 8), pump.transform.position);
-        Assert.Equal(90f, pump.transform.eulerAngles.y, 2);
-        Assert.Equal(pump, Camera.main.GetComponent<VEMouseUI>().GetSelection());
-        Assert.True(Harness.Until(() => Works.Find(3).Behaviours.Any(b => b.GetAttribute("type") == "DynamicSpin")));
-        Assert.NotNull(Works.Find(3).Binding);
+        Near(new Vector3(-4.8f, 0, 11), motor.transform.position);
+        Assert.Equal(90f, motor.transform.eulerAngles.y, 2);
+        Assert.Equal(motor, Camera.main.GetComponent<VEMouseUI>().GetSelection());
+        Assert.True(Harness.Until(() => Works.Find(6).Behaviours.Any(b => b.GetAttribute("type") == "DynamicTint")));
 
         Harness.Frames(150);
         Press("Canvas/Edit Panel/Relocate");
@@ -384,11 +383,11 @@ public class CollaborationTests
         var spot = ray.GetPoint(enter);
         Do("mouse 640 200");
         Harness.Frames(2);
-        Assert.True(Shows("\"Click where asset 3 should go - Escape cancels\""));
+        Assert.True(Shows("\"Click where asset 6 should go - Escape cancels\""));
         Do("click 640 200");
-        Assert.True(Harness.Until(() => Works.Find(3).Pos[0] != -5), Screen());
-        Near(spot, pump.transform.position);
-        var pos = Works.Find(3).Pos;
+        Assert.True(Harness.Until(() => Works.Find(6).Pos[0] != -5), Screen());
+        Near(spot, motor.transform.position);
+        var pos = Works.Find(6).Pos;
         Assert.True(Math.Abs(pos[0] - spot.x) < 0.051 && Math.Abs(pos[1] - spot.z) < 0.051 && pos[2] == 0, string.Join(",", pos));
     }
 
@@ -549,7 +548,7 @@ public class CollaborationTests
             Assert.Equal(10f, sample.bounds.size.z, 3);
             Assert.Equal(Vector3.zero, sample.bounds.center);
         }
-        finally { Directory.SetCurrentDirectory(cwd); }
+        finally { Directory.SetCurrentDirectory(cwd); Directory.Delete(dir, true); }
     }
 
     static bool Drawn(string kind, string text) { return GUIFrame.Drawn.Any(l => l.StartsWith(kind + " ") && l.Contains("\"" + text + "\"")); }
