@@ -6,16 +6,7 @@ using Xunit;
 
 public class CameraAndToursTests
 {
-    // A site asset as the environment builder leaves it: named, with an Identity, a renderer and a collider.
-    static GameObject Asset(string name, int id, Vector3 pos)
-    {
-        var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        go.name = name;
-        go.transform.position = pos;
-        var i = go.AddComponent<Identity>();
-        i.Name = name; i.ARDIID = id; i.Searchable = true;
-        return go;
-    }
+    static GameObject Asset(string name, int id, Vector3 pos) { return Harness.Asset(name, id, pos); }
 
     static GameObject[] Site()
     {

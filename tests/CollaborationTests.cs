@@ -67,11 +67,7 @@ public class CollaborationTests
 
     static GameObject Asset(string name, int id, Vector3 pos)
     {
-        var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        go.name = name;
-        go.transform.position = pos;
-        var i = go.AddComponent<Identity>();
-        i.Name = name; i.ARDIID = id; i.Searchable = true;
+        var go = Harness.Asset(name, id, pos);
         // Indexed for search, as the builder does after a build.
         SearchIndex.Refresh();
         return go;

@@ -63,6 +63,17 @@ public static class Harness
         return true;
     }
 
+    /// <summary>A site asset as the environment builder leaves it: named, with an Identity, a renderer and a collider.</summary>
+    public static GameObject Asset(string name, int id, Vector3 pos)
+    {
+        var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        go.name = name;
+        go.transform.position = pos;
+        var i = go.AddComponent<Identity>();
+        i.Name = name; i.ARDIID = id; i.Searchable = true;
+        return go;
+    }
+
     /// <summary>An object by path or name, active or not, as the player's press and send lines find it.</summary>
     public static GameObject Find(string path) { return Player.Find(path); }
 }
