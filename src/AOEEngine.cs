@@ -15,7 +15,7 @@ public class AOEEngine : MonoBehaviour
 		List<AreaOfEffect> Gone = new List<AreaOfEffect>();
 		foreach (KeyValuePair<AreaOfEffect, GameObject> P in Shapes)
 		{
-			if (P.Key == null)
+			if (P.Key == null || !P.Key.gameObject.activeInHierarchy)
 				Gone.Add(P.Key);
 		}
 		foreach (AreaOfEffect A in Gone)

@@ -967,6 +967,10 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				{
 					DisplayFormat = ToUpdate[HighPoint].V.Format;
 				}
+				else if(ToUpdate[HighPoint].CD != null)
+				{
+					DisplayFormat = ToUpdate[HighPoint].CD.Format;
+				}
 			}
 		}
 		catch

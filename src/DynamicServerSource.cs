@@ -280,6 +280,8 @@ public class DynamicServerSource : MonoBehaviour
     public void SetHistoryStream(ARDIHistoryPlayback.HistoryStream Strm)
     {
         this.HStream = Strm;
+        // Subscribing again brings every current value, shown against the recorded ones.
+        PublicDataChanged = true;
         Unpause();
         Debug.LogWarning("Installing Live History Stream!");
 
@@ -313,6 +315,7 @@ public class DynamicServerSource : MonoBehaviour
 
     public void ReleaseHistoryStream()
     {
+        PublicDataChanged |= HStream != null;
         this.HStream = null;
 
         foreach (DynamicData DD in this.DataList)

@@ -348,8 +348,14 @@ public class DisplayModesTests
         Harness.Frames(60);
         Click(Drawn("Button", "\"North Hall\""));
         Assert.False(Harness.Find("North Hall").activeSelf);
+        // Its tank's area goes with it; the floor's heat map then holds the high point, and the range keeps its units.
+        Harness.Frames(2);
+        Assert.Null(Harness.Find("AreaOfEffect Tank A"));
+        Assert.Equal("10°C - 70°C", Range);
         Click(Drawn("Button", "\"North Hall\""));
         Assert.True(Harness.Find("North Hall").activeSelf);
+        Harness.Frames(2);
+        Assert.NotNull(Harness.Find("AreaOfEffect Tank A"));
         Click(Drawn("Button", "\"North Hall\""));
         Assert.False(Harness.Find("North Hall").activeSelf);
         // The key again leaves the mode: the hall comes back, the area goes, the tank has its own look.

@@ -246,12 +246,14 @@ public class HistoryTests
         Wait(() => engine.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison);
         Assert.Equal("LIVE DATA", State);
         Assert.Equal(Moment(LastMonth(11, 0)), Comparison);
+        // At once, also for a value that does not change: none higher than then.
+        Wait(() => Vibration == "0", 5);
         Plant("4:14:measurement", "3");
         Wait(() => Math.Abs(float.Parse(Vibration) - 1.8f) < 0.001f);
         Assert.Equal("Differential Scale", Response(Tank));
+        // Leaving the comparison shows the live value at once.
         Press("History Panel/Compare");
-        Plant("4:14:measurement", "4");
-        Wait(() => Vibration == "4");
+        Wait(() => Vibration == "3", 5);
     }
 
     static readonly Vector3 Start = new Vector3(-8, 4, -6), Middle = new Vector3(7, 3, 8), End = new Vector3(8, 4, -6);
