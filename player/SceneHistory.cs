@@ -1,6 +1,7 @@
 // Scene part: history playback of the main viewer (the time controls: calendar, play and speed, range, scrubber and
 // comparison), the older engine's date-range scene with the recorded path trail, and the offline recorded playback scene.
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -76,8 +77,14 @@ public static partial class Scenes
         // The scrubber over a chosen time range, with its end labels and the hover time.
         var scroller = Place(UI("TimeScroller", panel), 150, -40, 400, 30);
         var ts = (TimeshiftUI)Add(scroller, "TimeshiftUI", "TCUI", tc);
-        var scrub = Place(UI("Slider", scroller, "Slider"), 0, 0, 400, 20).GetComponent<Slider>();
+        var scrub = Place(UI("Slider", scroller, "Image", "Slider"), 0, 0, 400, 20).GetComponent<Slider>();
         scrub.onValueChanged.AddListener(x => ts.SetTime());
+        // The pointer over the scrubber shows the time under it.
+        var enter = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+        enter.callback.AddListener(d => ts.InPreview());
+        var exit = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
+        exit.callback.AddListener(d => ts.LeftPreview());
+        scroller.AddComponent<EventTrigger>().triggers.AddRange(new[] { enter, exit });
         var tip = Place(UI("Tip", scroller, "Image"), 0, 30, 150);
         Set(ts, "Slide", scrub, "Scale", Add(UI("Scale", scroller), "RawImage"), "Tooltip", Text(tip, "Tooltip", ""));
         tip.SetActive(false);

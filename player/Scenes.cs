@@ -179,7 +179,8 @@ public static partial class Scenes
         v.Camera.tag = "MainCamera";
         v.Camera.transform.localPosition = new Vector3(0, 0, -20);
         v.Canvas = UI("Canvas", null, "Canvas", "CanvasScaler", "GraphicRaycaster");
-        ((RectTransform)v.Canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        // An overlay canvas covers the screen, its centre at the screen's.
+        Place(v.Canvas, Screen.width / 2f, Screen.height / 2f, Screen.width, Screen.height);
         Obj("EventSystem", null, "EventSystem");
         // Selection and DisplayModes hang their panels on the side menu that CameraAndTours makes.
         Connection(v); LiveValues(v); Environment(v); CameraAndTours(v); Selection(v); DisplayModes(v); History(v); Collaboration(v);

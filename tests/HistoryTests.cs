@@ -194,6 +194,14 @@ public class HistoryTests
         Harness.Frames(2);
         Assert.Equal(Recorded(Level, start.AddMinutes(10)), float.Parse(TankLevel), 2);
         Assert.Equal(600, Harness.Find("TimeScroller/Slider").GetComponent<Slider>().value);
+        // The pointer over the scrubber shows the time under it (here a quarter along); off it, the tip goes.
+        var bar = Harness.Find("TimeScroller/Slider").transform;
+        Harness.Do(string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", bar.position.x - 100, bar.position.y));
+        Harness.Frames(2);
+        Assert.Equal(Moment(start.AddMinutes(5)), Moment(DateTime.Parse(Text("TimeScroller/Tip/Tooltip"))));
+        Harness.Do("mouse 0 0");
+        Harness.Frames(40);
+        Assert.False(Harness.Find("TimeScroller/Tip").activeSelf);
         // Over a range the speeds include playing all of it in a given time: 20 minutes in one is 20x.
         Press("PlaybackControl/Play");
         Press("PlaybackControl/SpeedDisplay");

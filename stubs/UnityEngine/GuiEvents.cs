@@ -1,4 +1,5 @@
-// Engine stand-in: UnityEngine.Events (UnityEvent with runtime listeners) and UnityEngine.EventSystems (selection, handlers, ExecuteEvents.Press for the player).
+// Engine stand-in: UnityEngine.Events (UnityEvent with runtime listeners) and UnityEngine.EventSystems (selection, pointer enter
+// and exit, handlers, EventTrigger, ExecuteEvents.Press for the player).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -102,6 +103,29 @@ namespace UnityEngine.EventSystems
         protected override void OnEnable() { s_Systems.Remove(this); s_Systems.Add(this); }
         protected override void OnDisable() { s_Systems.Remove(this); }
 
+        // As the input module does each frame: the pointer is over the topmost UI graphic under the mouse (the last in
+        // hierarchy order; overlay canvases, so screen and world points coincide) and its parents. Those it leaves get
+        // OnPointerExit, those it enters OnPointerEnter.
+        List<GameObject> m_Hovered = new List<GameObject>();
+        void Update()
+        {
+            var data = new PointerEventData(this) { position = Input.mousePosition };
+            Transform top = null;
+            foreach (var g in Object.FindObjectsOfType<Graphic>())
+            {
+                var rt = g.transform as RectTransform;
+                Vector2 p;
+                if (g.enabled && rt != null && RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, data.position, null, out p) && rt.rect.Contains(p)
+                    && (top == null || string.CompareOrdinal(Order(rt), Order(top)) > 0)) top = rt;
+            }
+            var over = new List<GameObject>();
+            for (var t = top; t != null; t = t.parent) over.Add(t.gameObject);
+            foreach (var go in m_Hovered) if (!over.Contains(go)) ExecuteEvents.Execute<IPointerExitHandler>(go, data, (h, d) => h.OnPointerExit((PointerEventData)d));
+            foreach (var go in over) if (!m_Hovered.Contains(go)) ExecuteEvents.Execute<IPointerEnterHandler>(go, data, (h, d) => h.OnPointerEnter((PointerEventData)d));
+            m_Hovered = over;
+        }
+        static string Order(Transform t) { return t.parent == null ? "" : Order(t.parent) + (char)(t.GetSiblingIndex() + 1); }
+
         public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
@@ -117,6 +141,19 @@ namespace UnityEngine.EventSystems
             }
             finally { m_Selecting = false; }
         }
+    }
+
+    public enum EventTriggerType { PointerEnter = 0, PointerExit = 1 }
+
+    // The scene's pointer events: each entry calls its listeners when the pointer enters or leaves the object.
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+    {
+        [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
+        [Serializable] public class Entry { public EventTriggerType eventID; public TriggerEvent callback = new TriggerEvent(); }
+        public List<Entry> triggers = new List<Entry>();
+        void Execute(EventTriggerType id, BaseEventData data) { foreach (var e in triggers) if (e.eventID == id) e.callback.Invoke(data); }
+        public virtual void OnPointerEnter(PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
+        public virtual void OnPointerExit(PointerEventData eventData) { Execute(EventTriggerType.PointerExit, eventData); }
     }
 
     public static class ExecuteEvents
