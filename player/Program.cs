@@ -16,7 +16,7 @@ public static class Player
     public static int Main(string[] args)
     {
         string scene = null;
-        for (int i = 0; i < args.Length - 1; i++) if (args[i] == "--scene") scene = args[i + 1];
+        for (int i = 0; i < args.Length - 1; i++) { if (args[i] == "--scene") scene = args[i + 1]; if (args[i] == "--server") Scenes.Server = args[i + 1]; }
         Engine.UseRealTime = true;
         Start(scene);
         new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.Add("eof"); }) { IsBackground = true }.Start();
@@ -92,15 +92,18 @@ public static class Player
     static float F(string s) { return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture); }
     static KeyCode Key(string k) { return (KeyCode)Enum.Parse(typeof(KeyCode), k, true); }
 
-    /// <summary>An object by path ("Canvas/Panel/Button") or by name, active or not.</summary>
+    /// <summary>An object by path ("Canvas/Panel/Button") or by name, active or not; "PATH[N]" the Nth of that path (rows copied
+    /// from one template share a name).</summary>
     public static GameObject Find(string path)
     {
+        int n = 1, b = path.EndsWith("]") ? path.LastIndexOf('[') : -1;
+        if (b > 0 && int.TryParse(path.Substring(b + 1, path.Length - b - 2), out n)) path = path.Substring(0, b); else n = 1;
         var names = path.Split('/');
         foreach (var t in Resources.FindObjectsOfTypeAll<Transform>())
         {
             var x = t; int i = names.Length - 1;
             while (i >= 0 && x != null && x.name == names[i]) { x = x.parent; i--; }
-            if (i < 0) return t.gameObject;
+            if (i < 0 && --n == 0) return t.gameObject;
         }
         return null;
     }

@@ -212,10 +212,10 @@ public static partial class Scenes
             "Link", Sprite.Create(new Texture2D(2, 2) { name = "Link" }, new Rect(0, 0, 2, 2), Vector2.zero),
             "Playlist", new List<PlayUI.PlayListItem> {
                 new PlayUI.PlayListItem { Name = "Site Tour", ItemType = PlayUI.PlayListItem.PlayListItemType.Script, File = "sitetour", Folder = "Tours" },
-                new PlayUI.PlayListItem { Name = "Introduction", ItemType = PlayUI.PlayListItem.PlayListItemType.Script, File = "http://127.0.0.1:8080/media/scripts/intro.xml" },
+                new PlayUI.PlayListItem { Name = "Introduction", ItemType = PlayUI.PlayListItem.PlayListItemType.Script, File = "http://" + Server + "/media/scripts/intro.xml" },
                 new PlayUI.PlayListItem { Name = "Site Overview", ItemType = PlayUI.PlayListItem.PlayListItemType.Camera, Instance = poi },
                 new PlayUI.PlayListItem { Name = "Plant Intro Movie", ItemType = PlayUI.PlayListItem.PlayListItemType.Movie, File = "IxneViaIntro.ogv" },
-                new PlayUI.PlayListItem { Name = "Dashboard", ItemType = PlayUI.PlayListItem.PlayListItemType.WebLink, File = "http://127.0.0.1:8080/dashboard/1" } });
+                new PlayUI.PlayListItem { Name = "Dashboard", ItemType = PlayUI.PlayListItem.PlayListItemType.WebLink, File = "http://" + Server + "/dashboard/1" } });
         Set(toggles, "Toggles", new[] {
             new ToggleSet.ToggleButton { Name = "Camera", UIElement = persp, Img = camButton.GetComponent<Image>() },
             new ToggleSet.ToggleButton { Name = "Playback", UIElement = play, Img = playButton.GetComponent<Image>() } });

@@ -242,9 +242,9 @@ public static partial class Scenes
     {
         var core = Obj("Core", null, "DataCore", "Escapable");
         core.tag = "GameController";
-        // The web server the collaboration server announces, set here for this machine (README's port).
-        Add(core, "ARCCCollaboration", "Address", Discovery ? "" : "127.0.0.1", "WebServerURL", Discovery ? "" : "127.0.0.1", "WebPortNumber", 8080);
-        Add(core, "UnifiedMarkerTracking", "ServerName", "127.0.0.1:8080", "ContentPrefab", Prefab("Prefabs/MarkerCard", typeof(GameObject)),
+        // The web server the collaboration server announces, set here to the one given with --server (its port in the URL).
+        Add(core, "ARCCCollaboration", "Address", Discovery ? "" : "127.0.0.1", "WebServerURL", Discovery ? "" : Server);
+        Add(core, "UnifiedMarkerTracking", "ServerName", Server, "ContentPrefab", Prefab("Prefabs/MarkerCard", typeof(GameObject)),
             "LoadingPrefab", Prefab("Prefabs/MarkerLoading", typeof(GameObject)), "ImagePrefab", Prefab("Prefabs/MarkerImage", typeof(GameObject)));
         var cam = Obj("ARCamera", null, "Camera", "AudioListener");
         cam.tag = "MainCamera";

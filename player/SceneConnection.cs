@@ -66,9 +66,9 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>A wall readout of one live value, polled from the asset server on this machine (port 8080, as in the README).</summary>
+    /// <summary>A wall readout of one live value, polled from the asset server on this machine (the port and site of --server).</summary>
     static void SceneReadout()
     {
-        Add(Obj("Readout", null, "TextMesh"), "WebPollUpdate", "URL", ":8080/api/getvalue?asset=8&property=3", "RefreshTime", 5);
+        Add(Obj("Readout", null, "TextMesh"), "WebPollUpdate", "URL", Server.Substring(Server.Split(':', '/')[0].Length) + "/api/getvalue?asset=8&property=3", "RefreshTime", 5);
     }
 }

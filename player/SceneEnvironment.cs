@@ -75,9 +75,13 @@ public static partial class Scenes
         web.DynBuilder = (DynamicEnvBuild)EnvBuilder(builder, "DynamicEnvBuild");
         // The ring over the focused asset: a circle and the pointer template with its "Name" label.
         var centre = Obj("Centerpiece", null, "AngleAlpha");
-        Obj("Circle", centre, "MeshFilter", "MeshRenderer");
+        var ring = EnvMat("Ring", "Particles/Additive", Color.white);
+        ring.SetColor("_TintColor", Color.green);
+        Obj("Circle", centre, "MeshFilter", "MeshRenderer").GetComponent<MeshRenderer>().sharedMaterial = ring;
+        var pointer = Obj("Pointer", centre, "MeshFilter", "MeshRenderer");
+        pointer.GetComponent<MeshRenderer>().sharedMaterial = ring;
         // The label is what the user clicks to lay the assets out along that relationship.
-        Obj("Name", Obj("Pointer", centre, "MeshFilter", "MeshRenderer"), "TextMesh", "MeshRenderer", "BoxCollider").transform.localPosition = new Vector3(0, 3, -4);
+        Obj("Name", pointer, "TextMesh", "MeshRenderer", "BoxCollider").transform.localPosition = new Vector3(0, 3, -4);
         var core = Player.Find("Core");
         Add(core, "RelationshipVis");
         Add(core, "FaderSystem");
@@ -108,13 +112,13 @@ public static partial class Scenes
 
     /// <summary>
     /// The placement tool: the site and one asset; three clicks place, scale and turn it. The web server is the one the
-    /// collaboration server announces (here the README's port).
+    /// collaboration server announces (here the one given with --server).
     /// </summary>
     static void ScenePlacement()
     {
         var core = Obj("Core", null, "DataCore");
         core.tag = "GameController";
-        Add(core, "ARCCCollaboration", "DisableAutoscan", true, "Address", "", "WebServerURL", "127.0.0.1:8080");
+        Add(core, "ARCCCollaboration", "DisableAutoscan", true, "Address", "", "WebServerURL", Server);
         EnvCamera(new Vector3(-10, 0, 10), new Vector3(90, 0, 0), 30);
         var editorCams = Obj("Editor Cameras", null);
         for (int i = 0; i < 4; i++) ((Camera)Add(Obj("View " + i, editorCams), "Camera")).rect = new Rect(0, 0, 0, 0);

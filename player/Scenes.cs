@@ -32,6 +32,9 @@ public static partial class Scenes
     /// <summary>Whether the scene's clients may look for their servers by UDP broadcast (a test in a private network namespace sets it).</summary>
     public static bool Discovery;
 
+    /// <summary>The asset server given with --server (HOST:PORT[/s/SITE]), which the scenes that name it use: this machine's 8080 when none is.</summary>
+    public static string Server = "127.0.0.1:8080";
+
     public static void Build(string name)
     {
         int i;

@@ -710,6 +710,10 @@ public class ARDIServer : MonoBehaviour
                         {
                             CollabHost = HP.Value;
                         }
+
+                        // A collaboration client that has an address reaches the collaboration server that this server names.
+                        ARCCCollaboration CC = GetComponent<ARCCCollaboration>();
+                        if (CC != null && CC.Address != String.Empty) { CC.Port = CollabPort; if (CollabHost != String.Empty) CC.Address = CollabHost; }
                     }
                 }
 

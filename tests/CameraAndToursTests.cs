@@ -390,9 +390,9 @@ public class CameraAndToursTests
     [Fact]
     public void LinkFocusAndDownloadedToursRunInlineScripts()
     {
+        Scenes.Server = Harness.StartServer();
         Harness.Load();
         var site = Site();
-        var server = Harness.StartServer();
         Harness.Frames(2);
         var home = Cam.rotation;
 
@@ -407,7 +407,6 @@ public class CameraAndToursTests
         Assert.Equal(home, Cam.rotation);
 
         // A playlist script on the server is fetched and run, and leaves the camera where it ends.
-        Harness.Find("Canvas/Menu/Playback").GetComponent<PlayUI>().Playlist[1].File = "http://" + server + "/media/scripts/intro.xml";
         Press("Canvas/Menu/Play Button");
         PressLabel("Introduction");
         Wait(() => Screen().Contains("\"Feed tank\""));

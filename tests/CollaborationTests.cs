@@ -105,6 +105,17 @@ public class CollaborationTests
         Assert.True(Harness.Until(() => Arcc.Users.Any(u => u.Name == "alice")), "the saved name logs in again");
     }
 
+    [Fact]
+    public void TheViewerJoinsTheCollaborationServerThatItsAssetServerNames()
+    {
+        var host = Harness.StartServer();
+        int port = Collab.Program.Start(new[] { "--port", Harness.Site.CollabPort.ToString() });
+        Harness.Load();
+        Harness.Frames(1);
+        Harness.Do("send Core Connect " + host + "/s/works");
+        Assert.True(Harness.Until(() => Arcc.Connected && Arcc.Port == port, 20));
+    }
+
     static GameObject Marker { get { return Harness.Find("SharedLocation"); } }
 
     /// <summary>Waits for the request prompt of the line the peer sends.</summary>
@@ -184,9 +195,8 @@ public class CollaborationTests
     [Fact]
     public void AMarkerSeenShowsItsAssetsCardWithLiveMeasurementsUntilEscape()
     {
-        Harness.StartServer();
+        Scenes.Server = Harness.StartServer();
         Harness.Load("AR");
-        Arcc.WebPortNumber = Harness.Site.WebPort;
         Harness.Frames(2);
         Harness.Do("send ARCamera Seen 11");
         Assert.EndsWith("\"Loading...\"", Card("MarkerLoading"));

@@ -159,10 +159,8 @@ public class ConnectionTests
     [Fact]
     public void ReadoutShowsThePolledValueWithItsUnitsAndRefreshes()
     {
-        Harness.StartServer();
+        Scenes.Server = Harness.StartServer() + "/s/works";
         Harness.Load("Readout");
-        var poll = Harness.Find("Readout").GetComponent<WebPollUpdate>();
-        poll.URL = ":" + Harness.Site.WebPort + "/api/getvalue?asset=8&property=3";
         System.Func<string> shown = () => Harness.Find("Readout").GetComponent<TextMesh>().text;
         Assert.True(Harness.Until(() => shown().EndsWith(" bar")));
         var first = shown();

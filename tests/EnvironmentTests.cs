@@ -15,9 +15,10 @@ public class EnvironmentTests
     static StringBuilder Start(string scene)
     {
         var log = new StringBuilder();
+        host = Harness.StartServer();
+        Scenes.Server = host + "/s/works";
         Harness.Load(scene);
         Application.logMessageReceived += (t, s, ty) => log.AppendLine(t);
-        host = Harness.StartServer();
         return log;
     }
 
@@ -89,7 +90,7 @@ public class EnvironmentTests
     [Fact]
     public void OlderBuilderLaysTheRelatedAssetsOutAroundTheFocus()
     {
-        Open("DynamicViewer", "3");
+        var log = Open("DynamicViewer", "3");
         var b = Harness.Find("Builder").GetComponent<DynamicEnvBuild>();
         Assert.True(Harness.Until(() => !b.IsLoading, 30));
         Harness.Frames(2);
@@ -98,6 +99,13 @@ public class EnvironmentTests
         Near(new Vector3(6, 0, 0), Built("Valve V-201").transform.position);
         Assert.False(Built("Motor M-101").GetComponent<Renderer>().enabled);
         Assert.Contains("Centerpiece/Electrical Supply/Name \"Electrical Supply\"", Player.ScreenView());
+        // A click on a pointer's label lays the assets out along its relationship; its pointer fades as the ring turns.
+        var p = Camera.main.WorldToScreenPoint(Harness.Find("Centerpiece/Electrical Supply/Name").transform.position);
+        Harness.Do("mouse " + p.x + " " + p.y);
+        Harness.Do("click " + p.x + " " + p.y);
+        Assert.True(Harness.Until(() => Harness.Find("Centerpiece/Electrical Supply").GetComponent<Renderer>().material.GetColor("_TintColor").a <= 0));
+        Assert.True(Built("Motor M-101").GetComponent<Renderer>().enabled && Harness.Find("Centerpiece/Process Flow/Name") != null);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]
@@ -178,7 +186,6 @@ public class EnvironmentTests
     public void PlacementToolPlacesScalesAndTurnsTheAssetInThreeClicks()
     {
         var log = Start("Placement");
-        DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL = host + "/s/works";
         Harness.Frames(1);
         Assert.Contains("Fetching Assets...", Player.ScreenView());
         Assert.DoesNotContain("Infinity", Player.ScreenView());

@@ -17,5 +17,18 @@ public class PlayerTests
         Assert.True(Engine.QuitRequested);
     }
 
+    [Fact]
+    public void PressReachesTheNthOfSameNamedRows()
+    {
+        Harness.Load();
+        Harness.Do("press \"Menu/Play Button\"");
+        var output = new System.IO.StringWriter();
+        var old = System.Console.Out;
+        System.Console.SetOut(output);
+        try { Assert.Equal("", Harness.Do("press Content/Item(Clone)[5]")); } finally { System.Console.SetOut(old); }
+        Assert.Contains("OpenURL: http://" + Scenes.Server + "/dashboard/1", output.ToString());
+        Assert.StartsWith("nothing to press", Harness.Do("press Content/Item(Clone)[6]"));
+    }
+
     static void StringAssert(string text, string part) { Assert.Contains(part, text); }
 }
