@@ -1,5 +1,5 @@
 // Scene part: live values, alarms and display layers of the main viewer, and the stand-alone rule simulation scene
-// (three hot blast stoves, their valves and rings, the hot blast main with its alarms, labels, derived properties and
+// (three hot blast stoves, their valves, the hot blast main with its alarms, labels, derived properties and
 // the superpipe that carries the stoves' blast).
 using System.Collections.Generic;
 using UnityEngine;
@@ -95,13 +95,6 @@ public static partial class Scenes
         Add(t, "BindingResponse", "IncomingProperty", "../" + property, "ComponentProperty", "Text", "Comp", tu, "Formatted", true);
     }
 
-    /// <summary>Rings are only ever added by code: the scene's ring setup hands the valve's state to its RingThing.</summary>
-    class LvRings : MonoBehaviour
-    {
-        public SharedProperty Prop;
-        void Start() { var r = GetComponent<RingThing>(); r.AddDigital(Prop, 8, "Closed", "Open"); r.PropertyUpdated(); }
-    }
-
     static GameObject PrefabRingBase()
     {
         return LvBox("RingBase", null, Vector3.zero, new Vector3(1, 0.05f, 1), LvMat("Ring", "Particles/Additive", "_TintColor", Color.white));
@@ -129,11 +122,9 @@ public static partial class Scenes
         Obj("EventSystem", null, "EventSystem");
         LvAlarms(core, canvas);
         LvVision(core, canvas, PropertyDisplay.VisionOption.rings);
-        Set(core.GetComponent<PropertyDisplay>(), "Digitals", new List<PropertyDisplay.Digital> { new PropertyDisplay.Digital { ID = 8, RingMode = 2 } });
         Obj("Plant Rules", null, "PlantRuleSimulation");
 
         var steel = LvMat("Steel", "Standard", "_Color", Color.grey);
-        var ringBase = (GameObject)Resources.Load("Prefabs/RingBase", typeof(GameObject));
         var bustle = LvBox("Bustle Pipe", null, new Vector3(7, 1, 0), Vector3.one, steel);
         var pipeMain = LvBox("Pipe Main", bustle, new Vector3(-9, 0, 0), Vector3.one, steel);
         var stovePipes = new List<PipeElement>();
@@ -144,11 +135,9 @@ public static partial class Scenes
             LvVar(stove, "Dome Temperature", "1350", "{0:f0} °C");
             LvVar(stove, "Blast Flow", "0", "{0:f0} Nm³/h");
             LvLabel(stove, "Dome Temperature", "Dome ", 0.7f);
-            var valve = LvBox("Stove " + n + " Hot Blast Valve", null, new Vector3(-6, 1, z), Vector3.one, LvMat("Valve", "Custom/Tinted", "_Tint", Color.white), "RingThing");
-            var state = LvVar(valve, "Valve State", "0", "|0=Closed|1=Open");
+            var valve = LvBox("Stove " + n + " Hot Blast Valve", null, new Vector3(-6, 1, z), Vector3.one, LvMat("Valve", "Custom/Tinted", "_Tint", Color.white));
+            LvVar(valve, "Valve State", "0", "|0=Closed|1=Open");
             Add(valve, "ChangeColourResponse", "Property", "Valve State");
-            Set(valve.GetComponent<RingThing>(), "RingBase", ringBase);
-            valve.AddComponent<LvRings>().Prop = state;
             // The overlay label beside the stove follows its valve: Active while open, fading out when closed.
             var alert = Add(stove, "Alerter", "Name", "Stove " + n + " on blast");
             Add(stove, "BindingResponse", "IncomingProperty", valve.name + ".Valve State", "ComponentProperty", "State", "Comp", alert);

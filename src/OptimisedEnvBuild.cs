@@ -231,6 +231,18 @@ public class OptimisedEnvBuild : DynamicEnvBuild
         {
             DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(SV, OI.ID + ":" + N.Attributes["id"].Value + ":" + Bits[0].Substring(1), true);
         }
+        // Its rings, in both states; the ring textures come from the server by property.
+        int ID = int.Parse(N.Attributes["id"].Value);
+        List<PropertyDisplay.Digital> Digitals = DataCore.GetCore().GetComponent<PropertyDisplay>().Digitals;
+        if (!Digitals.Exists(D => D.ID == ID))
+            Digitals.Add(new PropertyDisplay.Digital { ID = ID, RingMode = 2 });
+        RingThing Rings = OI.G.GetComponent<RingThing>();
+        if (Rings == null)
+        {
+            Rings = OI.G.AddComponent<RingThing>();
+            Rings.RingBase = DataCore.LoadDefaultPrefab("RingBase");
+        }
+        Rings.AddDigital(SV, ID, "Off", "On");
     }
 
     /// <summary>

@@ -218,6 +218,8 @@ public class PropertyDisplay : MonoBehaviour {
 	public bool ToggleVisionOption(VisionOption VO)
 	{
 		bool IsOn = false;
+		// Objects of an environment since rebuilt are gone.
+		Registrations.RemoveAll(RA => RA.GO == null);
 		switch(VO)
 		{
 		case VisionOption.alarms :

@@ -182,28 +182,33 @@ public class LiveValuesTests
         Assert.True(Shows("\"Record: Cleared\"") && Shows("\"Blast Blocked\""));
     }
 
-    static GameObject[] Rings() { return Resources.FindObjectsOfTypeAll<Transform>().Select(t => t.gameObject).Where(g => g.name == "Valve State" && g.activeInHierarchy).ToArray(); }
+    static GameObject[] Rings(string name) { return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == name).ToArray(); }
+    static Color Ring(string name) { var t = Rings(name).Single().GetComponent<Renderer>().sharedMaterial.GetTexture("_MainTex") as Texture2D; return t == null ? Color.clear : t.GetPixel(0, 0); }
 
     [Fact]
-    public void RingsShowTheValveStatesAndTheirToggleHidesThem()
+    public void StatusRingsShowTheSitesStatesInTheServersColoursAndTheirToggleHidesThem()
     {
-        RuleSimulation();
-        Assert.Equal(3, Rings().Length);
-        var red = new Color(0.9f, 0.1f, 0.1f, 0.8f);
-        Assert.All(Rings(), r => Assert.Equal(red, r.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor")));
-        Harness.Do("key Alpha1");
-        Harness.Frames(2);
-        Assert.Equal(3, Rings().Length);
-        var one = Rings().Single(r => r.transform.position.z == 5);
-        Assert.NotEqual(red, one.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor"));
+        Viewer("5:8:status", "1");
+        // The valve's ring takes the open colour from the server; the four pumps and motors have theirs.
+        Assert.True(Harness.Until(() => Rings("Open").Length == 1 && Ring("Open") == new Color32(0x30, 0x80, 0xFF, 255), 20));
+        Assert.Equal(Harness.Find("Valve V-201").transform.position.x, Rings("Open")[0].transform.position.x, 2);
+        Assert.Equal(4, Rings("Running").Length);
+        Plant("5:8:status", "0");
+        Assert.True(Harness.Until(() => Rings("Open").Length == 1 && Ring("Open") == new Color32(0xC0, 0x30, 0x30, 255), 20));
         Harness.Do("press Canvas/Vision/Rings");
         Harness.Frames(1);
-        Assert.Empty(Rings());
+        Assert.Empty(Rings("Open"));
         Assert.True(Shows("text Canvas/Vision/Rings/Text \"Rings Off\""));
-        Assert.Equal(0, PlayerPrefs.GetInt("RingsEnabled", 1));
         Harness.Do("press Canvas/Vision/Rings");
-        Assert.Equal(3, Rings().Length);
-        Assert.True(Shows("\"Rings On\""));
+        Assert.Single(Rings("Open"));
+        // Rebuilt around the valve from the asset browser, the new rings switch off as well.
+        Harness.Do("press \"Canvas/Browse Assets\"");
+        Assert.True(Harness.Until(() => Object.FindObjectsOfType<UnityEngine.UI.Text>().Any(t => t.text == "Valve V-201")));
+        UnityEngine.EventSystems.ExecuteEvents.Press(Object.FindObjectsOfType<UnityEngine.UI.Text>().First(t => t.text == "Valve V-201").transform.parent.gameObject, null);
+        Assert.True(Harness.Until(() => !Harness.Find("Builder").GetComponent<OptimisedEnvBuild>().IsLoading && Harness.Find("Feed Tank T-101") == null && Rings("Open").Length == 1, 30));
+        Harness.Do("press Canvas/Vision/Rings");
+        Harness.Frames(1);
+        Assert.Empty(Rings("Open"));
     }
 
     [Fact]
