@@ -246,13 +246,20 @@ public class OptimisedEnvBuild : DynamicEnvBuild
     }
 
     /// <summary>
-    /// Creates the DynamicBehaviour named by the type attribute on G. Every other attribute sets
-    /// the public field of the same name, in any case; attributes that name no field go to other.
+    /// Creates the DynamicBehaviour (or adds the Interaction) named by the type attribute on G.
+    /// Every other attribute sets the public field of the same name, in any case; attributes that
+    /// name no field go to other.
     /// </summary>
     void AddBehaviour(XmlNode N, GameObject G)
     {
         string TypeName = ((XmlElement)N).GetAttribute("type");
         Type T = Type.GetType(TypeName);
+        // An interaction (Look Inside) is the asset's own component, offered among its actions.
+        if (T != null && typeof(Interaction).IsAssignableFrom(T))
+        {
+            Behaviours.Add(new DynamicBehaviour.Created(new MonoBehaviour[] { (MonoBehaviour)G.AddComponent(T) }));
+            return;
+        }
         if (T == null || !typeof(DynamicBehaviour).IsAssignableFrom(T))
         {
             Debug.LogError("Unknown Behaviour " + TypeName + " On " + G.name);

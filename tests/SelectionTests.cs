@@ -166,15 +166,11 @@ public class SelectionTests
         // Focus frames the asset.
         PressText("Focus", "Actions");
         Until(() => Framed(trail.gameObject));
-        // Look Inside (an asset whose model carries its inner parts): the shell fades and the parts show.
-        var hoist = trail.gameObject;
-        var bundle = Scenes.Obj("Hook Block", hoist, "MeshFilter", "MeshRenderer");
-        bundle.SetActive(false);
-        Scenes.Add(hoist, "OpenChildren");
-        ClickOn(hoist);
+        // Look Inside, which the site gives the hoist, whose model carries its drum: the shell fades and the drum shows.
+        ClickOn(trail.gameObject);
         PressText("Look Inside", "Values");
         Until(() => Alpha("Hoist H-501") < 0.3f);
-        Assert.True(bundle.activeSelf);
+        Assert.True(trail.transform.Find("Drum").GetComponent<Renderer>().enabled);
         Harness.Do("key Escape");
         Until(() => Alpha("Hoist H-501") == 1);
     }
