@@ -185,6 +185,9 @@ public class DynamicServerSource : MonoBehaviour
 
                 wk[SD.Prop.Length] = Prop;
                 this.DataList[n].Prop = wk;
+                // A late subscriber (a pinned reading) takes the value shown now and joins a running easing.
+                Prop.Set(wk[0].Value, true);
+                if (AnimationSet.ContainsKey(Name)) AnimationSet[Name].Prop = wk;
 
                 return;
             }

@@ -401,7 +401,11 @@ public class SelectionTests
         // A PinThis button subscribes a reading of its own into the pin list; its x removes it.
         Press("\"Canvas/Menu/Pin List/Pin Tank Level\"");
         var reading = Shown("Feed Tank T-101 Level", "Pin List").transform.parent;
-        Until(() => reading.Find("Value").GetComponent<Text>().text.EndsWith(" %"), 20);
+        // It shows the level at once, and follows it.
+        var level = reading.Find("Value").GetComponent<Text>();
+        string shown = level.text;
+        Assert.EndsWith(" %", shown);
+        Until(() => level.text != shown, 20);
         ExecuteEvents.Press(reading.Find("InfoButton").gameObject, null);
         Harness.Frames(1);
         Assert.Null(Showing("Feed Tank T-101 Level", "Pin List"));
