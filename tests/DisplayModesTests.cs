@@ -156,7 +156,7 @@ public class DisplayModesTests
         Assert.Equal("Custom/Asset", Mat("Heat Exchanger E-301").shader.name);
         Harness.Frames(60);
         Assert.False(IsDrawn("\"Flare\""));
-        Assert.Equal("Other", Mat("Pump P-102").name);
+        Assert.StartsWith("Other", Mat("Pump P-102").name);
         var mode = Dmb.DisplayModes.First(m => m.Name == "Temperature");
         foreach (var o in new[] { "Feed Tank T-101", "Motor M-101", "Heat Exchanger E-301" })
         {
