@@ -231,16 +231,35 @@ public class OptimisedEnvBuild : DynamicEnvBuild
         {
             DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(SV, OI.ID + ":" + N.Attributes["id"].Value + ":" + Bits[0].Substring(1), true);
         }
+        // Its rings, in both states; the ring textures come from the server by property.
+        int ID = int.Parse(N.Attributes["id"].Value);
+        List<PropertyDisplay.Digital> Digitals = DataCore.GetCore().GetComponent<PropertyDisplay>().Digitals;
+        if (!Digitals.Exists(D => D.ID == ID))
+            Digitals.Add(new PropertyDisplay.Digital { ID = ID, RingMode = 2 });
+        RingThing Rings = OI.G.GetComponent<RingThing>();
+        if (Rings == null)
+        {
+            Rings = OI.G.AddComponent<RingThing>();
+            Rings.RingBase = DataCore.LoadDefaultPrefab("RingBase");
+        }
+        Rings.AddDigital(SV, ID, "Off", "On");
     }
 
     /// <summary>
-    /// Creates the DynamicBehaviour named by the type attribute on G. Every other attribute sets
-    /// the public field of the same name, in any case; attributes that name no field go to other.
+    /// Creates the DynamicBehaviour (or adds the Interaction) named by the type attribute on G.
+    /// Every other attribute sets the public field of the same name, in any case; attributes that
+    /// name no field go to other.
     /// </summary>
     void AddBehaviour(XmlNode N, GameObject G)
     {
         string TypeName = ((XmlElement)N).GetAttribute("type");
         Type T = Type.GetType(TypeName);
+        // An interaction (Look Inside) is the asset's own component, offered among its actions.
+        if (T != null && typeof(Interaction).IsAssignableFrom(T))
+        {
+            Behaviours.Add(new DynamicBehaviour.Created(new MonoBehaviour[] { (MonoBehaviour)G.AddComponent(T) }));
+            return;
+        }
         if (T == null || !typeof(DynamicBehaviour).IsAssignableFrom(T))
         {
             Debug.LogError("Unknown Behaviour " + TypeName + " On " + G.name);

@@ -166,15 +166,11 @@ public class SelectionTests
         // Focus frames the asset.
         PressText("Focus", "Actions");
         Until(() => Framed(trail.gameObject));
-        // Look Inside (an asset whose model carries its inner parts): the shell fades and the parts show.
-        var hoist = trail.gameObject;
-        var bundle = Scenes.Obj("Hook Block", hoist, "MeshFilter", "MeshRenderer");
-        bundle.SetActive(false);
-        Scenes.Add(hoist, "OpenChildren");
-        ClickOn(hoist);
+        // Look Inside, which the site gives the hoist, whose model carries its drum: the shell fades and the drum shows.
+        ClickOn(trail.gameObject);
         PressText("Look Inside", "Values");
         Until(() => Alpha("Hoist H-501") < 0.3f);
-        Assert.True(bundle.activeSelf);
+        Assert.True(trail.transform.Find("Drum").GetComponent<Renderer>().enabled);
         Harness.Do("key Escape");
         Until(() => Alpha("Hoist H-501") == 1);
     }
@@ -405,7 +401,11 @@ public class SelectionTests
         // A PinThis button subscribes a reading of its own into the pin list; its x removes it.
         Press("\"Canvas/Menu/Pin List/Pin Tank Level\"");
         var reading = Shown("Feed Tank T-101 Level", "Pin List").transform.parent;
-        Until(() => reading.Find("Value").GetComponent<Text>().text.EndsWith(" %"), 20);
+        // It shows the level at once, and follows it.
+        var level = reading.Find("Value").GetComponent<Text>();
+        string shown = level.text;
+        Assert.EndsWith(" %", shown);
+        Until(() => level.text != shown, 20);
         ExecuteEvents.Press(reading.Find("InfoButton").gameObject, null);
         Harness.Frames(1);
         Assert.Null(Showing("Feed Tank T-101 Level", "Pin List"));
