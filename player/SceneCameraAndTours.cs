@@ -29,6 +29,14 @@ public static partial class Scenes
         return m;
     }
 
+    /// <summary>The ground that the first-person walker and the guidance stand on, on the environment layer (8) they look for.</summary>
+    static GameObject Floor()
+    {
+        var floor = Prim("Floor", null, PrimitiveType.Cube, new Vector3(0, -0.1f, 0), new Vector3(100, 0.2f, 100), Color.grey);
+        floor.layer = 8;
+        return floor;
+    }
+
     /// <summary>The first-person player: controller, motor, walking control, step sounds and a head camera.</summary>
     static GameObject FirstPersonPlayer(GameObject parent, Vector3 at)
     {
@@ -117,6 +125,7 @@ public static partial class Scenes
         // The managers that tour steps reach through the core.
         foreach (var c in new[] { "FaderSystem", "ShowTagged", "SearchIndex", "RelationshipVis", "FilterSystem", "PinSet", "InteractionSystem", "VariableSmoother", "AlarmManager", "DisplayModeBase" }) Add(core, c);
         Add(core, "PlayerGuidance", "LineMaterial", LineMat("Route", new Color(0.2f, 1f, 0.3f, 1f)), "TerminatorSize", 5f, "MovementSpeed", 2.5f, "GroundPointDetectionMask", (LayerMask)(1 << 8));
+        Floor();
         Add(core, "EvacuationPoints", "EvacPoints", new Transform[0], "VisibleDuringEvac", new GameObject[0], "EvacSound", Clip("Evacuation Siren", 3f), "EvacLoop", true);
         Add(core, "IntroDisplay");
         // IntroDisplay shows "Plant Rules" again after the walkthrough.
@@ -243,8 +252,7 @@ public static partial class Scenes
         Add(core, "ARDIServer", "Passive", true);
         Add(core, "ScriptSystemUI", "Skin", Skin("Tours"));
         Add(core, "PlayerGuidance", "LineMaterial", LineMat("Route", new Color(0.2f, 1f, 0.3f, 1f)), "TerminatorSize", 5f, "MovementSpeed", 2.5f, "GroundPointDetectionMask", (LayerMask)(1 << 8));
-        var floor = Prim("Floor", null, PrimitiveType.Cube, new Vector3(0, -0.1f, 0), new Vector3(100, 0.2f, 100), Color.grey);
-        floor.layer = 8;
+        Floor();
         var player = FirstPersonPlayer(null, new Vector3(0, 0, -10));
         Add(player, "AnimationAudio");
         // The operating motion squeaks the valve and, at its end, sets the valve open.

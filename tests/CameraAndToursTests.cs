@@ -16,15 +16,6 @@ public class CameraAndToursTests
         return s;
     }
 
-    static GameObject Floor()
-    {
-        var f = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        f.layer = 8;
-        f.transform.position = new Vector3(0, -0.1f, 0);
-        f.transform.localScale = new Vector3(100, 0.2f, 100);
-        return f;
-    }
-
     static void Wait(Func<bool> condition, string what = null) { Assert.True(Harness.Until(condition), what); }
     static void Press(string path) { Harness.Do("press \"" + path + "\""); }
     static void Hold(string key, int frames) { Harness.Do("hold " + key); Harness.Frames(frames); Harness.Do("release " + key); }
@@ -209,7 +200,6 @@ public class CameraAndToursTests
     public void AnAlarmFliesIntoFirstPersonWhereTheUserWalksAndEscapeReturns()
     {
         Harness.Load();
-        Floor();
         var pump = Asset("Pump P-101", 3, new Vector3(4, 1, 0));
         Harness.Frames(2);
         var orbitCam = Camera.main;
@@ -238,7 +228,6 @@ public class CameraAndToursTests
     public void AlarmGuidanceDrawsAWalksAndTeleportsToTheAsset()
     {
         Harness.Load();
-        Floor();
         var pump = Asset("Pump P-101", 3, new Vector3(4, 1, 0));
         Harness.Frames(2);
         PickAlarm(pump);
@@ -361,8 +350,15 @@ public class CameraAndToursTests
         Assert.NotNull(site[2].GetComponent<TagVis>());
         Wait(() => Alpha(site[0]) < 0.5f);
         Assert.Equal(1f, Alpha(site[1]));
+        // The tour holds on its last caption until Escape (the first one takes back the pumps' highlight).
         Wait(() => Screen().Contains("\"End of the tour\""));
-        Wait(() => !ControlSystem.isLocked);
+        Harness.Frames(300);
+        Assert.True(ControlSystem.isLocked);
+        Assert.Contains("\"End of the tour\"", Screen());
+        Harness.Do("key Escape");
+        Harness.Frames(10);
+        Harness.Do("key Escape");
+        Assert.False(ControlSystem.isLocked);
         Assert.True(home == Cam.position);
         Assert.Equal(1f, Alpha(site[0]));
 
@@ -501,10 +497,14 @@ public class CameraAndToursTests
         Assert.True(rules.activeSelf);
         Assert.DoesNotContain("hot blast stoves", Screen());
 
-        // Left to run, the walkthrough ends by itself the same way.
+        // Left to run, the walkthrough holds on its last caption until Escape.
         Harness.Do("key I");
         Wait(() => Screen().Contains("Escape ends this walkthrough"));
-        Wait(() => !ControlSystem.isLocked);
+        Harness.Frames(300);
+        Assert.True(ControlSystem.isLocked);
+        Assert.Contains("Escape ends this walkthrough", Screen());
+        Harness.Do("key Escape");
+        Assert.False(ControlSystem.isLocked);
         Assert.True(rules.activeSelf);
     }
 
