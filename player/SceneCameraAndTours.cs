@@ -29,11 +29,13 @@ public static partial class Scenes
         return m;
     }
 
-    /// <summary>The ground that the first-person walker and the guidance stand on, on the environment layer (8) they look for.</summary>
+    /// <summary>The ground that the first-person walker and the guidance stand on, on the environment layer (8) they look for;
+    /// IgnorePosition keeps it out of the camera's framing of "everything", which would otherwise frame the ground, not the site.</summary>
     static GameObject Floor()
     {
         var floor = Prim("Floor", null, PrimitiveType.Cube, new Vector3(0, -0.1f, 0), new Vector3(100, 0.2f, 100), Color.grey);
         floor.layer = 8;
+        Add(floor, "IgnorePosition");
         return floor;
     }
 

@@ -44,7 +44,7 @@ public class AssetPlacementUI : MonoBehaviour, EscapableAction
 
 		Ray R = Camera.main.ScreenPointToRay(Input.mousePosition);
 		RaycastHit Hit;
-		// Over no collider (the viewer's site has no floor of its own) the asset stays at its height.
+		// Over no collider the asset stays at its height.
 		float Enter;
 		bool Over = Physics.Raycast(R, out Hit, 50000f);
 		if (!Over && new Plane(Vector3.up, OldPosition).Raycast(R, out Enter)) { Over = true; Hit.point = R.GetPoint(Enter); }

@@ -372,15 +372,15 @@ public class CollaborationTests
 
         Harness.Frames(150);
         Press("Canvas/Edit Panel/Relocate");
-        // A spot on the ground below the middle of the view (no collider there: the asset keeps its height).
-        var ray = Camera.main.ScreenPointToRay(new Vector3(640, 200, 0));
-        float enter;
-        Assert.True(new Plane(Vector3.up, Vector3.zero).Raycast(ray, out enter));
-        var spot = ray.GetPoint(enter);
         Do("mouse 640 200");
         Harness.Frames(2);
         Assert.True(Shows("\"Click where asset 6 should go - Escape cancels\""));
         Do("click 640 200");
+        // The spot on the ground under the click (taken after it: the click lifts the orbit camera 2 units above the ground).
+        var ray = Camera.main.ScreenPointToRay(new Vector3(640, 200, 0));
+        float enter;
+        Assert.True(new Plane(Vector3.up, Vector3.zero).Raycast(ray, out enter));
+        var spot = ray.GetPoint(enter);
         Assert.True(Harness.Until(() => Works.Find(6).Pos[0] != -5), Screen());
         Near(spot, motor.transform.position);
         var pos = Works.Find(6).Pos;
