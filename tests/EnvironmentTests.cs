@@ -100,6 +100,8 @@ public class EnvironmentTests
         Assert.False(Built("Motor M-101").GetComponent<Renderer>().enabled);
         Assert.Contains("Centerpiece/Electrical Supply/Name \"Electrical Supply\"", Player.ScreenView());
         // A click on a pointer's label lays the assets out along its relationship; its pointer fades as the ring turns.
+        // Zoomed out a little first: a press lifts the orbit camera to 2 above the ground, which from close by turns the label away.
+        Harness.Do("scroll -5");
         var p = Camera.main.WorldToScreenPoint(Harness.Find("Centerpiece/Electrical Supply/Name").transform.position);
         Harness.Do("mouse " + p.x + " " + p.y);
         Harness.Do("click " + p.x + " " + p.y);
