@@ -102,8 +102,13 @@ public static partial class Scenes
         var panel = Obj("Panel", Obj("Reference Grid", null, "ConnectorGrid"), "MeshFilter", "MeshRenderer");
         panel.GetComponent<MeshRenderer>().sharedMaterial = EnvMat("GridLines", "Custom/GridLines", Color.white);
         Set(panel.transform.parent.GetComponent<ConnectorGrid>(), "Panel", panel);
-        // Models that come as bundles (any type but plain text) are FBX text here.
-        AssetBundle.Loader = b => Engine.MakeAsset(FBXCreator.CreateFromText(Encoding.UTF8.GetString(b), false));
+        // Models that come as bundles (any type but plain text) are FBX text here; a bundle brings its parts' material.
+        AssetBundle.Loader = b =>
+        {
+            var model = FBXCreator.CreateFromText(Encoding.UTF8.GetString(b), false);
+            foreach (var r in model.GetComponentsInChildren<Renderer>()) r.sharedMaterial = ((FullEnvBuild)builder).Asset;
+            return Engine.MakeAsset(model);
+        };
     }
 
     /// <summary>

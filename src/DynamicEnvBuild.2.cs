@@ -13,11 +13,27 @@ public partial class DynamicEnvBuild
     }
 
     /// <summary>
-    /// Builds a model from the text getobjmodel returned.
+    /// Builds a model from the text getobjmodel returned: FBX text (it starts with ';') keeps its
+    /// parts and animation takes; anything else is OBJ. The parts are drawn in the asset material,
+    /// which the root takes as well.
     /// </summary>
     protected virtual GameObject CreateModel(string S)
     {
-        return OBJCreator.CreateFromText(S, "AssetInfo", false);
+        GameObject G = null;
+        if (S.Length > 0 && S[0] == ';')
+        {
+            G = FBXCreator.CreateFromText(S, false);
+        }
+        if (G == null)
+        {
+            G = OBJCreator.CreateFromText(S, "AssetInfo", false);
+        }
+        G.name = "AssetInfo";
+        foreach (Renderer R in G.GetComponentsInChildren<Renderer>())
+        {
+            R.sharedMaterial = Asset;
+        }
+        return G;
     }
 
     /// <summary>

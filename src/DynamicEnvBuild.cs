@@ -1443,7 +1443,8 @@ public partial class DynamicEnvBuild : MonoBehaviour
                                 // A value starting with '@' is a live source, "@a:b:c:v": the
                                 // first three parts become the data key without the '@', and the
                                 // fourth is the initial value. Fewer than four parts throws and is
-                                // caught per property.
+                                // caught per property. A plain value names its live source in
+                                // "external", as the floor-plan builder reads it.
                                 if (SD.InnerText[0] == '@')
                                 {
                                     string[] BIT = SD.InnerText.Split(new char[] { ':' });
@@ -1454,6 +1455,11 @@ public partial class DynamicEnvBuild : MonoBehaviour
                                 else
                                 {
                                     FoundVariable.Set(SD.InnerText, true);
+                                    XmlNode Ext = SD.Attributes.GetNamedItem("external");
+                                    if (Ext != null)
+                                    {
+                                        DSS.AddData(FoundVariable, Ext.Value, true);
+                                    }
                                 }
                             }
                             if ((SD.Name == "min") || (SD.Name == "minimum"))
@@ -1495,6 +1501,11 @@ public partial class DynamicEnvBuild : MonoBehaviour
                                 else
                                 {
                                     FoundVariable.Set(SD.InnerText, true);
+                                    XmlNode Ext = SD.Attributes.GetNamedItem("external");
+                                    if (Ext != null)
+                                    {
+                                        DSS.AddData(FoundVariable, Ext.Value, true);
+                                    }
                                 }
                             }
                         }
@@ -1521,8 +1532,12 @@ public partial class DynamicEnvBuild : MonoBehaviour
 
         }
 
-        // Each call removes the queue head, and an empty queue marks the build complete.
-        ObjectsPresent.RemoveAt(0);
+        // A call made while assets are queued removes the queue head, and an empty queue marks the
+        // build complete; bindings ask for their details once the queue is empty.
+        if (ObjectsPresent.Count > 0)
+        {
+            ObjectsPresent.RemoveAt(0);
+        }
         if (ObjectsPresent.Count == 0)
         {
             Complete = true;
@@ -1872,7 +1887,14 @@ void ApplyBinding(BindingInstructions BI)
     }
     if (BAD==null)
     {
-        Debug.LogError("Bound Object Information Not Loaded!");
+        // The bound asset's details come from the server: the part becomes an object of its own,
+        // which a click picks, and takes the bound asset's name and values.
+        if (Target.GetComponent<Identity>() == null)
+        {
+            Target.AddComponent<Identity>().ARDIID = BI.BoundTo;
+            Target.AddComponent<BoxCollider>();
+        }
+        StartCoroutine(RequestObjectDetails(new object[] { BI.BoundTo, Target }));
         return;
     }
     Identity TI=Target.GetComponent<Identity>();

@@ -46,6 +46,9 @@ public class EditorWebComms : MonoBehaviour {
 		if (JustLoading) 
 		{
 			JustLoading = false;
+			// The builder has taken its server by now; the live values come from the data service
+			// that this server names.
+			DataCore.GetCore().GetComponent<ARDIServer>().ConnectSite(ServerName);
 			return;
 		}
 

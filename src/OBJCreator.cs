@@ -3,11 +3,24 @@ using System.Globalization;
 using UnityEngine;
 
 /// <summary>
-/// Builds one GameObject from Wavefront OBJ text: the whole model is a single mesh on the root,
-/// with a MeshFilter and MeshRenderer. Groups, materials and smoothing are not kept.
+/// Builds a GameObject from Wavefront OBJ text, as FBXCreator builds its meshes: the first group
+/// (o or g) is the root's mesh, and each later group becomes a child object of that name with its
+/// own mesh, so that bindings find the parts by name. Materials and smoothing are not kept.
 /// </summary>
 public static class OBJCreator
 {
+    // One group's mesh as it is read.
+    class Part
+    {
+        public string Group;
+        public List<Vector3> Verts = new List<Vector3>();
+        public List<Vector2> UVs = new List<Vector2>();
+        public List<Vector3> Norms = new List<Vector3>();
+        public List<int> Tris = new List<int>();
+        public Dictionary<string, int> Corners = new Dictionary<string, int>();
+        public bool HasNormals;
+    }
+
     static float F(string S)
     {
         return float.Parse(S, CultureInfo.InvariantCulture);
@@ -30,12 +43,8 @@ public static class OBJCreator
         List<Vector3> V = new List<Vector3>();
         List<Vector2> VT = new List<Vector2>();
         List<Vector3> VN = new List<Vector3>();
-        List<Vector3> Verts = new List<Vector3>();
-        List<Vector2> UVs = new List<Vector2>();
-        List<Vector3> Norms = new List<Vector3>();
-        List<int> Tris = new List<int>();
-        Dictionary<string, int> Corners = new Dictionary<string, int>();
-        bool HasNormals = false;
+        List<Part> Parts = new List<Part> { new Part() };
+        Part Cur = Parts[0];
 
         foreach (string Raw in Text.Split('\n'))
         {
@@ -53,51 +62,77 @@ public static class OBJCreator
                 case "vn":
                     VN.Add(new Vector3(F(P[1]), F(P[2]), F(P[3])));
                     break;
+                case "o":
+                case "g":
+                    string Group = string.Join(" ", P, 1, P.Length - 1);
+                    if (Parts.Count == 1 && Cur.Tris.Count == 0)
+                    {
+                        Cur.Group = Group;
+                        break;
+                    }
+                    Cur = Parts.Find(X => X.Group == Group);
+                    if (Cur == null)
+                    {
+                        Cur = new Part { Group = Group };
+                        Parts.Add(Cur);
+                    }
+                    break;
                 case "f":
                     // Polygons are split into a fan of triangles around their first corner.
                     int[] Face = new int[P.Length - 1];
                     for (int i = 1; i < P.Length; i++)
                     {
                         int C;
-                        if (!Corners.TryGetValue(P[i], out C))
+                        if (!Cur.Corners.TryGetValue(P[i], out C))
                         {
                             string[] Bits = P[i].Split('/');
-                            C = Verts.Count;
+                            C = Cur.Verts.Count;
                             Vector3 Pos = V[Index(Bits[0], V.Count)];
-                            Verts.Add(Pos);
+                            Cur.Verts.Add(Pos);
                             int T = Bits.Length > 1 ? Index(Bits[1], VT.Count) : -1;
-                            UVs.Add(T >= 0 ? VT[T] : Vector2.zero);
+                            Cur.UVs.Add(T >= 0 ? VT[T] : Vector2.zero);
                             int N = Bits.Length > 2 ? Index(Bits[2], VN.Count) : -1;
-                            Norms.Add(N >= 0 ? VN[N] : Vector3.zero);
-                            HasNormals |= N >= 0;
-                            Corners.Add(P[i], C);
+                            Cur.Norms.Add(N >= 0 ? VN[N] : Vector3.zero);
+                            Cur.HasNormals |= N >= 0;
+                            Cur.Corners.Add(P[i], C);
                         }
                         Face[i - 1] = C;
                     }
                     for (int i = 2; i < Face.Length; i++)
                     {
-                        Tris.Add(Face[0]);
-                        Tris.Add(Face[i - 1]);
-                        Tris.Add(Face[i]);
+                        Cur.Tris.Add(Face[0]);
+                        Cur.Tris.Add(Face[i - 1]);
+                        Cur.Tris.Add(Face[i]);
                     }
                     break;
             }
         }
 
+        GameObject G = new GameObject(Name);
+        Build(G, Parts[0], Name);
+        for (int i = 1; i < Parts.Count; i++)
+        {
+            GameObject Child = new GameObject(Parts[i].Group);
+            Child.transform.SetParent(G.transform, false);
+            Build(Child, Parts[i], Parts[i].Group);
+        }
+        return G;
+    }
+
+    static void Build(GameObject G, Part Pt, string Name)
+    {
         Mesh M = new Mesh();
         M.name = Name;
-        M.vertices = Verts.ToArray();
-        M.uv = UVs.ToArray();
-        M.triangles = Tris.ToArray();
-        if (HasNormals)
-            M.normals = Norms.ToArray();
+        M.vertices = Pt.Verts.ToArray();
+        M.uv = Pt.UVs.ToArray();
+        M.triangles = Pt.Tris.ToArray();
+        if (Pt.HasNormals)
+            M.normals = Pt.Norms.ToArray();
         else
             M.RecalculateNormals();
         M.RecalculateBounds();
 
-        GameObject G = new GameObject(Name);
         G.AddComponent<MeshFilter>().sharedMesh = M;
         G.AddComponent<MeshRenderer>();
-        return G;
     }
 }

@@ -157,23 +157,6 @@ public class OptimisedEnvBuild : DynamicEnvBuild
         }
     }
 
-    /// <summary>
-    /// FBX text (it starts with ';') keeps its parts and animation takes; anything else is OBJ.
-    /// </summary>
-    protected override GameObject CreateModel(string S)
-    {
-        if (S.Length > 0 && S[0] == ';')
-        {
-            GameObject G = FBXCreator.CreateFromText(S, false);
-            if (G != null)
-            {
-                G.name = "AssetInfo";
-                return G;
-            }
-        }
-        return base.CreateModel(S);
-    }
-
     // The assets already stand at their site positions.
     protected override void Layout(string Relationship)
     {

@@ -373,14 +373,14 @@ public class CollaborationTests
         Harness.Frames(150);
         Press("Canvas/Edit Panel/Relocate");
         // A spot on the ground below the middle of the view (no collider there: the asset keeps its height).
-        var ray = Camera.main.ScreenPointToRay(new Vector3(640, 200, 0));
+        var ray = Camera.main.ScreenPointToRay(new Vector3(640, 150, 0));
         float enter;
         Assert.True(new Plane(Vector3.up, Vector3.zero).Raycast(ray, out enter));
         var spot = ray.GetPoint(enter);
-        Do("mouse 640 200");
+        Do("mouse 640 150");
         Harness.Frames(2);
         Assert.True(Shows("\"Click where asset 6 should go - Escape cancels\""));
-        Do("click 640 200");
+        Do("click 640 150");
         Assert.True(Harness.Until(() => Works.Find(6).Pos[0] != -5), Screen());
         Near(spot, motor.transform.position);
         var pos = Works.Find(6).Pos;
@@ -400,7 +400,8 @@ public class CollaborationTests
         // The others fade while the two are connected.
         Assert.True(Harness.Until(() => Math.Abs(Built("Valve V-201").GetComponent<Renderer>().sharedMaterial.color.a - 0.4f) < 0.01f));
         Click("\"Click\"");
-        Click("\"Center\"");
+        // The pump's motor (a part of its model) is a point to end on.
+        Click("\"Motor\"");
         Harness.Frames(110);
         var valve = Camera.main.WorldToScreenPoint(Built("Valve V-201").transform.position + Vector3.up * 0.3f);
         Do("mouse " + valve.x + " " + valve.y, "click " + valve.x + " " + valve.y);
@@ -419,7 +420,7 @@ public class CollaborationTests
         Harness.Frames(1);
         Click("\"Pump P-102\"");
         Click("\"Click\"");
-        Click("\"Feed Tank T-101 Link\"");
+        Click("\"Motor\"");
         Harness.Frames(110);
         Do("click " + valve.x + " " + valve.y);
         Harness.Frames(2);
@@ -481,7 +482,7 @@ public class CollaborationTests
         var model = Harness.Find("Base").transform.GetChild(0).GetComponent<Renderer>();
         Assert.Equal(new Color32(0xE8, 0xC0, 0x20, 255), (Color32)model.material.GetColor("_Paint"));
         Assert.NotNull(model.material.GetTexture("_MainTex"));
-        Assert.Equal(10f, model.bounds.size.x, 1);
+        Assert.Equal(10f, OptimisedEnvBuild.GetRendererBoundsFor(model.gameObject).size.x, 1);
         var at = Camera.main.WorldToScreenPoint(model.bounds.center);
         Do("click " + at.x + " " + at.y);
         Assert.NotNull(Harness.Find("Clicked Point"));

@@ -100,6 +100,29 @@ public class EnvironmentTests
         Assert.Contains("Centerpiece/Electrical Supply/Name \"Electrical Supply\"", Player.ScreenView());
     }
 
+    /// <summary>The pump's motor (an OBJ group) and the motor's fan (an FBX part) both stand for Motor M-101.</summary>
+    [Theory]
+    [InlineData(null, "3", "Pump P-101/Motor")]
+    [InlineData(null, "6", "Motor M-101/Fan")]
+    [InlineData("DynamicViewer", "3", "Pump P-101/Motor")]
+    [InlineData("DynamicViewer", "6", "Motor M-101/Fan")]
+    public void AModelPartBoundToAnAssetShowsItsNameAndLiveValues(string scene, string asset, string part)
+    {
+        Open(scene, asset);
+        var b = Harness.Find("Builder").GetComponent<DynamicEnvBuild>();
+        Assert.True(Harness.Until(() => !b.IsLoading, 30));
+        Harness.Frames(150);
+        var at = Camera.main.WorldToScreenPoint(Built(part).GetComponent<Collider>().bounds.center);
+        Harness.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", at.x, at.y));
+        Harness.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", at.x, at.y));
+        Harness.Frames(2);
+        var panel = UnityEngine.Object.FindObjectOfType<NewUIMode>();
+        Assert.Same(Built(part), panel.Ident.gameObject);
+        Assert.Equal("Motor M-101", panel.Ident.Name);
+        Harness.Site.Data.FindPoint("6:1:measurement").Rule = new Server.Rule { Values = new[] { "55.5" } };
+        Assert.True(Harness.Until(() => Player.ScreenView().Contains("PointValue \"55.5°C\"")), Player.ScreenView());
+    }
+
     [Fact]
     public void ConfiguredBehavioursShowOnTheirAssets()
     {
@@ -148,11 +171,6 @@ public class EnvironmentTests
     public void FloorPlanEditorBuildsTheSiteForThePage()
     {
         var log = Start("FloorPlan");
-        var site = Harness.Site.Data.FindSite("works");
-        site.Find(6).Model = 8;
-        var d = new XmlDocument();
-        d.LoadXml("<binding><identity path='Fan' boundto='6' fromname='Fan' toname='M-101 Fan'><property boundto='5' fromname='Speed' toname='Speed'/></identity></binding>");
-        site.Find(6).Binding = d.DocumentElement;
         Harness.Frames(1);
         Harness.Do("send Editor SetServerName " + host + "/s/works");
         var b = Harness.Find("Floor Plan").GetComponent<FullEnvBuild>();
@@ -161,8 +179,10 @@ public class EnvironmentTests
         Assert.NotNull(floor.GetComponent<MeshCollider>());
         Near(new Vector3(-12, 6, 0), floor.transform.Find("Feed Tank T-101").localPosition);
         Near(new Vector3(-22, 0, 4), floor.transform.Find("Feed Tank T-101").position);
-        var fan = floor.transform.Find("Motor M-101/Fan");
-        Assert.Contains(fan.GetComponents<SharedVariable>(), v => v.Name == "Speed");
+        // The motor's fan is bound to the motor: its speed follows the server's data service.
+        var speed = floor.transform.Find("Motor M-101/Fan").GetComponents<SharedVariable>().Single(v => v.Name == "Speed");
+        Harness.Site.Data.FindPoint("6:5:measurement").Rule = new Server.Rule { Values = new[] { "1234" } };
+        Assert.True(Harness.Until(() => speed.Value == "1234", 20), speed.Value);
         Assert.Contains("ExternalCall: LoadedVE()", log.ToString());
         Assert.True(Harness.Until(() => log.ToString().Contains("ExternalCall: VEReady()")));
         var panel = Harness.Find("Reference Grid/Panel");
