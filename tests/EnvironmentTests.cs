@@ -122,6 +122,8 @@ public class EnvironmentTests
         var b = Harness.Find("Builder").GetComponent<DynamicEnvBuild>();
         Assert.True(Harness.Until(() => !b.IsLoading, 30));
         Harness.Frames(150);
+        // Zoomed out a little first, as a press lifts the orbit camera to 2 above the ground.
+        Harness.Do("scroll -5");
         var at = Camera.main.WorldToScreenPoint(Built(part).GetComponent<Collider>().bounds.center);
         Harness.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", at.x, at.y));
         Harness.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", at.x, at.y));
