@@ -133,6 +133,8 @@ public static class Player
         var r = t.GetComponent<Renderer>();
         if (r != null && r.sharedMaterials != null)
             foreach (var m in r.sharedMaterials) if (m != null) sb.Append(r.enabled ? " [" : " [disabled ").Append(m.Describe()).Append(']');
+        var an = t.GetComponent<Animator>();
+        if (an != null) sb.Append(" [").Append(an.Describe()).Append(']');
         sb.AppendLine();
         for (int i = 0; i < t.childCount; i++) Tree(t.GetChild(i), depth + 1, sb);
     }

@@ -145,6 +145,8 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime) { state = stateName; stateStart = Time.time - normalizedTime; }
         public void CrossFade(string stateName, float duration) { Play(stateName); }
         public void Stop() { state = ""; }
+        /// <summary>The state and parameters, for the player's scene view.</summary>
+        public string Describe() { return "animator" + (state != "" ? " " + state : "") + string.Concat(P.Select(p => " " + p.Key + "=" + p.Value)); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
         {
             var clip = runtimeAnimatorController != null ? runtimeAnimatorController.animationClips.FirstOrDefault(c => c != null && c.name == state) : null;
