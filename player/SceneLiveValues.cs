@@ -121,7 +121,6 @@ public static partial class Scenes
         ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         Obj("EventSystem", null, "EventSystem");
         LvAlarms(core, canvas);
-        LvVision(core, canvas, PropertyDisplay.VisionOption.rings);
         Obj("Plant Rules", null, "PlantRuleSimulation");
 
         var steel = LvMat("Steel", "Standard", "_Color", Color.grey);

@@ -762,6 +762,8 @@ public class ARDIServer : MonoBehaviour
                 if (!SiteNeeded)
                 {
                     m_ConStatus = ConnectionStatus.connected;
+                    // The rings setting is kept under this server's key, known only now.
+                    if (GetComponent<PropertyDisplay>() != null) GetComponent<PropertyDisplay>().Init();
 
                     // Check if we need to ascertain the subscription host
 

@@ -1476,6 +1476,8 @@ public partial class DynamicEnvBuild : MonoBehaviour
                     if (PropertyType == "STATUS")
                     {
                         string LabelString = "|0=Off|1=On";
+                        // Set before the state joins the live source, which eases only values without a label format.
+                        FoundVariable.Format = LabelString;
                         
                         string On = string.Empty;
                         string Off = string.Empty;

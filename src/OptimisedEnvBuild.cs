@@ -219,6 +219,9 @@ public class OptimisedEnvBuild : DynamicEnvBuild
         List<PropertyDisplay.Digital> Digitals = DataCore.GetCore().GetComponent<PropertyDisplay>().Digitals;
         if (!Digitals.Exists(D => D.ID == ID))
             Digitals.Add(new PropertyDisplay.Digital { ID = ID, RingMode = 2 });
+        // An asset not yet placed on the site gets no ring.
+        if (!((XmlElement)N.ParentNode).HasAttribute("position"))
+            return;
         RingThing Rings = OI.G.GetComponent<RingThing>();
         if (Rings == null)
         {

@@ -166,6 +166,9 @@ public class PropertyDisplay : MonoBehaviour {
 		RA.GO = GO;
 		RA.VO = VO;
 		Instance.Registrations.Add(RA);
+		// Rings registered after a toggle follow the setting the button shows.
+		if(VO == VisionOption.rings)
+			GO.GetComponent<RingThing>().enabled = Instance.RingsOn;
 	}
 
 	public void Start()

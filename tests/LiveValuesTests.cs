@@ -186,29 +186,42 @@ public class LiveValuesTests
     static Color Ring(string name) { var t = Rings(name).Single().GetComponent<Renderer>().sharedMaterial.GetTexture("_MainTex") as Texture2D; return t == null ? Color.clear : t.GetPixel(0, 0); }
 
     [Fact]
-    public void StatusRingsShowTheSitesStatesInTheServersColoursAndTheirToggleHidesThem()
+    public void StatusRingsShowTheSitesStatesInTheServersColoursAndTheirToggleHidesThemOverRebuildsAndRestarts()
     {
         Viewer("5:8:status", "1");
-        // The valve's ring takes the open colour from the server; the four pumps and motors have theirs.
+        // The valve's ring takes the open colour from the server; the placed pumps and the motor have theirs, the unplaced spare none.
         Assert.True(Harness.Until(() => Rings("Open").Length == 1 && Ring("Open") == new Color32(0x30, 0x80, 0xFF, 255), 20));
         Assert.Equal(Harness.Find("Valve V-201").transform.position.x, Rings("Open")[0].transform.position.x, 2);
-        Assert.Equal(4, Rings("Running").Length);
+        Assert.Equal(3, Rings("Running").Length);
         Plant("5:8:status", "0");
         Assert.True(Harness.Until(() => Rings("Open").Length == 1 && Ring("Open") == new Color32(0xC0, 0x30, 0x30, 255), 20));
+        // A status, also where a part is bound to its own asset, switches with no state between.
+        bool eased = false;
+        string to = Value("Pump P-102", "Running") == "1" ? "0" : "1";
+        Plant("4:7:status", to);
+        Assert.True(Harness.Until(() => { var v = new[] { Value("Pump P-102", "Running"), Value("Pump P-102/Motor", "Running") }; eased |= v.Any(x => x != "0" && x != "1"); return v.All(x => x == to); }, 20));
+        Assert.False(eased);
         Harness.Do("press Canvas/Vision/Rings");
         Harness.Frames(1);
         Assert.Empty(Rings("Open"));
         Assert.True(Shows("text Canvas/Vision/Rings/Text \"Rings Off\""));
-        Harness.Do("press Canvas/Vision/Rings");
-        Assert.Single(Rings("Open"));
-        // Rebuilt around the valve from the asset browser, the new rings switch off as well.
+        // Rebuilt around the valve from the asset browser, the new rings stay off.
         Harness.Do("press \"Canvas/Browse Assets\"");
         Assert.True(Harness.Until(() => Object.FindObjectsOfType<UnityEngine.UI.Text>().Any(t => t.text == "Valve V-201")));
         UnityEngine.EventSystems.ExecuteEvents.Press(Object.FindObjectsOfType<UnityEngine.UI.Text>().First(t => t.text == "Valve V-201").transform.parent.gameObject, null);
-        Assert.True(Harness.Until(() => !Harness.Find("Builder").GetComponent<OptimisedEnvBuild>().IsLoading && Harness.Find("Feed Tank T-101") == null && Rings("Open").Length == 1, 30));
-        Harness.Do("press Canvas/Vision/Rings");
-        Harness.Frames(1);
+        Assert.True(Harness.Until(() => !Harness.Find("Builder").GetComponent<OptimisedEnvBuild>().IsLoading && Harness.Find("Feed Tank T-101") == null && Harness.Find("Valve V-201") != null, 30));
+        Harness.Frames(2);
         Assert.Empty(Rings("Open"));
+        // So after a restart on the same server, until the button turns them on.
+        Harness.Load(keepPrefs: true);
+        Harness.Frames(1);
+        Harness.Do("send VEWebComms SetServerAndAsset 127.0.0.1:" + Harness.Site.WebPort + "/s/works|5");
+        Assert.True(Harness.Until(() => Harness.Find("Valve V-201") != null && !Harness.Find("Builder").GetComponent<OptimisedEnvBuild>().IsLoading, 30));
+        Harness.Frames(2);
+        Assert.Empty(Rings("Open"));
+        Assert.True(Shows("text Canvas/Vision/Rings/Text \"Rings Off\""));
+        Harness.Do("press Canvas/Vision/Rings");
+        Assert.Single(Rings("Open"));
     }
 
     [Fact]
