@@ -369,10 +369,11 @@ public class DynamicLayoutManager : MonoBehaviour{
             {
                 if (!IDS.Contains(OI.Key))
                 {
-                    OI.Value.GetComponent<Renderer>().enabled = false;
+                    foreach (Renderer R in OI.Value.GetComponentsInChildren<Renderer>())
+                        R.enabled = false;
 
-                    if(OI.Value.GetComponent<Collider>() != null)
-                        OI.Value.GetComponent<Collider>().enabled = false;
+                    foreach (Collider C in OI.Value.GetComponentsInChildren<Collider>())
+                        C.enabled = false;
                   
             }
                 else
@@ -397,10 +398,11 @@ public class DynamicLayoutManager : MonoBehaviour{
                     if (IDS.Contains(OI.Key))
                     {
                         OI.Value.SetActive(true);
-                        OI.Value.GetComponent<Renderer>().enabled = true;
+                        foreach (Renderer R in OI.Value.GetComponentsInChildren<Renderer>())
+                            R.enabled = true;
 
-                        if (OI.Value.GetComponent<Collider>() != null)
-                            OI.Value.GetComponent<Collider>().enabled = true;
+                        foreach (Collider C in OI.Value.GetComponentsInChildren<Collider>())
+                            C.enabled = true;
 
                         FS.Exceptions.Add(OI.Value);
                     }

@@ -98,6 +98,8 @@ public class EnvironmentTests
         Near(new Vector3(-6, 0, 0), Built("Feed Tank T-101").transform.position);
         Near(new Vector3(6, 0, 0), Built("Valve V-201").transform.position);
         Assert.False(Built("Motor M-101").GetComponent<Renderer>().enabled);
+        // Hidden with its parts: the fan (bound to the motor) is neither drawn nor clicked.
+        Assert.False(Built("Motor M-101/Fan").GetComponent<Renderer>().enabled || Built("Motor M-101/Fan").GetComponent<Collider>().enabled);
         Assert.Contains("Centerpiece/Electrical Supply/Name \"Electrical Supply\"", Player.ScreenView());
         // A click on a pointer's label lays the assets out along its relationship; its pointer fades as the ring turns.
         // Zoomed out a little first: a press lifts the orbit camera to 2 above the ground, which from close by turns the label away.
@@ -107,6 +109,7 @@ public class EnvironmentTests
         Harness.Do("click " + p.x + " " + p.y);
         Assert.True(Harness.Until(() => Harness.Find("Centerpiece/Electrical Supply").GetComponent<Renderer>().material.GetColor("_TintColor").a <= 0));
         Assert.True(Built("Motor M-101").GetComponent<Renderer>().enabled && Harness.Find("Centerpiece/Process Flow/Name") != null);
+        Assert.True(Built("Motor M-101/Fan").GetComponent<Renderer>().enabled && Built("Motor M-101/Fan").GetComponent<Collider>().enabled);
         Assert.DoesNotContain("Exception", log.ToString());
     }
 
