@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Xml;
+using System.Linq;
 
 public class SearchUI : UITransition {
 	public GameObject ToDuplicate;
@@ -111,7 +112,8 @@ public class SearchUI : UITransition {
 
 	public void FindAsset(string ID){
 		int IID = int.Parse(ID);
-		Identity[]	IDS = FindObjectsOfType<Identity>();
+		// The assets (searchable) before unsearchable objects such as a bound part, which carries the ID of the asset it stands for.
+		Identity[]	IDS = FindObjectsOfType<Identity>().OrderBy(X => !X.Searchable).ToArray();
 		foreach (Identity I in IDS){
 			if (I.ARDIID==IID){
 				if (I.Secondary) continue;

@@ -338,6 +338,11 @@ public class SelectionTests
         Assert.Equal(pump, Panel.Ident.gameObject);
         Assert.False(IsOpen("Canvas/Menu/Search"));
         Until(() => Framed(pump));
+        // The pump's motor part stands for Motor M-101 (its values open on a click), but the search finds the motor itself.
+        Search("M-101");
+        Until(() => Showing("Motor M-101", "Search", true) != null);
+        PressText("Motor M-101", "Search");
+        Assert.Equal(Built("Motor M-101"), Mouse.GetSelection());
         // Around the valve only its neighbours are built; the others are offered placement or a model.
         Open("5");
         // Not placed at all: yes starts placing it.
