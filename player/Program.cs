@@ -72,7 +72,7 @@ public static class Player
             case "wait": waitUntil = Time.realtimeSinceStartup + F(rest); break;
             case "quit": Application.Quit(); break;
             case "screen": return ScreenView();
-            case "scene": return SceneView(rest);
+            case "scene": return SceneView(rest.Trim('"'));
             default: return "unknown input: " + line + "\n";
         }
         return "";

@@ -13,6 +13,7 @@ public class PlayerTests
         Harness.Frames(10);
         Assert.InRange(Mathf.DeltaAngle(before, go.transform.eulerAngles.y), 45 * 10 * Time.fixedDeltaTime * 0.9f, 45 * 10 * Time.fixedDeltaTime * 1.1f);
         StringAssert(Harness.Do("scene Spinner"), "Spinner");
+        Assert.StartsWith("Search Button ", Harness.Do("scene \"Canvas/Menu/Search Button\""));
         Harness.Do("quit");
         Assert.True(Engine.QuitRequested);
     }
