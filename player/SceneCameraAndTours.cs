@@ -133,11 +133,13 @@ public static partial class Scenes
         // IntroDisplay shows "Plant Rules" again after the walkthrough.
         if (Player.Find("Plant Rules") == null) Obj("Plant Rules", null);
 
-        // The orbit rig: OrbitalCamera moves the pivot, the main camera is its child.
+        // The orbit rig: OrbitalCamera moves the pivot, the main camera is its child. Its pitch limits take in the
+        // tours' views from above and below (pitch 90 and -90), which Sync would otherwise wrap to maximumY.
         var canvas = v.Canvas;
         var reticle = UI("Flight Reticle", canvas, "Image");
         Place(reticle, 0, 0, 32, 32);
-        var orbit = Add(v.Pivot, "OrbitalCamera", "Movement", OrbitalCamera.OrbitMovement.Free, "FlightReticle", reticle.GetComponent<Image>(), "Layer", (LayerMask)(1 << 8));
+        var orbit = Add(v.Pivot, "OrbitalCamera", "Movement", OrbitalCamera.OrbitMovement.Free, "FlightReticle", reticle.GetComponent<Image>(), "Layer", (LayerMask)(1 << 8),
+            "minimumY", -90f, "maximumY", 90f);
         Add(v.Camera, "VEMouseUI");
         var halo = Prim("Locked Halo", null, PrimitiveType.Cylinder, Vector3.zero, new Vector3(2, 0.05f, 2), new Color(0.3f, 0.6f, 1f, 0.3f));
         Object.DestroyImmediate(halo.GetComponent<Collider>());

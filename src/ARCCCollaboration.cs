@@ -203,7 +203,7 @@ public class ARCCCollaboration : MonoBehaviour {
                 try
                 {
                     Client = new TcpClient();
-                    Client.Connect(System.Net.IPAddress.Parse(Address), Port);
+                    Client.Connect(Address, Port);
 
                     try
                     {

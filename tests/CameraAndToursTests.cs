@@ -505,6 +505,10 @@ public class CameraAndToursTests
         Harness.Do("key Escape");
         Assert.False(ControlSystem.isLocked);
         Assert.True(rules.activeSelf);
+
+        // The walkthrough ends looking down on the site; a drag then orbits on from there, still looking down.
+        foreach (var line in new[] { "mouse 600 300", "hold Mouse0", "mouse 600 350", "release Mouse0" }) Harness.Do(line);
+        Assert.True(Cam.forward.y < -0.9f, Cam.forward.ToString());
     }
 
     [Fact]

@@ -112,8 +112,9 @@ public class CollaborationTests
         int port = Collab.Program.Start(new[] { "--port", Harness.Site.CollabPort.ToString() });
         Harness.Load();
         Harness.Frames(1);
-        Harness.Do("send Core Connect " + host + "/s/works");
-        Assert.True(Harness.Until(() => Arcc.Connected && Arcc.Port == port, 20));
+        // Named by host name (--server localhost:PORT), the asset server names the collaboration host the same way.
+        Harness.Do("send Core Connect " + host.Replace("127.0.0.1", "localhost") + "/s/works");
+        Assert.True(Harness.Until(() => Arcc.Connected && Arcc.Port == port && Arcc.Address == "localhost", 20));
     }
 
     static GameObject Marker { get { return Harness.Find("SharedLocation"); } }
