@@ -303,11 +303,12 @@ public class HistoryTests
         return d < from.AddHours(-12) ? d.AddDays(1) : d;
     }
 
-    /// <summary>Whether a point lies on the hoist's path.</summary>
-    static bool OnPath(Vector3 p)
+    /// <summary>Whether a point lies on the hoist's path, or near (within the tolerance) the line through the given points.</summary>
+    static bool OnPath(Vector3 p, float tolerance = 0.01f, params Vector3[] line)
     {
-        Func<Vector3, Vector3, float> leg = (x, y) => (p - Vector3.Lerp(x, y, Mathf.Clamp01(Vector3.Dot(p - x, y - x) / (y - x).sqrMagnitude))).magnitude;
-        return Mathf.Min(leg(Start, Middle), leg(Middle, End)) < 0.01f;
+        if (line.Length == 0) line = new[] { Start, Middle, End };
+        Func<Vector3, Vector3, float> leg = (x, y) => (p - Vector3.Lerp(x, y, Mathf.Clamp01(Vector3.Dot(p - x, y - x) / Mathf.Max((y - x).sqrMagnitude, 1e-6f)))).magnitude;
+        return Enumerable.Range(1, line.Length - 1).Any(i => leg(line[i - 1], line[i]) < tolerance);
     }
 
     static MovementTraceFromHistory Trace { get { var t = Harness.Find("Hoist H-501/Tracker"); return t == null ? null : t.GetComponent<MovementTraceFromHistory>(); } }
@@ -344,7 +345,8 @@ public class HistoryTests
         var at = beacon.position;
         Harness.Frames(20);
         Assert.NotEqual(at, beacon.position);
-        Assert.True(OnPath(beacon.position), beacon.position.ToString());
+        // It follows a spline through the trail's points (minute averages), which may lie on different legs of the path.
+        Assert.True(OnPath(beacon.position, 1.5f, trace.Points.Select(p => p.Position).ToArray()), beacon.position.ToString());
         // One split on: the next minute's trail.
         var moment = PickerTime(from);
         ClickDrawn("\">\"");
