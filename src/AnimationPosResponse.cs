@@ -28,8 +28,9 @@ public class AnimationPosResponse : MonoBehaviour
 	
 	void OnDisable()
 		{
-			// Resets playback to the start; throws if no Laminator was ever found.
-			AnimationProvider.Perc = 0f;
+			// Resets playback to the start when a Laminator was found.
+			if( AnimationProvider != null )
+				AnimationProvider.Perc = 0f;
 		}
 	
 	void OnEnable()
@@ -38,6 +39,7 @@ public class AnimationPosResponse : MonoBehaviour
 		{
 			AnimationProvider = gameObject.GetComponent<Laminator>();
 		}
-		AnimationProvider.Perc = amount/100f;
+		if( AnimationProvider != null )
+			AnimationProvider.Perc = amount/100f;
 	}
 }
