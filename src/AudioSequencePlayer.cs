@@ -47,6 +47,7 @@ public class AudioSequencePlayer : MonoBehaviour
                         PrimarySource = !PrimarySource;
                         Monitoring.clip = Clips[Point];
                         Monitoring.Play();
+                        HasPlayed = false;
                     }
                 }
             }
@@ -65,6 +66,7 @@ public class AudioSequencePlayer : MonoBehaviour
         if(SourceA == null) SourceA = Camera.main.gameObject.AddComponent<AudioSource>();
         if(SourceB == null) SourceB = Camera.main.gameObject.AddComponent<AudioSource>();
         PrimarySource = true;
+        HasPlayed = false;
         Monitoring = SourceA;
         SourceA.clip = Clips[Point];
         SourceA.Play();
