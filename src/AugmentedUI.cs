@@ -239,6 +239,7 @@ public class AugmentedUI : MonoBehaviour
 		{
 			CurrentAlarm = 0;
 			AlarmTransition = -1;
+			AlarmTime = Time.time + 4.5f;
 		}
 
 		if (CurrentAlarm >= 0 && Alms.CurrentAlarms.Count > 0)
