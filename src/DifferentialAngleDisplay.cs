@@ -44,13 +44,13 @@ public class DifferentialAngleDisplay : MonoBehaviour
         // only lines up when this object sits at the origin unrotated.
         B_Verts.Add(new Vector3(Bnd.min.x, Bnd.min.y, Bnd.min.z));
         B_Verts.Add(new Vector3(Bnd.max.x, Bnd.min.y, Bnd.min.z));
+        B_Verts.Add(new Vector3(Bnd.min.x, Bnd.max.y, Bnd.min.z));
         B_Verts.Add(new Vector3(Bnd.max.x, Bnd.max.y, Bnd.min.z));
-        B_Verts.Add(new Vector3(Bnd.min.x, Bnd.min.y, Bnd.min.z));
 
         B_Verts.Add(new Vector3(Bnd.min.x, Bnd.min.y, Bnd.max.z));
         B_Verts.Add(new Vector3(Bnd.max.x, Bnd.min.y, Bnd.max.z));
+        B_Verts.Add(new Vector3(Bnd.min.x, Bnd.max.y, Bnd.max.z));
         B_Verts.Add(new Vector3(Bnd.max.x, Bnd.max.y, Bnd.max.z));
-        B_Verts.Add(new Vector3(Bnd.min.x, Bnd.min.y, Bnd.max.z));
 
         // Indices 0 to 3 are the near face at min z and 4 to 7 the far face at max z.
         B_Tris.Add(0);
