@@ -40,6 +40,7 @@ public class DropCamera : MonoBehaviour, EscapableAction
         // Needs the main camera to have a parent; OriginalParent is null-checked above but this
         // line is not.
         Orbital = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
+        Rotor = Camera.main.transform.parent.gameObject;
         Camera C = Camera.main;
 
         // Drop the camera
