@@ -252,7 +252,13 @@ public partial class DynamicEnvBuild : MonoBehaviour
             G.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
             G.name = Name;
             G.tag = "Visualisation";
-            CopyProperties(G,OD);
+            Identity RuntimeID = G.GetComponent<Identity>();
+            if (RuntimeID == null)
+            {
+                RuntimeID = G.AddComponent<Identity>();
+            }
+            RuntimeID.Name = Name;
+            RuntimeID.ARDIID = AssetID;
 
             Created.Add(new ObjectIndex(AssetID,G));
             return G;
@@ -461,13 +467,18 @@ public partial class DynamicEnvBuild : MonoBehaviour
         yield return www;
 
 
-        Debug.Log("Fetched " + "http://" + ServerName + "/api/getobjmodel.php?id=" + ID + "&ts=" + System.DateTime.Now.Ticks + " - " + www.responseHeaders["CONTENT-TYPE"]);
+        string ContentType;
+        if (!www.responseHeaders.TryGetValue("CONTENT-TYPE", out ContentType))
+        {
+            ContentType = string.Empty;
+        }
+        Debug.Log("Fetched " + "http://" + ServerName + "/api/getobjmodel.php?id=" + ID + "&ts=" + System.DateTime.Now.Ticks + " - " + ContentType);
 
         GameObject G = null;
 
-        // A text/plain response is read as OBJ model text; any other content type is treated as an
-        // asset bundle.
-        if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/plain") != -1)
+        // A text/plain response is read as OBJ model text; any other content type, or none when
+        // the request failed, is treated as an asset bundle.
+        if (ContentType.ToLower().IndexOf("text/plain") != -1)
         {
             Debug.Log("Loading Object...");
             G = LoadObject(www.text, N);
@@ -488,6 +499,10 @@ public partial class DynamicEnvBuild : MonoBehaviour
         {
             Debug.Log("Loading Bundle Object");
             G = LoadBundleObject(www.assetBundle);
+            if (G != null)
+            {
+                CopyProperties(G, OB);
+            }
             
             // Cache Just Downloaded Model:
             try
@@ -1972,13 +1987,13 @@ void ApplyBinding(BindingInstructions BI)
 
     void Update()
     {
-        if (ServerName == string.Empty)
+        if (string.IsNullOrEmpty(ServerName))
         {
             // Try to automate this
             ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
         }
 
-        if (ServerName != string.Empty)
+        if (!string.IsNullOrEmpty(ServerName))
         {
             if (!Initialised)
             {

@@ -113,6 +113,16 @@ public class EnvironmentTests
         Assert.DoesNotContain("Exception", log.ToString());
     }
 
+    [Fact]
+    public void OlderBuilderFinishesWhenTheServerGoesAwayMidBuild()
+    {
+        Open("DynamicViewer", "3");
+        var b = Harness.Find("Builder").GetComponent<DynamicEnvBuild>();
+        Assert.True(Harness.Until(() => Player.ScreenView().Contains("Downloading Objects (")));
+        Harness.Site.Stop();
+        Assert.True(Harness.Until(() => !b.IsLoading, 20), Player.ScreenView());
+    }
+
     /// <summary>The pump's motor (an OBJ group) and the motor's fan (an FBX part) both stand for Motor M-101.</summary>
     [Theory]
     [InlineData(null, "3", "Pump P-101/Motor")]
