@@ -338,9 +338,9 @@ public class DynamicObjectPlacement : MonoBehaviour {
         Identity Id = ToPosition.GetComponent<Identity>();
 
         para[0] = Id.ARDIID;
-        para[1] = Shave(Position.ToString());
-        para[2] = Shave(Rotation.ToString());
-        para[3] = Shave(Scale.ToString());
+        para[1] = Shave(Position.ToString("R"));
+        para[2] = Shave(Rotation.ToString("R"));
+        para[3] = Shave(Scale.ToString("R"));
 
         ToPosition = null;
 

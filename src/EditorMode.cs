@@ -876,9 +876,9 @@ public class EditorMode : MonoBehaviour
             }
         }
         Params[0] = asset.ARDIID;
-        Params[1] = (Shave(Position.ToString()));
-        Params[2] = (Shave(Rotation.eulerAngles.ToString()));
-        Params[3] = (Shave(Scale.ToString()));
+        Params[1] = (Shave(Position.ToString("R")));
+        Params[2] = (Shave(Rotation.eulerAngles.ToString("R")));
+        Params[3] = (Shave(Scale.ToString("R")));
         Params[4] = (string.Empty);
 
         // Offsets are sent as "x, y, z|x, y, z": position offset, then rotation offset. In direct

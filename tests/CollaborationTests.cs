@@ -332,8 +332,8 @@ public class CollaborationTests
         Do("key KeypadEnter");
         var saved = Works.Find(3);
         Assert.True(Harness.Until(() => saved.Pos[0] != -5));
-        Assert.Equal(new[] { -4.0, 8, 0 }, saved.Pos);
-        Assert.Equal(Math.Round(size.x, 1), saved.Scale[0]);
+        Assert.Equal(new[] { -4.0, 8, 0 }, saved.Pos.Select(v => Math.Round(v, 4)));
+        Assert.Equal(size.x, saved.Scale[0], 5);
         Assert.NotEqual(new[] { 0, 0, 0, 1.0 }, saved.Rot);
         // Changes after a save go back to it on Revert, which ends editing.
         Press("Canvas/Edit Panel/Move");

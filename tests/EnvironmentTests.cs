@@ -237,8 +237,8 @@ public class EnvironmentTests
         Harness.Do("click 640 380");
         Assert.True(Harness.Until(() => log.ToString().Contains("Saved Item Position")));
         var saved = Harness.Site.Data.FindSite("works").Find(1);
-        Assert.Equal(new[] { 0.0, 0, 0 }, saved.Pos);
-        Assert.Equal(asset.localScale.x, saved.Scale[0], 1);
+        Assert.Equal(new[] { 0.0, 0, 0 }, saved.Pos.Select(v => Math.Round(v, 4)));
+        Assert.Equal(asset.localScale.x, saved.Scale[0], 5);
     }
 
     [Fact]
