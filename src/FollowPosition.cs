@@ -14,11 +14,12 @@ public class FollowPosition : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// After logging a null target the next line still reads ToFollow.position.
+	/// After logging a null target the update returns without reading ToFollow.position.
 	/// </summary>
 	void Update () {
 		if ( ToFollow == null) {
 			Debug.LogError ( "Null Exceptions - " + name);	
+			return;
 		}
 		transform.position = ToFollow.position + Offset;
 		if ( Rotation) {
