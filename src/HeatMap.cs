@@ -27,17 +27,17 @@ public class HeatMap : MonoBehaviour
         public float[] Layers;
 
         /// <summary>
-        /// Makes the weights sum to 1. Any total other than exactly 1 is fixed by overwriting the
-        /// final (ambient) weight with 1 minus the total, which leaves the multiplier below at 1.
+        /// Makes the weights sum to 1. A total below 1 is topped up by adding the shortfall to the
+        /// final (ambient) weight; a total above 1 is scaled down by the multiplier below.
         /// </summary>
         public void Normalise()
         {
             float Total = 0;
             for (int I=0;I<Layers.Length;I++)
                 Total += Layers[I];
-            if (Total != 1.0f)
+            if (Total < 1.0f)
             {
-                Layers[Layers.Length - 1] = 1.0f - Total;
+                Layers[Layers.Length - 1] += 1.0f - Total;
                 Total = 1.0f;
             }
             if (Total!=0)
@@ -208,9 +208,9 @@ void Start()
             }
 
             // The blended value is normalised to 0..1 over the span; for example a value of 25 in
-            // a 20-to-30 range becomes 0.5. A span of zero, when all values are equal, divides by
+            // a 20-to-30 range becomes 0.5. A span of zero, when all values are equal, maps to
             // zero.
-            Vs[I] = new Vector2((All-ViewMinimum)/ViewMaximum, 0);
+            Vs[I] = new Vector2(ViewMaximum != 0 ? (All-ViewMinimum)/ViewMaximum : 0, 0);
             if (Vs[I].x > Vs[Mx].x)
                 Mx = I;
             if (Vs[I].x < Vs[Mn].x)
