@@ -18,7 +18,7 @@ public class HeatMapColours : DisplayComplexData
             float Total = 0;
             for (int I = 0; I < Layers.Length; I++)
                 Total += Layers[I];
-            if (Total != 1.0f)
+            if (Total == 0)
             {
                 Layers[Layers.Length - 1] = 1.0f - Total;
                 Total = 1.0f;
