@@ -41,12 +41,11 @@ namespace Historian
         {
             Base.CurrentTime = CurrentTime;
             Compared.CurrentTime = CurrentTime;
-            // With a non-zero slippage, the compared side follows the wall clock offset by
-            // Slippage seconds rather than CurrentTime.
+            // With a non-zero slippage, the compared side follows CurrentTime offset by
+            // Slippage seconds.
             if (Slippage != 0.0f)
             {
-                Compared.CurrentTime = DateTime.Now;
-                Compared.CurrentTime = Compared.CurrentTime.AddMilliseconds(1000 * Slippage);
+                Compared.CurrentTime = CurrentTime.AddMilliseconds(1000 * Slippage);
             }
 
             Base.Update();
@@ -238,6 +237,10 @@ namespace Historian
             string[] EntryPR = Entry.Split('\t');
             HistoryRecord Res = new HistoryRecord();
             Res.Values = new HistoryValue[Fields.Length];
+            for (int I = 0; I < Fields.Length; I++)
+            {
+                Res.Values[I] = new HistoryValue();
+            }
 
             // A value that fails to parse stays 0 but is still marked good. Rows with more columns
             // than the header overflow Values.
@@ -346,7 +349,7 @@ namespace Historian
                 return false;
             }
 
-            // LastStamp is set to Next here, so the gap computed below is always zero.
+            // LastStamp is set to Next here; the gap computed below is measured from Previous.
             LastStamp = Next.Stamp;
 
             if (Previous == null)
@@ -356,8 +359,8 @@ namespace Historian
             }
 
             Interpolate = true;
-            InterpolateLength = (float)(Next.Stamp - LastStamp).TotalSeconds;
-            if ((Next.Stamp - LastStamp).TotalSeconds > Granularity)
+            InterpolateLength = (float)(Next.Stamp - Previous.Stamp).TotalSeconds;
+            if ((Next.Stamp - Previous.Stamp).TotalSeconds > Granularity)
             {
                 Interpolate = false;
             }
