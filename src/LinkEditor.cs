@@ -203,7 +203,7 @@ public class LinkEditor : MonoBehaviour {
 					// The line direction is used as the plane normal, so this finds where the
 					// plane through PointA, perpendicular to the axis, meets the axis. That point
 					// is the centre of the arc.
-					if (LinePlaneIntersection(out rotCenter, linePnt, lineVec, lineVec, PointA.Position)) {
+					if (LinePlaneIntersection(out rotCenter, linePnt, lineVec.normalized, lineVec.normalized, PointA.Position)) {
 						Debug.Log ("Center Of Rotation: " + rotCenter + " For Angle "+ Angle);
 	
 						Vector3 Oops = new Vector3(1,1,1);
@@ -222,10 +222,10 @@ public class LinkEditor : MonoBehaviour {
 							// The product moves to the arc centre, undoes PointA's rotation,
 							// applies the slerped rotation and moves back, which swings PointA's
 							// ring around the centre.
-							Matrix4x4 RotMatrixInv = Matrix4x4.TRS(rotCenter, Quaternion.Inverse(PointA.Rotation), Oops);
+							Matrix4x4 RotMatrixInv = Matrix4x4.TRS(rotCenter, Quaternion.Slerp(PointA.Rotation, PointB.Rotation, LerpVal), Oops);
 										
 							try {
-								RotMatrixInv *= Matrix4x4.TRS(Vector3.zero, Quaternion.Slerp(PointA.Rotation, PointB.Rotation, LerpVal), Oops);
+								RotMatrixInv *= Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(PointA.Rotation), Oops);
 								RotMatrixInv *= Matrix4x4.TRS(-rotCenter, Quaternion.identity, Oops);
 							}
 							catch (Exception ex)
@@ -681,19 +681,23 @@ public class LinkEditor : MonoBehaviour {
 					// For odd sides the indices move into the duplicate copy of the ring, so
 					// neighbouring faces share no vertex and RecalculateNormals gives each face of
 					// the square its own hard normal.
+					int s1 = baseIndex+vi;
+					int s2 = baseIndex2+vi;
 					if ((SmoothShaded == false) && (even == false)) {
 						v1 += Profile.Count ;
 						v2 += Profile.Count;
+						s1 += Profile.Count;
+						s2 += Profile.Count;
 					}
 
 					// The winding order of these two triangles sets which way the faces point;
 					// reversing it turns the tube inside out.
-					Triangles.Add (baseIndex2+vi);
-					Triangles.Add (baseIndex+vi);
+					Triangles.Add (s2);
+					Triangles.Add (s1);
 					Triangles.Add (v2);
 			
 					Triangles.Add (v2);
-					Triangles.Add (baseIndex+vi);
+					Triangles.Add (s1);
 					Triangles.Add (v1);
 				}			
 			}
