@@ -261,9 +261,9 @@ public class LinkEditorAdjustable : MonoBehaviour
 						{
 							PathPoint NewPoint = new PathPoint();
 							
-							// Pulled back by MinBendLength along X, so the split sits just short
-							// of the corner.
-							XSplitPosition.x -= MinBendLength;
+							// Pulled back by MinBendLength along X (no further than the previous
+							// point), so the split sits just short of the corner.
+							XSplitPosition.x -= Mathf.Min( MinBendLength, distance.x );
 							
 							NewPoint.Position = XSplitPosition;
 							NewPoint.Rotation = Quaternion.LookRotation(WorldPoints[i].transform.position - XSplitPosition, Vector3.up);
@@ -281,8 +281,9 @@ public class LinkEditorAdjustable : MonoBehaviour
 						
 						if( YSplitPosition != LastAddedPoint.Position )
 						{
-							// Pulled back by MinBendLength along Y, the same way as the X split.
-							YSplitPosition.y -= MinBendLength;
+							// Pulled back by MinBendLength along Y (no further than the previous
+							// point), the same way as the X split.
+							YSplitPosition.y -= Mathf.Min( MinBendLength, distance.y );
 							
 							PathPoint NewPoint = new PathPoint();
 							
@@ -1049,19 +1050,23 @@ public class LinkEditorAdjustable : MonoBehaviour
 				if(j == Profile.Count - 1)
 					next = beginIndex;
 				
+				int prev = beginIndexPrev + j;
+				int cur = beginIndex + j;
 				if(!SmoothShaded && !First)
 				{
 					nextPrev += Profile.Count;
 					next     += Profile.Count;
+					prev     += Profile.Count;
+					cur      += Profile.Count;
 				}
 				
-				Triangles.Add(beginIndex + j);
+				Triangles.Add(cur);
 				Triangles.Add(next);
-				Triangles.Add(beginIndexPrev + j);
+				Triangles.Add(prev);
 				
 				Triangles.Add(next);
 				Triangles.Add(nextPrev);
-				Triangles.Add(beginIndexPrev + j);
+				Triangles.Add(prev);
 			}
 		}
 	
