@@ -150,6 +150,10 @@ public class ModelPreviewTD : MonoBehaviour
 		
 		// Text starting with ';' goes to the FBX parser and anything else to the OBJ parser; the
 		// extension plays no part.
+		if(G!=null)
+		{
+			Destroy(G);
+		}
 		if(Asset[0]==';')
 		{
 			G = FBXCreator.CreateFromText(Asset,false);
@@ -212,6 +216,7 @@ public class ModelPreviewTD : MonoBehaviour
 		Tex.LoadImage(BIN);
 		Tex.wrapMode = TextureWrapMode.Repeat;
 
+		if(G==null) return;
 		MeshRenderer[] Meshes = G.GetComponentsInChildren<MeshRenderer>();
 		foreach(MeshRenderer MR in Meshes)
 		{
@@ -234,6 +239,7 @@ public class ModelPreviewTD : MonoBehaviour
 		Tex.LoadImage(BIN);
 		Tex.wrapMode = TextureWrapMode.Repeat;
 
+		if(G==null) return;
 		MeshRenderer[] Meshes = G.GetComponentsInChildren<MeshRenderer>();
 		foreach(MeshRenderer MR in Meshes)
 		{

@@ -540,6 +540,13 @@ public class CollaborationTests
             Do("press \"Canvas/Colour Editor/Hex\"", "type FF0000", "key Return");
             Harness.Frames(1);
             Assert.Equal(Color.red, model.material.GetColor("_Paint"));
+            // Another model takes the place of the first.
+            Press("Canvas/Load Model");
+            Click("\"Models\"");
+            Click("\"tank.obj\"");
+            Harness.Frames(1);
+            Assert.Equal(1, Harness.Find("Model Preview").transform.childCount);
+            model = Harness.Find("Model Preview").transform.GetChild(0).GetComponent<Renderer>();
             Press("Canvas/Load Diffuse");
             Click("\"Models\"");
             Click("\"skin.png\"");
