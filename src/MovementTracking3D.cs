@@ -117,9 +117,8 @@ public class MovementTracking3D : MonoBehaviour
 		foreach( SRecord SR in DataPoints )
 		{
 			MovementPoint MV = new MovementPoint( SR.Position );
-			// Ticks are 100 ns, so dividing by 10,000,000 gives seconds; integer division drops
-			// the fraction, so records 1.5 s and 2.4 s after the first both get an offset of 1.
-			MV.Offset = ( SR.DT.Ticks - Start ) / 10000000;
+			// Ticks are 100 ns, so dividing by 10,000,000 gives seconds, keeping the fraction.
+			MV.Offset = ( SR.DT.Ticks - Start ) / 10000000.0f;
 			Points.Add( MV );
 		}
 	}
