@@ -26,6 +26,7 @@ public class Objective : MonoBehaviour, ISharedPropertyUser
 		}
 
 		// Runs once after every element has its property so the first pass sees all of them.
+		Array.Sort (Objectives);
 		PropertyUpdated();
 	}
 	
@@ -41,13 +42,13 @@ public class Objective : MonoBehaviour, ISharedPropertyUser
 
 		GUI.Box(new Rect(10, 20, 150, (Objectives.Length * 25) + 30), "");
 
-		GUIStyle HeadingStyle = Skin.GetStyle("Header");
+		GUIStyle HeadingStyle = GUI.skin.GetStyle("Header");
 		GUI.Label(new Rect(10, 10, 150, 30), Heading, HeadingStyle);
 
 		float CurrentY = 40;
 
-		GUIStyle IncompleteStyle = Skin.GetStyle("Incomplete");
-		GUIStyle CompleteStyle = Skin.GetStyle("Complete");
+		GUIStyle IncompleteStyle = GUI.skin.GetStyle("Incomplete");
+		GUIStyle CompleteStyle = GUI.skin.GetStyle("Complete");
 
 		foreach (ObjectiveElement O in Objectives)
 		{
@@ -253,6 +254,7 @@ public class Objective : MonoBehaviour, ISharedPropertyUser
 			Load.Name = Element.Attributes["name"].Value;
 			Load.Target = GameObject.Find(Element.Attributes["object"].Value);
 			Load.ConditionProperty = Element.Attributes["property"].Value;
+			Load.Prop = InteractionSystem.Depend(this.gameObject, this, Load.ConditionProperty);
 			Load.ConditionValue = Element.Attributes["value"].Value;
 			
 			try
