@@ -18,8 +18,10 @@ public class OnlyOnMobile : MonoBehaviour
 
 	void Start () 
 	{
-		// Start destroys this object together with all of its children.
+		// On non-mobile platforms, Start destroys this object together with all of its children.
+#if !UNITY_IPHONE && !UNITY_ANDROID
 		DestroyAllChildren(this.gameObject);
+#endif
 	}
 
 }
