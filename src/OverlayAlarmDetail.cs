@@ -13,8 +13,8 @@ public class OverlayAlarmDetail : MonoBehaviour
   	for (int i = 0; i < Objects.Length; i++)
   	{
   	  Vector3 Loc = Camera.main.WorldToScreenPoint (Objects [i].transform.position);
-  	  // Labels are drawn only when the projected point lies strictly inside the screen.
-  	  if (Loc.x > 0 && Loc.x < Screen.width && Loc.y > 0 && Loc.y < Screen.height)
+  	  // Labels are drawn only when the object is in front of the camera and the projected point lies strictly inside the screen.
+  	  if (Loc.z > 0 && Loc.x > 0 && Loc.x < Screen.width && Loc.y > 0 && Loc.y < Screen.height)
   	  {
   	  	GUI.color = Color.black;
   	  	// WorldToScreenPoint has y up while GUI has y down, hence Screen.height minus y; the name
