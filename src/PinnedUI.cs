@@ -126,8 +126,8 @@ public class PinnedUI : UITransition
 						PN.Var = P.Var;
 					}
 				}
-				if (TB.name == "Location") {
-					// Needs a non-null Identity. A variable with no Identity ancestor throws here.
+				if (TB.name == "Location" && P.ID != null) {
+					// Only filled in when the variable has an Identity ancestor.
 					TB.text = P.ID.Name;
 					URLButton UB = TB.gameObject.GetComponent<URLButton> ();
 					UB.URL = "+" + P.ID.ARDIID;
@@ -137,7 +137,9 @@ public class PinnedUI : UITransition
 					Pins [i].Txt = TB;
 					P.Txt = TB;
 					URLButton UB = TB.gameObject.GetComponent<URLButton> ();
-					UB.URL = "http://" + ARS.WebURL + "/chart/trend/live/" + P.ID.ARDIID + "/" + ARS.GetPropertyFromName (P.Var.Name).ID;
+					if (P.ID != null) {
+						UB.URL = "http://" + ARS.WebURL + "/chart/trend/live/" + P.ID.ARDIID + "/" + ARS.GetPropertyFromName (P.Var.Name).ID;
+					}
 				}
 			}
 
