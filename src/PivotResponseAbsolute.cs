@@ -18,8 +18,8 @@ public class PivotResponseAbsolute : MonoBehaviour {
             A = -amount;
         }
         transform.localRotation = Base;
-        // The configured axis is ignored; the turn is always about the object's own right axis,
+        // The turn is about the configured axis in the object's own local frame,
         // negated.
-        transform.rotation *= Quaternion.AngleAxis(-A, transform.right);
+        transform.rotation *= Quaternion.AngleAxis(-A, axis);
     }
 }

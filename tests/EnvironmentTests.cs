@@ -158,6 +158,7 @@ public class EnvironmentTests
             Behave(site, 2, "<behaviour type='ShowSequenceMarkers' Relationship='Process Flow' Asset='9' Frequency='2'/>");
             Behave(site, 3, "<behaviour type='DynamicSpin' speed='90' axis='0,1,0'/>");
             Behave(site, 4, "<behaviour type='DynamicTint' coloura='#FF0000' colourb='0,0,1,1'/>");
+            Behave(site, 4, "<behaviour type='DynamicPivot' amount='30' axis='0,0,1' absolute='1'/>");
             Behave(site, 5, "<behaviour type='DynamicPivot' amount='30' axis='0,0,1' EnabledValue='[Open]'/>");
             site.Find(6).Model = 8;
             Behave(site, 6, "<behaviour type='DynamicAnimateLoop' speed='100' maxspeed='1'/>");
@@ -181,6 +182,7 @@ public class EnvironmentTests
         Assert.Matches("textmesh .*Feed Tank T-101/Decorative Text \"Level: [0-9.]+%\"", screen);
         Assert.Contains("Pump P-101/AssetPointer(Clone)/Number \"", screen);
         Assert.Equal(new Color(1, 0, 0, 1), Mat(Built("Pump P-102")).GetColor("_Tint"));
+        Near(new Vector3(0, 0, 330), Built("Pump P-102").transform.localEulerAngles);
         Near(new Vector3(0, 0, 30), Built("Valve V-201").transform.localEulerAngles);
         Assert.NotEqual(Quaternion.identity, Built("Heat Exchanger E-301").transform.localRotation);
         Assert.NotNull(Built("Heat Exchanger E-301").transform.Find("Front"));
