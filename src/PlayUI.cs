@@ -56,6 +56,7 @@ public class PlayUI : UITransition {
 	List<EventInfo> EventList = new List<EventInfo>();
 	public List<PlayListItem> Playlist = new List<PlayListItem>();
 	string LastSearchText = "RandomNonsense@#*$";
+	int SearchSerial = 0;
 	bool ReplacedTimes = false;
 
 	public GameObject MediaButton, TimeButton, EventButton;
@@ -78,6 +79,7 @@ public class PlayUI : UITransition {
 	IEnumerator SearchForIt(string For){
 		if (LastSearchText != For) {
 			LastSearchText = For;
+			int Serial = ++SearchSerial;
 			ClearList();
 			EventList.Clear();
 			ARDIServer Srv = null;
@@ -86,6 +88,7 @@ public class PlayUI : UITransition {
 			WWW www = new WWW (Srv.Sign("http://" + Srv.WebURL + "/api/getevents?" + Query));
 			Debug.Log("Accessing http://" + Srv.WebURL + "/api/getevents?" + Query);
 			yield return www;
+			if (Serial != SearchSerial) {yield break;}
 			if (string.IsNullOrEmpty (www.error) == false) {yield break;}
 			XmlDocument Doc = new XmlDocument ();
 			Doc.XmlResolver = null;
@@ -123,6 +126,7 @@ public class PlayUI : UITransition {
 			if(ReplacedTimes){
 				this.EventList.Clear();
 				ClearList();
+				LastSearchText = null;
 				StartCoroutine(this.SearchForIt (this.SearchIn.text));
 				ReplacedTimes = false;
 			}

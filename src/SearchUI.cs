@@ -244,14 +244,17 @@ public class SearchUI : UITransition {
 	bool NewLocationNeeded=false;
 	bool NewModelNeeded=false;
 	public OptimisedEnvBuild Builder;
+	int SearchSerial = 0;
 	
 	IEnumerator SearchForIt(string For){
+		int Serial = ++SearchSerial;
 		ARDIServer	Srv = null;
 		Srv = DataCore.GetCore().GetComponent<ARDIServer>();
 		string Query = "q="+For;
 		WWW www = new WWW(Srv.Sign("http://" + Srv.WebURL + "/api/search?" + Query));
 		Debug.Log ("Accessing http://" + Srv.WebURL + "/api/search?"+Query);
 		yield return www;
+		if (Serial != SearchSerial) {yield break;}
 		if (!string.IsNullOrEmpty(www.error)){
 		} else {
 			XmlDocument Doc = new XmlDocument();

@@ -443,6 +443,8 @@ public class CameraAndToursTests
         Press("Canvas/Menu/Playback/Time Button");
         Assert.Equal(new[] { "Last 15 Minutes", "Last 30 Minutes", "Last Hour", "Last 12 Hours" }, Rows("Item").Take(4));
         Assert.Contains("Yesterday", Rows("Item"));
+        Press("Canvas/Menu/Playback/Event Button");
+        Wait(() => Rows("Item").SequenceEqual(new[] { "Pump P-101 trip" }));
 
         // A movie covers the screen while it plays, at a fixed frame rate, and goes when it ends.
         Press("Canvas/Menu/Playback/Media Button");
