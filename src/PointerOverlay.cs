@@ -144,7 +144,8 @@ public class PointerOverlay : MonoBehaviour {
 			UIScaling.Scale(_p.x, _p.y);
 			// Labels are numbered by list order, so removing an item renumbers everything after
 			// it.
-			GUI.Label(new Rect(_p.x-17,_p.y-17,20,20), NumCtr.ToString(), GUI.skin.GetStyle("NumberPoint"));
+			if (_p.z >= 0)
+				GUI.Label(new Rect(_p.x-17,_p.y-17,20,20), NumCtr.ToString(), GUI.skin.GetStyle("NumberPoint"));
             GUI.matrix = PObj;
                 
 			GUI.color = new Color (1, 1, 1, 1);
