@@ -463,7 +463,10 @@ public class PropertyFlowManager : MonoBehaviour {
         //Flow and targets identified, caarry out recursive flow seek
         List<SharedProperty> USPs=new List<SharedProperty>();
         // ToCount is empty when the upstream object has no other outgoing branch carrying the
-        // variable, and indexing it throws.
+        // variable, and then there is nothing to derive from.
+        if (ToCount.Count==0) {
+            return false;
+        }
         GameObject Cur=ToCount[0];
         // Breadth-first walk. Each branch stops at the first object holding the variable, so
         // values further down are not counted twice.
@@ -641,8 +644,13 @@ public class PropertyFlowManager : MonoBehaviour {
                     VR.Target.Set("^",true);
                     continue;
                 }
-                // Unlike the contributors, the comparison value is parsed without a guard.
-                float Result=float.Parse(VR.Comparison.Value)-Tot;
+                // Like the contributors, an unparsable comparison value makes the result "^".
+                float Result;
+                if (!float.TryParse(VR.Comparison.Value,out Result)) {
+                    VR.Target.Set("^",true);
+                    continue;
+                }
+                Result-=Tot;
                 if (Result<0) {
                     Result=0;
                 }

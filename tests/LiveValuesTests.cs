@@ -96,6 +96,9 @@ public class LiveValuesTests
         Assert.Contains("Virtual Meter", Harness.Find("Pump P-102").GetComponent<Tagged>().Tags);
         Plant("9:4:measurement", "45");
         Assert.True(Harness.Until(() => Value("Pump P-102", "Flow") == "2.5", 20));
+        // An unreadable upstream value makes the derived one unreadable too.
+        Plant("9:4:measurement", "^");
+        Assert.True(Harness.Until(() => Value("Pump P-102", "Flow") == "^", 20));
     }
 
     static void RuleSimulation()
