@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 internal class SharableLocation : Sharable
@@ -23,8 +24,8 @@ internal class SharableLocation : Sharable
 
         // Parse:
         string[] Parameters = Settings.Split(',');
-        // Expects "x,y,z" parsed with the current culture; a missing or bad value throws here.
-        Vector3 loc = new Vector3(float.Parse(Parameters[0]), float.Parse(Parameters[1]), float.Parse(Parameters[2]));
+        // Expects "x,y,z" parsed with the invariant culture; a missing or bad value throws here.
+        Vector3 loc = new Vector3(float.Parse(Parameters[0], CultureInfo.InvariantCulture), float.Parse(Parameters[1], CultureInfo.InvariantCulture), float.Parse(Parameters[2], CultureInfo.InvariantCulture));
 
         SL.ShowLocal(loc);
     }
@@ -36,8 +37,8 @@ internal class SharableLocation : Sharable
         // Sent as a position relative to ShowLocation, not as the world position.
         Position = SL.LocalLocation(Position);
 
-        // Uses the current culture's decimal separator, which must match the receiver's parsing.
-        string Parameters = Position.x + "," + Position.y + "," + Position.z;
+        // Uses the invariant culture's decimal separator, which must match the receiver's parsing.
+        string Parameters = Position.x.ToString(CultureInfo.InvariantCulture) + "," + Position.y.ToString(CultureInfo.InvariantCulture) + "," + Position.z.ToString(CultureInfo.InvariantCulture);
         return Parameters;
     }
 
