@@ -17,8 +17,10 @@ public class TabToNextField : MonoBehaviour {
 		if (Input.GetKeyDown(KeyCode.Tab)) 
 		{
 			Debug.Log ("Got Tab!");
-			// Throws if nothing is selected or the selection has no Selectable component.
-			Selectable next = system.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
+			// Nothing happens if nothing is selected or the selection has no Selectable component.
+			GameObject current = system.currentSelectedGameObject;
+			Selectable currentSelectable = current != null ? current.GetComponent<Selectable>() : null;
+			Selectable next = currentSelectable != null ? currentSelectable.FindSelectableOnDown() : null;
 			
 			if (next != null) 
 			{            
