@@ -44,11 +44,11 @@ public class TextSplitter : MonoBehaviour
 			if (cs.x > Width) 
 			{
 				// An overflowing word is appended without a newline while Lines is 0; after any
-				// fit Lines is at least 1, so later overflows start a new line.
+				// word Lines is at least 1, so later overflows start a new line.
 				if (Lines == 0)
 				{
 					Result += Split[x];
-					Lines = 0;
+					Lines = 1;
 				}
 				else
 				{
