@@ -151,8 +151,8 @@ public abstract class Timer {
     public void Stop() {
         State=TimerState.high;
         Percentage=1;
-        // A StartTime of 1 is not -1, so TimerSet.Update keeps calling Update on a stopped timer.
-        StartTime=1;
+        // A StartTime of -1 marks the timer idle, so TimerSet.Update skips a stopped timer.
+        StartTime=-1;
     }
     
     public void Upwards() {
