@@ -29,6 +29,7 @@ public class ToggleSet : MonoBehaviour {
 			{
 				T.UIElement.ToggleUI();
 				T.Img.color = new Color(0.4f, 0.4f, 0.4f, 0.5f);
+				EnableButtons();
 				return true;
 			}
 		}
