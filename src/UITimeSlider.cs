@@ -13,7 +13,9 @@ public class UITimeSlider : MonoBehaviour, IDragHandler, IBeginDragHandler, IEnd
 		RectTransform RT = gameObject.GetComponent<RectTransform>();
 		// The pointer position is turned into a 0 to 1 share of the control's width; anything past
 		// the end clamps to 0.995 so it stays before midnight.
-		float Per = (Position.x - (RT.transform.position.x * 2.0f)) / RT.rect.width;
+		Vector2 Local;
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(RT, Position, null, out Local);
+		float Per = (Local.x - RT.rect.xMin) / RT.rect.width;
 		if (Per < 0)
 			Per = 0;
 		if (Per > 1)
