@@ -41,6 +41,7 @@ public class URLButton : MonoBehaviour {
 				{
 					Debug.LogWarning("Error Running Script");
 				}
+				return;
 			}
 			else if(URL[0] == '+')
 			{

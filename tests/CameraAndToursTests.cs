@@ -296,7 +296,8 @@ public class CameraAndToursTests
     {
         Harness.Load("Training");
         Harness.Frames(2);
-        Press("Canvas/Fire Drill");
+        // The button runs its script and opens no link.
+        Assert.DoesNotContain("OpenURL", SelectionTests.Printed(() => Press("Canvas/Fire Drill")));
         Harness.Frames(1);
         var route = Harness.Find("Navigation/Route");
         Assert.Equal(new Vector3(-20, 0.2f, -25), route.GetComponent<LineRenderer>().points.Last());

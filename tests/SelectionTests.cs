@@ -93,7 +93,7 @@ public class SelectionTests
     static void Press(string path) { Assert.Equal("", Harness.Do("press " + path)); }
 
     /// <summary>What the player prints (links opened, log lines) while the action runs.</summary>
-    static string Printed(Action a)
+    internal static string Printed(Action a)
     {
         var old = Console.Out;
         var w = new StringWriter();
