@@ -571,7 +571,8 @@ public class AppearanceEditor : MonoBehaviour
 		WWW www = new WWW("http://" + ServerName + "/api/getobjmodel?id=" + ID.ToString());
 		yield return www;
 		Debug.Log ("Returned!");
-		LoadObject(www.text);
+		if (string.IsNullOrEmpty(www.error) && !string.IsNullOrEmpty(www.text))
+			LoadObject(www.text);
 	}
 
 	IEnumerator RequestSkinDiffuse(int ID)

@@ -65,6 +65,7 @@ public class ModelTweakClicker : MonoBehaviour
 
 		www = new WWW(URL("getobjmodel?id=" + Model[0].InnerText));
 		yield return www;
+		if (!string.IsNullOrEmpty(www.error) || string.IsNullOrEmpty(www.text)) yield break;
 		if (www.text[0] == ';') G = FBXCreator.CreateFromText(www.text, false);
 		else G = OBJCreator.CreateFromText(www.text, "AssetInfo", false);
 		G.transform.SetParent(Base, false);

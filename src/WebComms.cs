@@ -23,6 +23,8 @@ public class WebComms : MonoBehaviour
 
     private GameObject G;
 
+    private int ModelRequest;
+
     private Quaternion FromRot;
     private Quaternion ToRot;
 
@@ -51,13 +53,18 @@ public class WebComms : MonoBehaviour
     private IEnumerator RequestObjectModel(object[] para)
     {
         string ID = (string)para[0];
+        int Request = this.ModelRequest;
         Debug.Log("Loading Object : http://" + this.ServerName + "/api/getobjmodel?id=" + ID );
         WWW www = new WWW("http://" + this.ServerName + "/api/getobjmodel?id=" + ID);
 
         yield return www;
 
         Debug.Log("Returned!");
-        // The reply is parsed even when the request failed.
+        // A failed, empty or superseded reply is not parsed.
+        if (Request != this.ModelRequest || !string.IsNullOrEmpty(www.error) || string.IsNullOrEmpty(www.text))
+        {
+            yield break;
+        }
         this.LoadObject(www.text);
     }
 
@@ -107,8 +114,7 @@ public class WebComms : MonoBehaviour
         Debug.Log("Loading Object from OBJ Model File...");
         Debug.Log(S);
 
-        // A leading ';' selects the FBX text parser, anything else the OBJ parser. An empty reply
-        // throws here.
+        // A leading ';' selects the FBX text parser, anything else the OBJ parser.
         if (S[0] == ';')
         {
             this.G = FBXCreator.CreateFromText(S, false);
@@ -187,6 +193,7 @@ public class WebComms : MonoBehaviour
             UnityEngine.Object.Destroy(this.G);
             this.G = null;
         }
+        this.ModelRequest++;
 
         // "-1" shows the placeholder and loads nothing.
         if (ID == "-1")

@@ -263,6 +263,12 @@ public class EnvironmentTests
         Assert.True(Harness.Until(() => Harness.Find("Model Base/AssetInfo") != null));
         Assert.Null(Harness.Find("Model Base/MotorBase"));
         Assert.Contains("ExternalCall: ModelLoaded()", log.ToString());
+        // A model asked for before the last one arrived is not shown beside it.
+        Harness.Do("send WebComms ChangeModel 8");
+        Harness.Do("send WebComms ChangeModel 7");
+        Assert.True(Harness.Until(() => Harness.Find("Model Base/AssetInfo") != null));
+        Harness.Frames(60); System.Threading.Thread.Sleep(500); Harness.Frames(60);
+        Assert.Equal(1, Harness.Find("Model Base").transform.childCount);
     }
 
     [Fact]
