@@ -278,7 +278,7 @@ public class AlertOverlayCamera : MonoBehaviour
 						}
 						else
 						{
-							if(GUI.Button(new Rect(Position.x+10,Screen.height-(ALPos.y-45),220,20),"Acknowledge Alarm",Skin.GetStyle("ActionButton")))
+							if(GUI.Button(new Rect(Position.x+10,Screen.height-(ALPos.y-45),220,20),"Acknowledge Alarm",Buttons))
 							{
 								Debug.Log("Acknowledge Alarm");
 							}
