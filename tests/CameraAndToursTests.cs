@@ -296,7 +296,8 @@ public class CameraAndToursTests
     {
         Harness.Load("Training");
         Harness.Frames(2);
-        Press("Canvas/Fire Drill");
+        // The button runs its script and opens no link.
+        Assert.DoesNotContain("OpenURL", SelectionTests.Printed(() => Press("Canvas/Fire Drill")));
         Harness.Frames(1);
         var route = Harness.Find("Navigation/Route");
         Assert.Equal(new Vector3(-20, 0.2f, -25), route.GetComponent<LineRenderer>().points.Last());
@@ -443,6 +444,8 @@ public class CameraAndToursTests
         Press("Canvas/Menu/Playback/Time Button");
         Assert.Equal(new[] { "Last 15 Minutes", "Last 30 Minutes", "Last Hour", "Last 12 Hours" }, Rows("Item").Take(4));
         Assert.Contains("Yesterday", Rows("Item"));
+        Press("Canvas/Menu/Playback/Event Button");
+        Wait(() => Rows("Item").SequenceEqual(new[] { "Pump P-101 trip" }));
 
         // A movie covers the screen while it plays, at a fixed frame rate, and goes when it ends.
         Press("Canvas/Menu/Playback/Media Button");

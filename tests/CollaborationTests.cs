@@ -332,8 +332,8 @@ public class CollaborationTests
         Do("key KeypadEnter");
         var saved = Works.Find(3);
         Assert.True(Harness.Until(() => saved.Pos[0] != -5));
-        Assert.Equal(new[] { -4.0, 8, 0 }, saved.Pos);
-        Assert.Equal(Math.Round(size.x, 1), saved.Scale[0]);
+        Assert.Equal(new[] { -4.0, 8, 0 }, saved.Pos.Select(v => Math.Round(v, 4)));
+        Assert.Equal(size.x, saved.Scale[0], 5);
         Assert.NotEqual(new[] { 0, 0, 0, 1.0 }, saved.Rot);
         // Changes after a save go back to it on Revert, which ends editing.
         Press("Canvas/Edit Panel/Move");
@@ -540,6 +540,13 @@ public class CollaborationTests
             Do("press \"Canvas/Colour Editor/Hex\"", "type FF0000", "key Return");
             Harness.Frames(1);
             Assert.Equal(Color.red, model.material.GetColor("_Paint"));
+            // Another model takes the place of the first.
+            Press("Canvas/Load Model");
+            Click("\"Models\"");
+            Click("\"tank.obj\"");
+            Harness.Frames(1);
+            Assert.Equal(1, Harness.Find("Model Preview").transform.childCount);
+            model = Harness.Find("Model Preview").transform.GetChild(0).GetComponent<Renderer>();
             Press("Canvas/Load Diffuse");
             Click("\"Models\"");
             Click("\"skin.png\"");

@@ -113,6 +113,16 @@ public class EnvironmentTests
         Assert.DoesNotContain("Exception", log.ToString());
     }
 
+    [Fact]
+    public void OlderBuilderFinishesWhenTheServerGoesAwayMidBuild()
+    {
+        Open("DynamicViewer", "3");
+        var b = Harness.Find("Builder").GetComponent<DynamicEnvBuild>();
+        Assert.True(Harness.Until(() => Player.ScreenView().Contains("Downloading Objects (")));
+        Harness.Site.Stop();
+        Assert.True(Harness.Until(() => !b.IsLoading, 20), Player.ScreenView());
+    }
+
     /// <summary>The pump's motor (an OBJ group) and the motor's fan (an FBX part) both stand for Motor M-101.</summary>
     [Theory]
     [InlineData(null, "3", "Pump P-101/Motor")]
@@ -148,6 +158,7 @@ public class EnvironmentTests
             Behave(site, 2, "<behaviour type='ShowSequenceMarkers' Relationship='Process Flow' Asset='9' Frequency='2'/>");
             Behave(site, 3, "<behaviour type='DynamicSpin' speed='90' axis='0,1,0'/>");
             Behave(site, 4, "<behaviour type='DynamicTint' coloura='#FF0000' colourb='0,0,1,1'/>");
+            Behave(site, 4, "<behaviour type='DynamicPivot' amount='30' axis='0,0,1' absolute='1'/>");
             Behave(site, 5, "<behaviour type='DynamicPivot' amount='30' axis='0,0,1' EnabledValue='[Open]'/>");
             site.Find(6).Model = 8;
             Behave(site, 6, "<behaviour type='DynamicAnimateLoop' speed='100' maxspeed='1'/>");
@@ -171,6 +182,7 @@ public class EnvironmentTests
         Assert.Matches("textmesh .*Feed Tank T-101/Decorative Text \"Level: [0-9.]+%\"", screen);
         Assert.Contains("Pump P-101/AssetPointer(Clone)/Number \"", screen);
         Assert.Equal(new Color(1, 0, 0, 1), Mat(Built("Pump P-102")).GetColor("_Tint"));
+        Near(new Vector3(0, 0, 330), Built("Pump P-102").transform.localEulerAngles);
         Near(new Vector3(0, 0, 30), Built("Valve V-201").transform.localEulerAngles);
         Assert.NotEqual(Quaternion.identity, Built("Heat Exchanger E-301").transform.localRotation);
         Assert.NotNull(Built("Heat Exchanger E-301").transform.Find("Front"));
@@ -227,8 +239,8 @@ public class EnvironmentTests
         Harness.Do("click 640 380");
         Assert.True(Harness.Until(() => log.ToString().Contains("Saved Item Position")));
         var saved = Harness.Site.Data.FindSite("works").Find(1);
-        Assert.Equal(new[] { 0.0, 0, 0 }, saved.Pos);
-        Assert.Equal(asset.localScale.x, saved.Scale[0], 1);
+        Assert.Equal(new[] { 0.0, 0, 0 }, saved.Pos.Select(v => Math.Round(v, 4)));
+        Assert.Equal(asset.localScale.x, saved.Scale[0], 5);
     }
 
     [Fact]
@@ -251,6 +263,12 @@ public class EnvironmentTests
         Assert.True(Harness.Until(() => Harness.Find("Model Base/AssetInfo") != null));
         Assert.Null(Harness.Find("Model Base/MotorBase"));
         Assert.Contains("ExternalCall: ModelLoaded()", log.ToString());
+        // A model asked for before the last one arrived is not shown beside it.
+        Harness.Do("send WebComms ChangeModel 8");
+        Harness.Do("send WebComms ChangeModel 7");
+        Assert.True(Harness.Until(() => Harness.Find("Model Base/AssetInfo") != null));
+        Harness.Frames(60); System.Threading.Thread.Sleep(500); Harness.Frames(60);
+        Assert.Equal(1, Harness.Find("Model Base").transform.childCount);
     }
 
     [Fact]
