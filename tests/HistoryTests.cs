@@ -251,8 +251,8 @@ public class HistoryTests
         Press("History Panel/Compare Time");
         PickMoment(LastMonth(11, 0));
         var engine = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
-        Wait(() => engine.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison);
-        Assert.Equal("LIVE DATA", State);
+        // The live source may still be resubscribing (shown as "NO") when the comparison starts.
+        Wait(() => engine.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison && State == "LIVE DATA");
         Assert.Equal(Moment(LastMonth(11, 0)), Comparison);
         // At once, also for a value that does not change: none higher than then.
         Wait(() => Vibration == "0", 5);
