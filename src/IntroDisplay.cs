@@ -49,7 +49,7 @@ public class IntroDisplay : MonoBehaviour, EscapableAction
 	  	Sys = null;
 	  	ControlSystem.UnlockControl (this.gameObject);
 	  	PlantRuleObject.active = true;
-	  	Escapable.RemoveEscapable (this as EscapableAction);
+	  	Escapable.RemoveEscapable (this);
 	  }
 
 	  
@@ -99,7 +99,7 @@ public class IntroDisplay : MonoBehaviour, EscapableAction
 	      Sys.AutoContinue = false;
 	      Sys.CameraControl = true;
 	      Sys.CameraReturn = ScriptSystem.CameraOnFinish.leave;
-	      Escapable.AddEscapable (this as EscapableAction, true);
+	      Escapable.AddEscapable (this, true);
 	      
 	    }
 	   
@@ -124,7 +124,7 @@ public class IntroDisplay : MonoBehaviour, EscapableAction
 	    if (Dmb.ModeName != "None")
 	      Dmb.ModeName = "None";
 	    Cursor.visible = true;
-	    Escapable.RemoveEscapable (this as EscapableAction);
+	    Escapable.RemoveEscapable (this);
 	  }
 	}
 }

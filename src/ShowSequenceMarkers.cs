@@ -66,7 +66,7 @@ public class ShowSequenceMarkers : DynamicBehaviour {
 		Color MarkerColour = ParseColour( Colour, string.Empty, null);
 		
 		for ( int i=0; i < Sequence.Count; ) {
-			GameObject Directed = (GameObject)Sequence[i];
+			GameObject Directed = Sequence[i];
 			Bounds RB = OptimisedEnvBuild.GetRendererBoundsFor( Directed);
 						
 			GameObject ForwardMarker =   (GameObject)GameObject.Instantiate ( Marker);

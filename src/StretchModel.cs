@@ -286,9 +286,9 @@ public class StretchModel : MonoBehaviour {
             TW.WriteLine("vt " + UV.x + " " + UV.y);
         }
         for(int X = 0; X < Tris.Length; X += 3) {
-            int A = (int)Tris[X] + 1;
-            int B = (int)Tris[X + 1] + 1;
-            int C = (int)Tris[X + 2] + 1;
+            int A = Tris[X] + 1;
+            int B = Tris[X + 1] + 1;
+            int C = Tris[X + 2] + 1;
             TW.WriteLine("f " + A + "/" + A + "/" + A + " " + B + "/" + B + "/" + B + " " + C + "/" + C + "/" + C);
         }
         TW.Flush();
