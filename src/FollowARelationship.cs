@@ -77,7 +77,7 @@ public class FollowARelationship : DynamicBehaviour {
 		// and 0.75, so the last point never reaches 1.
 		float Per = 1/(float)num;
 		for ( int i=0; i < num; i++) {
-			DP.Points[i].Percentage = Per *(float)i;	
+			DP.Points[i].Percentage = Per * i;	
 		}
 		
 		Debug.Log("Loaded A Path On " + gameObject.name + " Following A Relationship Through " + num + " Assets");				

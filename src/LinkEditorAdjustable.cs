@@ -132,13 +132,13 @@ public class LinkEditorAdjustable : MonoBehaviour
 		
 		
 		// Angle step in radians, e.g. Faces = 6 gives 60 degrees, about 1.047.
-		float RPP = 360.0f / (float)Points * Mathf.PI / 180.0f;
+		float RPP = 360.0f / Points * Mathf.PI / 180.0f;
 		
 		
 		for (int i = 0; i < Faces; i++ )
 		{
 			
-			float A = RPP * (float)i;
+			float A = RPP * i;
 			
 			float x = 0.5f * Mathf.Cos( A );
 			float y = 0.5f * Mathf.Sin( A );
@@ -444,7 +444,7 @@ public class LinkEditorAdjustable : MonoBehaviour
 			{
 				// Cut-back length is fixed at MinBendLength*100/180, about 0.556 for a length of
 				// 1, whatever the angle.
-				float AdjustmentLength = (float)MinBendLength * 100.0f / 180.0f;
+				float AdjustmentLength = MinBendLength * 100.0f / 180.0f;
 				
 				
 				PathPoint P = Path[ i ];
@@ -514,7 +514,7 @@ public class LinkEditorAdjustable : MonoBehaviour
 						Vector3 TwoThirds = new Vector3(1,1,1);
 						// Arc step count, e.g. with SplitsPer360 = 10 a 90-degree bend gives
 						// floor(90/36) = 2; the minimum is 2 so both arc ends are emitted.
-						float Steps = Mathf.Floor( Ang / (360.0f / (float)SplitsPer360) );
+						float Steps = Mathf.Floor( Ang / (360.0f / SplitsPer360) );
 						if(Steps < 2)
 						{
 							Steps = 2;
@@ -591,7 +591,7 @@ public class LinkEditorAdjustable : MonoBehaviour
 				
 				if(Mathf.Abs(Angle) >= 0.01f)
 				{
-					float AdjustmentLength = ((float)MinBendLength * ((float)Angle ))/180;
+					float AdjustmentLength = (MinBendLength * Angle)/180;
 					
 					
 					PathPoint P = Path[ i ];
@@ -901,7 +901,7 @@ public class LinkEditorAdjustable : MonoBehaviour
 				{
 					Debug.Log("Smoothing Required For Movement Between " + i + " and " + (i+1));
 					
-					float Adjustment = ((float)MinBendLength * ((float)Angle ))/90;
+					float Adjustment = (MinBendLength * Angle)/90;
 					
 					if(!Path[i].SmoothedPath)
 					{
