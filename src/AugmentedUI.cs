@@ -209,7 +209,6 @@ public class AugmentedUI : MonoBehaviour
 
 		if (Alms.CurrentAlarms.Count > 0)
 		{
-			int Old = CurrentAlarm;
 
 			// With alarms present and none shown, start a transition that steps on to the first
 			// alarm.

@@ -499,7 +499,6 @@ public class ConnectionEditor : MonoBehaviour {
 
 		// Show other connections from source
 		RelationshipPathCollection RPC = DataCore.GetCore ().GetComponent<RelationshipPathCollection> ();
-		RelationshipPathUser PU = StartPoint.GetComponent<RelationshipPathUser> ();
 
 
 		SnapPoints.Clear ();
@@ -548,7 +547,7 @@ public class ConnectionEditor : MonoBehaviour {
 						}
 
 
-						MeshFilter MF = NLine.AddComponent<MeshFilter> ();
+						NLine.AddComponent<MeshFilter> ();
 						MeshRenderer MR = NLine.AddComponent<MeshRenderer> ();
 						Material[] Mats = new Material[1];
 						
@@ -1197,7 +1196,6 @@ public class ConnectionEditor : MonoBehaviour {
 	
 		
 		RelationshipDetails RD = DataCore.GetCore().GetComponent<RelationshipDetails>();
-		int DRD = RD.GetIDForName(Relname);
 
 
 		RelatedTo[] RT = StartPoint.GetComponents<RelatedTo>();

@@ -36,7 +36,7 @@ public class DifferentialAngleDisplay : MonoBehaviour
 
         // Adds its own MeshFilter and MeshRenderer, so this should be called once per object.
         MeshFilter F = this.gameObject.AddComponent<MeshFilter>();
-        MeshRenderer Mesh = this.gameObject.AddComponent<MeshRenderer>();
+        this.gameObject.AddComponent<MeshRenderer>();
 
         List<Vector3> B_Verts = new List<Vector3>();
         List<int> B_Tris = new List<int>();

@@ -224,7 +224,6 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 	}
 	public void ProcessSubModes()
 	{
-		Dictionary<string,DisplayModeInfo> Mapper = new Dictionary<string, DisplayModeInfo>();
 		for(int i = 0; i < DisplayModes.Length; i++)
 		{
 			string[] Split = DisplayModes[i].Name.Split('-');
@@ -1110,7 +1109,6 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		// rebuild through the flare transition below.
 		if((OldModeName != ModeName) || (OldSubMode != SubModeName))
 		{
-			DisplayModeInfo WasActive = ActiveMode;
 			ForcedDifferential = false;
 			DisableBoxMode();
 			if((ModeName == string.Empty) || (ModeName == "None"))
@@ -1789,8 +1787,6 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 					Names = new string[1];
 					Names[0] = ActiveMode.Name;
 				}
-				List<GameObject> Already = new List<GameObject>();
-				string[] VarArray = RelNames.ToArray();
 				int[] ShowArray = Show.ToArray();
 				RelationshipVis RelV = DataCore.GetCore().GetComponent<RelationshipVis>();
 				foreach(UpdateInfo UI in ToUpdate)

@@ -41,7 +41,6 @@ public class DropCamera : MonoBehaviour, EscapableAction
         // line is not.
         Orbital = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
         Rotor = Camera.main.transform.parent.gameObject;
-        Camera C = Camera.main;
 
         // Drop the camera
         if (!DropInPlace)

@@ -305,7 +305,6 @@ public class DynamicPath : MonoBehaviour, INonTrivialHistory, ISharedPropertyUse
 		// its diagonal.
 		Vector3 Target = (Max - Min) / 2;
 
-		Vector3 LSS = transform.lossyScale;
 
 		Tracking.Offset = Target;
 		

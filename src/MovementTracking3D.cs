@@ -143,7 +143,6 @@ public class MovementTracking3D : MonoBehaviour
 		List<int> Tri = new List<int>();
 		List<Color> Cols = new List<Color>();
 		
-		Vector3 Up = transform.up;
 		int Count = 0;
 		
 		Vector3 Scale = new Vector3( 1, 1, 1 );

@@ -131,7 +131,6 @@ public class PinList : UITransition
 			Instance.Toggles.ToggleTo ("Pins");
 		}
 
-		GameObject RB = GetTemplateObject (NewObj, "RescanButton");
 
         GameObject M = GetTemplateObject(Instance.gameObject, "ScrollList");
         RectTransform PP = M.GetComponent<RectTransform>();

@@ -15,7 +15,7 @@ public class PinUI : MonoBehaviour {
 		if (PS == null) { return; }
 		
 		
-		ScaleDetails sd = UIScaling.Scale(10,Screen.height-10);
+		UIScaling.Scale(10,Screen.height-10);
 		Vector2 MaxSize = new Vector2(100,10);
 		
 		if (DMB == null) {

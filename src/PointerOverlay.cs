@@ -81,8 +81,7 @@ public class PointerOverlay : MonoBehaviour {
 	void OnGUI() {
 		bool Recalc = false;
 
-        Matrix4x4 MotherMatrix = GUI.matrix;
-        ScaleDetails Sca = UIScaling.Scale(0, 0);
+        UIScaling.Scale(0, 0);
         GUI.skin = Skin;
 
 		// Check if any items need recalcing
@@ -118,10 +117,9 @@ public class PointerOverlay : MonoBehaviour {
 
         float Wid = 150;
         float Height = 25;
-        GUIStyle Heading = GUI.skin.GetStyle("Heading");
+        GUI.skin.GetStyle("Heading");
 
         float LocalCtr = Height;
-        string R = string.Empty;
         int NumCtr = 0;
 		foreach (ItemInfo I in Items) {
             NumCtr++;

@@ -195,7 +195,6 @@ public class RelationshipDetails : MonoBehaviour, EscapableAction
     {
         Debug.Log("Refocusing Complete!");
         // Now to update everything
-        GameObject OldTarget = Target;
         LoadDescription();
         List<GameObject> ChangedVis = new List<GameObject>();
         RelatedTo[] Relations = Target.GetComponents<RelatedTo>();

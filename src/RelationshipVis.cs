@@ -740,7 +740,7 @@ public class RelationshipVis : MonoBehaviour, EscapableAction
 		Links.Add (New);
 		
 		// Attach & Setup Required Components
-		MeshFilter MF = New.AddComponent<MeshFilter>();
+		New.AddComponent<MeshFilter>();
 		MeshRenderer MR = New.AddComponent<MeshRenderer>();
 		
 		RelationshipPathCollection RPC = DataCore.GetCore().GetComponent<RelationshipPathCollection>();

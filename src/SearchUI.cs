@@ -30,7 +30,6 @@ public class SearchUI : UITransition {
 	float STimer=-1;
 
 	public void SetSearch(string S){
-		string P = SearchIn.text;
 		STimer = Time.time;
 	}
 

@@ -42,8 +42,6 @@ public class ServerBrowser : UITransition {
 			if (Child == ServerButton || Child==DeleteButton) continue;
 			Destroy(Child);
 		}
-		RectTransform RT_Server = ServerButton.GetComponent<RectTransform>();
-		RectTransform RT_Delete = DeleteButton.GetComponent<RectTransform>();
 		float Cnt=0;
 		if (RecentAddresses!=null){
 		foreach (string S in RecentAddresses){

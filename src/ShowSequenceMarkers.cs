@@ -67,7 +67,6 @@ public class ShowSequenceMarkers : DynamicBehaviour {
 		
 		for ( int i=0; i < Sequence.Count; ) {
 			GameObject Directed = Sequence[i];
-			Bounds RB = OptimisedEnvBuild.GetRendererBoundsFor( Directed);
 						
 			GameObject ForwardMarker =   (GameObject)GameObject.Instantiate ( Marker);
 			ForwardMarker.transform.localScale = Radians;						

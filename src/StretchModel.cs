@@ -19,7 +19,6 @@ public class StretchModel : MonoBehaviour {
 
     // Use this for initialization
     private void Start() {
-        MeshRenderer DefMR = GetComponent<MeshRenderer>();
         MeshFilter DefMF = GetComponent<MeshFilter>();
         ModelSlice MS = new ModelSlice();
         MS.mesh = DefMF.sharedMesh;
@@ -46,7 +45,6 @@ public class StretchModel : MonoBehaviour {
     }
 
     private void Redraw() {
-        Vector3 BaseScale = transform.localScale;
         if(G == null) {
             // The stretched mesh replaces this object's own mesh.
             G = this.gameObject;

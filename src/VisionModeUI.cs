@@ -83,7 +83,6 @@ public class VisionModeUI : UITransition {
 
 		DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		
-		RectTransform Basic = VMButton.GetComponent<RectTransform>();
 		
 		// Assumes the template and one fixed sibling are always present, so more than two children
 		// means old buttons remain.

@@ -173,7 +173,6 @@ public class scripttourrelationship : ScriptStep {
 			TargetDistance = Mathf.Max(xSize,Mathf.Max(zSize,ySize)) * 1.1f;
 			
 			
-			Vector3 BoundarySize = targetObj.transform.TransformVector(Diff);
 			
 			TargetPosition = new Vector3((minV.x+maxV.x)/2,(minV.y+maxV.y)/2,(minV.z+maxV.z)/2);
 			TargetPosition = TargetPosition + OriginalOffset;
