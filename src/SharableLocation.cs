@@ -38,8 +38,7 @@ internal class SharableLocation : Sharable
         Position = SL.LocalLocation(Position);
 
         // Uses the invariant culture's decimal separator, which must match the receiver's parsing.
-        string Parameters = Position.x.ToString(CultureInfo.InvariantCulture) + "," + Position.y.ToString(CultureInfo.InvariantCulture) + "," + Position.z.ToString(CultureInfo.InvariantCulture);
-        return Parameters;
+        return Position.x.ToString(CultureInfo.InvariantCulture) + "," + Position.y.ToString(CultureInfo.InvariantCulture) + "," + Position.z.ToString(CultureInfo.InvariantCulture);
     }
 
     public bool Active()

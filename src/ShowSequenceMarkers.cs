@@ -103,8 +103,7 @@ public class ShowSequenceMarkers : DynamicBehaviour {
 			Marker = (GameObject)Resources.Load("Prefabs/AssetPointer");	
 		}
 				
-		Created C = new Created ( null, BuildMarkers());
-		return C;		
+		return new Created ( null, BuildMarkers());
 	}
 	
 }

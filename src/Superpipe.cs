@@ -677,8 +677,7 @@ public class Superpipe : MonoBehaviour {
 		DisabledIndicators = new List<GameObject>();
 		try
 		{
-			var ender = BaseElement.Element;
-			ender.active = false;
+			BaseElement.Element.active = false;
 		} catch { }
 		
 		// The provider objects are remembered so OnEnable can turn them back on.
@@ -696,8 +695,7 @@ public class Superpipe : MonoBehaviour {
 	
 	private void OnEnable() {
 		try {
-			var ender = BaseElement.Element;
-			ender.active = true;
+			BaseElement.Element.active = true;
 		} catch { }
 		AbleElement(BaseElement, true);
 		if(DisabledIndicators != null) {
