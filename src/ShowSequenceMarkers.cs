@@ -66,8 +66,7 @@ public class ShowSequenceMarkers : DynamicBehaviour {
 		Color MarkerColour = ParseColour( Colour, string.Empty, null);
 		
 		for ( int i=0; i < Sequence.Count; ) {
-			GameObject Directed = (GameObject)Sequence[i];
-			Bounds RB = OptimisedEnvBuild.GetRendererBoundsFor( Directed);
+			GameObject Directed = Sequence[i];
 						
 			GameObject ForwardMarker =   (GameObject)GameObject.Instantiate ( Marker);
 			ForwardMarker.transform.localScale = Radians;						
@@ -104,8 +103,7 @@ public class ShowSequenceMarkers : DynamicBehaviour {
 			Marker = (GameObject)Resources.Load("Prefabs/AssetPointer");	
 		}
 				
-		Created C = new Created ( null, BuildMarkers());
-		return C;		
+		return new Created ( null, BuildMarkers());
 	}
 	
 }
