@@ -117,7 +117,7 @@ public class PointerOverlay : MonoBehaviour {
 
         float Wid = 150;
         float Height = 25;
-        GUI.skin.GetStyle("Heading");
+        GUIStyle Heading = GUI.skin.GetStyle("Heading");
 
         float LocalCtr = Height;
         int NumCtr = 0;
