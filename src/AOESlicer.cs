@@ -49,12 +49,6 @@ public class AOESlicer : MonoBehaviour {
         int[] Tris = baseMesh.GetTriangles(0);
         Vector3[] Points = baseMesh.vertices;
 
-        Vector3 BoxSize = baseMesh.bounds.size;
-        // Slice fractions scaled by 1.1 of the bounds size, then offset from bounds.min; e.g. size
-        // 10 and SliceX 0.5 give 5.5 past min.x.
-        Vector3 AoEBR = new Vector3(BoxSize.x * 1.1f * SliceX, BoxSize.y * 1.1f * SliceY, BoxSize.z * 1.1f * SliceZ);
-        AoEBR += baseMesh.bounds.min;
-
         // The cutting plane is the one through the origin facing +X, independent of the slice
         // values.
         Plane P = new Plane(new Vector3(1, 0, 0), 0);
@@ -299,7 +293,6 @@ public class AOESlicer : MonoBehaviour {
             HulVerts.Add(V);
             PointCount++;
         }
-        var config = new MIConvexHull.TriangulationComputationConfig();
         // Delaunay triangulation of the cut-edge points produces the cap triangles.
         var Hern = MIConvexHull.DelaunayTriangulation<HullVertex, SliceCell>.Create(HulVerts, null);
 
