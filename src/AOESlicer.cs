@@ -72,7 +72,7 @@ public class AOESlicer : MonoBehaviour {
 
         //Now Continue
         List<Color> NewColors = new List<Color>();
-        List<int> NewVerticies = new List<int>();
+        List<int> CutPointIndices = new List<int>();
         Dictionary<int, int> OldPointMap = new Dictionary<int, int>();//Map Old Points to new Points
         List<Vector3> NewPoints = new List<Vector3>();
         List<int> NewTris = new List<int>();
@@ -176,7 +176,7 @@ public class AOESlicer : MonoBehaviour {
                 if (!OldPointMap.ContainsKey(B)) {
                     NewColors.Add(new Color(1, 0, 0, 1));
                     NewPoints.Add(NewPoint1);
-                    NewVerticies.Add(NewPoints.Count - 1);
+                    CutPointIndices.Add(NewPoints.Count - 1);
                 } else {
                     Debug.Log("Point Already Exists - " + NewPoint1 + " vs " + NewPoints[OldPointMap[B]]);
                 }
@@ -184,7 +184,7 @@ public class AOESlicer : MonoBehaviour {
                 if (!OldPointMap.ContainsKey(C)) {
                     NewColors.Add(new Color(1, 0, 0, 1));
                     NewPoints.Add(NewPoint2);
-                    NewVerticies.Add(NewPoints.Count - 1);
+                    CutPointIndices.Add(NewPoints.Count - 1);
                 }
 
                 // Relies on the two edge points being the last two entries appended.
@@ -251,11 +251,11 @@ public class AOESlicer : MonoBehaviour {
                 NewColors.Add(new Color(0.5f, 0, 0, 1));
                 NewPoints.Add(NewPoint1);
                 int NewP1Index = NewPoints.Count - 1;
-                NewVerticies.Add(NewP1Index);
+                CutPointIndices.Add(NewP1Index);
                 NewColors.Add(new Color(0.5f, 0, 0, 1));
                 NewPoints.Add(NewPoint2);
                 int NewP2Index = NewPoints.Count - 1;
-                NewVerticies.Add(NewP2Index);
+                CutPointIndices.Add(NewP2Index);
 
                 // The kept quad B, C, plane point 1, plane point 2 is split into two triangles.
                 NewTris.Add(NewP1Index);
@@ -273,11 +273,11 @@ public class AOESlicer : MonoBehaviour {
         int PointCount = 0;
         // Plane points collected for the cap; repeated positions are filtered before
         // triangulation.
-        for (int n = 0; n < NewVerticies.Count; n++) {
-            int Ndex = NewVerticies[n];
+        for (int n = 0; n < CutPointIndices.Count; n++) {
+            int Ndex = CutPointIndices[n];
             bool Duplicate = true;
-            for (int i = n + 1; i < NewVerticies.Count; i++) {
-                if (NewPoints[NewVerticies[i]] == NewPoints[Ndex]) {
+            for (int i = n + 1; i < CutPointIndices.Count; i++) {
+                if (NewPoints[CutPointIndices[i]] == NewPoints[Ndex]) {
                     Duplicate = false;
                     break;
                 }
@@ -294,12 +294,12 @@ public class AOESlicer : MonoBehaviour {
             PointCount++;
         }
         // Delaunay triangulation of the cut-edge points produces the cap triangles.
-        var Hern = MIConvexHull.DelaunayTriangulation<HullVertex, SliceCell>.Create(HulVerts, null);
+        var Triangulation = MIConvexHull.DelaunayTriangulation<HullVertex, SliceCell>.Create(HulVerts, null);
 
         List<Vector3> NewPointTris = new List<Vector3>();
 
-        foreach (SliceCell T in Hern.Cells) {
-            T.Verticies = new int[4];
+        foreach (SliceCell T in Triangulation.Cells) {
+            T.MeshIndices = new int[4];
             int[] MovedDown = new int[4];
             for (int i = 0; i < 3; i++) {
                 bool Addeds = false;
@@ -313,21 +313,21 @@ public class AOESlicer : MonoBehaviour {
                         Addeds = true;
                         // Cap indices are offset by NewPoints.Count because cap points are
                         // appended after all sliced points.
-                        T.Verticies[i] = m + NewPoints.Count;
+                        T.MeshIndices[i] = m + NewPoints.Count;
                         MovedDown[i] = m;
                         break;
                     }
                 }
                 if (!Addeds) {
                     NewPointTris.Add(Vec);
-                    T.Verticies[i] = NewPoints.Count + NewPointTris.Count - 1;
+                    T.MeshIndices[i] = NewPoints.Count + NewPointTris.Count - 1;
                     MovedDown[i] = NewPointTris.Count - 1;
                 }
             }
             // Indices 0, 2, 1 flip the cell's winding so the cap faces the other way.
-            NewTris.Add(T.Verticies[0]);
-            NewTris.Add(T.Verticies[2]);
-            NewTris.Add(T.Verticies[1]);
+            NewTris.Add(T.MeshIndices[0]);
+            NewTris.Add(T.MeshIndices[2]);
+            NewTris.Add(T.MeshIndices[1]);
         }
 
         // Must follow the cell loop: indices assumed the cap points land after every existing
