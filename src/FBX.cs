@@ -106,7 +106,7 @@ public class FBXCreator
     static void SimpleLoad(ref GameObject GO, ref FBXMesh Fl, int ObjectNo = 0)
     {
         MeshFilter MF = GO.AddComponent<MeshFilter>();
-        MeshRenderer MR = GO.AddComponent<MeshRenderer>();
+        GO.AddComponent<MeshRenderer>();
 
         Mesh MS = new Mesh();
         MS.name = Fl.Name;
@@ -173,8 +173,6 @@ public class FBXCreator
                 UV2 = new Vector3(Fl.SecondaryUVs[UVIndex].u, Fl.SecondaryUVs[UVIndex].v);
             }
             
-            Vector3 Norm = Vector3.zero;
-            Color32 Col = new Color32(255, 255, 255, 255);
             NormalIndex = -1;
 
             // Reuse is allowed only on a smooth face. The match uses the newest entry with an
