@@ -158,7 +158,7 @@ public class FBXCreator
             // The corners are emitted in 0, 2, 1 order to reverse the winding. That pairs with the
             // Y/Z swap done while parsing, which mirrors handedness; without the swap, faces would
             // render back-facing.
-            int VertexIndex = Fl.Faces[vf].Verticies[0];
+            int VertexIndex = Fl.Faces[vf].VertexIndices[0];
             int NormalIndex = -1;
             Vector3 Pos = Fl.Vertices[VertexIndex].ToVec3();
             Vector2 UV = Vector2.zero;
@@ -209,7 +209,7 @@ public class FBXCreator
             Tris.Add(NormalIndex);
 
             NormalIndex = -1;
-            VertexIndex = Fl.Faces[vf].Verticies[2];
+            VertexIndex = Fl.Faces[vf].VertexIndices[2];
             Pos = Fl.Vertices[VertexIndex].ToVec3();
 
             if (HasUV)
@@ -253,7 +253,7 @@ public class FBXCreator
             Tris.Add(NormalIndex);
 
             NormalIndex = -1;
-            VertexIndex = Fl.Faces[vf].Verticies[1];
+            VertexIndex = Fl.Faces[vf].VertexIndices[1];
             Pos = Fl.Vertices[VertexIndex].ToVec3();
 
             if (HasUV)
@@ -500,7 +500,7 @@ public class FBXObject
                     {
                         Fs.Add((-Ind) - 1);
                         FBXMesh.Face Fc = new FBXMesh.Face();
-                        Fc.Verticies = Fs.ToArray();
+                        Fc.VertexIndices = Fs.ToArray();
                         FM.Faces.Add(Fc);
                         Fs.Clear();
                     }
@@ -903,7 +903,7 @@ public class FBXMesh
     }
     public class Face
     {
-        public int[] Verticies;
+        public int[] VertexIndices;
         public bool Smooth = true;
     }
 
