@@ -88,34 +88,34 @@ public class FaderSystem : MonoBehaviour
 	/// </summary>
 	string GetPrimaryID(GameObject G)
 	{
-		Identity aiden = G.GetComponent<Identity>();
+		Identity Ident = G.GetComponent<Identity>();
 		GameObject go = G;
 
-		if (aiden == null)
+		if (Ident == null)
 		{
 			return string.Empty;
 		}
 
-		if (aiden.Secondary)
+		if (Ident.Secondary)
 		{
 			// Walks up from G itself, so a primary Identity on G ends the search at G.
 			for (Transform t = G.transform; t != null; t = t.parent)
 			{
-				aiden = t.gameObject.GetComponent<Identity>();
-				if (aiden != null)
+				Ident = t.gameObject.GetComponent<Identity>();
+				if (Ident != null)
 				{
-					if (!aiden.Secondary)
+					if (!Ident.Secondary)
 					{
 						break;
 					}
 				}
 			}
 
-			if (aiden != null)
+			if (Ident != null)
 			{
-				if (!aiden.Secondary)
+				if (!Ident.Secondary)
 				{
-					go = aiden.gameObject;
+					go = Ident.gameObject;
 				}
 			}
 		}
@@ -125,7 +125,7 @@ public class FaderSystem : MonoBehaviour
 			return string.Empty;
 		}
 
-		return aiden.Name;
+		return Ident.Name;
 
 	}
 

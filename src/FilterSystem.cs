@@ -69,8 +69,8 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 		UnityEngine.Object[] Ents = FindObjectsOfType(typeof(GameObject));
 		foreach (GameObject G in Ents)
 		{
-			Identity aiden = G.GetComponent<Identity>();
-			if (aiden != null && aiden.ARDIID == ID)
+			Identity Ident = G.GetComponent<Identity>();
+			if (Ident != null && Ident.ARDIID == ID)
 			{
 				FD._asset = G;
 				break;
