@@ -628,7 +628,7 @@ public class FullEnvBuild : MonoBehaviour
 								Core.Searchable = false;
 						}
 				}
-				DynamicServerSource Dynamician = DataCore.GetCore().GetComponent<DynamicServerSource>();
+				DynamicServerSource Source = DataCore.GetCore().GetComponent<DynamicServerSource>();
 				AssetBindingDetail BD = G.GetComponent<AssetBindingDetail>();
 				SharedProperty[] Shares = G.GetComponents<SharedProperty>();
 				XmlNodeList Properties = XDoc.GetElementsByTagName("properties")[0].ChildNodes;
@@ -694,7 +694,7 @@ public class FullEnvBuild : MonoBehaviour
 												XmlNode Ext = SubNode.Attributes.GetNamedItem("external");
 												if(Ext!=null)
 												{
-														Dynamician.AddData(Use, Ext.Value, true);
+														Source.AddData(Use, Ext.Value, true);
 												}
 										}
 										if(SubNode.Name == "min" || SubNode.Name=="minimum")
@@ -731,7 +731,7 @@ public class FullEnvBuild : MonoBehaviour
 												XmlNode Ext = SubNode.Attributes.GetNamedItem("external");
 												if(Ext!=null)
 												{
-														Dynamician.AddData(Use, Ext.Value, true);
+														Source.AddData(Use, Ext.Value, true);
 												}
 										}
 								}
