@@ -5,6 +5,6 @@ public class PinButton : MonoBehaviour {
     public void PinToggle()
     {
         // The shared variable's pinned tag is toggled through the single PinnedUI instance.
-        PinnedUI.Pinnie.ToggleTag(Var);
+        PinnedUI.Instance.ToggleTag(Var);
     }
 }

@@ -32,7 +32,7 @@ public class PinProperty : DynamicBehaviour {
 			
 			if ( Found != null) {
 				//Tag It
-				PinnedUI.Pinnie.AddTag( Found);
+				PinnedUI.Instance.AddTag( Found);
 			}
 		}
 	

@@ -30,7 +30,7 @@ public class PinnedUI : UITransition
 
 	public GameObject BG;
 
-	public static PinnedUI Pinnie = null;
+	public static PinnedUI Instance = null;
 
 	/// <summary>
 	/// Walks up the parents to the nearest Identity. Returns null if no ancestor has one.
@@ -210,7 +210,7 @@ public class PinnedUI : UITransition
 	}
 	// Use this for initialization
 	void Start () {
-		Pinnie = this;
+		Instance = this;
 	}
 
 }
