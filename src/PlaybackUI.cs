@@ -188,14 +188,14 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
   }
   
   bool AnyButtons;
-  bool Bing;
+  bool ButtonsShownLastFrame;
   string OldPlayDesc;
   float OldPlaySpeed;
   
   void OnGUI()
   {
-  	// Bing holds last frame's AnyButtons, so the overlay hides the frame after buttons were shown.
-  	if (HistoryMode != HistoryRunMode.none && !Bing)
+  	// ButtonsShownLastFrame holds last frame's AnyButtons, so the overlay hides the frame after buttons were shown.
+  	if (HistoryMode != HistoryRunMode.none && !ButtonsShownLastFrame)
   	{
   		  GUI.skin = HistorySkin;
   		  
@@ -289,9 +289,9 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
 
   	}
   	if (AnyButtons)
-  	  Bing = true;
+  	  ButtonsShownLastFrame = true;
   	else
-  	  Bing = false;
+  	  ButtonsShownLastFrame = false;
   }
   
   void PlaySpeedUp()
