@@ -144,7 +144,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
   	{
   	  if (HistoryMode == HistoryRunMode.none)
   	  {
-  	  	Escapable.AddEscapable (this as EscapableAction, true);
+  	  	Escapable.AddEscapable (this, true);
   	  	
   		EnableHistoryMode ();
   	  }
@@ -242,7 +242,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
   					  DisplayModeBase DMB = GetComponent<DisplayModeBase>();
   					  DMB.Differential = true;
   					  // A second entry, so Escape leaves B first; re-adding with KillExisting would escape at once.
-  					  Escapable.AddEscapable (this as EscapableAction, "differential");
+  					  Escapable.AddEscapable (this, "differential");
   				      
   				    }
   				  }
@@ -478,7 +478,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
     else
     {
   	  DisableHistoryMode ();
-      Escapable.RemoveEscapable (this as EscapableAction);
+      Escapable.RemoveEscapable (this);
 
     }
   }
