@@ -716,7 +716,7 @@ public class DynamicServerSource : MonoBehaviour
 
         if (AnimateIncoming == true)
         {
-            float WTF = Time.time;
+            float Now = Time.time;
 
             foreach (KeyValuePair<string, AnimatedProperties> AP in AnimationSet)
             {
@@ -727,7 +727,7 @@ public class DynamicServerSource : MonoBehaviour
 
                 // Progress goes from 0 to 1 over AnimationTiming; past 1 the exact target is
                 // written and the entry removed.
-                float prc = (WTF - AP.Value.UpdateTime) / AnimationTiming;
+                float prc = (Now - AP.Value.UpdateTime) / AnimationTiming;
 
                 if (prc > 1)
                 {
