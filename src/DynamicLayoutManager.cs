@@ -150,7 +150,7 @@ public class DynamicLayoutManager : MonoBehaviour{
 
             Processing.RemoveAt(0);
 
-            int ARSDIID = 0;
+            int AssetID = 0;
             Identity Ident = PD.GO.GetComponent<Identity>();
 
             if(Ident == null)
@@ -159,11 +159,11 @@ public class DynamicLayoutManager : MonoBehaviour{
                 continue;
             }
 
-            ARSDIID = Ident.ARDIID;
+            AssetID = Ident.ARDIID;
             
             //Insure Were Not Stuck In A Loop
 
-            if (IDS.Contains(ARSDIID))
+            if (IDS.Contains(AssetID))
                 continue;
             
             //Work Out Where We Should Start Drawing Relationships From In This Level
@@ -220,7 +220,7 @@ public class DynamicLayoutManager : MonoBehaviour{
 
             // ARDIID is recorded only after expansion. Items skipped above are never added, so
             // they count as unrelated and get hidden or faded.
-            IDS.Add(ARSDIID);
+            IDS.Add(AssetID);
         }
 
         Current.Clear();
