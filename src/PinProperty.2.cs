@@ -21,10 +21,10 @@ public class PinProperty : DynamicBehaviour {
 		if ( SR.Length > 0) {
 			GameObject Use = SR[0].GO;	
 			ARDIServer ARIS = DataCore.GetCore().GetComponent<ARDIServer>();
-			ARDIServer.Prop Poperty = ARIS.GetPropertyFromName( Ids[1]);
+			ARDIServer.Prop Prop = ARIS.GetPropertyFromName( Ids[1]);
 			SharedVariable [] SVs = Use.GetComponents<SharedVariable>();
 			foreach ( SharedVariable SV in SVs) {
-				if ( SV.Name == Poperty.Name) {
+				if ( SV.Name == Prop.Name) {
 					Found = SV;
 					break;	
 				}
