@@ -56,7 +56,7 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 	private List<WaitingForTexture> WaitQueue;
 	
 	private float Rot;
-	private int arings = 0;
+	private int ActiveRings = 0;
 	
 	/// <summary>
 	/// Destroys and rebuilds the active rings from scratch; it is skipped while hidden or disabled.
@@ -81,7 +81,7 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 				WaitQueue = null;
 			}
 		
-			arings = 0;
+			ActiveRings = 0;
 
 			foreach(Ring R in Rings)
 			{
@@ -93,7 +93,7 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 				}
 				
 				if(R.Condition == R.Prop.Value)
-					arings++;
+					ActiveRings++;
 			}
 
 
@@ -102,10 +102,10 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 			Bounds B = OptimisedEnvBuild.GetRendererBoundsFor(this.gameObject);
 
 
-			// With no active rings arings is 0; that case is caught below and only logged.
-			float ys = B.extents.y/(arings + 1);
+			// With no active rings ActiveRings is 0; that case is caught below and only logged.
+			float ys = B.extents.y/(ActiveRings + 1);
 
-			float spacing = ys * (ys /arings);
+			float spacing = ys * (ys /ActiveRings);
 			float Largest = Mathf.Max(B.extents.x, B.extents.z) *1.2f;
 			
 			float Offset = Mathf.Max(gameObject.transform.lossyScale.x, gameObject.transform.lossyScale.z);
@@ -115,7 +115,7 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 			spacing = Largest*Offset*0.5f;
 			
 			// Centres the stack: 3 rings with spacing 1 sit at offsets 1, 0 and -1.
-			float Distance = (spacing * (arings-1))/2;
+			float Distance = (spacing * (ActiveRings-1))/2;
 
 			int i = 0;
 			foreach(Ring R in Rings)
@@ -358,16 +358,16 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 			
 			LastPos = this.transform.position;
 			
-			float lys = B.extents.y/(arings + 1);
+			float lys = B.extents.y/(ActiveRings + 1);
 			
-			float lspacing = lys * (lys /arings);
+			float lspacing = lys * (lys /ActiveRings);
 			float lLargest = Mathf.Max(B.extents.x, B.extents.z) *1.2f;
 			
 			float lOffset = Mathf.Max(this.gameObject.transform.lossyScale.x, this.gameObject.transform.lossyScale.z);
 			Vector3 lScale = new Vector3(lLargest, lLargest, lLargest) * lOffset;
 			lspacing = lLargest*lOffset*0.5f;
 			
-			float lDistance = (lspacing * (arings-1))/2;
+			float lDistance = (lspacing * (ActiveRings-1))/2;
 			
 			int j = 0;
 			foreach(Ring R in Rings)
@@ -416,7 +416,7 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 				WaitQueue = null;
 		}
 
-		if(arings > 0)
+		if(ActiveRings > 0)
 		{
 			if(!Hidden) //If the ring is hidden, no need to update manually
 			{				
