@@ -364,7 +364,6 @@ public class RingThing : MonoBehaviour , ISharedPropertyUser
 			float lLargest = Mathf.Max(B.extents.x, B.extents.z) *1.2f;
 			
 			float lOffset = Mathf.Max(this.gameObject.transform.lossyScale.x, this.gameObject.transform.lossyScale.z);
-			Vector3 lScale = new Vector3(lLargest, lLargest, lLargest) * lOffset;
 			lspacing = lLargest*lOffset*0.5f;
 			
 			float lDistance = (lspacing * (ActiveRings-1))/2;
