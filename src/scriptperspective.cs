@@ -115,7 +115,7 @@ public class scriptperspective : ScriptStep  {
 		Blocking = true;
 		GameObject targetObj = null;
 
-		bool ossearch = false;
+		bool DirectLookup = false;
 
 		if (target == "given") {
 			targetObj = specifictarget;
@@ -127,16 +127,16 @@ public class scriptperspective : ScriptStep  {
 				targetObj = control.GetSelection();
 
 			}
-			if (targetObj != null) ossearch = true;
+			if (targetObj != null) DirectLookup = true;
 		}
 
 		
 		// A leading '*' matches Identity.Name exactly; a leading '#' parses the rest as an integer
 		// id and takes only non-secondary matches. An empty target string throws here, and a
 		// non-numeric '#' suffix throws in int.Parse.
-		if (ossearch == false) {
+		if (DirectLookup == false) {
 			if (target [0] == '*') {
-				ossearch = true;
+				DirectLookup = true;
 				target = target.Substring (1);
 				Identity[] idsa = GameObject.FindObjectsOfType<Identity> ();
 				foreach (Identity ida in idsa) {
@@ -149,7 +149,7 @@ public class scriptperspective : ScriptStep  {
 			}
 
 			if (target [0] == '#') {
-				ossearch = true;
+				DirectLookup = true;
 				int tar = int.Parse (target.Substring (1));
 				Identity[] idsb = GameObject.FindObjectsOfType<Identity> ();
 				foreach (Identity ida in idsb) {
@@ -163,7 +163,7 @@ public class scriptperspective : ScriptStep  {
 		}
 		// Plain names go to the search index and take its first hit. That path never walks up the
 		// hierarchy and never reports a miss.
-		if (ossearch == false) {
+		if (DirectLookup == false) {
 			SearchIndex search = DataCore.GetCore().GetComponent<SearchIndex>();
 			if (search != null)
 			{
@@ -175,7 +175,7 @@ public class scriptperspective : ScriptStep  {
 			}
 		}
 		
-		if (ossearch == true) {
+		if (DirectLookup == true) {
 			if (targetObj == null) {
 				Finished();
 				Debug.LogError("Unable To Find Specified Object");
@@ -453,11 +453,11 @@ public class scriptperspective : ScriptStep  {
 			TargetOrientation = Quaternion.LookRotation(-targetGO.transform.forward,Vector3.up);
 			TargetOrientation *= Quaternion.Euler (20, 20, 0);
 		} else {
-			Quaternion Micro = TargetOrientation;
+			Quaternion AngleOffset = TargetOrientation;
 			if (targetGO == null)
 				TargetOrientation = Quaternion.LookRotation(-Vector3.forward,Vector3.up);
 			else TargetOrientation = Quaternion.LookRotation(-targetGO.transform.forward,targetGO.transform.up);
-			TargetOrientation *= Micro;
+			TargetOrientation *= AngleOffset;
 			
 			
 		}
