@@ -608,14 +608,14 @@ public class PropertyFlowManager : MonoBehaviour {
     //Maintains the flow variables
     void Start() {
         // Copies start two frames after Start, and after that every second frame.
-        cycler=2;
+        FramesToCopy=2;
     }
     
-    int cycler=2;
+    int FramesToCopy=2;
     
     void Update () {
-        cycler--;
-        if (cycler<=0) {
+        FramesToCopy--;
+        if (FramesToCopy<=0) {
             // Rules run in list order, so a chain longer than one hop can take several refreshes
             // to reach its end.
             foreach (FlowRule FR in Rules) {
@@ -656,7 +656,7 @@ public class PropertyFlowManager : MonoBehaviour {
                 }
                 VR.Target.Set(Result.ToString(),true);
             }
-            cycler=2;
+            FramesToCopy=2;
         }
     }
 }
