@@ -31,11 +31,11 @@ public class URLButton : MonoBehaviour {
 			{
 				// The text after '%' is wrapped in script tags before it is run; errors are logged
 				// instead of thrown.
-				string Doit = "<script>"+URL.Substring(1)+"</script>";
+				string Script = "<script>"+URL.Substring(1)+"</script>";
 				try
 				{
-					Debug.Log("Running Script: "+Doit);
-					ScriptSystem.RunScript(Doit);
+					Debug.Log("Running Script: "+Script);
+					ScriptSystem.RunScript(Script);
 				}
 				catch
 				{
