@@ -393,7 +393,6 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		public void Playback(DateTime CurrentViewTime)
 		{
 			DateTime Now = CurrentViewTime.ToUniversalTime();
-			bool Stale = true;
 
 			lock (this)
 			{
