@@ -356,11 +356,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 			}
 		}
 
-		private int qd = 1;
+		private int DumpNumber = 1;
 		public void Dump(string Fldr)
 		{
-			TextWriter F = File.CreateText(Fldr + qd.ToString() + ".txt");
-			qd++;
+			TextWriter F = File.CreateText(Fldr + DumpNumber.ToString() + ".txt");
+			DumpNumber++;
 			foreach(HistoryPoint HP in Points)
 			{
 				F.WriteLine("-----");
@@ -1095,12 +1095,12 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 			if (PrimaryStream != null)
 			{
 
-				int qd = 0;
+				int Index = 0;
 
 				foreach (HistoryPoint H in PrimaryStream.Points)
 				{
-					Lookup.Add(H.SourceID.ToString(), qd);
-					qd++;
+					Lookup.Add(H.SourceID.ToString(), Index);
+					Index++;
 				}
 			}
 			
@@ -2158,13 +2158,13 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 			if (ComparisonStream != null)
 			{
 
-				int qd = 0;
+				int Index = 0;
 				Debug.Log("Adding Points to Stream");
 
 				foreach (HistoryPoint H in ComparisonStream.Points)
 				{
-					Lookup.Add(H.SourceID.ToString(), qd);
-					qd++;
+					Lookup.Add(H.SourceID.ToString(), Index);
+					Index++;
 				}
 			}
 
