@@ -261,14 +261,14 @@ public class ARDIServer : MonoBehaviour
             Password = IS.Password;
             m_AuthCode = IS.AuthKey;
 
-            string CompleteURLx = IS.ServerURL;
+            string ServerAddress = IS.ServerURL;
 
             if (Username != String.Empty && Password != String.Empty)
             {
-                CompleteURLx = Username + ":" + Password + "@" + IS.ServerURL;
+                ServerAddress = Username + ":" + Password + "@" + IS.ServerURL;
             }
 
-            ConnectNamedServer(CompleteURLx);
+            ConnectNamedServer(ServerAddress);
 
             Connect();
 
