@@ -1171,8 +1171,7 @@ public class ARDIServer : MonoBehaviour
     string GetHex(int val)
     {
         string HexDigits = "0123456789ABCDEF";
-        string hex = "" + HexDigits[val];
-        return hex;
+        return "" + HexDigits[val];
     }
 
     int HexToInt(char hex)
