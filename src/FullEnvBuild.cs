@@ -129,7 +129,7 @@ public class FullEnvBuild : MonoBehaviour
 		{
 				if(CachedModels.ContainsKey(ID))
 				{
-						ModelCacheDetail MCD = (ModelCacheDetail) CachedModels[ID];
+						ModelCacheDetail MCD = CachedModels[ID];
 						if(!MCD.WasBundle)
 						{
 							LoadObject(string.Empty, MCD.Model);
@@ -1022,7 +1022,7 @@ public class FullEnvBuild : MonoBehaviour
 						RelInfo RI = new RelInfo();
 						// Direction "1" means the target asset is the source of the link. Any
 						// other value makes this asset the source.
-						if((string) Child.Attributes["direction"].Value == "1")
+						if(Child.Attributes["direction"].Value == "1")
 						{
 								RI.from = int.Parse(Child.Attributes["target"].Value);
 								RI.to = I.ARDIID;
