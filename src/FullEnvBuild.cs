@@ -415,8 +415,7 @@ public class FullEnvBuild : MonoBehaviour
 		string GetHex(int val)
 		{
 				string Hex = "0123456789ABCDEF";
-				string Output = string.Empty + Hex[val];
-				return Output;
+				return string.Empty + Hex[val];
 		}
 
 		/// <summary>
@@ -907,7 +906,6 @@ public class FullEnvBuild : MonoBehaviour
 				I.Searchable = true;
 				Temp = LoadingDoc.GetElementsByTagName("description")[0];
 				I.Description = Temp.InnerText;
-				XmlNode ExtraIdentity = null;
 				Temp = LoadingDoc.GetElementsByTagName("properties")[0];
 				foreach(XmlNode Prop in Temp.ChildNodes)
 				{
@@ -1054,7 +1052,6 @@ public class FullEnvBuild : MonoBehaviour
 								Debug.LogError(E.Message);
 						}
 				}
-				bool HasAlerts = false;
 				Temp = LoadingDoc.GetElementsByTagName("alerts")[0];
 				foreach(XmlNode Child in Temp.ChildNodes)
 				{
