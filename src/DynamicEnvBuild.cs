@@ -864,9 +864,6 @@ public partial class DynamicEnvBuild : MonoBehaviour
             GameObject OBMod = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             OBMod.name = OB.Name;
             OBMod.transform.parent = null;
-            Vector3 Pos = new Vector3(1.0f, 1.0f, 1.0f);
-            Vector3 Fac = new Vector3(0.0f, 0.0f, 0.0f);
-            Quaternion Rot = Quaternion.identity;
             if (Environment == null)
             {
                 Environment = new GameObject();
@@ -875,9 +872,9 @@ public partial class DynamicEnvBuild : MonoBehaviour
                 Environment.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
                 Environment.name = "Dynamic Objects";
             }
-            OBMod.transform.localScale = Pos;
-            OBMod.transform.localRotation = Rot;
-            OBMod.transform.localPosition = Fac;
+            OBMod.transform.localScale = Vector3.one;
+            OBMod.transform.localRotation = Quaternion.identity;
+            OBMod.transform.localPosition = Vector3.zero;
 
             // Without a valid relativeto attribute the parent stays 0; the value is read but not
             // used further.
