@@ -788,7 +788,7 @@ public partial class DynamicEnvBuild : MonoBehaviour
                             string Name = PathChld.Attributes["name"].Value;
                             NPOI.name = Name;
 
-                            MapUI MUI=(MapUI)Camera.main.GetComponent<MapUI>();
+                            MapUI MUI=Camera.main.GetComponent<MapUI>();
                             List<PointsOfInterest> New = new List<PointsOfInterest>();
 
                             PointsOfInterest POI = new PointsOfInterest();
