@@ -1252,8 +1252,7 @@ public partial class DynamicEnvBuild : MonoBehaviour
     string GetHex(int val)
     {
         string hex = "0123456789ABCDEF";
-        string result = string.Empty + hex[val];
-        return result;
+        return string.Empty + hex[val];
     }
     int HexToInt(char hex)
     {
@@ -2192,7 +2191,6 @@ void ApplyBinding(BindingInstructions BI)
             SIS.Reload();
         }
 
-        DynamicLayoutManager DLM = DataCore.GetCore().GetComponent<DynamicLayoutManager>();
         string Rel = "Location";
         // The layout focuses on the first non-Location relationship with a colour other than
         // white, and on Location when there is none.
