@@ -109,7 +109,6 @@ public class PinnedUI : UITransition
 			NewObject.transform.SetParent (MeasurementButton.transform.parent, false);
 			ARDIServer ARS = DataCore.GetCore ().GetComponent<ARDIServer> ();
 
-			RectTransform RT = NewObject.GetComponent<RectTransform> ();
 			Text[] T = NewObject.GetComponentsInChildren<Text> ();
 			foreach (Text TB in T) {
 				if (TB.name == "Name") {
