@@ -788,7 +788,7 @@ public partial class DynamicEnvBuild : MonoBehaviour
                             string Name = PathChld.Attributes["name"].Value;
                             NPOI.name = Name;
 
-                            MapUI MUI=(MapUI)Camera.main.GetComponent<MapUI>();
+                            MapUI MUI=Camera.main.GetComponent<MapUI>();
                             List<PointsOfInterest> New = new List<PointsOfInterest>();
 
                             PointsOfInterest POI = new PointsOfInterest();
@@ -864,9 +864,6 @@ public partial class DynamicEnvBuild : MonoBehaviour
             GameObject OBMod = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             OBMod.name = OB.Name;
             OBMod.transform.parent = null;
-            Vector3 Pos = new Vector3(1.0f, 1.0f, 1.0f);
-            Vector3 Fac = new Vector3(0.0f, 0.0f, 0.0f);
-            Quaternion Rot = Quaternion.identity;
             if (Environment == null)
             {
                 Environment = new GameObject();
@@ -875,9 +872,9 @@ public partial class DynamicEnvBuild : MonoBehaviour
                 Environment.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
                 Environment.name = "Dynamic Objects";
             }
-            OBMod.transform.localScale = Pos;
-            OBMod.transform.localRotation = Rot;
-            OBMod.transform.localPosition = Fac;
+            OBMod.transform.localScale = Vector3.one;
+            OBMod.transform.localRotation = Quaternion.identity;
+            OBMod.transform.localPosition = Vector3.zero;
 
             // Without a valid relativeto attribute the parent stays 0; the value is read but not
             // used further.
@@ -1255,8 +1252,7 @@ public partial class DynamicEnvBuild : MonoBehaviour
     string GetHex(int val)
     {
         string hex = "0123456789ABCDEF";
-        string result = string.Empty + hex[val];
-        return result;
+        return string.Empty + hex[val];
     }
     int HexToInt(char hex)
     {
@@ -2195,7 +2191,6 @@ void ApplyBinding(BindingInstructions BI)
             SIS.Reload();
         }
 
-        DynamicLayoutManager DLM = DataCore.GetCore().GetComponent<DynamicLayoutManager>();
         string Rel = "Location";
         // The layout focuses on the first non-Location relationship with a colour other than
         // white, and on Location when there is none.

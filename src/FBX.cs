@@ -106,7 +106,7 @@ public class FBXCreator
     static void SimpleLoad(ref GameObject GO, ref FBXMesh Fl, int ObjectNo = 0)
     {
         MeshFilter MF = GO.AddComponent<MeshFilter>();
-        MeshRenderer MR = GO.AddComponent<MeshRenderer>();
+        GO.AddComponent<MeshRenderer>();
 
         Mesh MS = new Mesh();
         MS.name = Fl.Name;
@@ -158,7 +158,7 @@ public class FBXCreator
             // The corners are emitted in 0, 2, 1 order to reverse the winding. That pairs with the
             // Y/Z swap done while parsing, which mirrors handedness; without the swap, faces would
             // render back-facing.
-            int VertexIndex = Fl.Faces[vf].Verticies[0];
+            int VertexIndex = Fl.Faces[vf].VertexIndices[0];
             int NormalIndex = -1;
             Vector3 Pos = Fl.Vertices[VertexIndex].ToVec3();
             Vector2 UV = Vector2.zero;
@@ -173,8 +173,6 @@ public class FBXCreator
                 UV2 = new Vector3(Fl.SecondaryUVs[UVIndex].u, Fl.SecondaryUVs[UVIndex].v);
             }
             
-            Vector3 Norm = Vector3.zero;
-            Color32 Col = new Color32(255, 255, 255, 255);
             NormalIndex = -1;
 
             // Reuse is allowed only on a smooth face. The match uses the newest entry with an
@@ -211,7 +209,7 @@ public class FBXCreator
             Tris.Add(NormalIndex);
 
             NormalIndex = -1;
-            VertexIndex = Fl.Faces[vf].Verticies[2];
+            VertexIndex = Fl.Faces[vf].VertexIndices[2];
             Pos = Fl.Vertices[VertexIndex].ToVec3();
 
             if (HasUV)
@@ -255,7 +253,7 @@ public class FBXCreator
             Tris.Add(NormalIndex);
 
             NormalIndex = -1;
-            VertexIndex = Fl.Faces[vf].Verticies[1];
+            VertexIndex = Fl.Faces[vf].VertexIndices[1];
             Pos = Fl.Vertices[VertexIndex].ToVec3();
 
             if (HasUV)
@@ -502,7 +500,7 @@ public class FBXObject
                     {
                         Fs.Add((-Ind) - 1);
                         FBXMesh.Face Fc = new FBXMesh.Face();
-                        Fc.Verticies = Fs.ToArray();
+                        Fc.VertexIndices = Fs.ToArray();
                         FM.Faces.Add(Fc);
                         Fs.Clear();
                     }
@@ -905,7 +903,7 @@ public class FBXMesh
     }
     public class Face
     {
-        public int[] Verticies;
+        public int[] VertexIndices;
         public bool Smooth = true;
     }
 

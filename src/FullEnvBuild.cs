@@ -129,7 +129,7 @@ public class FullEnvBuild : MonoBehaviour
 		{
 				if(CachedModels.ContainsKey(ID))
 				{
-						ModelCacheDetail MCD = (ModelCacheDetail) CachedModels[ID];
+						ModelCacheDetail MCD = CachedModels[ID];
 						if(!MCD.WasBundle)
 						{
 							LoadObject(string.Empty, MCD.Model);
@@ -415,8 +415,7 @@ public class FullEnvBuild : MonoBehaviour
 		string GetHex(int val)
 		{
 				string Hex = "0123456789ABCDEF";
-				string Output = string.Empty + Hex[val];
-				return Output;
+				return string.Empty + Hex[val];
 		}
 
 		/// <summary>
@@ -628,7 +627,7 @@ public class FullEnvBuild : MonoBehaviour
 								Core.Searchable = false;
 						}
 				}
-				DynamicServerSource Dynamician = DataCore.GetCore().GetComponent<DynamicServerSource>();
+				DynamicServerSource Source = DataCore.GetCore().GetComponent<DynamicServerSource>();
 				AssetBindingDetail BD = G.GetComponent<AssetBindingDetail>();
 				SharedProperty[] Shares = G.GetComponents<SharedProperty>();
 				XmlNodeList Properties = XDoc.GetElementsByTagName("properties")[0].ChildNodes;
@@ -694,7 +693,7 @@ public class FullEnvBuild : MonoBehaviour
 												XmlNode Ext = SubNode.Attributes.GetNamedItem("external");
 												if(Ext!=null)
 												{
-														Dynamician.AddData(Use, Ext.Value, true);
+														Source.AddData(Use, Ext.Value, true);
 												}
 										}
 										if(SubNode.Name == "min" || SubNode.Name=="minimum")
@@ -731,7 +730,7 @@ public class FullEnvBuild : MonoBehaviour
 												XmlNode Ext = SubNode.Attributes.GetNamedItem("external");
 												if(Ext!=null)
 												{
-														Dynamician.AddData(Use, Ext.Value, true);
+														Source.AddData(Use, Ext.Value, true);
 												}
 										}
 								}
@@ -907,7 +906,6 @@ public class FullEnvBuild : MonoBehaviour
 				I.Searchable = true;
 				Temp = LoadingDoc.GetElementsByTagName("description")[0];
 				I.Description = Temp.InnerText;
-				XmlNode ExtraIdentity = null;
 				Temp = LoadingDoc.GetElementsByTagName("properties")[0];
 				foreach(XmlNode Prop in Temp.ChildNodes)
 				{
@@ -1022,7 +1020,7 @@ public class FullEnvBuild : MonoBehaviour
 						RelInfo RI = new RelInfo();
 						// Direction "1" means the target asset is the source of the link. Any
 						// other value makes this asset the source.
-						if((string) Child.Attributes["direction"].Value == "1")
+						if(Child.Attributes["direction"].Value == "1")
 						{
 								RI.from = int.Parse(Child.Attributes["target"].Value);
 								RI.to = I.ARDIID;
@@ -1054,7 +1052,6 @@ public class FullEnvBuild : MonoBehaviour
 								Debug.LogError(E.Message);
 						}
 				}
-				bool HasAlerts = false;
 				Temp = LoadingDoc.GetElementsByTagName("alerts")[0];
 				foreach(XmlNode Child in Temp.ChildNodes)
 				{

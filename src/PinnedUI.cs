@@ -30,7 +30,7 @@ public class PinnedUI : UITransition
 
 	public GameObject BG;
 
-	public static PinnedUI Pinnie = null;
+	public static PinnedUI Instance = null;
 
 	/// <summary>
 	/// Walks up the parents to the nearest Identity. Returns null if no ancestor has one.
@@ -109,7 +109,6 @@ public class PinnedUI : UITransition
 			NewObject.transform.SetParent (MeasurementButton.transform.parent, false);
 			ARDIServer ARS = DataCore.GetCore ().GetComponent<ARDIServer> ();
 
-			RectTransform RT = NewObject.GetComponent<RectTransform> ();
 			Text[] T = NewObject.GetComponentsInChildren<Text> ();
 			foreach (Text TB in T) {
 				if (TB.name == "Name") {
@@ -210,7 +209,7 @@ public class PinnedUI : UITransition
 	}
 	// Use this for initialization
 	void Start () {
-		Pinnie = this;
+		Instance = this;
 	}
 
 }

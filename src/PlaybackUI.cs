@@ -144,7 +144,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
   	{
   	  if (HistoryMode == HistoryRunMode.none)
   	  {
-  	  	Escapable.AddEscapable (this as EscapableAction, true);
+  	  	Escapable.AddEscapable (this, true);
   	  	
   		EnableHistoryMode ();
   	  }
@@ -188,14 +188,14 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
   }
   
   bool AnyButtons;
-  bool Bing;
+  bool ButtonsShownLastFrame;
   string OldPlayDesc;
   float OldPlaySpeed;
   
   void OnGUI()
   {
-  	// Bing holds last frame's AnyButtons, so the overlay hides the frame after buttons were shown.
-  	if (HistoryMode != HistoryRunMode.none && !Bing)
+  	// ButtonsShownLastFrame holds last frame's AnyButtons, so the overlay hides the frame after buttons were shown.
+  	if (HistoryMode != HistoryRunMode.none && !ButtonsShownLastFrame)
   	{
   		  GUI.skin = HistorySkin;
   		  
@@ -242,7 +242,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
   					  DisplayModeBase DMB = GetComponent<DisplayModeBase>();
   					  DMB.Differential = true;
   					  // A second entry, so Escape leaves B first; re-adding with KillExisting would escape at once.
-  					  Escapable.AddEscapable (this as EscapableAction, "differential");
+  					  Escapable.AddEscapable (this, "differential");
   				      
   				    }
   				  }
@@ -289,9 +289,9 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
 
   	}
   	if (AnyButtons)
-  	  Bing = true;
+  	  ButtonsShownLastFrame = true;
   	else
-  	  Bing = false;
+  	  ButtonsShownLastFrame = false;
   }
   
   void PlaySpeedUp()
@@ -478,7 +478,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
     else
     {
   	  DisableHistoryMode ();
-      Escapable.RemoveEscapable (this as EscapableAction);
+      Escapable.RemoveEscapable (this);
 
     }
   }
