@@ -232,13 +232,6 @@ public partial class DynamicEnvBuild : MonoBehaviour
     /// </summary>
     public GameObject Instantiate(int AssetID, string Name, int ModelID, int SkinID)
     {
-        ObjectDetail OD = new ObjectDetail();
-          OD.ID = AssetID;
-          OD.ModelID = ModelID;
-          OD.Name = Name;
-          OD.Temporary = null;
-          OD.Data = null;
-
         if (CachedModels.ContainsKey(ModelID))
         {
             Debug.Log("Runtime Instantiate Using Cached Model");
