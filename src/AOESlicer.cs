@@ -49,9 +49,14 @@ public class AOESlicer : MonoBehaviour {
         int[] Tris = baseMesh.GetTriangles(0);
         Vector3[] Points = baseMesh.vertices;
 
-        // The cutting plane is the one through the origin facing +X, independent of the slice
-        // values.
-        Plane P = new Plane(new Vector3(1, 0, 0), 0);
+        Vector3 BoxSize = baseMesh.bounds.size;
+        // Slice fractions scaled by 1.1 of the bounds size, then offset from bounds.min; e.g. size
+        // 10 and SliceX 0.5 give 5.5 past min.x.
+        Vector3 AoEBR = new Vector3(BoxSize.x * 1.1f * SliceX, BoxSize.y * 1.1f * SliceY, BoxSize.z * 1.1f * SliceZ);
+        AoEBR += baseMesh.bounds.min;
+
+        // The cutting plane faces +X through the slice point, so SliceX sets where it cuts.
+        Plane P = new Plane(new Vector3(1, 0, 0), AoEBR);
         Debug.Log("Cutting Model Along Knife Edge @ " + P.normal + ", " + P.distance);
 
         // One flag per original vertex; a vertex is trimmed when it lies on the negative side of

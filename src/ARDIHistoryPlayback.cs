@@ -181,10 +181,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 						}
 						else { 
 							float D = (float)(Values[q].Stamp - Values[q - 1].Stamp).TotalSeconds;
-							float P = (float)(From - Values[q - 1].Stamp).TotalSeconds;
+							float P = (float)(To - Values[q - 1].Stamp).TotalSeconds;
 							float Perc = P / D;
-							Values[q].Stamp = From;
-							Values[q].Value = Values[q].InterpolateBetween(Values[q].Value, Values[q + 1].Value, Perc);
+							Values[q].Stamp = To;
+							Values[q].Value = Values[q].InterpolateBetween(Values[q - 1].Value, Values[q].Value, Perc);
 						}
 					}
 				}
@@ -426,12 +426,15 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				try
 				{	
 					// Casting to float throws for string values. The catch then shows the current
-					// string unchanged, with no difference applied.
+					// value unchanged, with no difference applied; a first value that does not parse
+					// is shown as it is.
 					A2 = (float)HP.GetValueAt(A);
 
 				} catch
 				{
-					string AVal = (string)HP.GetValueAt(A);
+					object AV;
+					try { AV = HP.GetValueAt(A); } catch { AV = HP.Values[0].Value; }
+					string AVal = AV.ToString();
 					foreach(SharedProperty Spp in HP.Prop.Prop)
 					{
 						Spp.Set(AVal, true);

@@ -756,7 +756,8 @@ public class ARDIServer : MonoBehaviour
 
                 if (!Quiet)
                 {
-                    PlayerPrefs.SetString("ServerName", FullServerName);
+                    // The login is not kept: the stored server asks for it again.
+                    PlayerPrefs.SetString("ServerName", FullServerName.Substring(FullServerName.LastIndexOf('@') + 1));
                 }
 
                 if (!SiteNeeded)

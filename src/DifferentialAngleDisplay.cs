@@ -67,9 +67,34 @@ public class DifferentialAngleDisplay : MonoBehaviour
         B_Tris.Add(7);
         B_Tris.Add(6);
 
+        // The four sides join the two faces: bottom, top, min x and max x.
         B_Tris.Add(0);
         B_Tris.Add(4);
         B_Tris.Add(1);
+        B_Tris.Add(1);
+        B_Tris.Add(4);
+        B_Tris.Add(5);
+
+        B_Tris.Add(2);
+        B_Tris.Add(3);
+        B_Tris.Add(6);
+        B_Tris.Add(3);
+        B_Tris.Add(7);
+        B_Tris.Add(6);
+
+        B_Tris.Add(0);
+        B_Tris.Add(2);
+        B_Tris.Add(4);
+        B_Tris.Add(2);
+        B_Tris.Add(6);
+        B_Tris.Add(4);
+
+        B_Tris.Add(1);
+        B_Tris.Add(5);
+        B_Tris.Add(3);
+        B_Tris.Add(3);
+        B_Tris.Add(5);
+        B_Tris.Add(7);
 
         UnityEngine.Mesh NewMesh = new UnityEngine.Mesh();
         NewMesh.vertices = B_Verts.ToArray();

@@ -1762,7 +1762,12 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 				}
 				if(Show.Count > 0) RelLines = new List<GameObject>();
 				string[] Names;
-				if(ActiveMode.SubModeOf != string.Empty)
+				// Overview's group is every mode, as the variable set above holds.
+				if(ActiveMode.SubModeOf == "Everything")
+				{
+					Names = ActiveVariableSet;
+				}
+				else if(ActiveMode.SubModeOf != string.Empty)
 				{
 					if((SubModeName == "None") || (SubModeName == "All"))
 					{
@@ -2094,7 +2099,8 @@ public class DisplayModeBase : MonoBehaviour, EscapableAction
 		Scale.x /= S.x;
 		Scale.y /= S.y;
 		Scale.z /= S.z;
-		if(ActiveMode != null)
+		// Overview keeps the every-mode variable set that the rebuild gave it.
+		if(ActiveMode != null && ActiveMode.SubModeOf != "Everything")
 		{
 			if(ActiveMode.SubModeOf != string.Empty)
 			{

@@ -52,6 +52,8 @@ public class DynamicPath : MonoBehaviour, INonTrivialHistory, ISharedPropertyUse
 	void Start ()
 	{
 		Var = (SharedVariable)InteractionSystem.Depend(this.gameObject, this, PropertyName);
+		// Time may not be read while the component is constructed.
+		LastUpdate = Time.time;
 		
 		SetPosition(0);
 
@@ -67,7 +69,7 @@ public class DynamicPath : MonoBehaviour, INonTrivialHistory, ISharedPropertyUse
 	/// Also re-evaluates once a second so waypoints that follow moving objects are tracked without
 	/// a property change.
 	/// </summary>
-	float LastUpdate = Time.time;
+	float LastUpdate;
 
 	void Update()
 	{

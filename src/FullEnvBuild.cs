@@ -1220,7 +1220,8 @@ public class FullEnvBuild : MonoBehaviour
 						}
 				}
 				// An asset without both a model and a location is dropped from the queue without
-				// building. If parsing throws first, nothing is removed and Loading stays true.
+				// building, and the next one is requested. If parsing throws first, nothing is
+				// removed and Loading stays true.
 				if(ModelString != string.Empty && PosString != string.Empty)
 				{
 						Debug.Log("Loading Object Model # "+ModelString+" For Object "+ID);
@@ -1229,6 +1230,7 @@ public class FullEnvBuild : MonoBehaviour
 				else
 				{
 						ObjectsPresent.RemoveAt(0);
+						Loading = false;
 				}
 				}
 				catch(System.Exception E)

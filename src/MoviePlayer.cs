@@ -43,7 +43,7 @@ public class MoviePlayer : MonoBehaviour
 
     void OnGUI()
     {
-        if ( Tex.isPlaying)
+        if (Tex != null && Tex.isPlaying)
         {
 			if (!Started && Tex.isPlaying)
 				Started = true;

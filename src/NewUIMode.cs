@@ -442,10 +442,6 @@ public class NewUIMode : MonoBehaviour
 
                 R2 = FindAssetNamed("ScrollRegion", RelList).GetComponent<RectTransform>();
                 R2.sizeDelta = new Vector2(R2.sizeDelta.x, Sizer);
-
-                // This destroys the panel at the end of the first visit to Relationships; the
-                // relationship walker below is still loaded and enabled.
-                GameObject.Destroy(this.gameObject);
             }
 
             RelationshipDetails D = DataCore.GetCore().GetComponent<RelationshipDetails>();

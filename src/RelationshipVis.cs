@@ -382,14 +382,14 @@ public class RelationshipVis : MonoBehaviour, EscapableAction
 					
 				if(!RT.Forwards)
 				{
-					if(Dir == Direction.Upstream)
+					if(Dir == Direction.Downstream)
 						continue;
 					
 					ToReturn.Add(CreateLink(RT.Target,G,RT));
 				}
 				else
 				{
-					if(Dir == Direction.Downstream)
+					if(Dir == Direction.Upstream)
 						continue;
 						
 					ToReturn.Add (CreateLink(G,RT.Target,RT));

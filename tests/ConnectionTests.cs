@@ -109,10 +109,11 @@ public class ConnectionTests
         Assert.True(Until("Connected to " + host + "/s/plant2"));
         Assert.True(Srv.IsEditor);
 
-        // The next run connects by itself to the stored server, with its login.
+        // The next run connects by itself to the stored server; the login is not stored, so it is asked for again.
+        Assert.Equal(host + "/s/plant2", PlayerPrefs.GetString("ServerName"));
         Harness.Load(keepPrefs: true);
-        Assert.True(Until("Connected to " + host + "/s/plant2"));
-        Assert.True(Srv.LoggedIn);
+        Assert.True(Until("This server needs a login"));
+        Assert.False(Srv.LoggedIn);
 
         // A scene that hands over through InterScene wins over the stored server.
         var handOver = InterScene.Get();

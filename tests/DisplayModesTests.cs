@@ -129,11 +129,14 @@ public class DisplayModesTests
         Harness.Frames(60);
         Assert.True(IsDrawn("\"Pressure\" style=ViewName"));
 
-        // The panel's fixed Overview button shows every mode at once, each value as a share of its own range.
+        // The panel's fixed Overview button shows every mode at once, each value as a share of its own range, also when
+        // the button names the sub-mode None as group buttons do.
         OpenPanel();
+        Harness.Find(Modes + "/Overview").GetComponent<UIVMButton>().VMMode = "None";
         Harness.Do("press \"" + Modes + "/Overview\"");
         Harness.Frames(60);
         Assert.True(IsDrawn("\"Overview\" style=ViewName"));
+        Assert.False(IsDrawn("\"Flare\""));
         Assert.EndsWith("%", Range);
         Assert.Equal("Custom/Variable", Mat("Hoist H-501").shader.name);
 
@@ -422,14 +425,22 @@ public class DisplayModesTests
         Harness.Frames(1);
         Assert.Equal(5 * 0.5f * 2 / pipe.bounds.extents.magnitude * Time.deltaTime, offset("Steam Pipe").x - x, 4);
 
-        // The cutaway keeps the half beyond x = 0 and closes the cut with a cap facing -x.
-        var cut = Harness.Find("Cutaway").GetComponent<MeshFilter>().sharedMesh;
-        Assert.Equal("Sliced Mesh", cut.name);
-        Assert.Equal(0, cut.bounds.min.x, 3);
-        var v = cut.vertices; var t = cut.triangles;
-        var cap = Enumerable.Range(0, t.Length / 3).Where(i => Enumerable.Range(0, 3).All(k => Mathf.Abs(v[t[3 * i + k]].x) < 1e-4f)).ToArray();
-        Assert.NotEmpty(cap);
-        Assert.All(cap, i => Assert.True(Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]).x < 0));
+        // The cutaway keeps what lies beyond its slice point (1.1 x SliceX of the unit mesh's width past its side, so
+        // 0.05 for 0.5) and closes the cut with a cap facing -x; a new SliceX moves the cut.
+        var cutaway = Harness.Find("Cutaway");
+        foreach (float slice in new[] { 0.5f, 0.25f })
+        {
+            cutaway.GetComponent<AOESlicer>().SliceX = slice;
+            Harness.Frames(1);
+            float at = 1.1f * slice - 0.5f;
+            var cut = cutaway.GetComponent<MeshFilter>().sharedMesh;
+            Assert.Equal("Sliced Mesh", cut.name);
+            Assert.Equal(at, cut.bounds.min.x, 3);
+            var v = cut.vertices; var t = cut.triangles;
+            var cap = Enumerable.Range(0, t.Length / 3).Where(i => Enumerable.Range(0, 3).All(k => Mathf.Abs(v[t[3 * i + k]].x - at) < 1e-4f)).ToArray();
+            Assert.NotEmpty(cap);
+            Assert.All(cap, i => Assert.True(Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]).x < 0));
+        }
 
         // The colour picker: a slider or a hex code changes the colour, the swatch and the sample follow.
         Assert.Equal("", Harness.Do("press Colour/Blue 0.5"));

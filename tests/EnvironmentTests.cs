@@ -198,6 +198,8 @@ public class EnvironmentTests
     public void FloorPlanEditorBuildsTheSiteForThePage()
     {
         var log = Start("FloorPlan");
+        // An asset with no model keeps its placeholder, and the assets after it are built.
+        Harness.Site.Data.FindSite("works").Find(4).Model = 0;
         Harness.Frames(1);
         Harness.Do("send Editor SetServerName " + host + "/s/works");
         var b = Harness.Find("Floor Plan").GetComponent<FullEnvBuild>();

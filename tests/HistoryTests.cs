@@ -225,7 +225,13 @@ public class HistoryTests
     public void ComparingShowsTheDifferenceInDifferentialColours()
     {
         var t = LastMonth(9, 0);
-        GoBackTo(t);
+        // The pump's state was recorded as text: it is shown as it was, beside the compared values.
+        Viewer();
+        Ramp(Level, t);
+        Plant("3:7:status", "Tripped");
+        Press("History Panel/Time");
+        PickMoment(t);
+        Wait(() => State == Moment(t));
         Press("Menu/Display Mode Button");
         PressText("Menu/Display Mode/Modes/Content", "Level");
         Harness.Frames(60);
@@ -240,6 +246,7 @@ public class HistoryTests
         Harness.Frames(3);
         Assert.Equal("Differential Scale", Response(Tank));
         Assert.Equal("15", TankLevel);
+        Assert.Equal("Tripped", Value("Pump P-101", "Running"));
         // Compare again: the moment's own values and colours.
         Press("History Panel/Compare");
         Wait(() => TankLevel == "500");

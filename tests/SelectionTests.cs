@@ -128,6 +128,12 @@ public class SelectionTests
         foreach (var row in new[] { "Focus", "Show Dashboard", "Show Related Objects", "Show Only 'Storage' Assets", "Process Flow Assets" })
             Shown(row, "Actions");
         Assert.Contains("OpenURL: http://" + host + "/s/works/dashboard/2", Printed(() => PressText("Dashboard", QV)));
+        // Relationships starts the walker and the panel stays, offering to close it; Values closes it.
+        PressText("Relationships", QV);
+        Until(() => Harness.Find("Canvas/Relationship List").activeSelf);
+        Shown("Close Relationship Walker", QV);
+        PressText("Values", QV);
+        Until(() => !Harness.Find("Canvas/Relationship List").activeSelf);
         PressText("Close", QV);
         Harness.Frames(1);
         Assert.Null(Panel);
