@@ -72,11 +72,12 @@ public class HistoryTests
         return new DateTime(d.Year, d.Month, Math.Min(DateTime.Today.Day, 28), h, m, 30);
     }
 
-    /// <summary>The main viewer gone back to a moment through the time controls.</summary>
-    static DynamicServerSource GoBackTo(DateTime t, bool ramp = true)
+    /// <summary>The main viewer gone back to a moment through the time controls; recorded changes the site's data first.</summary>
+    static DynamicServerSource GoBackTo(DateTime t, bool ramp = true, Action recorded = null)
     {
         var dss = Viewer();
         if (ramp) Ramp(Level, t);
+        if (recorded != null) recorded();
         Press("History Panel/Time");
         PickMoment(t);
         Wait(() => State == Moment(t));
@@ -226,12 +227,7 @@ public class HistoryTests
     {
         var t = LastMonth(9, 0);
         // The pump's state was recorded as text: it is shown as it was, beside the compared values.
-        Viewer();
-        Ramp(Level, t);
-        Plant("3:7:status", "Tripped");
-        Press("History Panel/Time");
-        PickMoment(t);
-        Wait(() => State == Moment(t));
+        GoBackTo(t, recorded: () => Plant("3:7:status", "Tripped"));
         Press("Menu/Display Mode Button");
         PressText("Menu/Display Mode/Modes/Content", "Level");
         Harness.Frames(60);
