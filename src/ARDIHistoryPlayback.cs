@@ -723,7 +723,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 					CompBuffering = null;
 					Status = HistorianStatus.requesting;
 		
-					StartCoroutine(RequestComparisonData());
+					CompLoading = StartCoroutine(RequestComparisonData());
 
 				WasComparing = true;
 			} else
@@ -762,7 +762,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 					CompBuffering = null;
 
 					FirstCallCmp = true;
-					StartCoroutine(RequestComparisonData());
+					CompLoading = StartCoroutine(RequestComparisonData());
 
 				}
 				return;
@@ -826,7 +826,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				CompLoading = null;
 				CompBuffering = null;
 
-				StartCoroutine(RequestComparisonData());
+				CompLoading = StartCoroutine(RequestComparisonData());
 			}
 		} 
 	}
@@ -880,7 +880,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 			CompLoading = null;
 			CompBuffering = null;
 
-			StartCoroutine(RequestComparisonData());
+			CompLoading = StartCoroutine(RequestComparisonData());
 		}
 	}
 

@@ -685,8 +685,8 @@ public class AppearanceEditor : MonoBehaviour
 
 		float Magnitude = TargetMagnitude / Total;
 
-		// Move To Centre
-		G.transform.localPosition = G.transform.position - bounds.center;
+		// Move To Centre: the offset is scaled with the model, so its centre lands on the container.
+		G.transform.localPosition = (G.transform.position - bounds.center) * Magnitude;
 		
 		// Scale To Fit
 		Debug.Log ("Total Magnitude: " + Magnitude + " @ " + bounds.center + ", " + bounds.extents + ", " + Total);

@@ -411,18 +411,21 @@ public class DynamicServerSource : MonoBehaviour
             if (!string.IsNullOrEmpty(query.error))
             {
                 Debug.Log("Error Response: " + query.error);
-                Stat = Status.Error;
+                throw new Exception(query.error);
             }
 
-            // The status is set to Processing right after Error, so the error status does not
-            // stay; an unparsable body leaves Doc null and skips the block below.
+            // An error or an unparsable body leaves Doc null and skips the block below.
             Stat = Status.Processing;
             Doc = new XmlDocument();
             Doc.LoadXml(query.text);
         }
         catch
         {
+            // As for a failed reply below: the id is dropped and the next scan waits 5 s.
             Doc = null;
+            Stat = Status.Error;
+            Subscription = string.Empty;
+            ScanningTimeout = Time.time + 5;
         }
 
         if (Paused)

@@ -36,10 +36,14 @@ public class DynamicTranslucentInVisionMode : DynamicBehaviour
 			displayMode.Mat = new Material( translucentmat);
 			if( colour == string.Empty )
 			{
-				// An empty colour keeps the object's current _Paint; this throws for an object
-				// without a MeshRenderer.
-				Color c = obj.GetComponent<MeshRenderer>().material.GetColor( "_Paint" );
-				displayMode.Mat.SetColor( "_Paint" , c );
+				// An empty colour keeps the object's current _Paint; an object without a
+				// MeshRenderer keeps the material's own.
+				MeshRenderer own = obj.GetComponent<MeshRenderer>();
+				if( own != null )
+				{
+					Color c = own.material.GetColor( "_Paint" );
+					displayMode.Mat.SetColor( "_Paint" , c );
+				}
 			}
 			else
 			{

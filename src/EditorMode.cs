@@ -71,6 +71,9 @@ public class EditorMode : MonoBehaviour
     Vector3 OldPosition;
     Quaternion OldRotation;
     Vector3 OldScale;
+    // The follow component's offsets, kept and restored with the transform.
+    Vector3 OldOffset;
+    Vector3 OldROffset;
 
     /// <summary>
     /// Makes the current transform the new revert point without sending anything to the server.
@@ -82,6 +85,7 @@ public class EditorMode : MonoBehaviour
             OldPosition = LastSelected.transform.localPosition;
             OldRotation = LastSelected.transform.localRotation;
             OldScale = LastSelected.transform.localScale;
+            KeepOffsets(false);
         }
     }
 
@@ -220,9 +224,8 @@ public class EditorMode : MonoBehaviour
                 IQI.Highlight = "71";
                 Instr.Queue.Add(IQI);
 
-                // The mode is recomputed on every entry into Translate. Rotate and Scale entries
-                // don't refresh it, so those modes reuse whatever value was found last time
-                // Translate was entered.
+                // The mode is recomputed on every entry into Translate and by Store on a change
+                // of selection.
                 TranslateMode = TranslateApplyMode.direct;
                 TranslateMode = GetTranslateMode(SelectedAsset);
                 Instr.Restart();
@@ -918,6 +921,32 @@ public class EditorMode : MonoBehaviour
             SelectedAsset.transform.localPosition = OldPosition;
             SelectedAsset.transform.localRotation = OldRotation;
             SelectedAsset.transform.localScale = OldScale;
+            KeepOffsets(true);
+        }
+    }
+
+    /// <summary>
+    /// Stores (Restore false) or puts back (Restore true) the offsets of the follow component that
+    /// TranslateMode names.
+    /// </summary>
+    void KeepOffsets(bool Restore)
+    {
+        switch (TranslateMode)
+        {
+            case TranslateApplyMode.followasset:
+                FollowPosition FP = (FollowPosition)TranslateApply;
+                if (Restore) { FP.Offset = OldOffset; FP.ROffset = OldROffset; } else { OldOffset = FP.Offset; OldROffset = FP.ROffset; }
+                break;
+
+            case TranslateApplyMode.followrel:
+                DynamicPath DP = (DynamicPath)TranslateApply;
+                if (Restore) { DP.Offset = OldOffset; DP.ROffset = OldROffset; } else { OldOffset = DP.Offset; OldROffset = DP.ROffset; }
+                break;
+
+            case TranslateApplyMode.connected:
+                ConnectAssets CA = (ConnectAssets)TranslateApply;
+                if (Restore) { CA.Offset = OldOffset; CA.ROffset = OldROffset; } else { OldOffset = CA.Offset; OldROffset = CA.ROffset; }
+                break;
         }
     }
 
@@ -938,6 +967,9 @@ public class EditorMode : MonoBehaviour
             OldPosition = G.transform.localPosition;
             OldRotation = G.transform.localRotation;
             OldScale = G.transform.localScale;
+            // Moves and offsets apply to the follow component of this asset, not of the last one.
+            TranslateMode = GetTranslateMode(G);
+            KeepOffsets(false);
         }
         LastSelected = G;
     }

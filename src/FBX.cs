@@ -64,10 +64,10 @@ public class FBXCreator
         // on parented meshes, so the root keeps the origin and unit scale.
         foreach (FBXMesh M in OBJ.Meshes)
         {
-            if (M.Parent != null)
+            // A mesh or parent that was skipped for its vertex count has no Lookup entry, and the
+            // mesh then stays under the root.
+            if (M.Parent != null && Lookup.ContainsKey(M.Name) && Lookup.ContainsKey(M.Parent.Name))
             {
-                // A parent that was skipped for its vertex count has no Lookup entry, and this
-                // indexer then throws KeyNotFoundException.
                 Lookup[M.Name].transform.SetParent(Lookup[M.Parent.Name].transform);
 
                 Lookup[M.Name].transform.localPosition = M.Translation.ToVec3();
@@ -521,34 +521,31 @@ public class FBXObject
                             string[] PP = P.Value.Split(',');
                             string Name2 = PP[0].Substring(1, PP[0].Length - 2);
                             // "Type, Prop, ??, XXX, YYY, ZZZ, ???"
-                            if (this.Meshes.Count != 0)
+                            if (Name2 == "Lcl Translation")
                             {
-                                if (Name2 == "Lcl Translation")
-                                {
-                                    FBXMesh.Vertex V = new FBXMesh.Vertex();
-                                    V.x = float.Parse(PP[3]);
-                                    // Translation uses the same Y/Z swap as vertices. Rotation and
-                                    // scale keep their source order.
-                                    V.y = float.Parse(PP[5]);
-                                    V.z = float.Parse(PP[4]);
-                                    FM.Translation = V;
-                                }
-                                if (Name2 == "Lcl Rotation")
-                                {
-                                    FBXMesh.Vertex V = new FBXMesh.Vertex();
-                                    V.x = float.Parse(PP[3]);
-                                    V.y = float.Parse(PP[4]);
-                                    V.z = float.Parse(PP[5]);
-                                    FM.Rotation = V;
-                                }
-                                if (Name2 == "Lcl Scaling")
-                                {
-                                    FBXMesh.Vertex V = new FBXMesh.Vertex();
-                                    V.x = float.Parse(PP[3]);
-                                    V.y = float.Parse(PP[4]);
-                                    V.z = float.Parse(PP[5]);
-                                    FM.Scale = V;
-                                }
+                                FBXMesh.Vertex V = new FBXMesh.Vertex();
+                                V.x = float.Parse(PP[3]);
+                                // Translation uses the same Y/Z swap as vertices. Rotation and
+                                // scale keep their source order.
+                                V.y = float.Parse(PP[5]);
+                                V.z = float.Parse(PP[4]);
+                                FM.Translation = V;
+                            }
+                            if (Name2 == "Lcl Rotation")
+                            {
+                                FBXMesh.Vertex V = new FBXMesh.Vertex();
+                                V.x = float.Parse(PP[3]);
+                                V.y = float.Parse(PP[4]);
+                                V.z = float.Parse(PP[5]);
+                                FM.Rotation = V;
+                            }
+                            if (Name2 == "Lcl Scaling")
+                            {
+                                FBXMesh.Vertex V = new FBXMesh.Vertex();
+                                V.x = float.Parse(PP[3]);
+                                V.y = float.Parse(PP[4]);
+                                V.z = float.Parse(PP[5]);
+                                FM.Scale = V;
                             }
                         }
                     }

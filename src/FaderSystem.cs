@@ -595,6 +595,10 @@ public class FaderSystem : MonoBehaviour
 			}
 			catch
 			{
+				// A destroyed object throws above; it is queued all the same, so Update drops it.
+				if (!ActiveItems.Contains(i))
+					ActiveItems.Add(i);
+				ActiveListChanged = true;
 			}
 		}
 

@@ -1219,9 +1219,8 @@ public class FullEnvBuild : MonoBehaviour
 								}
 						}
 				}
-				// An asset without both a model and a location is dropped from the queue without
-				// building, and the next one is requested. If parsing throws first, nothing is
-				// removed and Loading stays true.
+				// An asset without both a model and a location, or whose details do not parse, is
+				// dropped from the queue without building, and the next one is requested.
 				if(ModelString != string.Empty && PosString != string.Empty)
 				{
 						Debug.Log("Loading Object Model # "+ModelString+" For Object "+ID);
@@ -1236,6 +1235,8 @@ public class FullEnvBuild : MonoBehaviour
 				catch(System.Exception E)
 				{
 						Debug.LogError(E.Message);
+						ObjectsPresent.RemoveAt(0);
+						Loading = false;
 				}
 				finally
 				{}

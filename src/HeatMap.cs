@@ -168,13 +168,11 @@ void Start()
             Minimum = Ambient;
         if (Ambient > Maximum)
             Maximum = Ambient;
-        // From here on Maximum holds the span (max minus min) rather than the peak; for example
-        // values 20 and 30 give Minimum 20 and Maximum 10.
-        Maximum -= Minimum;
-
+        // ViewMaximum holds the span (max minus min) rather than the peak; for example values 20
+        // and 30 give ViewMinimum 20 and ViewMaximum 10.
         if (!FixedRange)
         {
-            ViewMaximum = Maximum;
+            ViewMaximum = Maximum - Minimum;
             ViewMinimum = Minimum;
         }
 

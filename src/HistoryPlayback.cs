@@ -402,8 +402,9 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
         {
             StringReader SR = new StringReader(HistoryContent);
             // The points are replaced, not merged, so each segment fully replaces the previous
-            // samples.
-            PrimaryStream.Points = new List<HistoryPoint>();
+            // samples. They are gathered in a list of their own and handed over once complete, so
+            // playback on the main thread never walks a list that is being filled.
+            List<HistoryPoint> Points = new List<HistoryPoint>();
             Dictionary<string, int> PToI = new Dictionary<string, int>();
 
             lock (this)
@@ -487,15 +488,15 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                             {
                                 HP.SourceID = int.Parse(Inst[1]);
 
-                                PrimaryStream.Points.Add(HP);
-                                PToI[Inst[1]] = PrimaryStream.Points.Count - 1;
+                                Points.Add(HP);
+                                PToI[Inst[1]] = Points.Count - 1;
                             }
                         }
                         else
                         {
                             try
                             {
-                                if (Success) PrimaryStream.Points[PToI[Inst[1]]].AddPoint(Val);
+                                if (Success) Points[PToI[Inst[1]]].AddPoint(Val);
                             }
                             catch (Exception e)
                             {
@@ -508,6 +509,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                     LineContent = SR.ReadLine();
                 }
             }
+            PrimaryStream.Points = Points;
         }
         catch (Exception e)
         {
@@ -1663,8 +1665,8 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
         }
 
         /// <summary>
-        /// Locks on the stream, but ProcessHistory locks the HistoryPlayback instance instead, so
-        /// the two locks do not exclude each other.
+        /// Locks on the stream; ProcessHistory fills a list of its own and hands it over when
+        /// complete.
         /// </summary>
         public void Playback(DateTime CurrentViewTime) {
             Debug.Log("Playing Back " + Points.Count + " Points @ " + CurrentViewTime);

@@ -547,7 +547,7 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 		if (NextSibling==null) {
 
 			// Need To Go To Parent For More Items
-			if (CN.ParentNode!=null && CN.ParentNode.Name!="script") {
+			if (CN.ParentNode!=null && CN.ParentNode.Name!="script" && Parents.Count>0) {
 				ScriptStep SS = Parents[Parents.Count-1];
 				Parents.RemoveAt(Parents.Count-1);
 				SS.EndPersistent();

@@ -250,7 +250,11 @@ public class Trailer : MonoBehaviour {
             FancyMaterial = Resources.Load<Material>("Materials/Trail");
         }
         if (FancyMaterial != null) {
-            MR.materials = new Material[1] { FancyMaterial };
+            // The renderer's own copy made on the first refresh is kept, so later refreshes make
+            // no new copies.
+            if (MR.sharedMaterial == null) {
+                MR.materials = new Material[1] { FancyMaterial };
+            }
             // Color is applied to the material's _TintColor property.
             MR.material.SetColor("_TintColor",Colour);
         }
@@ -320,6 +324,10 @@ public class Trailer : MonoBehaviour {
         }
 
         foreach (Vector2 V2 in O.Edges) {
+            // Edges marked with -1 are skipped as having no connection.
+            if (V2.x == -1 || V2.y == -1) {
+                continue;
+            }
             Vector3 LineA = Points[(int)V2.y] - Points[(int)V2.x];
             Vector3 LineB = Points[(int)V2.x + LocalSize] - Points[(int)V2.x];
             Vector3 N = Vector3.Cross(LineA, LineB);

@@ -116,6 +116,7 @@ public class VEWebComms : MonoBehaviour
         // With neither an argument nor a saved name, the server name has to be requested.
         if (TmpServer != string.Empty )
         {
+            SetServerName(TmpServer);
         }
         else
         {

@@ -342,6 +342,17 @@ public class CollaborationTests
         Press("Canvas/Edit Panel/Revert");
         Near(new Vector3(-4, 0, 8), pump.transform.position);
         Assert.False(panel.activeInHierarchy);
+
+        // The hoist moves by its path's offset; picking the pump puts that offset back and moves the pump instead.
+        var path = Built("Hoist H-501").GetComponent<DynamicPath>();
+        var offset = path.Offset;
+        Edit("Hoist H-501");
+        Hold("Keypad6", 20);
+        Assert.NotEqual(offset, path.Offset);
+        SearchAndPick("P-101", "Pump P-101");
+        Assert.Equal(offset, path.Offset);
+        Hold("Keypad6", 20);
+        Assert.True(pump.transform.position.x > -3.9f, pump.transform.position.ToString());
     }
 
     [Fact]

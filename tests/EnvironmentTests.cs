@@ -148,6 +148,24 @@ public class EnvironmentTests
         Assert.True(Harness.Until(() => Player.ScreenView().Contains("PointValue \"55.5°C\"")), Player.ScreenView());
     }
 
+    /// <summary>An FBX model whose child comes first, or whose parent is too large to keep, still builds.</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AnFbxModelBuildsWithItsChildFirstOrItsParentTooLarge(bool large)
+    {
+        Open(null, "6", site =>
+        {
+            var model = Harness.Site.Data.FindModel(8);
+            string text = model.Text;
+            int at = text.IndexOf("\tModel: \"Model::MotorBase\""), fan = text.IndexOf("\tModel: \"Model::Fan\""), end = text.IndexOf("}\nConnections");
+            if (large) model.Text = text.Replace("Vertices: -0.5,-0.35,0,", "Vertices: " + string.Concat(Enumerable.Repeat("0,0,0,", 64001)));
+            else model.Text = text.Substring(0, at) + text.Substring(fan, end - fan) + text.Substring(at, fan - at) + text.Substring(end);
+        });
+        Assert.True(Harness.Until(() => !Builder.IsLoading, 30));
+        Assert.NotNull(Built(large ? "Motor M-101" : "Motor M-101/MotorBase"));
+    }
+
     [Fact]
     public void ConfiguredBehavioursShowOnTheirAssets()
     {

@@ -60,6 +60,9 @@ public class LiveValuesTests
         Plant("2:2:measurement", "55");
         Assert.True(Harness.Until(() => Value("Feed Tank T-101", "Level") == "55", 30));
         Assert.NotEqual(old, id.GetValue(dss));
+        // A server that is gone shows as an error, and the next try waits.
+        Harness.Site.Stop();
+        Assert.True(Harness.Until(() => dss.Stat == DynamicServerSource.Status.Error, 10));
     }
 
     [Fact]
