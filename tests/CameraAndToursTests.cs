@@ -577,6 +577,10 @@ public class CameraAndToursTests
         Harness.Frames(3);
         Assert.False(ControlSystem.isLocked);
         Assert.DoesNotContain("Bye", Screen());
+        // A script whose root has another name ends after its last step too.
+        ScriptSystem.RunScript("<tour><comment text='Touring'/><pause time='0.5'/></tour>");
+        Wait(() => Screen().Contains("Touring"), "tour comment");
+        Wait(() => !Screen().Contains("Touring"), "tour end");
     }
 
     [Fact]

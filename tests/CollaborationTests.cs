@@ -481,6 +481,10 @@ public class CollaborationTests
         Do("press Canvas/Skin Safety Yellow");
         var model = Harness.Find("Base/Container").transform.GetChild(0).GetComponent<Renderer>();
         Assert.True(Harness.Until(() => model.material.GetTexture("_MainTex") != null && model.material.GetTexture("_Surfacing") != null));
+        // Scaled to fit, the model stands centred on its container.
+        var all = model.bounds;
+        foreach (var part in model.GetComponentsInChildren<Renderer>()) all.Encapsulate(part.bounds);
+        Near(model.transform.parent.position, all.center);
         Do("press Canvas/ColourButton", "press \"Canvas/Colour Editor/Hex\"", "type 00FF00", "key Return");
         Assert.Equal(Color.green, model.material.GetColor("_Paint"));
         Assert.Equal(Color.green, Harness.Find("Canvas/ColourButton").GetComponent<Image>().color);

@@ -122,6 +122,11 @@ public class ConnectionTests
         Harness.Frames(1);
         Assert.True(Until("Connected to " + host + "/s/works"));
         Assert.False(Srv.LoggedIn);
+
+        // With no stored server, the host page's saved server name is taken.
+        Harness.Load();
+        PlayerPrefs.SetString("VEServerName", host + "/s/works");
+        Assert.True(Until("Connected to " + host + "/s/works"));
     }
 
     [Fact]

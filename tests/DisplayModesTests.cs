@@ -322,6 +322,12 @@ public class DisplayModesTests
         var trail = Object.FindObjectsOfType<MeshFilter>().FirstOrDefault(f => f.sharedMesh != null && f.sharedMesh.name == "Hoist H-501 Trail");
         Assert.NotNull(trail);
         Assert.Equal(new Color(0, 0.6f, 1, 0.5f), trail.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor"));
+        // Later samples redraw the trail with the same material.
+        var material = trail.GetComponent<Renderer>().sharedMaterial;
+        Plant("10:6", "20");
+        Assert.True(Harness.Until(() => Value("Hoist H-501", "Position") == "20", 30));
+        Harness.Frames(30);
+        Assert.Same(material, trail.GetComponent<Renderer>().sharedMaterial);
         var bounds = trail.sharedMesh.bounds;
         bounds.Expand(1);
         Assert.True(bounds.Contains(from) && bounds.Contains(hoist.transform.position) && Vector3.Distance(from, hoist.transform.position) > 5, bounds + " from " + from + " to " + hoist.transform.position);

@@ -216,8 +216,9 @@ public class EnvironmentTests
     public void FloorPlanEditorBuildsTheSiteForThePage()
     {
         var log = Start("FloorPlan");
-        // An asset with no model keeps its placeholder, and the assets after it are built.
+        // An asset with no model, or with a location that does not parse, keeps its placeholder, and the assets after it are built.
         Harness.Site.Data.FindSite("works").Find(4).Model = 0;
+        Harness.Site.Data.FindSite("works").Find(7).Pos = new[] { 7, 1e300, 0 };
         Harness.Frames(1);
         Harness.Do("send Editor SetServerName " + host + "/s/works");
         var b = Harness.Find("Floor Plan").GetComponent<FullEnvBuild>();
