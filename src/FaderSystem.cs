@@ -588,18 +588,14 @@ public class FaderSystem : MonoBehaviour
 		{
 		    AllItems[i].Obj.GetComponent<Collider>().enabled = true;
 		}
-
-				if (!ActiveItems.Contains(i))
-					ActiveItems.Add(i);
-				ActiveListChanged = true;
 			}
 			catch
 			{
-				// A destroyed object throws above; it is queued all the same, so Update drops it.
-				if (!ActiveItems.Contains(i))
-					ActiveItems.Add(i);
-				ActiveListChanged = true;
 			}
+			// A destroyed object throws above; it is queued all the same, so Update drops it.
+			if (!ActiveItems.Contains(i))
+				ActiveItems.Add(i);
+			ActiveListChanged = true;
 		}
 
 		if (DisabledSkybox)
