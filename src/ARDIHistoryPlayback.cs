@@ -518,8 +518,9 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 
 	public void Escaped()
 	{
-		// Live data is resumed only if playback had paused it.
-		if ((Status != HistorianStatus.live) && (Status != HistorianStatus.nodata))
+		// Live data is resumed only if playback had paused it, which a failed request leaves as
+		// nodata.
+		if (Status != HistorianStatus.live)
 		{
 			Cooldown();
 		}
@@ -903,7 +904,17 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 			MoreFetch = true;
 		}
 		Debug.Log("Sending Update Request...");
-		StartCoroutine(RequestData());
+		// A load still in progress is stopped, so only one writes the history content and stream.
+		if (LoadingRoutine != null)
+		{
+			StopCoroutine(LoadingRoutine);
+		}
+		if (BufferRoutine != null)
+		{
+			StopCoroutine(BufferRoutine);
+		}
+		BufferRoutine = null;
+		LoadingRoutine = StartCoroutine(RequestData());
 	}
 
 	private IEnumerator RequestData()

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 public class ConnectionEditor : MonoBehaviour {
 
 	private GameObject StartPoint;
@@ -635,22 +636,22 @@ public class ConnectionEditor : MonoBehaviour {
 				// first branch runs, so no Target anchor is written.
 				Points += "A-" + StartPoint.gameObject.GetComponent<Identity> ().ARDIID;
 				Vector3 P = F.transform.localPosition;
-				Points += ":" + P.x.ToString () + 
-					"," + P.y.ToString () +
-						"," + P.z.ToString ();
+				Points += ":" + P.x.ToString (CultureInfo.InvariantCulture) + 
+					"," + P.y.ToString (CultureInfo.InvariantCulture) +
+						"," + P.z.ToString (CultureInfo.InvariantCulture);
 			} else if (b == LEA.WorldPoints.Length - 1) {
 				F.transform.parent = Target.transform;
 				Points += "|A-" + Target.gameObject.GetComponent<Identity> ().ARDIID;
 				Vector3 P = F.transform.localPosition;
-				Points += ":" + P.x.ToString () + 
-					"," + P.y.ToString () +
-						"," + P.z.ToString ();
+				Points += ":" + P.x.ToString (CultureInfo.InvariantCulture) + 
+					"," + P.y.ToString (CultureInfo.InvariantCulture) +
+						"," + P.z.ToString (CultureInfo.InvariantCulture);
 			} else {
 				Vector3 P = F.transform.localPosition;
 				Points += "|" + 
-					P.x.ToString () + 
-					"," + P.y.ToString () +
-						"," + P.z.ToString ();
+					P.x.ToString (CultureInfo.InvariantCulture) + 
+					"," + P.y.ToString (CultureInfo.InvariantCulture) +
+						"," + P.z.ToString (CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -1356,13 +1357,10 @@ public class ConnectionEditor : MonoBehaviour {
 			// second chunk's ID, so the reply must hold at least two parsed lines or indexing
 			// throws.
 			RPC.AddOutput(ChunkSet[0].ID, Rel, ChunkSet[0].Vector, ChunkSet[1].ID, StartPoint, null);
-			// Middle chunks each link forward to the next chunk's ID; the last middle chunk gets 0
-			// as its link, so with chunks 0..4 the links are 1→2, 2→3 and 3→0.
+			// Middle chunks each link forward to the next chunk's ID, the last one to the final
+			// chunk, so with chunks 0..4 the links are 1→2, 2→3 and 3→4.
 			for (int i=1; i<ChunkSet.Count-1; i++) {
-				int IDX = 0;
-				if (i<ChunkSet.Count-2) {
-					IDX = ChunkSet[i+1].ID;
-				}
+				int IDX = ChunkSet[i+1].ID;
 				RPC.AddPoint(ChunkSet[i].ID, Rel, ChunkSet[i].Vector, IDX, null);
 			}
 			// The final chunk is the input anchored on Target and carries no forward link.

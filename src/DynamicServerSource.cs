@@ -117,6 +117,11 @@ public class DynamicServerSource : MonoBehaviour
 
         string url = UnsubHost + ":" + UnsubPort + "/unsubscribe";
 
+        if (url.ToLower().IndexOf("http") == -1)
+        {
+            url = "http://" + url;
+        }
+
         var query = new WWW(url + "?id=" + Sub);
 
         yield return query;

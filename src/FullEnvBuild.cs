@@ -158,17 +158,29 @@ public class FullEnvBuild : MonoBehaviour
 				int IDn = int.Parse(ID);
 				WWW www = new WWW("http://"+ServerName+"/api/getobjmodel.php?id="+ID);
 				yield return www;
-				if(www.responseHeaders["CONTENT-TYPE"]=="text/plain")
+				// The content type may carry a charset. A failed request, or a reply that is neither
+				// text nor a bundle, leaves the placeholder and moves on to the next asset.
+				string Type;
+				www.responseHeaders.TryGetValue("CONTENT-TYPE", out Type);
+				bool IsText = string.IsNullOrEmpty(www.error) && Type != null && Type.StartsWith("text/plain");
+				AssetBundle Bundle = (IsText || !string.IsNullOrEmpty(www.error)) ? null : www.assetBundle;
+				if(IsText)
 				{
 						GameObject G = LoadObject(www.text, null);
 				    // Add throws if this ID is already cached. That can happen if two requests for
 				    // the same model are in flight at once.
 				    CachedModels.Add(IDn, new ModelCacheDetail(G, false));
 				}
+				else if(Bundle != null)
+				{
+						GameObject G = LoadBundleObject(Bundle, null);
+						CachedModels.Add(IDn, new ModelCacheDetail(G, true));
+				}
 				else
 				{
-						GameObject G = LoadBundleObject(www.assetBundle, null);
-						CachedModels.Add(IDn, new ModelCacheDetail(G, true));
+						Debug.LogError("Model "+ID+" Not Loaded: "+www.error);
+						ObjectsPresent.RemoveAt(0);
+						Loading = false;
 				}
 		}
 

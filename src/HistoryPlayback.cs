@@ -329,9 +329,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
             if (F != "raw" )
             {
                 DataSplit = DR.GetSplitLength();
-                // This sends DR.GetFunction() again rather than F, so the "interp" override above
-                // does not reach the server.
-                Frm.AddField("function", DR.GetFunction());
+                Frm.AddField("function", F);
                 // Grain is the split length in seconds. A raw request omits both fields.
                 Frm.AddField("grain", DataSplit.ToString());
             }
@@ -352,7 +350,12 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 
         try
         {
-            if (!string.IsNullOrEmpty(query.error)) Debug.Log("Error Response: " + query.error);
+            if (!string.IsNullOrEmpty(query.error))
+            {
+                Debug.Log("Error Response: " + query.error);
+                // A failed segment may be asked for again.
+                Updating = false;
+            }
             else
             {
                 HistoryContent = query.text;
@@ -515,6 +518,9 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
         {
             Debug.LogError("Failed To Process History - " + e.Message + " / " + e.StackTrace);
             ProcessingThread = null;
+            // Playback goes on from the points already held, or shows that there is no data.
+            Loading = false;
+            Updating = false;
             return;
         }
 
@@ -1091,7 +1097,13 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 
         try
         {
-            if (!string.IsNullOrEmpty(query.error)) Debug.Log("Error Response: " + query.error);
+            if (!string.IsNullOrEmpty(query.error))
+            {
+                Debug.Log("Error Response: " + query.error);
+                // Playback goes on without a comparison stream until a later segment brings one.
+                ComparisonStream = null;
+                BufferingComparison = false;
+            }
             else
             {
                 ComparisonContent = query.text;

@@ -174,8 +174,8 @@ public class LinkEditor : MonoBehaviour {
 				FinalForward.Normalize();
 					
 				// PointA starts at zero, so += sets it to the corner pulled back by Bend/2 along
-				// the point's own forward axis, not along the incoming leg.
-				PointA.Position += Current.Position - (FinalForward * (Bend / 2.0f));
+				// the incoming leg, as PointB is pushed on along the outgoing one.
+				PointA.Position += Current.Position - (LastForwardUnit * (Bend / 2.0f));
 
 				PathPoint PointB = new PathPoint();
 				PointB.Position = Path[i].Position + (NextForwardUnit * (Bend / 2.0f));

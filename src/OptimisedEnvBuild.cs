@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Xml;
 
@@ -23,7 +24,7 @@ public class OptimisedEnvBuild : DynamicEnvBuild
     public static Vector3 StrToVector(string S)
     {
         string[] Bits = S.Trim('(', ')', ' ').Split(new char[] { ',' });
-        return new Vector3(float.Parse(Bits[0]), float.Parse(Bits[1]), float.Parse(Bits[2]));
+        return new Vector3(float.Parse(Bits[0], CultureInfo.InvariantCulture), float.Parse(Bits[1], CultureInfo.InvariantCulture), float.Parse(Bits[2], CultureInfo.InvariantCulture));
     }
 
     /// <summary>

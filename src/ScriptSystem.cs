@@ -246,8 +246,11 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 		// state.
 		if (ResetWhenDone) Reset ();
 
-		for (int i=Complete.Count-1;i>=0;i--) {
-			Complete[i].Cleanup();
+		// The leaveall option keeps what the completed steps did.
+		if (CleanupAtEnd) {
+			for (int i=Complete.Count-1;i>=0;i--) {
+				Complete[i].Cleanup();
+			}
 		}
 
 		if (CameraControl) {
@@ -292,7 +295,7 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 			OriginalScript = ScriptName.Substring(1);
 			PassedData.LoadXml(ScriptName.Substring(1));
 			// Inline scripts get no trailing block element and their option elements are ignored.
-			StepList = PassedData.ChildNodes[0].ChildNodes;
+			StepList = PassedData.DocumentElement.ChildNodes;
 			Success = true;
 			ActiveStep = 0;
 		}
@@ -318,10 +321,10 @@ public class ScriptSystem : MonoBehaviour, EscapableAction {
 			// resolved by name like any other step.
 			if (BlockAtEnd) {
 				XmlElement BlockEnd = XmlData.CreateElement("block");
-				XmlData.ChildNodes[0].AppendChild(BlockEnd);
+				XmlData.DocumentElement.AppendChild(BlockEnd);
 			}
 
-			StepList = XmlData.ChildNodes[0].ChildNodes;
+			StepList = XmlData.DocumentElement.ChildNodes;
 			XmlNodeList Options = XmlData.GetElementsByTagName("option");
 
 			if (Options!=null) {

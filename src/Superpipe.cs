@@ -144,13 +144,17 @@ public class Superpipe : MonoBehaviour {
 			return;
 		}
 		
-		MinimumValue = 0;
 		float Total = 0.0f;
 		
 		// Section 0 is the base, and every link is added to it, so this sum is the grand total.
 		foreach(var Link in Sections[0].Links)
 			Total += Link.Amount;
-		MaximumValue = Total;
+		// A manual scale keeps the range the user set.
+		if(ValueScaleMode != VarScaleMode.manual)
+		{
+			MinimumValue = 0;
+			MaximumValue = Total;
+		}
 		
 		float Maximum = Total;
 		if(PresMode == PresentationMode.maximum)
@@ -238,9 +242,12 @@ public class Superpipe : MonoBehaviour {
 					}
 					if(M > Maximum)
 						Maximum = M;
+					// A section without links shows zero, as in flat mode.
+					if(Sec.Links.Count == 0)
+						M = 0;
 					foreach(var Vert in Sec.Vertices)
 					{
-						UVs2[Vert] = new Vector2(1, M / ValueSpan);
+						UVs2[Vert] = new Vector2(1, (M - MinimumValue) / ValueSpan);
 					}
 				}
 			}
@@ -254,7 +261,7 @@ public class Superpipe : MonoBehaviour {
 						V = Sec.Links[0].Amount;
 					foreach(var Vert in Sec.Vertices)
 					{
-						UVs2[Vert] = new Vector2(1, V / ValueSpan);
+						UVs2[Vert] = new Vector2(1, (V - MinimumValue) / ValueSpan);
 					}
 				}
 			}

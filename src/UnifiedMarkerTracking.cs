@@ -219,6 +219,14 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction
         WWW www = new WWW("http://" + ServerName + "/api/getall.php?" + RefreshMethod + "=" + ID);
         yield return www;
 
+        // A failed request keeps the content shown and is tried again after the usual 10 s.
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Debug.LogError("Marker Details Not Loaded: " + www.error);
+            RefreshTimer = Time.time + 10f;
+            yield break;
+        }
+
         XmlDocument Doc = new XmlDocument();
         Doc.XmlResolver = null;
         Doc.LoadXml(www.text);

@@ -35,6 +35,8 @@ public class scriptperspective : ScriptStep  {
 		LookAt.target = Target;
 		LookAt.angle = Angle;
 		LookAt.Begin ();
+		// A target that is not found finishes the step in Begin, with no camera to move.
+		if (LookAt.Complete) return;
 		// Back-dating by two seconds makes the eased fraction reach 1 on this first update, so the
 		// camera snaps straight to the final pose.
 		LookAt.Timing = Time.time-2.0f;

@@ -46,9 +46,10 @@ namespace Server
                     case "/api/getobjmodel.php":
                         Model M = Data.FindModel(R.Int("id"));
                         if (M == null) return Reply.NotFound();
-                        // FBX text names its charset: the viewer's builders read it as text, the floor-plan builder as a bundle.
+                        // FBX text names its charset for the viewer's builders (their requests carry ts), which read it as
+                        // text; the floor-plan builder takes it as a bundle.
                         Reply T = Reply.Text(M.Text);
-                        if (M.Text.StartsWith(";")) T.Type += "; charset=utf-8";
+                        if (M.Text.StartsWith(";")) T.Type = R.Get("ts") != "" ? T.Type + "; charset=utf-8" : "application/octet-stream";
                         return T;
                     case "/api/getenvmodel.php":
                         Asset Env = R.Site.Environment(R.Int("id"));
