@@ -581,6 +581,16 @@ public class CameraAndToursTests
         ScriptSystem.RunScript("<tour><comment text='Touring'/><pause time='0.5'/></tour>");
         Wait(() => Screen().Contains("Touring"), "tour comment");
         Wait(() => !Screen().Contains("Touring"), "tour end");
+        // A resource script may begin with an XML declaration, and its leaveall option keeps what its steps set.
+        var gauge = new GameObject("Gauge");
+        var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "leaveall-" + Guid.NewGuid().ToString("N"));
+        System.IO.File.WriteAllText(file + ".xml", "<?xml version='1.0'?><script><option name='leaveall'/><setvalue target='Gauge' property='name' value='Gauge Set'/></script>");
+        ScriptSystem.RunScript(file, "", null, null);
+        Wait(() => gauge.name == "Gauge Set", "resource script");
+        Harness.Do("key Escape");
+        Harness.Frames(2);
+        Assert.False(ControlSystem.isLocked);
+        Assert.Equal("Gauge Set", gauge.name);
     }
 
     [Fact]
