@@ -106,6 +106,20 @@ public class HistoryTests
     }
 
     [Fact]
+    public void GoingBackReleasesTheLiveSubscriptionOnTheServer()
+    {
+        var dss = Viewer();
+        var id = (string)typeof(DynamicServerSource).GetField("Subscription", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dss);
+        var t = LastMonth(9, 0);
+        Press("History Panel/Time");
+        PickMoment(t);
+        Wait(() => State == Moment(t));
+        // An update for a released subscription is answered as for an unknown one.
+        var update = "http://127.0.0.1:" + Harness.Site.DataPort + "/update?id=" + id;
+        Assert.True(Harness.Until(() => new System.Net.WebClient().DownloadString(update) == "<r><point/></r>"));
+    }
+
+    [Fact]
     public void PlayingHistoryRunsAtTheChosenSpeedFetchingOnUntilTheDataStops()
     {
         var t = LastMonth(8, 0);
