@@ -346,6 +346,15 @@ public class HistoryTests
         Harness.Frames(250);
         Assert.InRange((PickerTime(from) - start).TotalSeconds, 4, 6);
         Assert.InRange(Number("Hoist H-501", "Position") - Recorded(Position, PickerTime(from)), -2, 2);
+        // A segment that the server fails is asked for again, and playback goes on past it.
+        int errors = 0;
+        Application.logMessageReceived += (m, st, ty) => { if (m.StartsWith("Error Response")) errors++; };
+        var hoist = Harness.Site.Data.FindPoint(Position);
+        var rule = hoist.Rule;
+        hoist.Rule = null;
+        Assert.True(Harness.Until(() => errors > 0, 30));
+        hoist.Rule = rule;
+        Assert.True(Harness.Until(() => PickerTime(from) > from.AddSeconds(100), 60), Drawn("Label 190,205"));
         // Averages a minute apart: the hoist's recorded path around the moment is drawn as a trail with a beacon.
         ClickDrawn("\"avg\"");
         ClickDrawn("TextField 90,157");
