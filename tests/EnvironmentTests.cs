@@ -216,8 +216,10 @@ public class EnvironmentTests
     public void FloorPlanEditorBuildsTheSiteForThePage()
     {
         var log = Start("FloorPlan");
-        // An asset with no model, or with a location that does not parse, keeps its placeholder, and the assets after it are built.
+        // An asset with no model, a model the server does not have, or a location that does not parse keeps its placeholder,
+        // and the assets after it are built.
         Harness.Site.Data.FindSite("works").Find(4).Model = 0;
+        Harness.Site.Data.FindSite("works").Find(5).Model = 99;
         Harness.Site.Data.FindSite("works").Find(7).Pos = new[] { 7, 1e300, 0 };
         Harness.Frames(1);
         Harness.Do("send Editor SetServerName " + host + "/s/works");
@@ -227,6 +229,7 @@ public class EnvironmentTests
         Assert.NotNull(floor.GetComponent<MeshCollider>());
         Near(new Vector3(-12, 6, 0), floor.transform.Find("Feed Tank T-101").localPosition);
         Near(new Vector3(-22, 0, 4), floor.transform.Find("Feed Tank T-101").position);
+        Assert.Null(floor.transform.Find("Valve V-201").GetComponent<Identity>());
         // The motor's fan is bound to the motor: its speed follows the server's data service.
         var speed = floor.transform.Find("Motor M-101/Fan").GetComponents<SharedVariable>().Single(v => v.Name == "Speed");
         Harness.Site.Data.FindPoint("6:5:measurement").Rule = new Server.Rule { Values = new[] { "1234" } };
