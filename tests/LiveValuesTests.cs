@@ -250,5 +250,14 @@ public class LiveValuesTests
         Harness.Frames(2);
         Assert.True(Shows("PipeIndicator(Clone)/Value \"3000 Nm³/h\""));
         Assert.Equal(whole, Harness.Find("Blast Pipe").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        // A manual scale keeps its range, in which each section shows its largest flow.
+        var pipe = Harness.Find("Blast Pipe").GetComponent<Superpipe>();
+        pipe.ValueScaleMode = Superpipe.VarScaleMode.manual;
+        pipe.MinimumValue = 1000;
+        pipe.MaximumValue = 4000;
+        pipe.PresMode = Superpipe.PresentationMode.maximum;
+        Harness.Frames(2);
+        levels = pipe.GetComponent<MeshFilter>().sharedMesh.uv.Select(uv => (float)System.Math.Round(uv.y, 2)).Distinct().OrderBy(y => y).ToArray();
+        Assert.Equal(new[] { -0.33f, 0f, 0.17f }, levels);
     }
 }
