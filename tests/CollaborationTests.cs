@@ -428,8 +428,16 @@ public class CollaborationTests
         var valve = Camera.main.WorldToScreenPoint(Built("Valve V-201").transform.position + Vector3.up * 0.3f);
         Do("mouse " + valve.x + " " + valve.y, "click " + valve.x + " " + valve.y);
         Harness.Frames(2);
-        Click("\"Auto-Complete\"");
-        Assert.True(Harness.Until(() => Chain(2, 4).Length == 3));
+        // Saved the same way where the decimal separator is a comma (clicked at whole pixels, which read the same there).
+        var r = GUIFrame.Drawn.First(l => l.StartsWith("Button ") && l.Contains("\"Auto-Complete\"")).Split(' ')[1].Split(',').Select(float.Parse).ToArray();
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Harness.Do("click " + (int)(r[0] + 10) + " " + (int)(UnityEngine.Screen.height - r[1] - 10));
+            Assert.True(Harness.Until(() => Chain(2, 4).Length == 3));
+        }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         var chain = Chain(2, 4);
         Assert.Equal("2@0,0,0", chain[0]);
         Assert.Equal("4@0,0,0", chain[2]);
