@@ -213,6 +213,17 @@ public class CollaborationTests
         Harness.Frames(480);
         Assert.True(card != null);
         Assert.True(Harness.Until(() => card == null && Card("MarkerCard(Clone)/Name") != null));
+        // A refresh that fails keeps the card, and the one after it replaces the card again.
+        int failed = 0;
+        Application.logMessageReceived += (m, st, ty) => { if (m.Contains("Marker Details Not Loaded")) failed++; };
+        var level = Harness.Site.Data.FindPoint("2:2:measurement");
+        var rule = level.Rule;
+        level.Rule = null;
+        card = Harness.Find("Marker 11/MarkerCard(Clone)");
+        Assert.True(Harness.Until(() => failed > 0, 30));
+        level.Rule = rule;
+        Assert.True(card != null);
+        Assert.True(Harness.Until(() => card == null && Card("MarkerCard(Clone)/Name") != null, 30));
         Do("key Escape");
         Assert.Equal(0, Harness.Find("Marker 11").transform.childCount);
     }
