@@ -155,8 +155,6 @@ public class LinkEditor : MonoBehaviour {
 				float Bend = MinBendLength * Angle / 180.0f;
 				PathPoint Current = Path[i];
 				
-				Matrix4x4 Matrix = Matrix4x4.TRS(Vector3.zero, Current.Rotation, new Vector3(1,1,1));
-
 				float LastLength = LastForward.magnitude;
 				float NextLength = NextForward.magnitude;
 				
@@ -169,9 +167,6 @@ public class LinkEditor : MonoBehaviour {
 				PathPoint PointA = new PathPoint();
 				PointA.Rotation = Quaternion.LookRotation(LastForwardUnit, Path[i].Rotation * Vector3.up);
 				PointA.Scale = Vector3.Lerp(LastScale, Path[i].Scale, LastLerp);
-					
-				Vector3 FinalForward = Matrix.MultiplyVector(Vector3.forward);
-				FinalForward.Normalize();
 					
 				// PointA starts at zero, so += sets it to the corner pulled back by Bend/2 along
 				// the incoming leg, as PointB is pushed on along the outgoing one.
