@@ -92,10 +92,13 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 
 	/// <summary>
 	/// Follows links named Rel from A, going forward when Dir allows down and backward when Dir
-	/// allows up. There is no visited set, so a cycle of links would recurse without end.
+	/// allows up. Seen holds the objects that this walk has already left, so a cycle of links ends; the two walks
+	/// that "both" starts each keep their own.
 	/// </summary>
-	private RelatedTo FindLinkBetween(GameObject A, GameObject B, FilterDef.FilterRelDir Dir, string Rel)
+	private RelatedTo FindLinkBetween(GameObject A, GameObject B, FilterDef.FilterRelDir Dir, string Rel, HashSet<GameObject> Seen = null)
 	{
+		if (Seen == null) Seen = new HashSet<GameObject>();
+		if (!Seen.Add(A)) return null;
 		RelatedTo[] R = A.GetComponents<RelatedTo>();
 		foreach (RelatedTo Re in R)
 		{
@@ -113,7 +116,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 					{
 						if (Dir == FilterDef.FilterRelDir.down || Dir == FilterDef.FilterRelDir.both)
 						{
-							RelatedTo DO = FindLinkBetween(Re.Target, B, FilterDef.FilterRelDir.down, Rel);
+							RelatedTo DO = FindLinkBetween(Re.Target, B, FilterDef.FilterRelDir.down, Rel, Dir == FilterDef.FilterRelDir.both ? null : Seen);
 							if (DO != null)
 							{
 								return DO;
@@ -124,7 +127,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 					{
 						if (Dir == FilterDef.FilterRelDir.up || Dir == FilterDef.FilterRelDir.both)
 						{
-							RelatedTo DO = FindLinkBetween(Re.Target, B, FilterDef.FilterRelDir.up, Rel);
+							RelatedTo DO = FindLinkBetween(Re.Target, B, FilterDef.FilterRelDir.up, Rel, Dir == FilterDef.FilterRelDir.both ? null : Seen);
 							if (DO != null)
 							{
 								return DO;

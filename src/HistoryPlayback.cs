@@ -434,7 +434,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                     try
                     {
                         // DateTime.Parse is tried first. If it fails, the field is read as Unix
-                        // seconds and becomes a UTC time.
+                        // seconds and becomes the local time that the requests and the cursor use.
                         Tm = DateTime.Parse(Inst[0]);
                         Success = true;
                     }
@@ -442,7 +442,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                     {
                         try
                         {
-                            Tm = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddSeconds(long.Parse(Inst[0]));
+                            Tm = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddSeconds(long.Parse(Inst[0])).ToLocalTime();
                             Success = true;
                         }
                         catch
