@@ -264,6 +264,13 @@ public class SelectionTests
         PressText("Process Flow of Valve V-201", "Filters");
         Run("<showonlyrelated asset=\"5\" rel=\"Process Flow\" dir=\"up\"/>");
         VisibleAre("Feed Tank T-101", "Pump P-101", "Pump P-102", "Valve V-201");
+        // A loop in the process flow (the header feeding the tank again) is walked once: nothing on it leads to the transmitter.
+        PressText("Process Flow of Valve V-201", "Filters");
+        GameObject header = Built("Product Header"), tank = Built("Feed Tank T-101");
+        foreach (var r in new[] { header.AddComponent<RelatedTo>(), tank.AddComponent<RelatedTo>() })
+        { r.Relationship = "Process Flow"; r.Forwards = r.gameObject == tank; r.Target = r.gameObject == tank ? header : tank; }
+        Run("<showonlyrelated asset=\"8\" rel=\"Process Flow\" dir=\"both\"/>");
+        VisibleAre("Pressure Transmitter PT-401");
     }
 
     static int scripts;
