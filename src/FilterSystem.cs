@@ -92,8 +92,8 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 
 	/// <summary>
 	/// Follows links named Rel from A, going forward when Dir allows down and backward when Dir
-	/// allows up. Seen holds the objects that this walk has already left, so a cycle of links ends; the two walks
-	/// that "both" starts each keep their own.
+	/// allows up. Seen holds the objects that this walk has already left, so a cycle of links ends;
+	/// the two walks that "both" starts each keep their own.
 	/// </summary>
 	private RelatedTo FindLinkBetween(GameObject A, GameObject B, FilterDef.FilterRelDir Dir, string Rel, HashSet<GameObject> Seen = null)
 	{
